@@ -1,0 +1,42 @@
+using System;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using DalroNia.Provider;
+
+namespace DalroNia.Admin
+{
+    /// <summary>
+    /// 内容管理主框架页面。
+    /// </summary>		
+    public class Contents : DalroNia.Kernel.AdminMain
+    {
+        protected PlaceHolder Holder;
+
+        #region Form Code
+        public void Page_Load(object sender, EventArgs e)
+        {
+            string action = Fetch.Get("action");
+            if (action == "")
+                action = "links";
+            UserControl c = (UserControl)Page.LoadControl("controls/contents/" + action + ".ascx");
+            Holder.Controls.Add(c);
+        }
+        #endregion
+
+        #region Web Form Designer generated code
+        protected override void OnInit(EventArgs e)
+        {
+            // CODEGEN: 该调用是 ASP.NET Web 窗体设计器所必需的。
+            // 不要使用代码编辑器修改它。
+            //
+            InitializeComponent();
+            base.OnInit(e);
+        }
+
+        private void InitializeComponent()
+        {
+            this.Load += new System.EventHandler(this.Page_Load);
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,576 @@
+using System;
+
+namespace DalroNia.Kernel.Entity
+{
+    /// <summary>
+    /// Reply 的摘要说明。
+    /// </summary>
+    public class Reply
+    {
+        #region Private Fields
+
+        private Provider.Connection _connection;
+        private Provider.Ubb _ubbProvider;
+        private User _user = null;
+        private Parser _parser = null;
+        /// <summary>
+        /// 发帖用户的Uid.
+        /// </summary>
+        private int _uid;
+        /// <summary>
+        /// 发帖用户的用户名.
+        /// </summary>
+        private string _username;
+        /// <summary>
+        /// 性别.
+        /// </summary>
+        private bool _sex;
+        /// <summary>
+        /// 邮箱地址.
+        /// </summary>
+        private string _email;
+        /// <summary>
+        /// 主管级别
+        /// </summary>
+        private int _groupid;
+        private CreditCollection _credits;
+        /// <summary>
+        /// 注册日期.
+        /// </summary>
+        private DateTime _jointime;
+        /// <summary>
+        /// 用户最后活跃的时间.
+        /// </summary>
+        private DateTime _lastactivity;
+        /// <summary>
+        /// 用户在线状况.
+        /// true为在线, false为离线
+        /// </summary>
+        private bool _online;
+        /// <summary>
+        /// 是否被屏蔽.
+        /// </summary>
+        private bool _faded;
+        /// <summary>
+        /// 主题数.
+        /// </summary>
+        private int _topics;
+        /// <summary>
+        /// 回复数.
+        /// </summary>
+        private int _replies;
+        /// <summary>
+        /// 精华数.
+        /// </summary>
+        private int _elites;
+        /// <summary>
+        /// 登录次数.
+        /// </summary>
+        private int _logins;
+        /// <summary>
+        /// 删除的全部文章数.
+        /// </summary>
+        private int _deletes;
+        /// <summary>
+        /// 用户头像.
+        /// </summary>
+        private string _avatar;
+        /// <summary>
+        /// 头像的宽度.
+        /// </summary>
+        private int _avatarwidth;
+        /// <summary>
+        /// 头像的高度.
+        /// </summary>
+        private int _avatarheight;
+        /// <summary>
+        /// 个人形象图片.
+        /// </summary>
+        private string _visualization;
+        /// <summary>
+        /// 形象图片的宽度.
+        /// </summary>
+        private int _visualizationwidth;
+        /// <summary>
+        /// 形象图片的高度.
+        /// </summary>
+        private int _visualizationheight;
+        /// <summary>
+        /// 个性签名.
+        /// </summary>
+        private string _signature;
+        /// <summary>
+        /// 回复的Id.
+        /// </summary>
+        private int _id;
+        /// <summary>
+        /// 发表的版块Id.
+        /// </summary>
+        private int _boardid;
+        /// <summary>
+        /// 所属话题的Id.
+        /// </summary>
+        private int _topicid;
+        /// <summary>
+        /// 主体.
+        /// </summary>
+        private string _body;
+        /// <summary>
+        /// 发帖用户的Uid.
+        /// </summary>
+        private int _authorid;
+        /// <summary>
+        /// 发帖用户的用户名.
+        /// </summary>
+        private string _authorname = null;
+        /// <summary>
+        /// 发帖用户的Ip地址.
+        /// </summary>
+        private string _ip;
+        /// <summary>
+        /// 发帖时间.
+        /// </summary>
+        private DateTime _issuetime;
+        /// <summary>
+        /// 变换标记
+        /// </summary>
+        private int _tag;
+        /// <summary>
+        /// 楼层.
+        /// </summary>
+        private int _floor;
+        /// <summary>
+        /// 主帖的作者id.
+        /// </summary>
+        private int _authoridtopic;
+        #endregion Private Fields
+
+        public Reply(System.Data.DataRow rs, int boardid, int topicauthorid, Provider.Connection conn)
+        {
+            _connection = conn;
+            _boardid = boardid;
+            _authoridtopic = topicauthorid;
+            _uid = (int)rs["uid"];
+            _username = rs["username"].ToString();
+            if (rs["sex"].ToString() != "")
+            {
+                if (rs["sex"].ToString() == "False")
+                {
+                    _sex = true;
+                }
+                else if (rs["sex"].ToString().ToLower() == "true")
+                {
+                    _sex = true;
+                }
+                else
+                {
+                    _sex = false;
+                }
+            }
+            _email = rs["email"].ToString();
+            if (rs["groupid"].ToString() != "")
+            {
+                _groupid = int.Parse(rs["groupid"].ToString());
+            }
+            _credits = DalroNia.Kernel.Handlers.UtilityHandler.GetCredits();
+            for (int i = 0; i < _credits.Count; i++)
+            {
+                _credits[i].Value = int.Parse(rs["extcredits" + i].ToString());
+            }
+            if (rs["joindate"].ToString() != "")
+            {
+                _jointime = DateTime.Parse(rs["joindate"].ToString());
+            }
+            if (rs["lastactiontime"].ToString() != "")
+            {
+                _lastactivity = DateTime.Parse(rs["lastactiontime"].ToString());
+            }
+            if (rs["invisible"].ToString() != "")
+                if (rs["invisible"].ToString() == "1")
+                    _online = true;
+                else if (rs["invisible"].ToString().ToLower() == "true")
+                    _online = true;
+                else
+                    this._online = false;
+            if (rs["topics"].ToString() != "")
+            {
+                _topics = int.Parse(rs["topics"].ToString());
+            }
+            if (rs["posts"].ToString() != "")
+            {
+                _replies = int.Parse(rs["posts"].ToString());
+            }
+            if (rs["digestposts"].ToString() != "")
+            {
+                _elites = int.Parse(rs["digestposts"].ToString());
+            }
+            if (rs["logins"].ToString() != "")
+            {
+                _logins = int.Parse(rs["logins"].ToString());
+            }
+            if (rs["deletedposts"].ToString() != "")
+            {
+                _deletes = int.Parse(rs["deletedposts"].ToString());
+            }
+            if (rs["faded"].ToString() != "")
+                if (rs["faded"].ToString() == "False")
+                    _faded = true;
+                else if (rs["faded"].ToString().ToLower() == "true")
+                    _faded = true;
+                else
+                    _faded = false;
+            if (rs["invisible"].ToString() != "")
+            {
+                _info = (MemberInfo)Provider.Serializer.XmlToObject(typeof(MemberInfo), rs["HideInfo"].ToString());
+            }
+            else
+            {
+                _info = new MemberInfo();
+            }
+            _avatar = rs["avatar"].ToString();
+            if (rs["usewidth"].ToString() != "")
+            {
+                _avatarwidth = int.Parse(rs["usewidth"].ToString());
+            }
+            if (rs["useheight"].ToString() != "")
+            {
+                _avatarheight = int.Parse(rs["useheight"].ToString());
+            }
+            _visualization = rs["vimage"].ToString();
+            if (rs["vwidth"].ToString() != "")
+            {
+                _visualizationwidth = int.Parse(rs["vwidth"].ToString());
+            }
+            if (rs["vheight"].ToString() != "")
+            {
+                _visualizationheight = int.Parse(rs["vheight"].ToString());
+            }
+            _signature = rs["signature"].ToString();
+            if (rs["pid"].ToString() != "")
+            {
+                _id = int.Parse(rs["pid"].ToString());
+            }
+            if (rs["topid"].ToString() != "")
+            {
+                _topicid = int.Parse(rs["topid"].ToString());
+            }
+            _body = rs["body"].ToString();
+            if (rs["authorid"].ToString() != "")
+            {
+                _authorid = int.Parse(rs["authorid"].ToString());
+            }
+            _authorname = rs["username"].ToString();
+            _ip = rs["userip"].ToString();
+            if (rs["postdatetime"].ToString() != "")
+                _issuetime = DateTime.Parse(rs["postdatetime"].ToString());
+            if (rs["tag"].ToString() != "")
+                _tag = int.Parse(rs["tag"].ToString());
+            _ubbProvider = DalroNia.Kernel.Handlers.UtilityHandler.GetUbb();
+            _user = new User(conn);
+            _parser = new Parser(_user, _connection);
+        }
+
+        public int UID
+        {
+            get { return _uid; }
+            set { _uid = value; }
+        }
+
+        public string Username
+        {
+            get { return _username; }
+            set { _username = value; }
+        }
+
+        public bool Sex
+        {
+            get { return _sex; }
+            set { _sex = value; }
+        }
+
+        public string Email
+        {
+            get { return _email; }
+            set { _email = value; }
+        }
+
+        public int GroupId
+        {
+            get { return _groupid; }
+            set { _groupid = value; }
+        }
+        public string GroupName
+        {
+            get
+            {
+                return DalroNia.Kernel.Handlers.UserHandler.GroupName(_groupid, _credits[0].Value, _connection);
+            }
+        }
+
+        public string JoinTime
+        {
+            get { return _jointime.ToString(Handlers.DateTimeHandler.DateTimeFormat); }
+            set { _jointime = DateTime.Parse(value); }
+        }
+
+        public string LastTime
+        {
+            get { return _lastactivity.ToString(Handlers.DateTimeHandler.DateTimeFormat); }
+            set { _lastactivity = DateTime.Parse(value); }
+        }
+
+        public bool Online
+        {
+            get { return _online; }
+            set { _online = value; }
+        }
+
+        /// <summary>
+        /// 发表的主题数.
+        /// </summary>
+        public int Topics
+        {
+            get { return _topics; }
+            set { _topics = value; }
+        }
+
+        /// <summary>
+        /// 发表的回复数.
+        /// </summary>
+        public int Replies
+        {
+            get { return _replies; }
+            set { _replies = value; }
+        }
+
+        public int Elites
+        {
+            get { return _elites; }
+            set { _elites = value; }
+        }
+
+        public int Logins
+        {
+            get { return _logins; }
+            set { _logins = value; }
+        }
+
+        public int Deletes
+        {
+            get { return _deletes; }
+            set { _deletes = value; }
+        }
+
+        public int Posts
+        {
+            get { return _topics + _replies - _deletes; }
+        }
+
+        public bool Faded
+        {
+            get { return _faded; }
+            set { _faded = value; }
+        }
+
+        /// <summary>
+        /// 头像.
+        /// </summary>
+        public string Avatar
+        {
+            get { return _avatar; }
+            set { _avatar = value; }
+        }
+
+        public int AWidth
+        {
+            get { return _avatarwidth; }
+            set { _avatarwidth = value; }
+        }
+
+        public int AHeight
+        {
+            get { return _avatarheight; }
+            set { _avatarheight = value; }
+        }
+
+        /// <summary>
+        /// 个人形象图片.
+        /// </summary>
+        public string Visualization
+        {
+            get { return _visualization; }
+            set { _visualization = value; }
+        }
+
+        public int VWidth
+        {
+            get { return _visualizationwidth; }
+            set { _visualizationwidth = value; }
+        }
+
+        public int VHeight
+        {
+            get { return _visualizationheight; }
+            set { _visualizationheight = value; }
+        }
+
+        /// <summary>
+        /// 个性签名.
+        /// </summary>
+        public string Signature
+        {
+            get { return _ubbProvider.Ubb2Html(_signature); }
+            set { _signature = value; }
+        }
+
+        public int Id
+        {
+            get { return _id; }
+            set { _id = value; }
+        }
+
+        public int BoardId
+        {
+            get { return _boardid; }
+            set { _boardid = value; }
+        }
+
+        /// <summary>
+        /// 所属的话题Id.
+        /// </summary>
+        public int TopicId
+        {
+            get { return _topicid; }
+            set { _topicid = value; }
+        }
+
+        public string Body
+        {
+            get
+            {
+                if (_ubbProvider == null) _ubbProvider = new Provider.Ubb();
+                if (_parser == null) _parser = new Parser(_user, _connection);
+                return _parser.ParseAll(_ubbProvider.Ubb2Html(_body));
+            }
+            set { _body = value; }
+        }
+
+        public int AuthorId
+        {
+            get { return _authorid; }
+            set { _authorid = value; }
+        }
+
+        public string AuthorName
+        {
+            get { return _authorname; }
+            set { _authorname = value; }
+        }
+
+        public string Ip
+        {
+            get { return _ip; }
+            set { _ip = value; }
+        }
+
+        public string IssueTime
+        {
+            get { return _issuetime.ToString("yyyy年MM月dd日 HH:mm:ss"); }
+            set { _issuetime = DateTime.Parse(value); }
+        }
+
+        public int Tag
+        {
+            get { return _tag; }
+            set { _tag = value; }
+        }
+
+        public int Floor
+        {
+            get { return _floor; }
+            set { _floor = value; }
+        }
+
+        #region Levels
+
+        /// <summary>
+        /// 帖子级别.
+        /// </summary>
+        public Level Level
+        {
+            get { return DalroNia.Kernel.Handlers.UserHandler.GetLevel(_topics + _replies, _connection); }
+        }
+
+        public bool First
+        {
+            get
+            {
+                return _floor == 1;
+            }
+        }
+
+        public bool IsAuthor
+        {
+            get { return _user.UID != 2 && _user.UID == _authorid; }
+        }
+
+
+        public bool IsAuthorReply
+        {
+            get { return _authorid == _authoridtopic; }
+        }
+
+        #endregion Levels
+
+        public bool ShowDeleteButton
+        {
+            get
+            {
+                if (_user.IsAdmin)
+                    return true;
+                if (_user.IsManager || _user.ModeratorOf(_boardid))
+                    return true;
+                return false;
+            }
+        }
+
+        public bool ShowModifyButton
+        {
+            get
+            {
+                if (_user.IsAdmin || _user.IsManager || _user.ModeratorOf(_boardid) || IsAuthor) return true;
+                return false;
+            }
+        }
+
+        public CreditCollection Credits
+        {
+            get { return _credits; }
+        }
+
+        private MemberInfo _info;
+
+        public MemberInfo Info
+        {
+            get
+            {
+                return _info;
+            }
+        }
+
+        /// <summary>
+        /// 得到随机的一个广告.
+        /// </summary>
+        public string Advertise
+        {
+            get
+            {
+                System.Random rnd = DalroNia.Kernel.Handlers.UtilityHandler.GetRandom();
+                System.Data.DataTable rs = DalroNia.Kernel.Handlers.UtilityHandler.GetRandomAdvertise(_connection);
+                if (rs.Rows.Count < 1) return "";
+                if (_ubbProvider == null) _ubbProvider = new Provider.Ubb();
+                return _ubbProvider.Ubb2Html(rs.Rows[rnd.Next(rs.Rows.Count)]["terms"].ToString());
+            }
+        }
+    }
+}

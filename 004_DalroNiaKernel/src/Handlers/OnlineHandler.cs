@@ -1,0 +1,242 @@
+using System;
+using System.Text;
+using System.Web;
+using DalroNia.Provider;
+using DalroNia.Kernel.Entity;
+using DalroNia.Kernel.DALFactory;
+using DalroNia.Kernel.DALFactory.DataAccess;
+
+/// <summary>
+/// User Handler Level
+/// </summary>
+namespace DalroNia.Kernel.Handlers
+{
+    /// <summary>
+    /// 在线状态处理类
+    /// </summary>
+    public partial class OnlineHandler
+    {
+        private static int _userTimeOut;
+
+        /// <summary>
+        /// 获取用户在线超时时间
+        /// </summary>
+        /// <returns></returns>
+        private static int UserTimeOut
+        {
+            get
+            {
+                if (_userTimeOut < 1)
+                {
+                    _userTimeOut = Settings.Access.UserTimeOut;
+                    if (_userTimeOut < 1)
+                    { UtilityHandler.Prompt("OnlineState.ErrUserTimeOut"); }
+                }
+                return (_userTimeOut*60);
+            }
+        }
+
+        /// <summary>
+        /// 跟踪记录用户请求
+        /// </summary>
+        /// <param name="user">用户信息</param>
+        /// <param name="action">动作</param>
+        /// <param name="boardid">论坛ID</param>
+        /// <param name="conn">数据库连接</param>
+        public static void TraceUserStatus(User user, string action, int boardid, Connection conn)
+        {
+            UtilityHandler.CheckActionSpan(user, ActionSpanEnum.Visit);
+            string thisfile = HttpContext.Current.Request.FilePath;
+            thisfile =  thisfile + "?signid=" + user.UID ;
+            thisfile =DalroNia.Provider.Text.Token (thisfile);
+            HttpCookie signCookie = CookieProvider.Get(_tag_cookie_sign);
+            if (signCookie == null)
+            { signCookie = CookieProvider.Set(_tag_cookie_sign); }
+            if (signCookie.Values[_tag_cookie_value] !=thisfile )
+            {
+                SetOnlineCacheTimestamp(user, conn);
+                signCookie.Values[_tag_cookie_value] =thisfile ;
+                signCookie.Expires = System.DateTime.Now.AddYears(1);
+                CookieProvider.Save(signCookie);
+                Refresh(user, action, boardid, conn);
+            }
+        }
+
+        #region Private Static Methods
+        /// <summary>
+        /// 更换在线状态缓存套接字
+        /// </summary>
+        private static void SwitchOnlineCacheSocket()
+        {
+            HttpCookie refreshCookie = CookieProvider.Get(_tag_cookie_refresh_tag);
+            if (refreshCookie != null)
+            { refreshCookie.Values[_tag_cookie_refresh_socket] = refreshCookie.Values[_tag_cookie_refresh_time]; }
+            else
+            {
+                refreshCookie = CookieProvider.Set(_tag_cookie_refresh_tag);
+                refreshCookie.Values[_tag_cookie_refresh_socket] = DateTime.Now.AddMinutes(-120).ToString(Constant.FORMAT_DATE_SIMPLE);
+            }
+            refreshCookie.Values[_tag_cookie_refresh_time] = DateTime.Now.ToString(Constant.FORMAT_DATE_SIMPLE);
+            refreshCookie.Expires = System.DateTime.Now.AddYears(1);
+            CookieProvider.Save(refreshCookie);
+        }
+
+        /// <summary>
+        /// 刷新在线缓存
+        /// </summary>
+        /// <param name="user">用户</param>
+        /// <param name="conn">连接</param>
+        private static void SetOnlineCacheTimestamp(User user, Connection conn)
+        {
+            if (user.IsGuest)
+            { return; }
+
+            HttpCookie refreshCookie = CookieProvider.Get(_tag_cookie_refresh_tag);
+            if (refreshCookie != null)
+            {
+                DateTime refreshTime = DateTime.Parse(refreshCookie.Value);
+                //根据容计时器计算出超时时间
+                TimeSpan timeSpan = DateTime.Now.Subtract(refreshTime);
+                int timeCounter = (int)timeSpan.TotalMinutes;
+                if (timeCounter > 0)
+                {
+                    conn.ExecuteNonQuery("Delete From forum_onlinecache Where ((" + timeCounter + ")) And UID=" + user.UID );
+                    refreshCookie.Value = refreshTime.AddMinutes(timeCounter).ToString(Constant.FORMAT_DATE_SIMPLE);
+                }
+            }
+            else
+            {
+                refreshCookie = CookieProvider.Set(_tag_cookie_refresh_tag);
+                refreshCookie.Value = DateTime.Now.ToString(Constant.FORMAT_DATE_SIMPLE);
+            }
+            CookieProvider.Save(refreshCookie);
+        }
+
+        /// <summary>
+        /// 检查在线状态缓存有效期
+        /// </summary>
+        /// <param name="conn">连接</param>
+        private static void CheckOnlineCacheTimestamp(Connection conn)
+        {
+            // 删除过期的在线用户
+            conn.ExecuteNonQuery("Delete From forum_onlinecache Where " + DataService.DateDiff("N", "UTime", DataService.Now()) + ">" + UserTimeOut + " And UID>0" );
+
+            // 删除过期的游客
+            conn.ExecuteNonQuery("Delete From forum_onlinecache Where " + DataService.DateDiff("N", "UTime", DataService.Now()) + ">" + UserTimeOut );
+        }
+
+        /// <summary>
+        /// 超时处理
+        /// </summary>
+        /// <param name="returnValue">用户ID</param>
+        /// <param name="signCookie">COOKIE</param>
+        /// <param name="conn">连接</param>
+        private static void RecieveDestory(int returnValue, HttpCookie signCookie, Connection conn)
+        {
+            if (returnValue != 1 && returnValue != 2)
+            {
+                conn.ExecuteNonQuery("DELETE FROM forum_user WHERE Active=0 And UID=" + returnValue);
+            }
+
+            conn.ExecuteNonQuery("Delete From forum_onlinecache Where VerifyCode='" + SqlQuote(signCookie.Values[_tag_cookie_value]) + "'");
+            CookieProvider.Remove(signCookie);
+            SessionProvider.Remove(_tag_cookie_session);
+            conn.Close();
+        }
+
+        /// <summary>
+        /// 刷新用户状态(加入到在线表)
+        /// </summary>
+        /// <param name="user"></param>
+        /// <param name="action"></param>
+        /// <param name="boardid"></param>
+        /// <param name="conn"></param>
+        private static void Refresh(User user, string action, int boardid, Connection conn)
+        {
+            if (SessionProvider.Get(_tag_cookie_session ) == null)
+                // ASP.NET SESSIONID 为空
+            {
+                SessionProvider.Set(_tag_cookie_session, HttpContext.Current.Session.SessionID);
+            }
+
+            string sqlCache;
+            HttpCookie signCookie = CookieProvider.Get(_tag_cookie_sign);
+            if (signCookie == null)
+            {
+                signCookie = CookieProvider.Set(_tag_cookie_sign);
+                signCookie.Values[_tag_cookie_value] = SessionProvider.Get(_tag_cookie_session).ToString();
+                SwitchOnlineCacheSocket();
+                CheckOnlineCacheTimestamp(conn);
+
+                StringBuilder sbe = new StringBuilder();
+                sbe.Append("INSERT INTO forum_onlinecache(VerifyCode,UID,UserName,GroupID,IpAddress,BoardID,Action,UTime,Browser,Faded) VALUES('");
+                sbe.Append(SqlQuote(signCookie.Values[_tag_cookie_value]) + "',");
+                sbe.Append(user.UID + ",'");
+                sbe.Append(SqlQuote(user.Username) + "',");
+                sbe.Append(user.GroupId + ",'");
+                sbe.Append(SqlQuote(Fetch.UserIp) + "',");
+                sbe.Append(boardid + ",'");
+                sbe.Append(DalroNia.Provider.Text.SqlEncode(action) + "',");
+                sbe.Append(DataService.Now() + ",'");
+                sbe.Append(SqlQuote(Fetch.UserBrowser) + "',");
+                sbe.Append((user.Faded ? "1" : "0") + ")");
+                sqlCache = sbe.ToString();
+
+                if (!user.IsGuest)
+                {
+                    signCookie.Values[_tag_cookie_value] = "*";
+                    user.VerifyStatus();
+                    UserHandler.CheckLogin(false, user.Username, user.Password, "", "", -1, user.personal.Template, 2, conn);
+                }
+                CacheProvider.Remove("forum_online");
+            }
+            else
+            {
+                StringBuilder sb = new StringBuilder();
+                sb.Append("UPDATE forum_onlinecache SET UID=");
+                sb.Append(user.UID + ",UserName='");
+                sb.Append(SqlQuote(user.Username) + "',GroupID=");
+                sb.Append(user.GroupId + ",BoardID=");
+                sb.Append(boardid + ",Action='");
+                sb.Append(DalroNia.Provider.Text.SqlEncode(action) + "',Faded=");
+                sb.Append((user.Faded ? "1" : "0") + ",UTime=");
+                sb.Append(DataService.Now() + " WHERE VerifyCode='");
+                sb.Append(SqlQuote(signCookie.Values[_tag_cookie_value]) + "'");
+                sqlCache = sb.ToString();
+
+                if (!user.IsGuest)
+                {
+                    user.SeekNewMessages(conn);
+                }
+                else if (signCookie.Values[_tag_cookie_value] == "*")
+                // 游客判断
+                {
+                    signCookie.Values[_tag_cookie_value] = "0";
+                    conn.ExecuteNonQuery(" Delete from forum_onlineonline where VerifyCode='" + signCookie.Values[_tag_cookie_value] + "'");
+                }
+            }
+            CookieProvider.Save(signCookie);
+
+            int affectRows = 0;
+            try
+            {
+                affectRows = conn.ExecuteNonQuery(sqlCache);
+            }
+            catch
+            {
+                affectRows = 0; 
+            }
+            if (affectRows==0)
+            {
+                RecieveDestory(user.UID, signCookie, conn);
+            }
+        }
+
+        private static string SqlQuote(object value)
+        {
+            string text = Convert.ToString(value);
+            return text == null ? string.Empty : text.Replace("'", "''");
+        }
+        #endregion private methods
+    }
+}
