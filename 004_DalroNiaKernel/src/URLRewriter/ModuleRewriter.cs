@@ -14,13 +14,13 @@ namespace URLRewriter
 				DalroNia.Provider.RewriterRuleCollection rewriterRules = DalroNia.Provider.Settings.Rewriter.Rules;
 				for (int i = 0; i < rewriterRules.Count; i++) 
 				{		
-					string lookFor = "^" + URLRewriter.Utility.ResolveUrl(  app.Context.Request.ApplicationPath, rewriterRules[i].LookFor ) + "$";
+					string lookFor = "^" + URLRewriter.Utils.ConvertVirtualPath(  app.Context.Request.ApplicationPath, rewriterRules[i].LookFor ) + "$";
 					Regex re = new Regex(lookFor,RegexOptions.IgnoreCase);
 					if (re.IsMatch(requestedPath)) 
 					{
-						string sendToUrl = URLRewriter.Utility.ResolveUrl(app.Context.Request.ApplicationPath, re.Replace(requestedPath,rewriterRules[i].SendTo));
+						string sendToUrl = URLRewriter.Utils.ConvertVirtualPath(app.Context.Request.ApplicationPath, re.Replace(requestedPath,rewriterRules[i].SendTo));
 						app.Context.Trace.Write("URL Rewrite Module", "rewritten URL:" + sendToUrl);
-						URLRewriter.Utility.RewritePath(app.Context, sendToUrl);
+						URLRewriter.Utils.SetQueryString(app.Context, sendToUrl);
 
 						break; // exit for loop
 					}

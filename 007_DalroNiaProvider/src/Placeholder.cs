@@ -1,0 +1,1 @@
+namespace DalroNia.Provider { public static class Placeholder {} }
