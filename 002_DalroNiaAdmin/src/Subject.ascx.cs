@@ -4,7 +4,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using DalroNia.Components;
 using DalroNia.Kernel;
-using DalroNia.Kernel.DALFactory.DataAccess;
+using static DalroNia.Kernel.DALFactory.DataAccess;
 using DalroNia.Provider;
 
 namespace DalroNia.Admin

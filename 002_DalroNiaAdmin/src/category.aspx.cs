@@ -1,7 +1,7 @@
 using System;
 using System.Web.UI.WebControls;
 using DalroNia.Kernel;
-using DalroNia.Kernel.DALFactory.DataAccess;
+using static DalroNia.Kernel.DALFactory.DataAccess;
 using DalroNia.Kernel.Handlers;
 using DalroNia.Provider;
 

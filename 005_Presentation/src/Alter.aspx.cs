@@ -7,7 +7,7 @@ using System.Web.UI.WebControls;
 using DalroNia.Kernel;
 using DalroNia.Kernel.Entity;
 using DalroNia.Kernel.Handlers;
-using DalroNia.Kernel.DALFactory.DataAccess;
+using static DalroNia.Kernel.DALFactory.DataAccess;
 using DalroNia.Components;
 using DalroNia.Provider;
 using DalroNia.Provider.Settings;

@@ -1,7 +1,7 @@
 using System;
 using System.Data;
 using DalroNia.Kernel;
-using DalroNia.Kernel.DALFactory.DataAccess;
+using static DalroNia.Kernel.DALFactory.DataAccess;
 using DalroNia.Kernel.Entity;
 using DalroNia.Kernel.Handlers;
 using DalroNia.Provider;

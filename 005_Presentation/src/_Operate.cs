@@ -5,7 +5,7 @@ using DalroNia.Kernel;
 using DalroNia.Provider;
 using DalroNia.Kernel.Handlers;
 using DalroNia.Kernel.Entity;
-using DalroNia.Kernel.DALFactory.DataAccess;
+using static DalroNia.Kernel.DALFactory.DataAccess;
 
 public class _Operate:Main
 {

@@ -3,7 +3,7 @@ using DalroNia.Kernel;
 using DalroNia.Provider;
 using DalroNia.Kernel.Handlers;
 using DalroNia.Components;
-using DalroNia.Kernel.DALFactory.DataAccess;
+using static DalroNia.Kernel.DALFactory.DataAccess;
 using DalroNia.Kernel.Entity;
 
 public class _Register : Main

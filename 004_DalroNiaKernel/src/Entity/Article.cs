@@ -4,7 +4,7 @@ using System.Data;
 using DalroNia.Provider;
 using DalroNia.Kernel;
 using DalroNia.Kernel.Handlers;
-using DalroNia.Kernel.DALFactory.DataAccess;
+using static DalroNia.Kernel.DALFactory.DataAccess;
 
 namespace DalroNia.Kernel.Entity
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Data;
 using DalroNia.Provider;
-using DalroNia.Kernel.DALFactory.DataAccess;
+using static DalroNia.Kernel.DALFactory.DataAccess;
 namespace DalroNia.Kernel.Entity
 {
     public class Online

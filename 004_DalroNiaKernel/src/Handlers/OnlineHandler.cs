@@ -4,7 +4,7 @@ using System.Web;
 using DalroNia.Provider;
 using DalroNia.Kernel.Entity;
 using DalroNia.Kernel.DALFactory;
-using DalroNia.Kernel.DALFactory.DataAccess;
+using static DalroNia.Kernel.DALFactory.DataAccess;
 
 /// <summary>
 /// User Handler Level

@@ -6,7 +6,7 @@ using System.Xml;
 using DalroNia.Kernel.Entity;
 using DalroNia.Provider;
  
-using DalroNia.Kernel.DALFactory.DataAccess;
+using static DalroNia.Kernel.DALFactory.DataAccess;
 
 namespace DalroNia.Kernel.Handlers
 {

@@ -10,7 +10,7 @@ using System.Xml;
 using Antlr.StringTemplate;
 
 using DalroNia.Provider;
-using DalroNia.Kernel.DALFactory.DataAccess;
+using static DalroNia.Kernel.DALFactory.DataAccess;
 using DalroNia.Kernel.Entity;
 
 namespace DalroNia.Kernel.Handlers

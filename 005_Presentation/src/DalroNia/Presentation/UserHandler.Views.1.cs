@@ -5,7 +5,7 @@ using System.Security.Cryptography;
 using DalroNia.Kernel;
 using DalroNia.Kernel.Config;
 using DalroNia.Kernel.Entity;
-using DalroNia.Kernel.DALFactory.DataAccess;
+using static DalroNia.Kernel.DALFactory.DataAccess;
 using DalroNia.Kernel.Utility;
 using DalroNia.Kernel.BLL;
 using DalroNia.Provider;

@@ -4,7 +4,7 @@ using System.Web;
 using System.Security.Cryptography;
 using DalroNia.Provider;
 using DalroNia.Kernel;
-using DalroNia.Kernel.DALFactory.DataAccess;
+using static DalroNia.Kernel.DALFactory.DataAccess;
 using DalroNia.Kernel.Entity;
 using DalroNia.Kernel.Utility;
 using DalroNia.Kernel.Config;

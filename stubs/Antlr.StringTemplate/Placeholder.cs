@@ -1,1 +1,0 @@
-namespace Antlr.StringTemplate { public class StringTemplateGroup { public StringTemplateGroup(string n, string r){} public StringTemplate GetInstanceOf(string n){return null;} } public class StringTemplate { public void SetAttribute(string n, object v){} public void SetAttribute(string n, params object[] v){} } }

@@ -1,0 +1,54 @@
+// Stand-in for the StringTemplate 2 library for .NET (Antlr.StringTemplate), which no registry serves.
+// It holds only the members the forum calls and hands the work on to StringTemplate 4 (NuGet Domemtech.StringTemplate4):
+// a group is a directory of raw "<name>.st" template bodies with $...$ delimiters.
+using System.Text;
+using Antlr4.StringTemplate;
+
+namespace Antlr.StringTemplate
+{
+	public class StringTemplateGroup
+	{
+		private readonly TemplateGroup group;
+
+		public StringTemplateGroup(string name, string rootDir)
+		{
+			group = new TemplateRawGroupDirectory(rootDir, Encoding.UTF8, '$', '$');
+		}
+
+		public StringTemplate GetInstanceOf(string name)
+		{
+			Template t = group.GetInstanceOf("/" + name.TrimStart('/'));
+			return t == null ? null : new StringTemplate(t);
+		}
+	}
+
+	public class StringTemplate
+	{
+		private readonly Template template;
+
+		internal StringTemplate(Template template)
+		{
+			this.template = template;
+		}
+
+		public void SetAttribute(string name, object value)
+		{
+			template.Add(name, value);
+		}
+
+		/// <summary>"items.{a,b}" sets one aggregate; a plain name adds each value</summary>
+		public void SetAttribute(string aggrSpec, params object[] values)
+		{
+			if (aggrSpec.IndexOf(".{") > 0)
+				template.AddMany(aggrSpec, values);
+			else
+				foreach (object value in values)
+					template.Add(aggrSpec, value);
+		}
+
+		public override string ToString()
+		{
+			return template.Render();
+		}
+	}
+}

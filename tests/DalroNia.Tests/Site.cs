@@ -1,0 +1,73 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace DalroNia.Tests
+{
+	/// <summary>A fresh copy of the site, started as the README does (./start), on ports of its own.</summary>
+	public class Site : IDisposable
+	{
+		static int nextPort = 18080 + (Process.GetCurrentProcess().Id % 50) * 20;
+
+		public readonly int Port;
+		public readonly string Root;
+		readonly Process process;
+
+		public Site()
+		{
+			Port = Interlocked.Add(ref nextPort, 3);
+			string repo = Repo();
+			string run = Path.Combine(Path.GetTempPath(), "dalronia-test-" + Port);
+			Root = Path.Combine(run, "site");
+			ProcessStartInfo psi = new ProcessStartInfo("bash", "\"" + Path.Combine(repo, "start") + "\"");
+			psi.UseShellExecute = false;
+			psi.RedirectStandardOutput = true;
+			psi.EnvironmentVariables["NO_BUILD"] = "1";
+			psi.EnvironmentVariables["PORT"] = Port.ToString();
+			psi.EnvironmentVariables["RUN_DIR"] = run;
+			process = Process.Start(psi);
+			for (int i = 0; i < 600; i++)
+			{
+				try
+				{
+					Get("/favicon.ico");
+					return;
+				}
+				catch (WebException) { Thread.Sleep(200); }
+			}
+			throw new Exception("the site did not start on port " + Port);
+		}
+
+		static string Repo()
+		{
+			string dir = AppDomain.CurrentDomain.BaseDirectory;
+			while (!File.Exists(Path.Combine(dir, "start")))
+				dir = Path.GetDirectoryName(dir.TrimEnd('/'));
+			return dir;
+		}
+
+		public HttpWebResponse Get(string path)
+		{
+			HttpWebRequest req = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + Port + path);
+			req.AllowAutoRedirect = false;
+			req.Timeout = 120000;
+			try
+			{
+				return (HttpWebResponse)req.GetResponse();
+			}
+			catch (WebException e) when (e.Response != null)
+			{
+				return (HttpWebResponse)e.Response;
+			}
+		}
+
+		public void Dispose()
+		{
+			Process.Start("kill", "-TERM " + process.Id).WaitForExit();
+			process.WaitForExit(20000);
+		}
+	}
+}
