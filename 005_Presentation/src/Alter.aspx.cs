@@ -10,7 +10,7 @@ using DalroNia.Kernel.Handlers;
 using static DalroNia.Kernel.DALFactory.DataAccess;
 using DalroNia.Components;
 using DalroNia.Provider;
-using DalroNia.Provider.Settings;
+using static DalroNia.Provider.Settings;
 
 public class _Alter : Main
 {

@@ -4,7 +4,7 @@ using DalroNia.Kernel;
 using DalroNia.Kernel.Entity;
 using DalroNia.Kernel.Handlers;
 using DalroNia.Provider;
-using DalroNia.Provider.Settings;
+using static DalroNia.Provider.Settings;
 using Action = DalroNia.Kernel.Action;
 
 public class _Delete : Main

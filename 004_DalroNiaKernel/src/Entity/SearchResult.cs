@@ -3,7 +3,7 @@ using System.Data;
 
 using DalroNia.Kernel.Handlers;
 using DalroNia.Provider;
-using DalroNia.Provider.Settings;
+using static DalroNia.Provider.Settings;
 
 namespace DalroNia.Kernel.Entity
 {

@@ -1,5 +1,5 @@
 using DalroNia.Provider;
-using DalroNia.Provider.Settings;
+using static DalroNia.Provider.Settings;
 using DalroNia.Kernel.Entity;
 
 namespace DalroNia.Kernel.Handlers

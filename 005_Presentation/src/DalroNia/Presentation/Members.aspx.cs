@@ -5,7 +5,7 @@ using static DalroNia.Kernel.DALFactory.DataAccess;
 using DalroNia.Kernel.Entity;
 using DalroNia.Kernel.Handlers;
 using DalroNia.Provider;
-using DalroNia.Provider.Settings;
+using static DalroNia.Provider.Settings;
 namespace DalroNia.Presentation
 {
 	public class _Members : Main

@@ -1,1 +1,0 @@
-namespace DalroNia.Provider { public static class Placeholder {} }
