@@ -246,7 +246,7 @@ namespace DalroNia.Installer
 				{
 					xe.SetAttribute("value", dbprovider);
 				}
-				else if (s.ToLower() == "dalronia_dataservice")
+				else if (s.ToLower() == "dal")
 				{
 					xe.SetAttribute("value", dal);
 				}

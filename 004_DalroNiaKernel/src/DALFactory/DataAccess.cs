@@ -13,7 +13,7 @@ namespace DalroNia.Kernel.DALFactory
     public class DataAccess
     {
         private static readonly string DataServiceName = 
-			ConfigurationManager.AppSettings["DalroNia_DataService"];
+			ConfigurationManager.AppSettings["dal"];
 
         public static IDataService DataService
         {
