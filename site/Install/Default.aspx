@@ -52,6 +52,10 @@ function install() {
 		item.appendChild(document.createTextNode(steps[s][2] + "：" + (failed ? (xhr.responseText || xhr.status) : "成功")));
 		list.appendChild(item);
 		if (failed) return;
+		if (steps[s][0] == "init") { // 站点读取新的 web.config 需要重启
+			var until = new Date().getTime() + 3000;
+			while (new Date().getTime() < until) {}
+		}
 	}
 	var done = document.createElement("li");
 	done.innerHTML = '安装完成，<a href="/">进入论坛</a>';

@@ -1,1 +1,1 @@
-<%@ Page Language="C#" Inherits="DalroNia.Installer.Install" %>
+<%@ Page Language="C#" AutoEventWireup="false" Inherits="DalroNia.Installer.Install" %>

@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.IO;
+using System.Linq;
 using Mono.Data.Sqlite;
 
 namespace SqlStandIn
@@ -69,6 +70,37 @@ namespace SqlStandIn
         }
 
         internal StandInTransaction Transaction { get; set; }
+
+        // readers still open on this connection: closed with it, so no SQLite statement outlives it
+        readonly List<WeakReference> _readers = new List<WeakReference>();
+
+        internal void Track(StandInDataReader reader)
+        {
+            lock (_readers)
+            {
+                _readers.RemoveAll(w => !w.IsAlive);
+                _readers.Add(new WeakReference(reader));
+            }
+        }
+
+        internal void Untrack(StandInDataReader reader)
+        {
+            lock (_readers) _readers.RemoveAll(w => !w.IsAlive || ReferenceEquals(w.Target, reader));
+        }
+
+        void CloseReaders()
+        {
+            List<StandInDataReader> open;
+            lock (_readers)
+            {
+                open = _readers.Select(w => w.Target as StandInDataReader).Where(r => r != null).ToList();
+                _readers.Clear();
+            }
+            foreach (var r in open)
+            {
+                try { r.CloseInner(); } catch { }
+            }
+        }
 
         void Resolve()
         {
@@ -140,7 +172,8 @@ namespace SqlStandIn
             if (_file == null) throw new InvalidOperationException("The ConnectionString property has not been initialized.");
             string dir = Path.GetDirectoryName(_file);
             if (!string.IsNullOrEmpty(dir)) Directory.CreateDirectory(dir);
-            var inner = new SqliteConnection("Data Source=" + _file + ";Version=3;Pooling=False;Default Timeout=30;Synchronous=Normal");
+            // WAL: readers never block writers, even a reader the caller forgot to close
+            var inner = new SqliteConnection("Data Source=" + _file + ";Version=3;Pooling=False;Default Timeout=30;Synchronous=Normal;Journal Mode=WAL");
             try
             {
                 inner.Open();
@@ -165,6 +198,7 @@ namespace SqlStandIn
             if (_inner == null) return;
             try
             {
+                CloseReaders();
                 if (Transaction != null) Transaction.Abandon();
                 _inner.Close();
                 _inner.Dispose();

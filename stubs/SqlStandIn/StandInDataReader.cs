@@ -35,6 +35,7 @@ namespace SqlStandIn
             _hints = hints;
             _recordsAffected = recordsAffected;
             Describe();
+            if (_inner != null && _connection != null) _connection.Track(this);
         }
 
         void Describe()
@@ -61,7 +62,7 @@ namespace SqlStandIn
             get
             {
                 if (_row != null) return _row;
-                if (_inner == null) throw new InvalidOperationException("No data.");
+                if (_inner == null || _closed) throw new InvalidOperationException(_closed ? "The reader is closed." : "No data.");
                 var row = new object[_types.Length];
                 for (int i = 0; i < row.Length; i++) row[i] = TypeMap.Convert(Raw(i), _types[i]);
                 _row = row;
@@ -103,10 +104,25 @@ namespace SqlStandIn
         public override void Close()
         {
             if (_closed) return;
-            _closed = true;
-            if (_inner != null) _inner.Close();
-            if (_command != null) _command.Dispose();
+            CloseInner();
+            if (_connection != null) _connection.Untrack(this);
             if (_closeConnection && _connection != null) _connection.Close();
+        }
+
+        /// <summary>Releases the SQLite statement (also called when the connection closes under it).</summary>
+        internal void CloseInner()
+        {
+            if (_closed) return;
+            _closed = true;
+            _row = null;
+            try
+            {
+                if (_inner != null) _inner.Close();
+            }
+            finally
+            {
+                if (_command != null) _command.Dispose();
+            }
         }
 
         protected override void Dispose(bool disposing)

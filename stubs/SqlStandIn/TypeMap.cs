@@ -81,7 +81,13 @@ namespace SqlStandIn
                     }
                     return raw;
                 }
+                if (raw is DateTime && ((DateTime)raw).Kind != DateTimeKind.Unspecified)
+                    raw = DateTime.SpecifyKind((DateTime)raw, DateTimeKind.Unspecified);
                 if (raw.GetType() == t) return raw;
+                // SQL Server reads '' as 0 in a numeric column
+                if ((t == typeof(int) || t == typeof(long) || t == typeof(decimal) || t == typeof(double)) &&
+                    raw is string && ((string)raw).Trim().Length == 0)
+                    return System.Convert.ChangeType(0, t, inv);
                 if (t == typeof(int))
                 {
                     if (raw is string)

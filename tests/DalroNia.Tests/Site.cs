@@ -64,6 +64,44 @@ namespace DalroNia.Tests
 			}
 		}
 
+		/// <summary>Runs the installer's actions in the wizard's order; returns what each answered.</summary>
+		public string[] Install(string dbtype, string forumName, string admin, string password)
+		{
+			string query = "&ForumName=" + Uri.EscapeDataString(forumName) + "&tableprefix=dn_&Token=t0ken&dbtype=" + dbtype
+				+ "&server=localhost&dbname=forum&uid=sa&pwd=pw&Admin=" + Uri.EscapeDataString(admin) + "&Password=" + Uri.EscapeDataString(password);
+			string[] steps = { "detect&file=basis", "init", "connect", "createtables", "initgroup", "initstructure", "inituser", "initlevel", "dal", "delete" };
+			string[] answers = new string[steps.Length];
+			for (int i = 0; i < steps.Length; i++)
+			{
+				answers[i] = Text("/Install/Install.aspx?action=" + steps[i] + query);
+				if (steps[i] == "init")
+					Thread.Sleep(3000); // the site restarts to read the web.config that init wrote
+			}
+			return answers;
+		}
+
+		public string Text(string path)
+		{
+			using (HttpWebResponse res = Get(path))
+			using (StreamReader reader = new StreamReader(res.GetResponseStream()))
+				return reader.ReadToEnd();
+		}
+
+		/// <summary>The database file the stand-in keeps for the installed choice.</summary>
+		public object Scalar(string sql)
+		{
+			string file = Path.Combine(Root, "data", File.Exists(Path.Combine(Root, "data", "db.ascx")) ? "db.ascx" : "forum.db");
+			using (var conn = new Mono.Data.Sqlite.SqliteConnection("Data Source=" + file))
+			{
+				conn.Open();
+				using (var cmd = conn.CreateCommand())
+				{
+					cmd.CommandText = sql;
+					return cmd.ExecuteScalar();
+				}
+			}
+		}
+
 		public void Dispose()
 		{
 			Process.Start("kill", "-TERM " + process.Id).WaitForExit();
