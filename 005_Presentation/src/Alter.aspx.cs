@@ -8,7 +8,6 @@ using DalroNia.Kernel;
 using DalroNia.Kernel.Entity;
 using DalroNia.Kernel.Handlers;
 using static DalroNia.Kernel.DALFactory.DataAccess;
-using DalroNia.Components;
 using DalroNia.Provider;
 using static DalroNia.Provider.Settings;
 

@@ -145,6 +145,24 @@ public class _Favourite : DalroNia.Kernel.Main
         this.Set("$current", "attachs");
     }
 
+    /// <summary>
+    /// 本页导航的文字与地址
+    /// </summary>
+    private string GetText(string key)
+    {
+        switch (key)
+        {
+            case "position": return "用户中心";
+            case "favourite": return "UserCenter.aspx";
+            case "folder": return "收藏夹";
+            case "inform": return "Default.aspx";
+            case "favourites": return "Default.aspx?type=0";
+            case "boards": return "Default.aspx?type=1";
+            case "attachs": return "Default.aspx?type=2";
+        }
+        return key;
+    }
+
     protected override void OnInit(System.EventArgs e)
     {
         DalroNia.Kernel.Handlers.UtilityHandler.RequireLogin();

@@ -77,7 +77,7 @@ public class _Forget : Main {
                         gerenator.GetBytes(bytes);
                     }
                     int number = 100000 + (int)(BitConverter.ToUInt32(bytes, 0) % 899999);
-                    code = Text.MD5(number.ToString()).Substring(5, 6).ToLower();
+                    code = DalroNia.Provider.Text.MD5(number.ToString()).Substring(5, 6).ToLower();
                     string t = String.Concat("[", Property.ForumName, "]重设您的密码");
                     string Text = String.Concat(new string[] {
                         "<html><body>您好，",

@@ -185,7 +185,7 @@ public class _Modify : Main
 		{
 			edt.Mode = "topic";
 			
-			edt.Subjects = DALFactory.DataAccess.DataService.GetBoardSubjectListByBoardId(edt.BoardId, this.conn).Select();
+			edt.Subjects = DalroNia.Kernel.DALFactory.DataAccess.DataService.GetBoardSubjectListByBoardId(edt.BoardId, this.conn).Select();
 			
 			edt.Caption = "编辑主题";
 			

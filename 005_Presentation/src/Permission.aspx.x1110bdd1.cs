@@ -1,6 +1,5 @@
 using System;
 using DalroNia.Provider;
-using DalroNia.Provider.Config;
 using DalroNia.Kernel;
 using DalroNia.Kernel.DALFactory;
 using DalroNia.Kernel.Handlers;

@@ -1,8 +1,6 @@
 using System;
 using System.Data;
 using DalroNia.Provider;
-using DalroNia.Provider.Config;
-using DalroNia.Provider.Utility;
 using DalroNia.Kernel;
 using DalroNia.Kernel.DALFactory;
 using DalroNia.Kernel.Entity;
@@ -19,7 +17,7 @@ public class _Security : Main {
 			Using("usercp_security");
 			DataTable dt;
 			Member m;
-			if ((dt = DALFactory.DataAccess.DataService.GetMemberById(user.UID, conn)).Rows.Count < 1) {
+			if ((dt = DalroNia.Kernel.DALFactory.DataAccess.DataService.GetMemberById(user.UID, conn)).Rows.Count < 1) {
 				Prompt("非法请求，可能数据库中缺少了本论坛管理员的信息。");
 			}
 			m = new Member(dt.Rows[0], conn);
@@ -44,7 +42,7 @@ public class _Security : Main {
 						type |= 1;
 					}
 					if (Post("NewQuestion") != "") {
-						if ((dt = DALFactory.DataAccess.DataService.GetMemberById(user.UID, conn)).Rows.Count < 1) {
+						if ((dt = DalroNia.Kernel.DALFactory.DataAccess.DataService.GetMemberById(user.UID, conn)).Rows.Count < 1) {
 							Prompt("非法请求，可能数据库中缺少了本论坛管理员的信息。");
 						}
 						m = new Member(dt.Rows[0], conn);

@@ -216,7 +216,7 @@ public class _Delete : Main
         {
             title = tablepostlist_rows["title"].ToString();
             if (sndtome)
-                UserHandler.CalculateCredits((int) tablepostlist_rows["postuserID"], Action.DelTopic, conn);
+                UserHandler.CalculateCredits((int) tablepostlist_rows["postuserID"], Action.DeleteTopic, conn);
             if (userid != (int) tablepostlist_rows["postuserID"])
             {
                 if (userid != 0)
@@ -300,7 +300,7 @@ public class _Delete : Main
                              " where postID=" + _ids);
         conn.ExecuteNonQuery("update [user] set replies=replies-1 where userID=" + postuserid.ToString());
         if (sndtome)
-            UserHandler.CalculateCredits(postuserid, Action.DelReply, conn);
+            UserHandler.CalculateCredits(postuserid, Action.DeleteReply, conn);
         Statistic.Replies--;
         Statistic.Save();
         if (Post("delreason") != "")

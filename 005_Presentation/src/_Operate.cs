@@ -185,7 +185,7 @@ public class _Operate:Main
 	void TopicsTop(int type)
 	{
 		int rows=conn.ExecuteNonQuery(SingleCodeWord.updateTopicsTopSQLCommand+type+SingleCodeWord.updateTopicsTopSQLEnd+TopicsList+SingleCodeWord.topicsTypeSQLEnd);
-		UserHandler.CalculateCredits(username,DalroNia.Kernel.Action.TopicsTop,conn);
+		UserHandler.CalculateCredits(username,DalroNia.Kernel.Action.Top,conn);
 		ResetTopicsList(rows,SingleTipWord.succeededAffectMessage);
 	}
 
@@ -199,7 +199,7 @@ public class _Operate:Main
 	{
 		conn.ExecuteNonQuery(SingleCodeWord.eliteUsersSQL+username+SingleCodeWord.usersSQLEnd);
 		int rows=conn.ExecuteNonQuery(SingleCodeWord.eliteSQLCommand+TopicsList+SingleCodeWord.topicsTypeSQLEnd);
-		UserHandler.CalculateCredits(username,DalroNia.Kernel.Action.TopicsElite,conn);
+		UserHandler.CalculateCredits(username,DalroNia.Kernel.Action.Elite,conn);
 		ResetTopicsList(rows,SingleTipWord.succeededEliteMessage);
 	}
 

@@ -10,10 +10,8 @@ using DalroNia.Kernel.Handlers;
 using DalroNia.Global.Localization;
 using DalroNia.Kernel.Entity;
 using DalroNia.Kernel.DALFactory;
-using DalroNia.Kernel.BasicElement;
-using DalroNia.Kernel.Caching;
 using DalroNia.Provider;
-using DataService = DalroNia.Kernel.DALFactory.DataAccess.DataService;
+using static DalroNia.Kernel.DALFactory.DataAccess;
 public class _Transfer : Main
 {
     private void Page_Load(object sender, EventArgs e)
@@ -77,14 +75,14 @@ public class _Transfer : Main
         DataTable dataTable = DataService.GetMemberById(user.UID, conn);
         Member member = new Member(dataTable.Rows[0], conn);
         Credit credit = member.Credits[Post("para")];
-        int num2 = TransactionHandler.GetTax(TradeItem.Trade, num);
+        int num2 = TransactionHandler.GetTax(TradeItem.Transfer, num);
         if (num + num2 > credit.Value)
         {
             Prompt(Lang.AttemptedToTransfer + credit.Name + " " + num + credit.Unit + App.CostTransferTax + num2 + credit.Unit + App.InTotal + (num + num2) + credit.Unit + Lang.ButBalance + credit.Name + " " + credit.Value + credit.Unit);
         }
         conn.ExecuteNonQuery("UPDATE cv_Statistics SET " + credit.Field + "=" + credit.Field + "-" + (num + num2) + " WHERE UID=" + user.UID.ToString());
         conn.ExecuteNonQuery("UPDATE cv_Statistics SET " + credit.Field + "=" + credit.Field + "+" + num + " WHERE UID=" + targetUser.UID.ToString());
-        TransactionHandler.Record(TradeItem.Trade, 0, App.TransferTransactionFlag + user.Username + App.TransferTransactionConfirmed + num + credit.Unit + credit.Name + App.TransferredTo + targetUser.Username + App.TransferTransactionFlag, user.Username, user.UID, targetUser.Username, targetUser.UID, num, num2, conn);
+        TransactionHandler.Record(TradeItem.Transfer, 0, App.TransferTransactionFlag + user.Username + App.TransferTransactionConfirmed + num + credit.Unit + credit.Name + App.TransferredTo + targetUser.Username + App.TransferTransactionFlag, user.Username, user.UID, targetUser.Username, targetUser.UID, num, num2, conn);
 
         string transactionMessage = App.TransferTransactionApplied + num + credit.Unit + credit.Name + App.TransferredTo + postUsername + App.CostTransferTax + num2 + credit.Unit + App.TransferTheRequest;
         Prompt(transactionMessage, null, App.TransferSubmitted, null, false);

@@ -295,5 +295,22 @@ namespace DalroNia.Presentation {
 				UtilityHandler.RequireLogin();
 			}
 		}
+
+		/// <summary>
+		/// 本页的提示文字、提示页链接与置顶主题的排序
+		/// </summary>
+		private string GetLanguage(string key)
+		{
+			switch (key)
+			{
+				case "NOT_EXISTS_BOARD": return "版面不存在或已被隐藏。";
+				case "ADD_TOPIC_SUCCEED": return "发表主题成功！";
+				case "ADD_TOPIC_SUCCEED_INFO,NEW_TOPICID,BOARDID,SETTINGS_DEFAULTURL": return "查看新主题,Topic.aspx?id=";
+				case "ADD_TOPIC_SUCCEED_REDIRECTION": return "|返回版面,Board.aspx?boardid=";
+				case "EDITOR_CAPTION_NEW_TOPIC": return "发表新主题";
+				case "SORT_ORDER_DESC2": return "topped DESC, lastreplytime DESC";
+			}
+			return key;
+		}
 	}
 }

@@ -6,8 +6,6 @@ using DalroNia.Kernel;
 using DalroNia.Kernel.Config;
 using DalroNia.Kernel.Entity;
 using static DalroNia.Kernel.DALFactory.DataAccess;
-using DalroNia.Kernel.Utility;
-using DalroNia.Kernel.BLL;
 using DalroNia.Provider;
 
 namespace DalroNia.Presentation {

@@ -6,9 +6,7 @@ using DalroNia.Provider;
 using DalroNia.Kernel;
 using static DalroNia.Kernel.DALFactory.DataAccess;
 using DalroNia.Kernel.Entity;
-using DalroNia.Kernel.Utility;
 using DalroNia.Kernel.Config;
-using DalroNia.Kernel.BLL;
 
 namespace DalroNia.Presentation {
     public class _Exchange: Main {
