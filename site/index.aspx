@@ -1,1 +1,1 @@
-<%@ Page Language="C#" Inherits="DalroNia.Kernel.Main" %>
+<%@ Page Language="C#" Inherits="_Index" AutoEventWireup="false" %>

@@ -310,7 +310,7 @@ namespace DalroNia.Kernel
             {
                 Ubb ubb=UtilityHandler.GetUbb();
 
-                Prompt(ubb.Ubb2Html(Settings.Basis.ReasonOfServiceDown), null, "信息返回页:index.aspx,用户登入页:user/login.aspx", null, false);
+                Prompt(ubb.Ubb2Html(Settings.Basis.ReasonOfServiceDown), null, "信息返回页,index.aspx|用户登入页,user/login.aspx", null, false);
             }
 
             if (Fetch.IsPostFromOtherSite)

@@ -31,7 +31,7 @@ public partial class _Online : Main
         OnlineHandler.TraceUserStatus(this.user, "WhereIs", -1, this.conn);
 
         Using(Settings.OnlinePath);
-        AddStep("LabOnline", "LabOnlineUsers");
+        AddStep("在线用户", "online.aspx");
         Set("Stats", new BoardStruct().ToString());
 
         Online online = new Online(this.conn);

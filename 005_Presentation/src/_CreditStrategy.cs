@@ -29,7 +29,7 @@ public class _CreditStrategy : DalroNia.Kernel.Main
 
     private void GetCreditStrategy()
     {
-        string XmlFile = Fetch.MapPath("UserCreditStrategy.xml");
+        string XmlFile = Fetch.MapPath("/config/Creditsolution.config");
 
         XmlDocument xmldoc = new XmlDocument();
         xmldoc.Load(XmlFile);

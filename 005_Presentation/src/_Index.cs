@@ -34,17 +34,17 @@ public class _Index : Main
             }
             base.Set("ShowGOnline", true);
             DalroNia.Kernel.Entity.Online oline = new DalroNia.Kernel.Entity.Online(base.conn);
-            DataRow[] rows = oline.OnlineList.DataSource.Select(Settings.Style.OnlineUsersShowMode == 8 ? OnlineHandler.OnlineCondition.User_OL : "", "tracetime desc");
+            DataRow[] rows = oline.OnlineList.DataSource.Select(Settings.Style.OnlineUsersShowMode == 8 ? OnlineHandler.OnlineCondition.User_OL : "", "ActiveTime desc");
             base.Set("OnlineUsers", oline.OnlineList.GetOnlineUsers(rows));
             base.Set("OnlineTotal", oline.OnlineList.Total);
             base.Set("OnlineUsersCount", oline.OnlineList.Users);
             base.Set("OnlineGustsCount", oline.OnlineList.Guests);
         }
-        base.Set("Groups", UserHandler.GetGroupList(base.conn).Select("GId", "IconUrl"));
+        base.Set("Groups", UserHandler.GetGroupList(base.conn).Select("Cutline", "CutlineOrder"));
         if (Settings.Style.ShowFriendLink)
         {
             base.Set("ShowFriendLink", true);
-            base.Set("Links_Main", UtilityHandler.GetFriendLinks(base.conn).Select("", "OrderId"));
+            base.Set("Links_Main", UtilityHandler.GetFriendLinks(base.conn).Select("", "SortId"));
         }
         base.Set("VerifierCode", (Settings.Verifier.EnabledCode & 2) != 0);
         base.Set("ListVisitTimeSpace", UserHandler.GetListVisitTime().ToString("G"));
@@ -54,7 +54,9 @@ public class _Index : Main
     {
         if (Settings.Statistic.Today != DateTime.Now.ToString("yyyy/M/d"))
         {
-            base.conn.ExecuteNonQuery("update BBSStats set Yesterday=todayitems,Todayitems=0,Today=replace(convert(char(10),getdate(),102),'.','/')");
+            Settings.Statistic.TodayTopics = 0;
+            Settings.Statistic.Today = DateTime.Now.ToString("yyyy/M/d");
+            Settings.Statistic.Save();
             CacheProvider.Remove("StatisticCace_Statistic");
             CacheProvider.Remove("StatisticCace_Forums");
         }
@@ -85,7 +87,7 @@ public class _Index : Main
                 rows = boardList.Select("CategoryId=" + categoryText.ToString());
                 if (rows.Length > 0)
                 {
-                    base.AddStep(rows[0]["CategoryName"].ToString(), "CategoryId=" + categoryText.ToString());
+                    base.AddStep(rows[0]["CategoryName"].ToString(), "index.aspx?Category=" + categoryText.ToString());
                 }
             }
             else
@@ -97,7 +99,7 @@ public class _Index : Main
             Board board = null;
             foreach (DataRow row in rows)
             {
-                if (((int) row["Dept"]) != 0)
+                if (((int) row["ParentId"]) != 0)
                 {
                     continue;
                 }
@@ -116,7 +118,7 @@ public class _Index : Main
                     list.Add(category);
                 }
                 board = new Board(row);
-                board.ChildBoards = UtilityHandler.RowsToBoards(boardList.Select("ParentIds=" + board.Id.ToString()));
+                board.ChildBoards = UtilityHandler.RowsToBoards(boardList.Select("ParentId=" + board.Id.ToString()));
                 board.Moderators = moderatorList.Select("BoardId=" + board.Id.ToString());
                 category.AddBoard(board);
             }

@@ -13,7 +13,7 @@ public class _TaxStrategy : Main
 		AddStep("", "");
 		AddStep("", "tax_strategy.aspx");
 		Using("tax_strategy.aspx");
-		Set("", Settings.Tax);
+		Set("Tax", Settings.Tax);
 		Output();
 	}
 

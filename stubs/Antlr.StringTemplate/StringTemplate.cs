@@ -18,7 +18,11 @@ namespace Antlr.StringTemplate
 		public StringTemplate GetInstanceOf(string name)
 		{
 			Template t = group.GetInstanceOf("/" + name.TrimStart('/'));
-			return t == null ? null : new StringTemplate(t);
+			if (t == null)
+				return null;
+			// attributes set on an instance declare arguments on its compiled template: keep them off the shared one
+			t.impl = t.impl.Clone();
+			return new StringTemplate(t);
 		}
 	}
 

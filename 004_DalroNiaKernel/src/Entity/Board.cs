@@ -22,7 +22,7 @@ namespace DalroNia.Kernel.Entity
 
 		public Board(DataRow rs)
 		{
-			_BoardId = (int)rs["BoardId"];
+			_BoardId = (int)rs["Id"];
 			_BoardName = rs["BoardName"].ToString();
 			_ParentId = (int)rs["ParentId"];
 			_Description = rs["Description"].ToString();

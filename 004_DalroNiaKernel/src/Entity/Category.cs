@@ -32,7 +32,7 @@ namespace DalroNia.Kernel.Entity
 		{
 			this._id = (int)rs["CategoryID"];
 			this._name = rs["CategoryName"].ToString();
-			this._description = rs["Description"].ToString();
+			this._description = rs["CategoryDescription"].ToString();
 			this._horizontal = (bool)rs["Horizontal"];
 			this._visible = (bool)rs["Visible"];
 			this._columns = (int)rs["Columns"];

@@ -51,16 +51,16 @@ namespace DalroNia.Kernel.Entity
 
 		public void Initialize (DataRow rs)
 		{
-			_id = (int)rs["g_id"];
-			_name = rs["g_name"].ToString();
-			_lowestcredit = (int)rs["g_lowestcredit"];
-			_stars = (int)rs["g_stars"];
-			_type = (int)rs["g_type"];
-			_color = rs["g_color"].ToString();
-			_avatar = rs["g_avatar"].ToString();
-			while(rs["g_permission"].ToString()!="")
+			_id = (int)rs["Id"];
+			_name = rs["GroupName"].ToString();
+			_lowestcredit = (int)rs["LowestCredit"];
+			_stars = (int)rs["Stars"];
+			_type = (int)rs["Type"];
+			_color = rs["Color"].ToString();
+			_avatar = rs["Avatar"].ToString();
+			while(rs["Permission"].ToString()!="")
 			{
-				_permission = (NormalPermission)Provider.Serializer.XmlToObject(typeof(NormalPermission),rs["g_permission"].ToString());
+				_permission = (NormalPermission)Provider.Serializer.XmlToObject(typeof(NormalPermission),rs["Permission"].ToString());
 				return;
 			}
 

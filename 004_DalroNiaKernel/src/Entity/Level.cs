@@ -30,8 +30,8 @@ namespace DalroNia.Kernel.Entity
 		public void Initialize(DataRow rs)
 		{
 			this.Name = rs["Name"].ToString();
-			this.Star = (int)rs["StarCount"];
-			this.Post = (int)rs["PostCount"];
+			this.Star = (int)rs["Star"];
+			this.Post = (int)rs["Post"];
 		}
 		private string _Name;
 		private int _Star;

@@ -102,24 +102,24 @@ namespace DalroNia.Kernel.Entity
 		
 			_Topics								= 0;
 
-			if (rs["TopicCount"].ToString() != "")
-				_Topics							= int.Parse(rs["TopicCount"].ToString());
+			if (rs["Topics"].ToString() != "")
+				_Topics							= int.Parse(rs["Topics"].ToString());
 
 			_Replies							= 0;
 
-			if (rs["ReplyCount"].ToString() != "")
-				_Replies						= int.Parse(rs["ReplyCount"].ToString());
+			if (rs["Replies"].ToString() != "")
+				_Replies						= int.Parse(rs["Replies"].ToString());
 
 			_Elites								= 0;
 
-			if (rs["EliteCount"].ToString() != "")
-				_Elites							= int.Parse(rs["EliteCount"].ToString());
+			if (rs["Elites"].ToString() != "")
+				_Elites							= int.Parse(rs["Elites"].ToString());
 			
-			if (rs["LoginCount"].ToString() != "")
-				_Logins							= int.Parse(rs["LoginCount"].ToString());
+			if (rs["Logins"].ToString() != "")
+				_Logins							= int.Parse(rs["Logins"].ToString());
 			
-			if (rs["DeleteCount"].ToString() != "")
-				_Deletes						= int.Parse(rs["DeleteCount"].ToString());
+			if (rs["Deletes"].ToString() != "")
+				_Deletes						= int.Parse(rs["Deletes"].ToString());
 			
 			if (rs["TodayUploadTotal"].ToString() != "")
 				_TodayUploadTotal				= int.Parse(rs["TodayUploadTotal"].ToString());
@@ -163,8 +163,8 @@ namespace DalroNia.Kernel.Entity
 
 			_Signature							= rs["Signature"].ToString();
 
-			if (rs["MoreInfo"].ToString() != "")
-				_Info							= (MemberInfo) Serializer.XmlToObject(typeof(MemberInfo), rs["MoreInfo"].ToString());
+			if (rs["Info"].ToString() != "")
+				_Info							= (MemberInfo) Serializer.XmlToObject(typeof(MemberInfo), rs["Info"].ToString());
 			else
 				_Info							= new MemberInfo();
 

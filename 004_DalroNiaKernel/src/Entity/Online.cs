@@ -94,19 +94,19 @@ namespace DalroNia.Kernel.Entity
                 //去掉重复项
                 for (int i = dt.Rows.Count - 1; i >= 0; i--)
                 {
-                    int userId = (int)dt.Rows[i]["userid"];
+                    int userId = (int)dt.Rows[i]["UID"];
                     if (i == dt.Rows.Count - 1) continue;
-                    if (userId == (int)dt.Rows[i + 1]["userid"])
+                    if (userId == (int)dt.Rows[i + 1]["UID"])
                     {
-                        if ((int)dt.Rows[i + 1]["useronline"] == 1) continue;
+                        if ((int)dt.Rows[i + 1]["GroupId"] == 1) continue;
                         dt.Rows.RemoveAt(i);
                     }
                 }
                 dt.AcceptChanges();
 
                 _onlineData.DataSource = dt;
-                _onlineData.Users = dt.Select("userid>0").Length;
-                _onlineData.Guests = dt.Select("userid=0").Length;
+                _onlineData.Users = dt.Select("GroupId<>1").Length;
+                _onlineData.Guests = dt.Select("GroupId=1").Length;
 
                 if (_onlineData.Total > Settings.Statistic.MaxOnlines)
                 {

@@ -23,12 +23,12 @@ namespace DalroNia.Kernel.Entity
 		{
             _conn           = conn;
             _uid            = (int)rs["UID"];
-            _gid            = (int)rs["GID"];
+            _gid            = (int)rs["GroupId"];
 			_username		= rs["Username"].ToString();
             _activetime     = (DateTime)rs["ActiveTime"];
             _faded          = (bool)rs["Faded"];
-            _lastaction     = rs["LastAction"].ToString();
-            _clientip       = rs["ClientIP"].ToString();
+            _lastaction     = rs["Action"].ToString();
+            _clientip       = rs["Ip"].ToString();
             _agent          = rs["Agent"].ToString();
         }
 

@@ -399,10 +399,10 @@ namespace DalroNia.Kernel.Entity {
 				if(drs.Length < 1)
 					return false;
 				else {
-					if(drs[0]["ExpiresTime"] is System.DBNull)
+					if(drs[0]["Expirty"] is System.DBNull)
 						return true;
 					else {
-						if((System.DateTime)drs[0]["ExpiresTime"] < System.DateTime.Now)
+						if((System.DateTime)drs[0]["Expirty"] < System.DateTime.Now)
 							return false;
 						else
 							return true;

@@ -24,7 +24,7 @@ namespace DalroNia.Kernel.Handlers
         public static class OnlineCondition
         {
             /// <summary>仅在线会员 (不含游客)</summary>
-            public const string User_OL = "userid>0";
+            public const string User_OL = "GroupId<>1";
         }
     }
 }

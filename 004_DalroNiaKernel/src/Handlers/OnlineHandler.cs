@@ -32,7 +32,7 @@ namespace DalroNia.Kernel.Handlers
                     if (_userTimeOut < 1)
                     { UtilityHandler.Prompt("OnlineState.ErrUserTimeOut"); }
                 }
-                return (_userTimeOut*60);
+                return _userTimeOut;
             }
         }
 
@@ -100,7 +100,7 @@ namespace DalroNia.Kernel.Handlers
                 int timeCounter = (int)timeSpan.TotalMinutes;
                 if (timeCounter > 0)
                 {
-                    conn.ExecuteNonQuery("Delete From forum_onlinecache Where ((" + timeCounter + ")) And UID=" + user.UID );
+                    conn.ExecuteNonQuery("Delete From [<@'@>Online] Where ((" + timeCounter + ")) And UID=" + user.UID );
                     refreshCookie.Value = refreshTime.AddMinutes(timeCounter).ToString(Constant.FORMAT_DATE_SIMPLE);
                 }
             }
@@ -119,10 +119,10 @@ namespace DalroNia.Kernel.Handlers
         private static void CheckOnlineCacheTimestamp(Connection conn)
         {
             // 删除过期的在线用户
-            conn.ExecuteNonQuery("Delete From forum_onlinecache Where " + DataService.DateDiff("N", "UTime", DataService.Now()) + ">" + UserTimeOut + " And UID>0" );
+            conn.ExecuteNonQuery("Delete From [<@'@>Online] Where " + DataService.DateDiff("N", "ActiveTime", DataService.Now()) + ">" + UserTimeOut + " And UID>0" );
 
             // 删除过期的游客
-            conn.ExecuteNonQuery("Delete From forum_onlinecache Where " + DataService.DateDiff("N", "UTime", DataService.Now()) + ">" + UserTimeOut );
+            conn.ExecuteNonQuery("Delete From [<@'@>Online] Where " + DataService.DateDiff("N", "ActiveTime", DataService.Now()) + ">" + UserTimeOut );
         }
 
         /// <summary>
@@ -135,10 +135,10 @@ namespace DalroNia.Kernel.Handlers
         {
             if (returnValue != 1 && returnValue != 2)
             {
-                conn.ExecuteNonQuery("DELETE FROM forum_user WHERE Active=0 And UID=" + returnValue);
+                conn.ExecuteNonQuery("DELETE FROM [<@'@>Member] WHERE Activated=0 And UID=" + returnValue);
             }
 
-            conn.ExecuteNonQuery("Delete From forum_onlinecache Where VerifyCode='" + SqlQuote(signCookie.Values[_tag_cookie_value]) + "'");
+            conn.ExecuteNonQuery("Delete From [<@'@>Online] Where SessionId='" + SqlQuote(signCookie.Values[_tag_cookie_value]) + "'");
             CookieProvider.Remove(signCookie);
             SessionProvider.Remove(_tag_cookie_session);
             conn.Close();
@@ -169,7 +169,7 @@ namespace DalroNia.Kernel.Handlers
                 CheckOnlineCacheTimestamp(conn);
 
                 StringBuilder sbe = new StringBuilder();
-                sbe.Append("INSERT INTO forum_onlinecache(VerifyCode,UID,UserName,GroupID,IpAddress,BoardID,Action,UTime,Browser,Faded) VALUES('");
+                sbe.Append("INSERT INTO [<@'@>Online](SessionId,UID,Username,GroupId,Ip,BoardId,Action,ActiveTime,Agent,Faded) VALUES('");
                 sbe.Append(SqlQuote(signCookie.Values[_tag_cookie_value]) + "',");
                 sbe.Append(user.UID + ",'");
                 sbe.Append(SqlQuote(user.Username) + "',");
@@ -188,20 +188,20 @@ namespace DalroNia.Kernel.Handlers
                     user.VerifyStatus();
                     UserHandler.CheckLogin(false, user.Username, user.Password, "", "", -1, user.personal.Template, 2, conn);
                 }
-                CacheProvider.Remove("forum_online");
+                CacheProvider.Remove("onlines");
             }
             else
             {
                 StringBuilder sb = new StringBuilder();
-                sb.Append("UPDATE forum_onlinecache SET UID=");
-                sb.Append(user.UID + ",UserName='");
-                sb.Append(SqlQuote(user.Username) + "',GroupID=");
-                sb.Append(user.GroupId + ",BoardID=");
+                sb.Append("UPDATE [<@'@>Online] SET UID=");
+                sb.Append(user.UID + ",Username='");
+                sb.Append(SqlQuote(user.Username) + "',GroupId=");
+                sb.Append(user.GroupId + ",BoardId=");
                 sb.Append(boardid + ",Action='");
                 sb.Append(DalroNia.Provider.Text.SqlEncode(action) + "',Faded=");
-                sb.Append((user.Faded ? "1" : "0") + ",UTime=");
-                sb.Append(DataService.Now() + " WHERE VerifyCode='");
-                sb.Append(SqlQuote(signCookie.Values[_tag_cookie_value]) + "'");
+                sb.Append((user.Faded ? "1" : "0") + ",ActiveTime=");
+                sb.Append(DataService.Now() + " WHERE SessionId='");
+                sb.Append(SqlQuote(SessionProvider.Get(_tag_cookie_session)) + "'");
                 sqlCache = sb.ToString();
 
                 if (!user.IsGuest)
@@ -212,7 +212,7 @@ namespace DalroNia.Kernel.Handlers
                 // 游客判断
                 {
                     signCookie.Values[_tag_cookie_value] = "0";
-                    conn.ExecuteNonQuery(" Delete from forum_onlineonline where VerifyCode='" + signCookie.Values[_tag_cookie_value] + "'");
+                    conn.ExecuteNonQuery(" Delete from [<@'@>Online] where SessionId='" + signCookie.Values[_tag_cookie_value] + "'");
                 }
             }
             CookieProvider.Save(signCookie);

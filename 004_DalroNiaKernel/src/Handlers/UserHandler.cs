@@ -42,7 +42,7 @@ namespace DalroNia.Kernel.Handlers
             object cache = CacheProvider.Get("Cache_AdministratorList");
             if (null == cache)
             {
-                administratorlist = conn.ExecuteQuery("SELECT userid,begintime,endtime,grouppermset FROM kp_permissionmanage WHERE userid != 0 AND groupid = 0 AND permissionsetid = 0 ORDER BY userid");
+                administratorlist = conn.ExecuteQuery("SELECT UID,AddTime,Expirty,Permission FROM [<@'@>Administrator] WHERE UID != 0 ORDER BY UID");
                 CacheProvider.Set("Cache_AdministratorList", administratorlist, null);
             }
             else
@@ -60,7 +60,7 @@ namespace DalroNia.Kernel.Handlers
             object cache = CacheProvider.Get("Cache_ManagerList");
             if (null == cache)
             {
-                administratorlist = conn.ExecuteQuery("SELECT userid,begintime,endtime,grouppermset FROM kp_permissionmanage WHERE userid != 0 AND groupid = 0 AND permissionsetid != 0 ORDER BY userid");
+                administratorlist = conn.ExecuteQuery("SELECT UID,AddTime,Expirty,Permission FROM [<@'@>Manager] WHERE UID != 0 ORDER BY UID");
                 CacheProvider.Set("Cache_ManagerList", administratorlist, null);
             }
             else
@@ -78,7 +78,7 @@ namespace DalroNia.Kernel.Handlers
             object cache = CacheProvider.Get("Cache_ModeratorList");
             if (null == cache)
             {
-                moderatorlist = conn.ExecuteQuery("SELECT userid,boardid FROM kp_management ORDER BY userid,boardid");
+                moderatorlist = conn.ExecuteQuery("SELECT UID,BoardId,Username,Permission FROM [<@'@>Moderator] ORDER BY UID,BoardId");
                 CacheProvider.Set("Cache_ModeratorList", moderatorlist, null);
             }
             else
@@ -101,7 +101,7 @@ namespace DalroNia.Kernel.Handlers
             DataRow[] dr;
             if (groupid == 2 && credit != -10000)
             {
-                dr = dt.Select("postsmin <= " + credit, "creditsmin desc");
+                dr = dt.Select("LowestCredit <= " + credit, "LowestCredit desc");
             }
             else
             {
@@ -507,7 +507,7 @@ namespace DalroNia.Kernel.Handlers
             {
                 return false;
             }
-            dr = dt.Select(string.Concat(new object[] { "userid=", uid, " AND boardid=", boardid }));
+            dr = dt.Select(string.Concat(new object[] { "UID=", uid, " AND boardid=", boardid }));
             if (dr == null || dr.Length == 0)
             {
                 return false;
@@ -525,7 +525,7 @@ namespace DalroNia.Kernel.Handlers
             {
                 return null;
             }
-            dr = dt.Select(string.Concat(new object[] { "userid=", uid, " AND boardid=", boardid }));
+            dr = dt.Select(string.Concat(new object[] { "UID=", uid, " AND boardid=", boardid }));
             if (dr == null || dr.Length == 0)
             {
                 return null;
@@ -546,7 +546,7 @@ namespace DalroNia.Kernel.Handlers
             {
                 return null;
             }
-            DataRow[] dr = dt.Select("userid=" + uid);
+            DataRow[] dr = dt.Select("UID=" + uid);
             if (dr == null || dr.Length == 0)
             {
                 return null;
@@ -581,9 +581,9 @@ namespace DalroNia.Kernel.Handlers
             {
                 return null;
             }
-            if (dr[0]["enddate"].ToString() != "")
+            if (dr[0]["Expirty"].ToString() != "")
             {
-                if ((DateTime)dr[0]["enddate"] < DateTime.Now)
+                if ((DateTime)dr[0]["Expirty"] < DateTime.Now)
                 {
                     return null;
                 }
@@ -599,14 +599,14 @@ namespace DalroNia.Kernel.Handlers
         /// </summary>
         public static BoardPermission GetBoardPermission(int uid, int boardid, Connection conn)
         {
-            DataRow[] dr = UtilityHandler.GetPermitList(conn).Select("userid=" + uid + " AND boardid=" + boardid);
+            DataRow[] dr = UtilityHandler.GetPermitList(conn).Select("UID=" + uid + " AND boardid=" + boardid);
             if (dr.Length < 1)
             {
                 return null;
             }
-            if (dr[0]["enddate"].ToString() != "")
+            if (dr[0]["Expirty"].ToString() != "")
             {
-                if ((DateTime)dr[0]["enddate"] < DateTime.Now)
+                if ((DateTime)dr[0]["Expirty"] < DateTime.Now)
                 {
                     return null;
                 }
@@ -622,16 +622,16 @@ namespace DalroNia.Kernel.Handlers
         /// </summary>
         public static bool IsManager(int uid, Connection conn)
         {
-            DataRow[] dr = GetManagerList(conn).Select("userid=" + uid);
+            DataRow[] dr = GetManagerList(conn).Select("UID=" + uid);
             if (dr.Length < 1)
             {
                 return false;
             }
-            if (dr[0]["enddate"] is System.DBNull)
+            if (dr[0]["Expirty"] is System.DBNull)
             {
                 return true;
             }
-            if (((DateTime)dr[0]["enddate"]) < DateTime.Now)
+            if (((DateTime)dr[0]["Expirty"]) < DateTime.Now)
             {
                 return false;
             }

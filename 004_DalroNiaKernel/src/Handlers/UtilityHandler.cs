@@ -78,7 +78,7 @@ namespace DalroNia.Kernel.Handlers
             object obj = CacheProvider.Get(string.Intern("$velsarix.forum.friendlinks"));
             if (obj == null)
             {
-                DataTable result = conn.ExecuteQuery("SELECT id, name, nofollow, url FROM [cv_forum_friendlinks](nolock) ORDER BY orders ASC,id ASC");
+                DataTable result = conn.ExecuteQuery("SELECT Id, [Text], Url, Logo, SortId FROM [<@'@>Link] ORDER BY SortId ASC,Id ASC");
                 CacheProvider.Set("$velsarix.forum.friendlinks", result, null);
                 return result;
             }
@@ -89,14 +89,14 @@ namespace DalroNia.Kernel.Handlers
         }
 
         /// <summary>
-        /// 获得图片上传扩展名许可列表
+        /// 获得版块权限许可列表
         /// </summary>
         public static DataTable GetPermitList(Connection conn)
         {
             object obj = CacheProvider.Get(string.Intern("$velsarix.providers.fileupload.filepermit"));
             if (obj == null)
             {
-                DataTable result = conn.ExecuteQuery("SELECT id, fileext, permit, maxsize FROM [cv_forum_filepermit](nolock) ORDER BY id ASC");
+                DataTable result = conn.ExecuteQuery("SELECT Id, UID, GroupId, BoardId, Permission, Expirty FROM [<@'@>Permit] ORDER BY Id ASC");
                 CacheProvider.Set("$velsarix.providers.fileupload.filepermit", result, null);
                 return result;
             }
@@ -111,7 +111,7 @@ namespace DalroNia.Kernel.Handlers
         /// </summary>
         public static void RequireLogin()
         {
-            if (CookieProvider.Get("$velsarix.forum.user") == null)
+            if (CookieProvider.Get(CookieKey.UserKey) == null)
             {
                 UtilityHandler.Prompt("请先登录社区，如果你没有社区的帐号，请注册。", null, "立刻登录", "/login", true);
             }
@@ -459,7 +459,7 @@ namespace DalroNia.Kernel.Handlers
             if (obj == null)
             {
                 DataTable moderatorTable = DataService.GetBoardModeratorListByBoardId(0, conn);
-                CacheProvider.Set(string.Intern("forummoderatorsKE"), moderatorTable, null);
+                CacheProvider.Set(string.Intern("$velsarix.forum.moderators"), moderatorTable, null);
                 return moderatorTable;
             }
             else
@@ -496,7 +496,7 @@ namespace DalroNia.Kernel.Handlers
             }
             else
             {
-                DataTable dt = conn.ExecuteQuery(string.Intern("SELECT id, img, title, stars, writepostsmin, writepostsmax, readaccess, ratesallow, maxrate, gavediceallow FROM [cv_sys_userlevels](nolock) ORDER BY writepostsmax DESC"));
+                DataTable dt = conn.ExecuteQuery(string.Intern("SELECT Id, Name, Star, Post FROM [<@'@>Level] ORDER BY Post DESC"));
                 CacheProvider.Set(string.Intern("$velsarix.forum.levels"), dt, null);
                 return dt;
             }
@@ -575,7 +575,7 @@ namespace DalroNia.Kernel.Handlers
         /// </summary>
         public static Restrict GetBoardRestrict(int boardid, Connection conn)
         {
-            Board board = new Board(GetBoardList(conn).Select(string.Concat(string.Intern("BoardID="), boardid))[0]);
+            Board board = new Board(GetBoardList(conn).Select(string.Concat(string.Intern("Id="), boardid))[0]);
             return board.Restrict;
         }
 
@@ -658,7 +658,7 @@ namespace DalroNia.Kernel.Handlers
         {
             Board board = null;
             DataTable dt = GetBoardList(conn);
-            DataRow[] rows = dt.Select(string.Concat(string.Intern("BoardID="), boardid));
+            DataRow[] rows = dt.Select(string.Concat(string.Intern("Id="), boardid));
             if (rows.Length > 0)
             {
                 board = new Board(rows[0]);

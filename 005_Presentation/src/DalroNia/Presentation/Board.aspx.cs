@@ -30,7 +30,7 @@ namespace DalroNia.Presentation {
 				editor = new Editor(TemplateName);
 				editor.CheckHiddenInputToken();
 				DataTable dt = UtilityHandler.GetBoardList(conn);
-				DataRow[] drs = dt.Select("boardid=" + editor.BoardId);
+				DataRow[] drs = dt.Select("Id=" + editor.BoardId);
 				DataTable dt1 = UtilityHandler.GetModeratorList(conn);
 				if (drs == null || drs.Length == 0)
 				{
@@ -62,7 +62,7 @@ namespace DalroNia.Presentation {
 			Set("BoardStruct", new BoardStruct().ToString());
 			BuildBoardInfo();
 			BuildGroupAndSubBoard();
-			toppedSql = "istop=3 or (istop=2 and categoryid=" + curr_b.CategoryId + ") or (istop=1 and boardid=" + curr_b.Id + ")";
+			toppedSql = "topped=3 or (topped=2 and categoryid=" + curr_b.CategoryId + ") or (topped=1 and boardid=" + curr_b.Id + ")";
 			BuildTopicList();
 			// IsShowQuickPost
 			bool flag = false;
@@ -91,13 +91,13 @@ namespace DalroNia.Presentation {
 		/// 生成筛选当前版面话题的SQL
 		/// </summary>
 		private void BuildTopicSql() { 
-			sql = " and [ForumId]=" + curr_b.Id + " and [istop]=0";
+			sql = " and [BoardId]=" + curr_b.Id + " and [Topped]=0";
 			if (Get("action") == "elite")
 			{
 				CheckAction(user.BoardPermission.AllowViewElite);
 				if (curr_b.Restrict.RequireCreditForViewElite > user.Credit0)
 					Prompt("You need at least " + curr_b.Restrict.RequireCreditForViewElite.ToString() + " credits to view elite topics.");
-				sql += " and [IsElite]=1";
+				sql += " and [Elited]=1";
 				pager.SetItem("action", "elite");
 			}
 			if (Get("action") == "hot")
@@ -149,17 +149,17 @@ namespace DalroNia.Presentation {
 			Set("ToppedTopics", BuildTopics(ts));
 			string queryTopicsSql =
 				"select top " + (pager.Per - (pager.CurrentPage == pages ? leftover : 0)).ToString() +
-				" * from [Forum_TopicView] where [Forum_TopicView].[Visible]<>'0'" +
+				" *, (select [Avatar] from [<@'@>Member] where [UID]=[AuthorId]) as [Avatar] from [<@'@>Topic] where [<@'@>Topic].[Deleted]=0" +
 				sql;
 			if (pager.CurrentPage > pages)
 			{
 				queryTopicsSql = queryTopicsSql +
-					" and [TopicId] not in (select top " + (pager.Per * (pager.CurrentPage - pages) - leftover).ToString() +
-					" [TopicId] from [Forum_TopicView] where [Forum_TopicView].[Visible]<>'0'" +
+					" and [Id] not in (select top " + (pager.Per * (pager.CurrentPage - pages) - leftover).ToString() +
+					" [Id] from [<@'@>Topic] where [<@'@>Topic].[Deleted]=0" +
 					sql +
-					" order by [Forum_TopicView].[LastPostTime] desc)";
+					" order by [<@'@>Topic].[LastReplyTime] desc)";
 			}
-			queryTopicsSql += " order by [Forum_TopicView].[LastPostTime] desc";
+			queryTopicsSql += " order by [<@'@>Topic].[LastReplyTime] desc";
 			Set("Topics", BuildTopics(conn.ExecuteQuery(queryTopicsSql).Select()));
 			Set("HasTopics", (pager.CurrentPage <= pages) && (ts.Length > 0));
 		}
@@ -171,7 +171,7 @@ namespace DalroNia.Presentation {
 		{
 			int boardId = GetInt("boardid");
 			DataTable dt = UtilityHandler.GetBoardList(conn);
-			DataRow[] drs = dt.Select("boardid=" + boardId);
+			DataRow[] drs = dt.Select("Id=" + boardId);
 			DataTable dt1 = UtilityHandler.GetModeratorList(conn);
 			if (drs == null || drs.Length == 0)
 			{
@@ -195,13 +195,13 @@ namespace DalroNia.Presentation {
 			curr_b.Moderators = dt1.Select("boardid=" + curr_b.Id);
 			curr_b.Subjects = UtilityHandler.GetSubjectList(conn).Select("boardid=" + curr_b.Id);
 
-			AddStep(dr["name"].ToString(), "SimpleBoard.aspx?boardid=" + curr_b.CategoryId);
+			AddStep(dr["CategoryName"].ToString(), "index.aspx?Category=" + curr_b.CategoryId);
 			Board parent = UtilityHandler.GetBoard(curr_b.ParentId, conn);
 			if (parent != null)
 				AddStep(parent.BoardName, "Board.aspx?boardid=" + parent.Id);
 			AddStep(dr["boardname"].ToString(), "Board.aspx?boardid=" + curr_b.Id);
 			Set("CurrBoard", curr_b);
-			Set("HasPage", dr["page"].ToString() != "");
+			Set("HasPage", dr["Announcement"].ToString() != "");
 			string onli = "<a href=\"Board.aspx?boardid=" + curr_b.Id + "\">" + curr_b.BoardName + "</a>";
 			OnlineHandler.TraceUserStatus(user, onli, curr_b.Id, conn);	// 更新在线用户状态
 		}
@@ -218,18 +218,18 @@ namespace DalroNia.Presentation {
 					Set("ShowOnlineList", true);
 				Set("ShowOnline", true);
 				ol = new Online(conn);
-				DataRow[] drs = ol.OnlineList.DataSource.Select("(uid=" + user.UID + " or boardid=" + curr_b.Id + (Settings.Style.OnlineUsersShowMode == 8 ? ")" : ") and hidden=0"), "lasttime desc");
+				DataRow[] drs = ol.OnlineList.DataSource.Select("(uid=" + user.UID + " or boardid=" + curr_b.Id + (Settings.Style.OnlineUsersShowMode == 8 ? ")" : ") and Faded=0"), "ActiveTime desc");
 				for (int i = 0; i < drs.Length; i++)
 				{
 					DataRow dr = drs[i];
 					if (dr["uid"].ToString() == user.UID.ToString())
 						dr["boardid"] = curr_b.Id;
 				}
-				int hideCount = ol.OnlineList.DataSource.Select("boardid=" + curr_b.Id + " and hidden=1").Length;
+				int hideCount = ol.OnlineList.DataSource.Select("boardid=" + curr_b.Id + " and Faded=1").Length;
 				Set("OnlineUsers", ol.OnlineList.GetOnlineUsers(drs));
 				Set("HideCount", hideCount);
 				Set("OnlineCount", drs.Length - hideCount);
-				Set("Groups", UserHandler.GetGroupList(conn).Select("category='9'", "orderid"));
+				Set("Groups", UserHandler.GetGroupList(conn).Select("Cutline", "CutlineOrder"));
 			}
 		}
 		
@@ -252,6 +252,7 @@ namespace DalroNia.Presentation {
 		{
 			editor = new Editor(TemplateName);
 			editor.BoardId = curr_b.Id;
+			editor.Subjects = curr_b.Subjects;
 			editor.Mode = "thread";
 			editor.Username = user.Username;
 			editor.UID = user.UID;

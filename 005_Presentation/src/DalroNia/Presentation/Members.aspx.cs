@@ -57,11 +57,11 @@ namespace DalroNia.Presentation
 				_where = string.Concat(new string[]
 				{
 					_where,
-					" AND (a.user_lastpostid <> 0) AND (b.post_datetime >='",
+					" AND (a.Topics+a.Replies <> 0) AND (a.LastTime >='",
 					DataService.Now(),
-					"' AND b.post_datetime <= '",
+					"' AND a.LastTime <= '",
 					DataService.Now(),
-					"' OR b.post_datetime = '",
+					"' OR a.LastTime = '",
 					DataService.Now(),
 					"')"
 				});
@@ -69,7 +69,7 @@ namespace DalroNia.Presentation
 			}
 			else if (chat == "none")
 			{
-				_where += " AND (a.user_lastpostid=0)";
+				_where += " AND (a.Topics+a.Replies=0)";
 				_pager.SetItem("Chat", "none");
 			}
 			else
@@ -80,46 +80,46 @@ namespace DalroNia.Presentation
 			string name = Get("Name");
 			if (name != "" && Text.IsSafety(name))
 			{
-				_where = _where + " AND (a.user_name LIKE '%" + SqlEncode(name) + "%')";
+				_where = _where + " AND (a.Username LIKE '%" + SqlEncode(name) + "%')";
 				_pager.SetItem("Name", name.Replace("'", ""));
 			}
 
 			switch (Get("orderby"))
 			{
 			case "LastLogin":
-				_order = " ORDER BY user_lastlogin DESC";
+				_order = " ORDER BY LastTime DESC";
 				_pager.SetItem("Order", "LastLogin");
 				break;
 			case "ChatId":
-				_order = " ORDER BY user_lastpostid DESC";
+				_order = " ORDER BY Topics+Replies DESC";
 				_pager.SetItem("Order", "ChatId");
 				break;
 			case "NowFemale":
-				_order = " ORDER BY user_id DESC";
+				_order = " ORDER BY UID DESC";
 				_pager.SetItem("Order", "NowFemale");
 				break;
 			case "NowMale":
-				_order = " ORDER BY user_id ASC";
+				_order = " ORDER BY UID ASC";
 				_pager.SetItem("Order", "NowMale");
 				break;
 			case "MinId":
-				_order = " ORDER BY user_id DESC";
+				_order = " ORDER BY UID DESC";
 				_pager.SetItem("Order", "MinId");
 				break;
 			case "UserId":
-				_order = " ORDER BY user_id ASC";
+				_order = " ORDER BY UID ASC";
 				_pager.SetItem("Order", "UserId");
 				break;
 			case "WeekAdd":
-				_order = " ORDER BY user_regdate DESC";
+				_order = " ORDER BY JoinTime DESC";
 				_pager.SetItem("Order", "WeekAdd");
 				break;
 			case "MinAdd":
-				_order = " ORDER BY user_regdate ASC";
+				_order = " ORDER BY JoinTime ASC";
 				_pager.SetItem("Order", "MinAdd");
 				break;
 			default:
-				_order = " ORDER BY user_regdate DESC";
+				_order = " ORDER BY JoinTime DESC";
 				_pager.SetItem("Order", "UserAdd");
 				break;
 			}
@@ -138,7 +138,7 @@ namespace DalroNia.Presentation
 		{
 			if (!_pager.GetTotal())
 			{
-				_pager.Total = (int)conn.ExecuteScalar("SELECT COUNT(user_Id) FROM [bx_Users] AS a Left Join [bx_Posts] AS b ON a.User_LastPostId = b.Post_Id WHERE user_Id>0" + _where);
+				_pager.Total = (int)conn.ExecuteScalar("SELECT COUNT(UID) FROM [<@'@>Member] AS a WHERE UID>0" + _where);
 			}
 
 			_pager.Per = Style.MemberPageSize;
@@ -149,15 +149,15 @@ namespace DalroNia.Presentation
 		private void LoadMembers()
 		{
 			int perPage = _pager.Per;
-			string sql = "SELECT TOP " + perPage.ToString() + " a.user_id,user_regIp,a.user_Name,user_Email,user_lastLogin,user_sex,user_lastP,user_Credits,user_website,user_AdminNote,user_Title,user_readAccess,user_RegDate,user_Birthday,user_Location,user_Signature,user_IconUrl,user_HideEmail,user_status,user_lastpostid,b.post_title,b.post_id FROM [bx_Users] AS a Left Join [bx_Posts] AS b ON a.User_LastPostId = b.Post_Id WHERE user_Id>0" + _where;
+			string sql = "SELECT TOP " + perPage.ToString() + " a.UID,JoinIp,a.Username,Email,LastTime,Sex,GroupId,Credit0,Credit1,JoinTime,Signature,Avatar,Online,OnlineTotal,Topics,Replies,Elites,Logins,Deletes,Locked,UnlockTime,Activated FROM [<@'@>Member] AS a WHERE UID>0" + _where;
 			if (_pager.CurrentPage > 1)
 			{
 				sql = string.Concat(new string[]
 				{
 					sql,
-					" AND user_id NOT IN (SELECT TOP ",
+					" AND UID NOT IN (SELECT TOP ",
 					_pager.PreviousRecords.ToString(),
-					" user_id FROM [bx_Users] AS a Left Join [bx_Posts] AS b ON a.User_LastPostId = b.Post_Id WHERE user_Id>0",
+					" UID FROM [<@'@>Member] AS a WHERE UID>0",
 					_where,
 					_order,
 					") "

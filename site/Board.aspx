@@ -1,0 +1,1 @@
+<%@ Page Language="C#" Inherits="DalroNia.Presentation._Board" AutoEventWireup="false" %>

@@ -1,0 +1,1 @@
+<%@ Page Language="C#" Inherits="DalroNia.Presentation._Members" AutoEventWireup="false" %>

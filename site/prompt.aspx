@@ -1,0 +1,1 @@
+<%@ Page Language="C#" %><% DalroNia.Kernel.Handlers.UtilityHandler.Prompt(DalroNia.Provider.Fetch.Get("message"), DalroNia.Provider.Fetch.Get("title"), DalroNia.Provider.Fetch.Get("links"), DalroNia.Provider.Fetch.Get("autojump"), DalroNia.Provider.Fetch.Get("showback") == "true"); %>
