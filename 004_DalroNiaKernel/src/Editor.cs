@@ -522,7 +522,7 @@ namespace DalroNia.Kernel
             st.SetAttribute("caption", _caption);
             st.SetAttribute("title", _title);
             st.SetAttribute("content", _content);
-            st.SetAttribute("subjects", _subjects);
+            st.SetAttribute("subjects", (object)_subjects);
             st.SetAttribute("subjectId", _subjectId);
             st.SetAttribute("iconId", _iconId);
             st.SetAttribute("require", _require);

@@ -23,6 +23,12 @@ namespace DalroNia.Kernel
         static private string path=Fetch.MapPath("~/Support/Configuration/" + filename + ".config");
 
         /// <summary>
+        /// True while the configuration file is deserialised: the Template objects made then do not read the request
+        /// </summary>
+        [ThreadStatic]
+        internal static bool Loading;
+
+        /// <summary>
         /// Cached instance loaded from the configuration file.
         /// </summary>
         public static TemplateConfig Instance
@@ -30,7 +36,11 @@ namespace DalroNia.Kernel
             get 
             { 
                 if (CacheProvider.Get("Configuration_TemplateConfig_Cached") == null)
-                    CacheProvider.Set("Configuration_TemplateConfig_Cached", Serializer.LoadFromXml(typeof(TemplateConfig), path), new CacheDependency(path));
+                {
+                    Loading = true;
+                    try { CacheProvider.Set("Configuration_TemplateConfig_Cached", Serializer.LoadFromXml(typeof(TemplateConfig), path), new CacheDependency(path)); }
+                    finally { Loading = false; }
+                }
                 
                 return (TemplateConfig)CacheProvider.Get("Configuration_TemplateConfig_Cached");
             }

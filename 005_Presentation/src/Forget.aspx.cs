@@ -46,8 +46,8 @@ public class _Forget : Main {
                 Prompt("此帐号所属用户没有填写Email信息！请与管理员联系更改密码。");
             }
             Set("name", (object)dr["UserName"].ToString());
-            Set("userid", (object)dr["UserID"].ToString());
-            Set("token", UserHandler.OperationToken(user, dr["UserID"].ToString()));
+            Set("userid", (object)dr["UID"].ToString());
+            Set("token", UserHandler.OperationToken(user, dr["UID"].ToString()));
         } else if (Post("type") == "forget") {
             Verify();
             userid = Post("userid");
@@ -60,13 +60,13 @@ public class _Forget : Main {
             }
             dt = DataAccess.DataService.GetMemberById(int.Parse(userid), conn);
             dr = dt.Rows[0];
-            if (dr["PasswordAnswer"].ToString() != Text.MD5(answer)) {
+            if (dr["Answer"].ToString() != Text.MD5(answer)) {
                 Prompt("密码提示答案不正确!");
             }
             if (Settings.Access.PasswordGetBackMode == 0) {
                 Set("reset", true);
-                Set("userid", (object)dr["UserID"].ToString());
-                Set("logintoken", UserHandler.OperationToken(user, dr["UserID"].ToString()));
+                Set("userid", (object)dr["UID"].ToString());
+                Set("logintoken", UserHandler.OperationToken(user, dr["UID"].ToString()));
             } else {
                 email = dr["Email"].ToString();
                 username = dr["UserName"].ToString();
@@ -95,7 +95,7 @@ public class _Forget : Main {
                         "”的支持!</body></html>"
                     });
                     Mail.Send(Settings.Service.SmtpServerAddress, Settings.Service.ServiceMail, Settings.Service.PasswordOfServiceMail, email, t, Text);
-                    string iString = "UPDATE [CV_Users] SET [PasswordQuestion]='" + DalroNia.Provider.Text.MD5(code) + "' WHERE [UserID]=" + userid.ToString();
+                    string iString = "UPDATE [<@'@>Member] SET [Question]='" + DalroNia.Provider.Text.MD5(code) + "' WHERE [UID]=" + userid.ToString();
                     rows = conn.ExecuteNonQuery(iString);
                     if (rows == 0) {
                         Prompt("验证码保存失败!请与管理人员联系。");
@@ -119,7 +119,7 @@ public class _Forget : Main {
             }
             int id;
             int.TryParse(userid, out id);
-            rows = conn.ExecuteNonQuery("UPDATE [CV_Users] SET [password]='" + Text.MD5(password) + "' WHERE [UserID]=" + id.ToString());
+            rows = conn.ExecuteNonQuery("UPDATE [<@'@>Member] SET [password]='" + Text.MD5(password) + "' WHERE [UID]=" + id.ToString());
             Prompt("密码更改成功！", null, "密码更改成功！正在转向登录页...", "正在转向登录页...", true);
         }
         Output();

@@ -27,7 +27,7 @@ public class _Security : Main {
 			Output();
 		} else {
 			string _OperationToken = Post("OperationToken");
-			string SQL = "UPDATE CV_User SET UID = UID";
+			string SQL = "UPDATE [<@'@>Member] SET UID = UID";
 			if (_OperationToken != UserHandler.OperationToken(user, "修改安全设置")) {
 				Prompt("页面过期，请重新提交。");
 			} else {
@@ -59,8 +59,8 @@ public class _Security : Main {
 						type |= 2;
 					}
 					if (Post("Advanced") == "1") {
-						SQL += ", Advanced = '" + SqlEncode(Post("Advanced")) + "' ";
-						SQL += ", AdvancedPassword = '" + Text.MD5(Post("AdvancedPassword")) + "' ";
+						SQL += ", LoginQuestion = '" + SqlEncode(Post("Advanced")) + "' ";
+						SQL += ", LoginAnswer = '" + Text.MD5(Post("AdvancedPassword")) + "' ";
 						type |= 4;
 					}
 					SQL += " WHERE Username = '" + SqlEncode(user.Username) + "' ";
@@ -71,7 +71,7 @@ public class _Security : Main {
 						conn.ExecuteNonQuery(SQL);
 	
 						if ((type & 1) > 0) {
-							UserHandler.ResetPassword(user, Post("NewPassword"));
+							UserHandler.ResetPassword(user, Text.MD5(Post("NewPassword")));
 						}
 						Prompt("安全设置修改成功。", null, "返回安全设置", "?action=security", false);
 					}

@@ -95,7 +95,7 @@ public class _Topic : Main {
             OnlyAuthor = true;
             _pager.SetItem("view", view);
             if (!_pager.GetTotal()) {
-                _pager.Total = (int)conn.ExecuteScalar("SELECT COUNT(*) FROM cv_Replies WHERE TopicId = " + _topic.Id + " AND AuthorID = " + _topic.AuthorId);
+                _pager.Total = (int)conn.ExecuteScalar("SELECT COUNT(*) FROM [<@'@>Reply] WHERE TopicId = " + _topic.Id + " AND AuthorId = " + _topic.AuthorId);
             }
         }
         _pager.Per = user.personal.ReplyPageSize;
@@ -104,32 +104,33 @@ public class _Topic : Main {
         Set("IsFloorPager", OnlyAuthor);
         Set("PagerComponent", _pager.ToString());
 
-        string Query = string.Concat("SELECT TOP ", _pager.Per, @" cv_Replies.Floor, cv_Users.NickName, cv_Users.Gender, cv_Users.PostTopics, cv_Users.PostReplies,
-                    cv_Replies.ReplyId, cv_Replies.Title, cv_Replies.Content, FirstCreatedTime, LastEditTime,
-                    cv_Replies.ModifiedUserID, cv_Replies.Editor, cv_Replies.AttachIds, cv_Replies.VoteIds, cv_Replies.AuthorID,
-                    cv_Replies.UID, cv_Replies.IP, cv_Users.Grade, cv_Users.Face, cv_Users.Credit0, cv_Users.Credit1, cv_Users.Credit2,
-                    cv_Users.Credit3, cv_Users.Credit4, cv_Users.Credit5, cv_Users.Credit6, cv_Users.Credit7, cv_Users.DigitalSignature
-                    FROM cv_Users INNER JOIN cv_Replies ON cv_Users.UID=cv_Replies.UID");
+        string Query = string.Concat("SELECT TOP ", _pager.Per, @" [<@'@>Member].UID, [<@'@>Member].Username, [<@'@>Member].Sex, [<@'@>Member].Topics, [<@'@>Member].Replies,
+                    [<@'@>Reply].Id, [<@'@>Reply].TopicId, [<@'@>Reply].Body, IssueTime, Tag,
+                    [<@'@>Member].Email, [<@'@>Member].JoinTime, [<@'@>Member].LastTime, [<@'@>Reply].AttachIds, [<@'@>Reply].VoteIds, [<@'@>Reply].AuthorId,
+                    [<@'@>Member].Online, [<@'@>Reply].Ip, [<@'@>Member].GroupId, [<@'@>Member].Avatar, [<@'@>Member].Credit0, [<@'@>Member].Credit1, [<@'@>Member].Credit2,
+                    [<@'@>Member].Credit3, [<@'@>Member].Credit4, [<@'@>Member].Credit5, [<@'@>Member].Credit6, [<@'@>Member].Signature,
+                    Elites, Logins, Deletes, Faded, Info, AWidth, AHeight, Visualization, VWidth, VHeight
+                    FROM [<@'@>Member] INNER JOIN [<@'@>Reply] ON [<@'@>Member].UID=[<@'@>Reply].AuthorId");
         string[] SQL = new string[5];
         SQL[0] = Query;
-        SQL[1] = " WHERE cv_Replies.TopicId = ";
+        SQL[1] = " WHERE [<@'@>Reply].TopicId = ";
         SQL[2] = _topic.Id.ToString();
         SQL[3] = " ";
-        SQL[4] = OnlyAuthor ? string.Concat(" AND cv_Replies.AuthorID = ", _topic.AuthorId) : "";
+        SQL[4] = OnlyAuthor ? string.Concat(" AND [<@'@>Reply].AuthorId = ", _topic.AuthorId) : "";
         Query = string.Concat(SQL);
         if (_pager.CurrentPage > 1) {
             string[] paged = new string[8];
             paged[0] = Query;
-            paged[1] = " AND cv_Replies.ReplyId > (SELECT MAX(ReplyId) FROM (SELECT TOP ";
+            paged[1] = " AND [<@'@>Reply].Id > (SELECT MAX(Id) FROM (SELECT TOP ";
             paged[2] = _pager.PreviousRecords.ToString();
-            paged[3] = " ReplyId FROM cv_Replies WHERE TopicId = ";
+            paged[3] = " Id FROM [<@'@>Reply] WHERE TopicId = ";
             paged[4] = _topic.Id.ToString();
             paged[5] = " ";
-            paged[6] = OnlyAuthor ? " AND AuthorID = " + _topic.AuthorId.ToString() : "";
-            paged[7] = " ORDER BY ReplyId ASC) AS p)";
+            paged[6] = OnlyAuthor ? " AND AuthorId = " + _topic.AuthorId.ToString() : "";
+            paged[7] = " ORDER BY Id ASC) AS p)";
             Query = string.Concat(paged);
         }
-        Query += " ORDER BY cv_Replies.ReplyId ASC";
+        Query += " ORDER BY [<@'@>Reply].Id ASC";
         DataTable dt = conn.ExecuteQuery(Query);
         Set("CVUserTable", ExtractUsers(dt.Select()));
     }
@@ -144,7 +145,7 @@ public class _Topic : Main {
     }
 
     private void GetBoard() {
-        string id = Fetch.Get("boardID");
+        string id = Fetch.Get("id");
         if (!Text.IsNumeric(id)) {
             this.Prompt("Invalid parameter.");
             return;
@@ -155,19 +156,19 @@ public class _Topic : Main {
             this.Prompt("The topic does not exist.");
             return;
         }
-        if (!user.IsAdmin && (bool)IDR["IsDeleted"]) {
+        if (!user.IsAdmin && (bool)IDR["Deleted"]) {
             this.Prompt("The topic has been deleted.");
             return;
         }
         _topic = new Topic(this.user, conn);
         _topic.BoardId = (int)IDR["BoardId"];
-        _topic.Id = (int)IDR["TopicId"];
+        _topic.Id = (int)IDR["Id"];
         _topic.Replies = (int)IDR["Replies"];
         _topic.Title = IDR["Title"].ToString();
-        _topic.Require = (int)IDR["TopicAuthority"];
+        _topic.Require = (int)IDR["Require"];
         _topic.Price = (int)IDR["Price"];
         _topic.AuthorId = (int)IDR["AuthorId"];
-        _topic.AuthorName = IDR["Author"].ToString();
+        _topic.AuthorName = IDR["AuthorName"].ToString();
         IDR.Close();
         CheckTopicAccess();
         Set("Topic", _topic);
@@ -178,15 +179,15 @@ public class _Topic : Main {
         SQL[3] = Text.Left(_topic.Title, 36);
         SQL[4] = "</a>";
         OnlineHandler.TraceUserStatus(user, string.Concat(SQL), _topic.BoardId, conn);
-        DataRow[] drs = UtilityHandler.GetBoardList(conn).Select("BoardId=" + _topic.BoardId);
+        DataRow[] drs = UtilityHandler.GetBoardList(conn).Select("Id=" + _topic.BoardId);
         if (drs.Length < 1) {
             this.Prompt("The board does not exist.");
             return;
         }
-        conn.ExecuteNonQuery("UPDATE cv_Topics SET Views = Views + 1 WHERE TopicId = " + _topic.Id);
+        conn.ExecuteNonQuery("UPDATE [<@'@>Topic] SET Views = Views + 1 WHERE Id = " + _topic.Id);
         _board = new Board(drs[0]);
         GetPermission();
-        AddStep(_board.BoardName, "Board.aspx?id=" + _board.Id);
+        AddStep(_board.BoardName, "Board.aspx?boardid=" + _board.Id);
         AddStep(Text.Left(_topic.Title, 56), "Topic.aspx?id=" + _topic.Id);
     }
 
@@ -218,7 +219,7 @@ public class _Topic : Main {
 
         if (_topic.Price <= 0) return;
 
-        int bought = (int)conn.ExecuteScalar(string.Concat("SELECT COUNT(*) FROM cv_Transactions WHERE Operator = ", user.UID, " AND Item = ", _topic.Id, " AND Type = ", 1));
+        int bought = (int)conn.ExecuteScalar(string.Concat("SELECT COUNT(*) FROM [<@'@>Transaction] WHERE BuyerId = ", user.UID, " AND ItemId = ", _topic.Id, " AND Item = ", 1));
         if (bought != 0) return;
 
         if (user.Credit1 < _topic.Price) {
@@ -246,8 +247,8 @@ public class _Topic : Main {
         if (Get("isBuy") == UserHandler.OperationToken(user, "BuyTopic") && isByPeople) {
             Session["isThePoster"] = null;
             int _tax = TransactionHandler.GetTax(TradeItem.Topic, _topic.Price);
-            conn.ExecuteNonQuery("UPDATE cv_Users SET Credit1 = Credit1 + " + (_topic.Price - _tax) + " WHERE UID = " + _topic.AuthorId);
-            conn.ExecuteNonQuery("UPDATE cv_Users SET Credit1 = Credit1 - " + _topic.Price + " WHERE UID = " + user.UID);
+            conn.ExecuteNonQuery("UPDATE [<@'@>Member] SET Credit1 = Credit1 + " + (_topic.Price - _tax) + " WHERE UID = " + _topic.AuthorId);
+            conn.ExecuteNonQuery("UPDATE [<@'@>Member] SET Credit1 = Credit1 - " + _topic.Price + " WHERE UID = " + user.UID);
             string[] description = new string[5];
             description[0] = "Bought topic <a href=\"Topic.aspx?id=";
             description[1] = _topic.Id.ToString();
@@ -274,7 +275,7 @@ public class _Topic : Main {
         SQL_STMT[10] = " from your account and pays them to <a href=\"";
         SQL_STMT[11] = Url("Profile.aspx?uid=" + _topic.AuthorId);
         SQL_STMT[12] = "\">the author</a>. Do you want to continue?";
-        Prompt(string.Concat(SQL_STMT), null, string.Concat("Topic.aspx?id=", _topic.Id.ToString(), "&isBuy=", UserHandler.OperationToken(user, "BuyTopic")), null, true);
+        Prompt(string.Concat(SQL_STMT), null, string.Concat("购买此主题,Topic.aspx?id=", _topic.Id.ToString(), "&isBuy=", UserHandler.OperationToken(user, "BuyTopic")), null, true);
     }
 
     private void GetPermission() {

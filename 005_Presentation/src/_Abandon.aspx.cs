@@ -50,9 +50,9 @@ public partial class _Abandon : BasePage
     /// </summary>
     void Fade()
     {
-        HttpCookie cookie = CookieProvider.Get("status");
+        HttpCookie cookie = CookieProvider.Get("fade");
         if (cookie == null)
-            cookie = CookieProvider.Set("status");
+            cookie = CookieProvider.Set("fade");
 
         cookie.Values["last"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
         cookie.Values["last_LOGIN"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
@@ -78,9 +78,9 @@ public partial class _Abandon : BasePage
         }
 
         User reserved = new User(conn);
-        conn.ExecuteNonQuery("UPDATE CV_USER SET userLastLogout = 0 WHERE userID = " + reserved.UID);
+        conn.ExecuteNonQuery("UPDATE [<@'@>Member] SET Faded = 0 WHERE UID = " + reserved.UID);
 
-        conn.ExecuteNonQuery("UPDATE CV_USER SET userLastLogin = GETDATE() WHERE userID = " + reserved.UID);
+        conn.ExecuteNonQuery("UPDATE [<@'@>Member] SET LastTime = GETDATE() WHERE UID = " + reserved.UID);
 
         CookieProvider.Remove("fade");
         Apersonate();
@@ -100,7 +100,7 @@ public partial class _Abandon : BasePage
         CookieProvider.Remove("username");
         CookieProvider.Remove("password");
         CookieProvider.Remove("list");
-        CookieProvider.Remove("remindme");
+        CookieProvider.Remove(CookieKey.UserKey);
         SessionProvider.RemoveAll();
 
         conn.Close();
@@ -113,7 +113,7 @@ public partial class _Abandon : BasePage
     /// </summary>
     private void RemindMe()
     {
-        HttpCookie cookie = CookieProvider.Get("remindme");
+        HttpCookie cookie = CookieProvider.Get(CookieKey.UserKey);
 
         if (cookie == null)
         {
@@ -122,19 +122,19 @@ public partial class _Abandon : BasePage
             UtilityHandler.Prompt("您还没有设定记住登录", null, "返回首页", "index.aspx", false);
         }
 
-        while ((rememberMe = cookie.Values["remindme"] != "0" ? true : false))
+        while ((rememberMe = cookie.Values["Faded"] != "0" ? true : false))
         {
             UserHandler.CheckAction(user.NormalPermission.AllowFade);
             break;
         }
 
-        cookie.Values["remindme"] = rememberMe ? "1" : "0";
+        cookie.Values["Faded"] = rememberMe ? "1" : "0";
 
-        if (cookie.Values["remindme"] != string.Empty)
+        if (cookie.Values["Expires"] != string.Empty)
         {
-            if (cookie.Values["remindme"] != null)
+            if (cookie.Values["Expires"] != null)
             {
-                cookie.Expires = DateTime.Parse(cookie.Values["lastLogin"]);
+                cookie.Expires = DateTime.Parse(cookie.Values["Expires"]);
             }
         }
 
@@ -146,7 +146,7 @@ public partial class _Abandon : BasePage
     /// </summary>
     void RecordLogout()
     {
-        conn.ExecuteNonQuery("UPDATE CV_USER SET userLastLogout = " + (rememberMe ? 1 : 0) + " WHERE userID = " + user.UID.ToString());
+        conn.ExecuteNonQuery("UPDATE [<@'@>Member] SET Faded = " + (rememberMe ? 1 : 0) + " WHERE UID = " + user.UID.ToString());
         conn.Close();
     }
 

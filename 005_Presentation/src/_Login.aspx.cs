@@ -33,7 +33,7 @@ public class _Login : DalroNia.Kernel.Main
 				Using(DalroNia.Kernel.Skin.Via.File);
 				Set(DalroNia.Kernel.Skin.Via.MessageTemplates, DalroNia.Kernel.TemplateConfig.Instance.Templates);
 				Set(DalroNia.Kernel.Skin.Via.PageBack, Fetch.Referrer);
-				AddStep("~/", "首页");
+				AddStep("首页", "~/");
 				Set(DalroNia.Kernel.Skin.Via.RequireVerifyCode, (Settings.Verifier.EnabledCode & 2) != 0);
 				Output();
 			}

@@ -14,8 +14,8 @@ public partial class _Personalise : Main
             // 追踪用户动态
             OnlineHandler.TraceUserStatus(user, "configure", -1, conn);
 
-            AddStep("fade_configure", "个性选项");
-            AddStep("fade_personalise", "个性设定");
+            AddStep("个性选项", "fade_configure");
+            AddStep("个性设定", "fade_personalise");
 
             Using("PersoniseConfigure.ascx.cs");
 

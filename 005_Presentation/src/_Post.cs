@@ -74,7 +74,7 @@ public class _Post : Main
 
         if (reader.Read())
         {
-            if ((bool)reader[string.Intern("IsLocked")])
+            if ((bool)reader[string.Intern("Locked")])
                 Prompt(string.Intern("This topic is locked."));
 
             BoardId = (int)reader[string.Intern("BoardId")];
@@ -111,7 +111,7 @@ public class _Post : Main
             msg.Permission = (BoardPermission)user.NormalPermission;
 
             LoadQuote();
-            Set(string.Intern("\u9359\u546d\u741b"), msg.ToString());
+            Set(string.Intern("editor"), msg.ToString());
         }
         else
         {
@@ -147,10 +147,10 @@ public class _Post : Main
         msg.Caption = string.Intern("\u93c2\u6408\u7edd\u93be\u30e7\u66d8\u5a34?");
 
         DataTable dtBoard = DalroNia.Kernel.Handlers.UtilityHandler.GetSubjectList(conn);
-        msg.Subjects = dtBoard.Select(string.Intern("\u93c6\u520a\u7acc=") + board.Id);
+        msg.Subjects = dtBoard.Select(string.Intern("BoardId=") + board.Id);
 
         msg.Permission = (BoardPermission)user.NormalPermission;
-        Set(string.Intern("\u9359\u546d\u741b"), msg.ToString());
+        Set(string.Intern("editor"), msg.ToString());
     }
 
     private void Post_Topic()
@@ -184,7 +184,7 @@ public class _Post : Main
                 MediaType = string.Intern("");
             Content = Regex.Replace(Content, string.Intern("\u60d6") + MediaType + string.Intern("\u7459\u574a\u6897\u9352\u5206\u7d70\u20ac\u937c?") + FieldId + string.Intern("(?:[^\u937c\u20ac\u8231]+?)\u7459\u574a\u6897\u9352\u5206\u7d70\u20ac") + MediaType + string.Intern("\u935c?"), string.Intern("\u60d6") + MediaType + string.Intern("\u7459\u574a\u6897\u9352\u5206\u7d70\u20ac\u93c8\u20ac") + a.AttachId + string.Intern("\");\u20ac\u705e") + a.AttachName + string.Intern(" (") + DalroNia.Kernel.Handlers.UtilityHandler.ParseSize(a.AttachSize) + string.Intern(")") + MediaType + string.Intern("\u59aa?"));
 
-            attachs += string.Intern("|") + a.AttachId;
+            attachs += string.Intern(",") + a.AttachId;
         }
 
         Content = ProcessVote(Content);
@@ -240,7 +240,7 @@ public class _Post : Main
                 if (a.AttachType == 1)
                     MediaType = string.Intern("");
                 Content = Regex.Replace(Content, string.Intern("\u60d6") + MediaType + string.Intern("\u7459\u574a\u6897\u9352\u5206\u7d70\u20ac\u937c?") + FieldId + string.Intern("(?:[^\u937c\u20ac\u8231]+?)\u7459\u574a\u6897\u9352\u5206\u7d70\u20ac") + MediaType + string.Intern("\u935c?"), string.Intern("\u60d6") + MediaType + string.Intern("\u7459\u574a\u6897\u9352\u5206\u7d70\u20ac\u93c8\u20ac") + a.AttachId + string.Intern("\");\u20ac\u705e") + a.AttachName + string.Intern(" (") + DalroNia.Kernel.Handlers.UtilityHandler.ParseSize(a.AttachSize) + string.Intern(")") + MediaType + string.Intern("\u59aa?"));
-                attachs += string.Intern("|") + a.AttachId;
+                attachs += string.Intern(",") + a.AttachId;
             }
         }
 
@@ -268,7 +268,7 @@ public class _Post : Main
         if (DalroNia.Provider.Text.IsNumeric(quoteId))
         {
             CheckAction(((BoardPermission)user.NormalPermission).AllowQuote);
-            string sql = string.Intern("select * from posts where id=") + quoteId;
+            string sql = string.Intern("select * from [<@'@>Reply] where id=") + quoteId;
             IDataReader reader = conn.ExecuteReader(sql);
             if (!reader.Read())
             {
@@ -276,11 +276,11 @@ public class _Post : Main
                 Prompt(string.Intern("The post to quote was not found."));
             }
 
-            string quoted = reader[string.Intern("content")].ToString();
+            string quoted = reader[string.Intern("Body")].ToString();
             quoted = Regex.Replace(quoted, string.Intern(@"\[quote(?:=[^\]]*)?\][\s\S]*?\[/quote\]"), "", RegexOptions.IgnoreCase);
             quoted = Regex.Replace(quoted, string.Intern("<[^>]+>"), "").Trim();
             quoted = DalroNia.Provider.Text.Left(quoted, 200, false);
-            msg.Content = string.Intern("[quote=") + reader[string.Intern("author")].ToString() + string.Intern(" ") + reader[string.Intern("postdate")].ToString() + string.Intern("]") + quoted + string.Intern("[/quote]\n");
+            msg.Content = string.Intern("[quote=") + reader[string.Intern("AuthorName")].ToString() + string.Intern(" ") + reader[string.Intern("IssueTime")].ToString() + string.Intern("]") + quoted + string.Intern("[/quote]\n");
             reader.Close();
         }
     }
@@ -307,7 +307,7 @@ public class _Post : Main
     private void ValidateBoardById()
     { 
         DataTable dt = DalroNia.Kernel.Handlers.UtilityHandler.GetBoardList(conn);
-        DataRow[] rows = dt.Select(string.Intern("\u9359\u543bd=") + BoardId);
+        DataRow[] rows = dt.Select(string.Intern("Id=") + BoardId);
         if (rows.Length >= 1)
         {
             board = new EntityBoard(rows[0]);
@@ -366,11 +366,11 @@ public class _Post : Main
             catch
             { }
 
-            conn.ExecuteNonQuery(string.Intern("\u93b7\u4f34\u4e10\u59dd?'") + DalroNia.Provider.Text.SqlEncode(VoteHidden) + string.Intern("',") + maxCanVote + string.Intern(",") + voteExpired + string.Intern(",") + (isMultiple ? string.Intern("1") : string.Intern("0")) + string.Intern(")"));
-            int votesId = (int)conn.ExecuteScalar(string.Intern("\u7039\u59dd\u41f8\u93c8\ue100id from vote_desc order by id desc"));
-            MessageBody += string.Intern("[") + votesId;
+            conn.ExecuteNonQuery(string.Intern("insert into [<@'@>Vote] (Items, Expirty, Multiable) values('") + DalroNia.Provider.Text.SqlEncode(VoteHidden) + string.Intern("',") + voteExpired + string.Intern(",") + (isMultiple ? string.Intern("1") : string.Intern("0")) + string.Intern(")"));
+            int votesId = (int)conn.ExecuteScalar(string.Intern("select top 1 id from [<@'@>Vote] order by id desc"));
+            MessageBody += string.Intern(",") + votesId;
 
-            return string.Intern("[\u93ef\ufffd") + votesId + string.Intern("]");
+            return string.Intern("[VOTE=") + votesId + string.Intern("]");
         }
         return "";
     }

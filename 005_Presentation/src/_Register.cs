@@ -187,12 +187,12 @@ public class _Register : Main
             {
                 // Mail Service
                 Mail.Send(Settings.Service.SmtpServerAddress, Settings.Service.ServiceMail, Settings.Service.PasswordOfServiceMail, strEmail, subject, body);
-                Prompt("IS_REGISTER_SUCCESS_INACTIVATE", "IS_REGISTER_SUCCESS_HEAD", "IS_REGISTER_SUCCESS", null, false);
             }
             catch
             {
                 Prompt("IS_REGISTER_FAILED");
             }
+            Prompt("IS_REGISTER_SUCCESS_INACTIVATE", "IS_REGISTER_SUCCESS_HEAD", "IS_REGISTER_SUCCESS", null, false);
         }
 
         if (Settings.Access.ActivateMode == 2)

@@ -52,6 +52,9 @@ namespace DalroNia.Provider
 		public static string Post(string key)
 		{
 			string value = Request.Form[key];
+			// Mono reads the names of multipart/form-data fields byte by byte (Latin-1), ASP.NET with the request encoding
+			if (value == null && Request.ContentType.StartsWith("multipart/", StringComparison.OrdinalIgnoreCase))
+				value = Request.Form[System.Text.Encoding.GetEncoding(28591).GetString(Request.ContentEncoding.GetBytes(key))];
 			return value == null ? "" : value;
 		}
 

@@ -43,7 +43,7 @@ namespace DalroNia.Provider
 			do
 			{
 				previous = html;
-				html = Regex.Replace(html, @"\[quote\]((?:(?!\[quote\]).)*?)\[/quote\]", "<blockquote class=\"quote\">$1</blockquote>", Options);
+				html = Regex.Replace(html, @"\[quote(?:=[^\]]*)?\]((?:(?!\[quote[\]=]).)*?)\[/quote\]", "<blockquote class=\"quote\">$1</blockquote>", Options);
 			}
 			while (html != previous);
 

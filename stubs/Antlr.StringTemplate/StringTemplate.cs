@@ -1,8 +1,10 @@
 // Stand-in for the StringTemplate 2 library for .NET (Antlr.StringTemplate), which no registry serves.
 // It holds only the members the forum calls and hands the work on to StringTemplate 4 (NuGet Domemtech.StringTemplate4):
 // a group is a directory of raw "<name>.st" template bodies with $...$ delimiters.
+using System.Reflection;
 using System.Text;
 using Antlr4.StringTemplate;
+using Antlr4.StringTemplate.Misc;
 
 namespace Antlr.StringTemplate
 {
@@ -13,6 +15,7 @@ namespace Antlr.StringTemplate
 		public StringTemplateGroup(string name, string rootDir)
 		{
 			group = new TemplateRawGroupDirectory(rootDir, Encoding.UTF8, '$', '$');
+			group.RegisterModelAdaptor(typeof(object), new ExactNameAdaptor());
 		}
 
 		public StringTemplate GetInstanceOf(string name)
@@ -53,6 +56,26 @@ namespace Antlr.StringTemplate
 		public override string ToString()
 		{
 			return template.Render();
+		}
+	}
+
+	/// <summary>$obj.name$ reads the member of exactly that name first (main.user is not main.User)</summary>
+	internal class ExactNameAdaptor : ObjectModelAdaptor
+	{
+		public override object GetProperty(Interpreter interpreter, TemplateFrame frame, object o, object property, string propertyName)
+		{
+			// the most derived member of that name, as a "new" member hides the base one
+			for (System.Type t = o.GetType(); propertyName != null && t != null; t = t.BaseType)
+			{
+				BindingFlags flags = BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly;
+				PropertyInfo p = t.GetProperty(propertyName, flags);
+				if (p != null && p.GetIndexParameters().Length == 0)
+					return p.GetValue(o, null);
+				FieldInfo f = t.GetField(propertyName, flags);
+				if (f != null)
+					return f.GetValue(o);
+			}
+			return base.GetProperty(interpreter, frame, o, property, propertyName);
 		}
 	}
 }

@@ -91,7 +91,7 @@ namespace DalroNia.Tests
 		public object Scalar(string sql)
 		{
 			string file = Path.Combine(Root, "data", File.Exists(Path.Combine(Root, "data", "db.ascx")) ? "db.ascx" : "forum.db");
-			using (var conn = new Mono.Data.Sqlite.SqliteConnection("Data Source=" + file))
+			using (var conn = new Mono.Data.Sqlite.SqliteConnection("Data Source=" + file + ";Journal Mode=WAL;Default Timeout=30"))
 			{
 				conn.Open();
 				using (var cmd = conn.CreateCommand())

@@ -87,7 +87,7 @@ namespace DalroNia.Kernel.Entity {
         }
 
         private void SaveFile() {
-            PostedFile.SaveAs(Fetch.MapPath("/" + AttachPath));
+            PostedFile.SaveAs(Fetch.MapPath("/uploads/" + AttachPath));
         }
 
         /// <summary>
@@ -96,7 +96,7 @@ namespace DalroNia.Kernel.Entity {
         /// <param name="conn"></param>
         private void InsertRecord(Connection conn) {
             var db = conn;
-            db.ExecuteNonQuery("INSERT INTO Forum_Upload (UserId,NickName,FileName,FilePath,FileSize,FileType) VALUES (" + Uploader.UID + ",'" +
+            db.ExecuteNonQuery("INSERT INTO [<@'@>Attach] (UID,Username,AttachName,AttachPath,AttachSize,AttachType) VALUES (" + Uploader.UID + ",'" +
                 Text.SqlEncode(Uploader.Username)+
                 "','" +
                 Text.SqlEncode(AttachName)+
@@ -104,8 +104,8 @@ namespace DalroNia.Kernel.Entity {
                 Text.SqlEncode(AttachPath)+
                 "'," +
                 _attachSize + "," + AttachType + ")"); //保存至数据库
-            _attachId = (int)conn.ExecuteScalar("SELECT TOP 1 FileId FROM Forum_Upload ORDER BY FileId DESC");
-            conn.ExecuteNonQuery("UPDATE Forum_UserCensus Set UseDisk=UseDisk+" + _attachSize / 1024 + " where UserId=" + Uploader.UID);
+            _attachId = (int)conn.ExecuteScalar("SELECT TOP 1 Id FROM [<@'@>Attach] ORDER BY Id DESC");
+            conn.ExecuteNonQuery("UPDATE [<@'@>Member] Set TodayUploadTotal=TodayUploadTotal+" + _attachSize / 1024 + " where UID=" + Uploader.UID);
             conn.Close();
         }
 

@@ -150,15 +150,15 @@ namespace DalroNia.Kernel.Entity
             _connection = conn;
             _boardid = boardid;
             _authoridtopic = topicauthorid;
-            _uid = (int)rs["uid"];
-            _username = rs["username"].ToString();
-            if (rs["sex"].ToString() != "")
+            _uid = (int)rs["UID"];
+            _username = rs["Username"].ToString();
+            if (rs["Sex"].ToString() != "")
             {
-                if (rs["sex"].ToString() == "False")
+                if (rs["Sex"].ToString() == "False")
                 {
                     _sex = true;
                 }
-                else if (rs["sex"].ToString().ToLower() == "true")
+                else if (rs["Sex"].ToString().ToLower() == "true")
                 {
                     _sex = true;
                 }
@@ -167,104 +167,104 @@ namespace DalroNia.Kernel.Entity
                     _sex = false;
                 }
             }
-            _email = rs["email"].ToString();
-            if (rs["groupid"].ToString() != "")
+            _email = rs["Email"].ToString();
+            if (rs["GroupId"].ToString() != "")
             {
-                _groupid = int.Parse(rs["groupid"].ToString());
+                _groupid = int.Parse(rs["GroupId"].ToString());
             }
             _credits = DalroNia.Kernel.Handlers.UtilityHandler.GetCredits();
             for (int i = 0; i < _credits.Count; i++)
             {
-                _credits[i].Value = int.Parse(rs["extcredits" + i].ToString());
+                _credits[i].Value = int.Parse(rs["Credit" + i].ToString());
             }
-            if (rs["joindate"].ToString() != "")
+            if (rs["JoinTime"].ToString() != "")
             {
-                _jointime = DateTime.Parse(rs["joindate"].ToString());
+                _jointime = DateTime.Parse(rs["JoinTime"].ToString());
             }
-            if (rs["lastactiontime"].ToString() != "")
+            if (rs["LastTime"].ToString() != "")
             {
-                _lastactivity = DateTime.Parse(rs["lastactiontime"].ToString());
+                _lastactivity = DateTime.Parse(rs["LastTime"].ToString());
             }
-            if (rs["invisible"].ToString() != "")
-                if (rs["invisible"].ToString() == "1")
+            if (rs["Online"].ToString() != "")
+                if (rs["Online"].ToString() == "1")
                     _online = true;
-                else if (rs["invisible"].ToString().ToLower() == "true")
+                else if (rs["Online"].ToString().ToLower() == "true")
                     _online = true;
                 else
                     this._online = false;
-            if (rs["topics"].ToString() != "")
+            if (rs["Topics"].ToString() != "")
             {
-                _topics = int.Parse(rs["topics"].ToString());
+                _topics = int.Parse(rs["Topics"].ToString());
             }
-            if (rs["posts"].ToString() != "")
+            if (rs["Replies"].ToString() != "")
             {
-                _replies = int.Parse(rs["posts"].ToString());
+                _replies = int.Parse(rs["Replies"].ToString());
             }
-            if (rs["digestposts"].ToString() != "")
+            if (rs["Elites"].ToString() != "")
             {
-                _elites = int.Parse(rs["digestposts"].ToString());
+                _elites = int.Parse(rs["Elites"].ToString());
             }
-            if (rs["logins"].ToString() != "")
+            if (rs["Logins"].ToString() != "")
             {
-                _logins = int.Parse(rs["logins"].ToString());
+                _logins = int.Parse(rs["Logins"].ToString());
             }
-            if (rs["deletedposts"].ToString() != "")
+            if (rs["Deletes"].ToString() != "")
             {
-                _deletes = int.Parse(rs["deletedposts"].ToString());
+                _deletes = int.Parse(rs["Deletes"].ToString());
             }
-            if (rs["faded"].ToString() != "")
-                if (rs["faded"].ToString() == "False")
+            if (rs["Faded"].ToString() != "")
+                if (rs["Faded"].ToString() == "False")
                     _faded = true;
-                else if (rs["faded"].ToString().ToLower() == "true")
+                else if (rs["Faded"].ToString().ToLower() == "true")
                     _faded = true;
                 else
                     _faded = false;
-            if (rs["invisible"].ToString() != "")
+            if (rs["Info"].ToString() != "")
             {
-                _info = (MemberInfo)Provider.Serializer.XmlToObject(typeof(MemberInfo), rs["HideInfo"].ToString());
+                _info = (MemberInfo)Provider.Serializer.XmlToObject(typeof(MemberInfo), rs["Info"].ToString());
             }
             else
             {
                 _info = new MemberInfo();
             }
-            _avatar = rs["avatar"].ToString();
-            if (rs["usewidth"].ToString() != "")
+            _avatar = rs["Avatar"].ToString();
+            if (rs["AWidth"].ToString() != "")
             {
-                _avatarwidth = int.Parse(rs["usewidth"].ToString());
+                _avatarwidth = int.Parse(rs["AWidth"].ToString());
             }
-            if (rs["useheight"].ToString() != "")
+            if (rs["AHeight"].ToString() != "")
             {
-                _avatarheight = int.Parse(rs["useheight"].ToString());
+                _avatarheight = int.Parse(rs["AHeight"].ToString());
             }
-            _visualization = rs["vimage"].ToString();
-            if (rs["vwidth"].ToString() != "")
+            _visualization = rs["Visualization"].ToString();
+            if (rs["VWidth"].ToString() != "")
             {
-                _visualizationwidth = int.Parse(rs["vwidth"].ToString());
+                _visualizationwidth = int.Parse(rs["VWidth"].ToString());
             }
-            if (rs["vheight"].ToString() != "")
+            if (rs["VHeight"].ToString() != "")
             {
-                _visualizationheight = int.Parse(rs["vheight"].ToString());
+                _visualizationheight = int.Parse(rs["VHeight"].ToString());
             }
-            _signature = rs["signature"].ToString();
-            if (rs["pid"].ToString() != "")
+            _signature = rs["Signature"].ToString();
+            if (rs["Id"].ToString() != "")
             {
-                _id = int.Parse(rs["pid"].ToString());
+                _id = int.Parse(rs["Id"].ToString());
             }
-            if (rs["topid"].ToString() != "")
+            if (rs["TopicId"].ToString() != "")
             {
-                _topicid = int.Parse(rs["topid"].ToString());
+                _topicid = int.Parse(rs["TopicId"].ToString());
             }
-            _body = rs["body"].ToString();
-            if (rs["authorid"].ToString() != "")
+            _body = rs["Body"].ToString();
+            if (rs["AuthorId"].ToString() != "")
             {
-                _authorid = int.Parse(rs["authorid"].ToString());
+                _authorid = int.Parse(rs["AuthorId"].ToString());
             }
-            _authorname = rs["username"].ToString();
-            _ip = rs["userip"].ToString();
-            if (rs["postdatetime"].ToString() != "")
-                _issuetime = DateTime.Parse(rs["postdatetime"].ToString());
-            if (rs["tag"].ToString() != "")
-                _tag = int.Parse(rs["tag"].ToString());
+            _authorname = rs["Username"].ToString();
+            _ip = rs["Ip"].ToString();
+            if (rs["IssueTime"].ToString() != "")
+                _issuetime = DateTime.Parse(rs["IssueTime"].ToString());
+            if (rs["Tag"].ToString() != "")
+                _tag = int.Parse(rs["Tag"].ToString());
             _ubbProvider = DalroNia.Kernel.Handlers.UtilityHandler.GetUbb();
             _user = new User(conn);
             _parser = new Parser(_user, _connection);

@@ -22,6 +22,8 @@ namespace DalroNia.Kernel.Entity
 
 		public Template()
 		{
+            if (TemplateConfig.Loading)
+                return;
             string templateid = Fetch.Get("templateid");
             if (templateid == "")
             {

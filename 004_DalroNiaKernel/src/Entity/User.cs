@@ -302,7 +302,7 @@ namespace DalroNia.Kernel.Entity {
 			cookie.Values["Credit1"] = _credit1.ToString();
 			cookie.Values["Token"] = DalroNia.Provider.Text.Token(_group_id.ToString() + _password + _credit0.ToString() + _credit1.ToString() + _username + _uid.ToString() + _jointime.ToString(DalroNia.Provider.Format.StandardDateTime));
 			if(cookie.Values["Expires"] != string.Empty) {
-				if(cookie.Values["Faded"] != null)
+				if(cookie.Values["Expires"] != null)
 					cookie.Expires = System.DateTime.Parse(cookie.Values["Expires"]);
 			}
 			DalroNia.Provider.CookieProvider.Save(cookie);
@@ -326,11 +326,11 @@ namespace DalroNia.Kernel.Entity {
 			cookie.Values["MessageSound"] = _personal.MessageSound;
 			cookie.Values["FadedLogin"] = _personal.FadedLogin ? DalroNia.Provider.Boolean.True : DalroNia.Provider.Boolean.False;
 			if(cookie.Values["Expires"] != string.Empty) {
-				if(cookie.Values["Faded"] != null)
+				if(cookie.Values["Expires"] != null)
 					cookie.Expires = System.DateTime.Parse(cookie.Values["Expires"]);
 			}
 			DalroNia.Provider.CookieProvider.Save(cookie);
-			string sql = @"UPDATE [CV_User] SET
+			string sql = @"UPDATE [<@'@>Member] SET
 			[Personal]='" + DalroNia.Provider.Text.SqlEncode(_personal.ToString()) + @"'
 			WHERE [UID]=" + _uid.ToString();
 			_connection.ExecuteNonQuery(sql);
@@ -357,19 +357,19 @@ namespace DalroNia.Kernel.Entity {
 			System.Data.DataTable dt;
 			object cache = DalroNia.Provider.CacheProvider.Get(DalroNia.Provider.CacheKey.NewMessages);
 			if(cache == null) {
-				string sql = @"SELECT [MID] FROM [CV_UserMessage] WHERE [Date] >= " + DalroNia.Kernel.DALFactory.DataAccess.DataService.DateVar(System.DateTime.Now.AddDays(-45).ToString("yyyy-MM-dd"));
+				string sql = @"SELECT [Readed],[RecipientId] FROM [<@'@>Message] WHERE [SendTime] >= " + DalroNia.Kernel.DALFactory.DataAccess.DataService.DateVar(System.DateTime.Now.AddDays(-45).ToString("yyyy-MM-dd"));
 				dt = conn.ExecuteQuery(sql);
 				DalroNia.Provider.CacheProvider.Set(DalroNia.Provider.CacheKey.NewMessages,dt,null);
 			}
 			else {
 				dt = cache as System.Data.DataTable;
 			}
-			int new_messages = dt.Select("[MID]=0 AND [UID]=" + _uid.ToString()).Length;
+			int new_messages = dt.Select("[Readed]=0 AND [RecipientId]=" + _uid.ToString()).Length;
 			if(new_messages != _new_messages) {
 				System.Web.HttpCookie cookie = DalroNia.Provider.CookieProvider.Get(DalroNia.Provider.CookieKey.UserKey);
 				cookie.Values["NewMessages"] = new_messages.ToString();
 				if(cookie.Values["Expires"] != string.Empty) {
-					if(cookie.Values["Faded"] != null)
+					if(cookie.Values["Expires"] != null)
 						cookie.Expires = System.DateTime.Parse(cookie.Values["Expires"]);
 				}
 				DalroNia.Provider.CookieProvider.Save(cookie);

@@ -11,12 +11,12 @@ namespace DalroNia.Kernel.Entity
 	{
 		public Vote(DataRow rs)
 		{
-			string[] items = rs["VoteItem"].ToString().Replace(".vote-item-split\n","").Split('\n');
-			Id=(int)rs["TopicId"];
-			Multivote = (bool)rs["MultiVote"];
+			string[] items = rs["Items"].ToString().Replace(".vote-item-split\n","").Split('\n');
+			Id=(int)rs["Id"];
+			Multivote = (bool)rs["Multiable"];
 			this.Type = (this.Multivote == true) ? VoteType.Multichoice : VoteType.Singlechoice;
 			this.Users = rs["Users"].ToString();
-			string tickets = rs["TicketNum"].ToString();
+			string tickets = rs["Tickets"].ToString();
 			if(tickets != "")
 			{
 				Tickets = this.GetTickets(tickets.Split(','));
@@ -30,8 +30,8 @@ namespace DalroNia.Kernel.Entity
 				Total += Tickets[i];
 			}
 			Items = this.GetVoteItems(items);
-			Require=(int)rs["VotedigCount"];
-			Expirty=(int)rs["VoteHours"];
+			Require=(int)rs["Require"];
+			Expirty=(int)rs["Expirty"];
 			AddTime=(DateTime)rs["AddTime"];
 		}
 		public int Id;

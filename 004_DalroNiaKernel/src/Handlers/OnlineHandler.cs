@@ -94,20 +94,20 @@ namespace DalroNia.Kernel.Handlers
             HttpCookie refreshCookie = CookieProvider.Get(_tag_cookie_refresh_tag);
             if (refreshCookie != null)
             {
-                DateTime refreshTime = DateTime.Parse(refreshCookie.Value);
+                DateTime refreshTime = DateTime.Parse(refreshCookie.Values[_tag_cookie_refresh_time]);
                 //根据容计时器计算出超时时间
                 TimeSpan timeSpan = DateTime.Now.Subtract(refreshTime);
                 int timeCounter = (int)timeSpan.TotalMinutes;
                 if (timeCounter > 0)
                 {
                     conn.ExecuteNonQuery("Delete From [<@'@>Online] Where ((" + timeCounter + ")) And UID=" + user.UID );
-                    refreshCookie.Value = refreshTime.AddMinutes(timeCounter).ToString(Constant.FORMAT_DATE_SIMPLE);
+                    refreshCookie.Values[_tag_cookie_refresh_time] = refreshTime.AddMinutes(timeCounter).ToString(Constant.FORMAT_DATE_SIMPLE);
                 }
             }
             else
             {
                 refreshCookie = CookieProvider.Set(_tag_cookie_refresh_tag);
-                refreshCookie.Value = DateTime.Now.ToString(Constant.FORMAT_DATE_SIMPLE);
+                refreshCookie.Values[_tag_cookie_refresh_time] = DateTime.Now.ToString(Constant.FORMAT_DATE_SIMPLE);
             }
             CookieProvider.Save(refreshCookie);
         }

@@ -141,7 +141,7 @@ namespace DalroNia.Kernel.Handlers
                 CookieProvider.Remove("CV-Login_UID");
                 UtilityHandler.Prompt("抱歉，因您违反论坛的可访问性规定，暂时被限制访问本论坛。");
             }
-            string wherestring = "SELECT * FROM kp_users WHERE ";
+            string wherestring = "SELECT * FROM [<@'@>Member] WHERE ";
             if (useduid)
             {
                 int uidvalue;
@@ -157,12 +157,12 @@ namespace DalroNia.Kernel.Handlers
             {
                 conn.Close();
                 CookieProvider.Remove("CV-Login_UID");
-                UtilityHandler.Prompt("抱歉，用户名不存在<br />请返回重试。", "microcool", "back", "返回上一页", true);
+                UtilityHandler.Prompt("抱歉，用户名不存在<br />请返回重试。", "microcool", "返回上一页", "javascript:history.back();", true);
             }
             DataRow dr = dt.Rows[0];
-            if ((bool)dr["IsBanned"] && !(dr["Banvisittime"] is System.DBNull) && (DateTime)dr["Banvisittime"] > DateTime.Today)
+            if ((bool)dr["Locked"] && !(dr["UnlockTime"] is System.DBNull) && (DateTime)dr["UnlockTime"] > DateTime.Today)
             {
-                string timebanned = ((DateTime)dr["Banvisittime"]).ToString("yyyy年M月d日");
+                string timebanned = ((DateTime)dr["UnlockTime"]).ToString("yyyy年M月d日");
                 conn.Close();
                 CookieProvider.Remove("CV-Login_UID");
                 UtilityHandler.Prompt("抱歉，该帐号暂时被限制登录至" + timebanned);
@@ -171,13 +171,13 @@ namespace DalroNia.Kernel.Handlers
             {
                 conn.Close();
                 CookieProvider.Remove("CV-Login_UID");
-                UtilityHandler.Prompt("密码错误", "microcool", "back", "返回上一页", true);
+                UtilityHandler.Prompt("密码错误", "microcool", "返回上一页", "javascript:history.back();", true);
             }
-            if (!(bool)dr["AccessMasks"])
+            if (!(bool)dr["Approved"])
             {
                 conn.Close();
                 CookieProvider.Remove("CV-Login_UID");
-                UtilityHandler.Prompt("您已经被论坛管理员锁定，暂时无法登录。<br />如有疑问，请联系论坛管理员。", "microcool", "back", "返回上一页", true);
+                UtilityHandler.Prompt("您已经被论坛管理员锁定，暂时无法登录。<br />如有疑问，请联系论坛管理员。", "microcool", "返回上一页", "javascript:history.back();", true);
             }
             if (!useduid && (string)dr["Username"] != id)
             {
@@ -185,9 +185,9 @@ namespace DalroNia.Kernel.Handlers
                 CookieProvider.Remove("CV-Login_UID");
                 UtilityHandler.Prompt("抱歉，用户名不存在<br />请返回重试。");
             }
-            if (dr["QuestionAnswer"].ToString() != "")
+            if (dr["LoginQuestion"].ToString() != "")
             {
-                if (question != dr["QuestionAnswer"].ToString() || answer != dr["answer"].ToString())
+                if (question != dr["LoginQuestion"].ToString() || answer != dr["LoginAnswer"].ToString())
                 {
                     conn.Close();
                     CookieProvider.Remove("CV-Login_UID");
@@ -220,12 +220,12 @@ namespace DalroNia.Kernel.Handlers
                 person.FadedLogin = fadedlogin == 1;
             }
             SaveLogin(uid, dr["Username"].ToString(), (int)dr["Groupid"], (int)dr["Credit0"], (int)dr["Credit1"], password, (DateTime)dr["Jointime"], person, savedays);
-            TimeSpan ts = DateTime.Now.Subtract((DateTime)dr["locktime"]);
+            TimeSpan ts = DateTime.Now.Subtract((DateTime)dr["LastTime"]);
             if (!(ts.TotalHours < 24.0))
             {
                 CalculateCredits(uid, Action.Login, conn);
             }
-            conn.ExecuteNonQuery("UPDATE kp_users SET locktime = '" + DataService.Now() + "', lastip = '" + Text.SqlEncode(Fetch.UserIp) + "' WHERE uid = " + uid.ToString());
+            conn.ExecuteNonQuery("UPDATE [<@'@>Member] SET LastTime = " + DataService.Now() + ", lastip = '" + Text.SqlEncode(Fetch.UserIp) + "' WHERE uid = " + uid.ToString());
             CacheProvider.Remove("Cache_UserGroup_");
         }
         /// <summary>
@@ -250,12 +250,12 @@ namespace DalroNia.Kernel.Handlers
             Cookie.Values["UID"] = uid.ToString();
             Cookie.Values["username"] = HttpContext.Current.Server.UrlEncode(username.Trim());
             Cookie.Values["groupid"] = groupid.ToString();
-            Cookie.Values["creditpwd"] = credit0.ToString();
-            Cookie.Values["answer"] = credit1.ToString();
+            Cookie.Values["Credit0"] = credit0.ToString();
+            Cookie.Values["Credit1"] = credit1.ToString();
             Cookie.Values["Token"] = Text.Token(string.Concat(new string[] { groupid.ToString(), password, credit0.ToString(), credit1.ToString(), username, uid.ToString(), jointime.ToString("HH:mm:ss") }));
-            Cookie.Values["psw"] = password;
+            Cookie.Values["Password"] = password;
             Cookie.Values["JoinTime"] = jointime.ToString("yyyy-MM-dd HH:mm:ss");
-            Cookie.Values["Locked"] = personal.FadedLogin ? "1" : "0";
+            Cookie.Values["Faded"] = personal.FadedLogin ? "1" : "0";
             Cookie.Values["Template"] = HttpContext.Current.Server.UrlEncode((personal.Template == "") ? Settings.Style.DefaultTemplate : personal.Template);
             Cookie.Values["TimeFormat"] = HttpContext.Current.Server.UrlEncode((personal.TimeFormat == "") ? Settings.Time.TimeFormat : personal.TimeFormat);
             Cookie.Values["DateFormat"] = HttpContext.Current.Server.UrlEncode((personal.DateFormat == "") ? Settings.Time.DateFormat : personal.DateFormat);
@@ -263,17 +263,17 @@ namespace DalroNia.Kernel.Handlers
             Cookie.Values["ReplyPageSize"] = ((personal.ReplyPageSize != 0) ? personal.ReplyPageSize.ToString() : Settings.Style.ReplyPageSize.ToString());
             Cookie.Values["TimeZone"] = ((personal.TimeZone != 0x270f) ? personal.TimeZone.ToString() : Settings.Time.TimeZone.ToString());
             Cookie.Values["MessagePrompt"] = personal.MessagePrompt.ToString();
-            Cookie.Values["Message"] = personal.MessageSound;
+            Cookie.Values["MessageSound"] = personal.MessageSound;
             Cookie.Values["FadedLogin"] = personal.FadedLogin ? "1" : "0";
-            Cookie.Values["ShowSignature"] = personal.ShowSignature ? "true" : "false";
+            Cookie.Values["ShowSignature"] = personal.ShowSignature ? "1" : "0";
             if (savedays > 0)
             {
                 Cookie.Expires = DateTime.Today.AddDays((double)savedays);
-                Cookie.Values["SavedDays"] = DateTime.Today.AddDays((double)savedays).ToString("yyyy-MM-dd HH:mm:ss");
+                Cookie.Values["Expires"] = DateTime.Today.AddDays((double)savedays).ToString("yyyy-MM-dd HH:mm:ss");
             }
-            else if ((Cookie.Values["SavedDays"] != string.Empty) && (Cookie.Values["SavedDays"] != null))
+            else if ((Cookie.Values["Expires"] != string.Empty) && (Cookie.Values["Expires"] != null))
             {
-                Cookie.Expires = DateTime.Parse(Cookie.Values["SavedDays"]);
+                Cookie.Expires = DateTime.Parse(Cookie.Values["Expires"]);
             }
             CookieProvider.Save(Cookie);
         }
@@ -288,7 +288,7 @@ namespace DalroNia.Kernel.Handlers
                 UtilityHandler.Prompt("本论坛使用 Cookie 记录保持用户登录状态，请开启 Cookie 后重试。");
             }
             Cookie.Values["Token"] = Text.Token(string.Concat(new string[] { user.GroupId.ToString(), password, user.Credit0.ToString(), user.Credit1.ToString(), user.Username, user.UID.ToString(), user.JoinTime.ToString("HH:mm:ss") }));
-            Cookie.Values["psw"] = password;
+            Cookie.Values["Password"] = password;
             CookieProvider.Save(Cookie);
         }
         /// <summary>
@@ -330,7 +330,7 @@ namespace DalroNia.Kernel.Handlers
                 conn.Close();
                 UtilityHandler.Prompt("自己不能添加自己为好友");
             }
-            string sql = "SELECT COUNT(*) FROM kp_users WHERE uid =" + fid.ToString();
+            string sql = "SELECT COUNT(*) FROM [<@'@>Member] WHERE uid =" + fid.ToString();
             count = (int)conn.ExecuteScalar(sql);
             if (count == 0)
             {
@@ -372,7 +372,7 @@ namespace DalroNia.Kernel.Handlers
                 conn.Close();
                 UtilityHandler.Prompt("自己不能添加自己为偶像");
             }
-            sql = "SELECT COUNT(*) FROM kp_users WHERE uid = " + idolid.ToString();
+            sql = "SELECT COUNT(*) FROM [<@'@>Member] WHERE uid = " + idolid.ToString();
             if (((int)conn.ExecuteScalar(sql)) == 0)
             {
                 conn.Close();
@@ -406,7 +406,7 @@ namespace DalroNia.Kernel.Handlers
                 conn.Close();
                 UtilityHandler.Prompt("指定的用户不存在，信短已被取消");
             }
-            sql = string.Format("INSERT INTO kp_messages (sendid, sender, recid, recipient, title, postdatetime, message) VALUES ({0},'{1}',{2},'{3}','{4}',GETDATE(),'{5}')", new object[] { user.UID, Text.SqlEncode(user.Username), u.UID, Text.SqlEncode(u.Username), Text.SqlEncode(title), Text.SqlEncode(body) });
+            sql = string.Format("INSERT INTO [<@'@>Message] (SenderId, SenderName, RecipientId, RecipientName, Title, SendTime, Body) VALUES ({0},'{1}',{2},'{3}','{4}',GETDATE(),'{5}')", new object[] { user.UID, Text.SqlEncode(user.Username), u.UID, Text.SqlEncode(u.Username), Text.SqlEncode(title), Text.SqlEncode(body) });
             conn.ExecuteNonQuery(sql);
             CacheProvider.Remove("LE_Cache_ShortMessageTable");
         }
@@ -424,7 +424,7 @@ namespace DalroNia.Kernel.Handlers
             {
                 return;
             }
-            string sql = string.Format("INSERT INTO kp_messages (sendid, sender, recid, recipient, title, postdatetime, message) VALUES ({0},'{1}',{2},'{3}','{4}',GETDATE(),'{5}')", new object[] { user.UID, Text.SqlEncode(user.Username), u.UID, Text.SqlEncode(u.Username), Text.SqlEncode(title), Text.SqlEncode(body) });
+            string sql = string.Format("INSERT INTO [<@'@>Message] (SenderId, SenderName, RecipientId, RecipientName, Title, SendTime, Body) VALUES ({0},'{1}',{2},'{3}','{4}',GETDATE(),'{5}')", new object[] { user.UID, Text.SqlEncode(user.Username), u.UID, Text.SqlEncode(u.Username), Text.SqlEncode(title), Text.SqlEncode(body) });
             conn.ExecuteNonQuery(sql);
             CacheProvider.Remove("LE_Cache_ShortMessageTable");
         }
@@ -438,7 +438,7 @@ namespace DalroNia.Kernel.Handlers
             {
                 return;
             }
-            string sql = string.Format("INSERT INTO kp_messages (sendid, sender, recid, recipient, title, postdatetime, message) VALUES ({0},'{1}',{2},'{3}','{4}',GETDATE(),'{5}')", new object[] { 0, "系统消息", u.UID, Text.SqlEncode(u.Username), Text.SqlEncode(title), Text.SqlEncode(body) });
+            string sql = string.Format("INSERT INTO [<@'@>Message] (SenderId, SenderName, RecipientId, RecipientName, Title, SendTime, Body) VALUES ({0},'{1}',{2},'{3}','{4}',GETDATE(),'{5}')", new object[] { 0, "系统消息", u.UID, Text.SqlEncode(u.Username), Text.SqlEncode(title), Text.SqlEncode(body) });
             conn.ExecuteNonQuery(sql);
             CacheProvider.Remove("LE_Cache_ShortMessageTable");
         }
@@ -454,7 +454,7 @@ namespace DalroNia.Kernel.Handlers
             doc.XmlResolver = null;
             doc.Load(path);
             XmlNode creditsactionnode = doc.DocumentElement.ChildNodes[(int)action];
-            string sql = "UPDATE kp_users SET ";
+            string sql = "UPDATE [<@'@>Member] SET ";
             for (int num = 1; num < creditsactionnode.ChildNodes.Count; num++)
             {
                 sql = sql + ((num == 1) ? "" : ",") + "Credit" + (num - 1).ToString() + " = Credit" + (num - 1).ToString() + " + " + creditsactionnode.ChildNodes[num].InnerText;
@@ -479,7 +479,7 @@ namespace DalroNia.Kernel.Handlers
             doc.XmlResolver = null;
             doc.Load(path);
             XmlNode creditsactionnode = doc.DocumentElement.ChildNodes[(int)action];
-            string sql = "UPDATE kp_users SET ";
+            string sql = "UPDATE [<@'@>Member] SET ";
             for (int num = 1; num < creditsactionnode.ChildNodes.Count; num++)
             {
                 sql = sql + ((num == 1) ? "" : ",") + "Credit" + (num - 1).ToString() + " = Credit" + (num - 1).ToString() + " + " + creditsactionnode.ChildNodes[num].InnerText;

@@ -672,7 +672,7 @@ namespace DalroNia.Kernel.Handlers
         public static Vote GetVote(int voteid, Connection conn)
         {
             Vote vote = null;
-            string sql = string.Concat(string.Intern("SELECT * FROM [cv_forum_votes](nolock) WHERE id="), voteid);
+            string sql = string.Concat(string.Intern("SELECT * FROM [<@'@>Vote] WHERE id="), voteid);
             DataTable dt = conn.ExecuteQuery(sql);
             if (dt.Rows.Count > 0)
             {
@@ -693,7 +693,7 @@ namespace DalroNia.Kernel.Handlers
             }
             tickets = tickets.Substring(0, tickets.Length - 1);
 
-            string sql = string.Concat(string.Intern("UPDATE [cv_forum_votes] SET users='"), DalroNia.Provider.Text.SqlEncode(v.Users), string.Intern("', tickets='"), tickets, string.Intern("' WHERE id="), v.Id);
+            string sql = string.Concat(string.Intern("UPDATE [<@'@>Vote] SET users='"), DalroNia.Provider.Text.SqlEncode(v.Users), string.Intern("', tickets='"), tickets, string.Intern("' WHERE id="), v.Id);
             conn.ExecuteNonQuery(sql);
         }
 
