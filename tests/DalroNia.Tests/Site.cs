@@ -10,15 +10,13 @@ namespace DalroNia.Tests
 	/// <summary>A fresh copy of the site, started as the README does (./start), on ports of its own.</summary>
 	public class Site : IDisposable
 	{
-		static int nextPort = 18080 + (Process.GetCurrentProcess().Id % 50) * 20;
-
 		public readonly int Port;
 		public readonly string Root;
 		readonly Process process;
 
 		public Site()
 		{
-			Port = Interlocked.Add(ref nextPort, 3);
+			Port = FreePort();
 			string repo = Repo();
 			string run = Path.Combine(Path.GetTempPath(), "dalronia-test-" + Port);
 			Root = Path.Combine(run, "site");
@@ -27,6 +25,8 @@ namespace DalroNia.Tests
 			psi.RedirectStandardOutput = true;
 			psi.EnvironmentVariables["NO_BUILD"] = "1";
 			psi.EnvironmentVariables["PORT"] = Port.ToString();
+			psi.EnvironmentVariables["FCGI_PORT"] = FreePort().ToString();
+			psi.EnvironmentVariables["SMTP_PORT"] = FreePort().ToString();
 			psi.EnvironmentVariables["RUN_DIR"] = run;
 			process = Process.Start(psi);
 			for (int i = 0; i < 600; i++)
@@ -39,6 +39,15 @@ namespace DalroNia.Tests
 				catch (WebException) { Thread.Sleep(200); }
 			}
 			throw new Exception("the site did not start on port " + Port);
+		}
+
+		static int FreePort()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return port;
 		}
 
 		static string Repo()
