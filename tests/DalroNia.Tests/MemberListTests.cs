@@ -17,10 +17,18 @@ namespace DalroNia.Tests
 
 			public Forum()
 			{
-				Site.Install("access", "测试论坛", "站长", "secret1");
-				for (int i = 1; i <= 25; i++)
-					Site.Scalar(string.Format("insert into dn_Member (Username, Password, Email, JoinIp, JoinTime) values ('会员{0:00}', 'x', 'm{0}@x', '127.0.0.1', '2001-01-{0:00} 10:00:00')", i));
-				Request("/login.aspx", Admin, "username=" + Uri.EscapeDataString("站长") + "&password=secret1");
+				try
+				{
+					Site.Install("access", "测试论坛", "站长", "secret1");
+					for (int i = 1; i <= 25; i++)
+						Site.Scalar(string.Format("insert into dn_Member (Username, Password, Email, JoinIp, JoinTime) values ('会员{0:00}', 'x', 'm{0}@x', '127.0.0.1', '2001-01-{0:00} 10:00:00')", i));
+					Request("/login.aspx", Admin, "username=" + Uri.EscapeDataString("站长") + "&password=secret1");
+				}
+				catch
+				{
+					Site.Dispose(); // xunit disposes no fixture whose constructor threw
+					throw;
+				}
 			}
 
 			public string Request(string path, CookieContainer cookies, string form = null)

@@ -10,7 +10,7 @@ namespace DalroNia.Tests
 	/// <summary>F19 edit profile, F20 password and question, F21 permissions, F22 personal settings, F23 style, F24 style sheet: one installed site.</summary>
 	public class ProfileTests : IClassFixture<ProfileTests.Forum>
 	{
-		/// <summary>An installed site with a second style "blue", members 会员甲 and 会员乙 (password pw1), and the administrator logged in.</summary>
+		/// <summary>An installed site with a second style "blue", members 会员甲 and 会员乙 (password pw1, the 10 credits a new member gets), and the administrator logged in.</summary>
 		public class Forum : IDisposable
 		{
 			public readonly Site Site = new Site();
@@ -33,7 +33,7 @@ namespace DalroNia.Tests
 				// the template list is read for the first time on a request that asks for a template by query
 				BlueHome = Request("/index.aspx?templateid=blue", Blue);
 				foreach (string name in new[] { "会员甲", "会员乙" })
-					Site.Scalar("insert into dn_Member (Username, Password, Email, JoinIp) values ('" + name + "', '" + Md5("pw1") + "', 'm@x', '127.0.0.1')");
+					Site.Scalar("insert into dn_Member (Username, Password, Email, JoinIp, Credit0) values ('" + name + "', '" + Md5("pw1") + "', 'm@x', '127.0.0.1', 10)");
 				Login("站长", "secret1", Admin);
 			}
 
@@ -48,7 +48,6 @@ namespace DalroNia.Tests
 				return Request("/login.aspx", cookies, "username=" + Uri.EscapeDataString(username) + "&password=" + Uri.EscapeDataString(password));
 			}
 
-			static int dumpN; // DEBUG
 			public string Request(string path, CookieContainer cookies, string form = null)
 			{
 				HttpWebRequest req = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + Site.Port + path);
@@ -68,7 +67,7 @@ namespace DalroNia.Tests
 				catch (WebException e) when (e.Response != null) { res = (HttpWebResponse)e.Response; }
 				using (res)
 				using (StreamReader reader = new StreamReader(res.GetResponseStream()))
-				{ string dbg = res.ContentType + "\n" + reader.ReadToEnd(); File.WriteAllText("/tmp/p8140/dump_" + (++dumpN) + ".html", path + "\n" + dbg); return dbg; } // DEBUG
+					return res.ContentType + "\n" + reader.ReadToEnd();
 			}
 
 			public void Dispose()
@@ -120,10 +119,13 @@ namespace DalroNia.Tests
 			string token = Token(forum.Request("/Security.aspx", member));
 			Assert.Contains("安全设置修改成功。", forum.Request("/Security.aspx", member,
 				"OperationToken=" + token + "&Password=pw1&NewPassword=pw2&NewQuestion=" + Uri.EscapeDataString("宠物") + "&NewAnswer=cat"));
-			Assert.Contains("<td>宠物</td>", forum.Request("/Security.aspx", member)); // still logged in
+			// still logged in, and the session knows the new password
+			token = Token(forum.Request("/Security.aspx", member));
+			Assert.Contains("安全设置修改成功。", forum.Request("/Security.aspx", member,
+				"OperationToken=" + token + "&Password=pw2&Answer=cat&NewQuestion=" + Uri.EscapeDataString("宠物") + "&NewAnswer=dog"));
 			Assert.Contains("密码错误", forum.Login("会员甲", "pw1", new CookieContainer()));
 			Assert.Contains("登录成功", forum.Login("会员甲", "pw2", new CookieContainer()));
-			Assert.Equal(Forum.Md5("cat"), forum.Site.Scalar("select Answer from dn_Member where Username = '会员甲'"));
+			Assert.Equal(Forum.Md5("dog"), forum.Site.Scalar("select Answer from dn_Member where Username = '会员甲'"));
 		}
 
 		[Fact]
@@ -142,6 +144,7 @@ namespace DalroNia.Tests
 			var member = new CookieContainer();
 			forum.Login("会员乙", "pw1", member);
 			string page = forum.Request("/Permission.aspx", member);
+			Assert.Contains("用户组：普通会员", page);
 			Assert.Contains("<tr><th>使用签名</th><td>允许</td></tr>", page);
 			Assert.Contains("<tr><th>签名中使用 Flash</th><td>不允许</td></tr>", page);
 		}
