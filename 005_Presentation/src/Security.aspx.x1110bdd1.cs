@@ -71,7 +71,7 @@ public class _Security : Main {
 						conn.ExecuteNonQuery(SQL);
 	
 						if ((type & 1) > 0) {
-							UserHandler.ResetPassword(user, Post("NewPassword"));
+							UserHandler.ResetPassword(user, Text.MD5(Post("NewPassword")));
 						}
 						Prompt("安全设置修改成功。", null, "返回安全设置", "?action=security", false);
 					}

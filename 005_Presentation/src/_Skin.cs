@@ -29,7 +29,7 @@ public class _Skin : Main
         {
             if (TemplateName != Post("style"))
             {
-                HttpCookie cookie = CookieProvider.Get("template");
+                HttpCookie cookie = CookieProvider.Get("TemplateIdentifier");
 
                 cookie.Value = Post("style");
                 cookie.Expires = System.DateTime.Now.AddYears(1);
