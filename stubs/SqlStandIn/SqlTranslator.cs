@@ -975,7 +975,7 @@ namespace SqlStandIn
                 if (!g.IsGroup || g.Kids.Count == 0) continue;
                 if (!(list[i - 1].IsName || list[i - 1].Is("with"))) continue;
                 bool hints = g.Kids.All(x => x.IsOp(",") || x.IsGroup || (x.Kind == TokKind.Word && TableHints.Contains(x.Text)));
-                if (!hints || !g.Kids.Any(x => x.Kind == TokKind.Word)) continue;
+                if (!hints || !g.Kids.Any(x => !x.IsGroup && x.Kind == TokKind.Word && TableHints.Contains(x.Text))) continue;
                 if (list[i - 1].Is("with"))
                 {
                     list.RemoveRange(i - 1, 2);
