@@ -26,6 +26,7 @@ public class _Modify : Main
 		}else{
 			this.Using("modify");
 			ShowEditor();
+			edt.st.SetAttribute("action", "/Modify.aspx?id=" + TopicId);
 			this.Set("voteeditor", edt.ToString());
 			this.Output();
 		}
@@ -34,7 +35,7 @@ public class _Modify : Main
 		
 	private void ShowEditor()
 	{
-		System.Data.DataTable dt = this.conn.ExecuteQuery("SELECT *,topic_id AS id FROM bx_Topics WHERE topic_id=" + TopicId);
+		System.Data.DataTable dt = this.conn.ExecuteQuery("SELECT r.*, t.BoardId, t.SubjectId, t.Title, t.Require, t.Price FROM [<@'@>Reply] r, [<@'@>Topic] t WHERE t.Id=r.TopicId AND r.Id=" + TopicId);
 
 		System.Data.DataRow rd = null;
 		
@@ -47,25 +48,25 @@ public class _Modify : Main
 		
 		if(!this.user.IsAdmin)
 		{
-			if((bool)rd["is_reply"] || (bool)rd["is_deleted"])
+			if((bool)rd["Deleted"])
 			{
 				this.Prompt("未知的错误。");
 			}
 		}
 		
-		edt.TopicId = (int)rd["topic_id"];
+		edt.TopicId = (int)rd["TopicId"];
 		
-		edt.BoardId = (int)rd["board_id"];
+		edt.BoardId = (int)rd["BoardId"];
 		
-		edt.SubjectId = (int)rd["subject_id"];
+		edt.SubjectId = (int)rd["SubjectId"];
 		
-		edt.UID = (int)rd["uid"];
+		edt.UID = (int)rd["AuthorId"];
 		
-		edt.Username = rd["author"].ToString();
+		edt.Username = rd["AuthorName"].ToString();
 		
-		edt.EffectMinutes = Convert.ToInt32(DateTime.Now.Subtract((DateTime)rd["submit_time"]).TotalMinutes);
+		edt.EffectMinutes = Convert.ToInt32(DateTime.Now.Subtract((DateTime)rd["IssueTime"]).TotalMinutes);
 		
-		string html = rd["topic_html"].ToString();
+		string html = rd["Body"].ToString();
 
 		string x = "\\[attach:(\\d+)\\]";
 
@@ -73,7 +74,7 @@ public class _Modify : Main
 		
 		edt.Content = html;
 		
-		edt.Title = rd["topic_title"].ToString();
+		edt.Title = rd["Title"].ToString();
 		
 		edt.Require = (int)rd["require"];
 		
@@ -83,11 +84,11 @@ public class _Modify : Main
 		
 		edt.VoteIds = rd["voteids"].ToString();
 		
-		this.AddStep(rd["topic_title"].ToString(), "Topic.aspx?id=" + rd["topic_id"].ToString());
+		this.AddStep(rd["Title"].ToString(), "Topic.aspx?id=" + rd["TopicId"].ToString());
 		
-		this.AddStep(Text.Left(rd["topic_html"].ToString(), 40, true), "Modify.aspx?id=" + rd["id"].ToString());
+		this.AddStep(Text.Left(rd["Body"].ToString(), 40, true), "Modify.aspx?id=" + rd["Id"].ToString());
 		
-		int firstId = (int)this.conn.ExecuteScalar("SELECT MIN(id) FROM bx_Topics WHERE topic_id=" + edt.TopicId.ToString());
+		int firstId = (int)this.conn.ExecuteScalar("SELECT MIN(Id) FROM [<@'@>Reply] WHERE TopicId=" + edt.TopicId.ToString());
 		
 		if(!this.user.IsAdmin)
 		{
@@ -163,7 +164,7 @@ public class _Modify : Main
 
 				DateTime nowTime=DateTime.Now;
 
-		    	TimeSpan span=nowTime.Subtract((DateTime)rd["submit_time"]);
+		    	TimeSpan span=nowTime.Subtract((DateTime)rd["IssueTime"]);
 
 		    	delay = Convert.ToInt32(span.TotalHours);
 

@@ -115,7 +115,7 @@ public class _Topic : Main {
         SQL[0] = Query;
         SQL[1] = " WHERE [<@'@>Reply].TopicId = ";
         SQL[2] = _topic.Id.ToString();
-        SQL[3] = " ";
+        SQL[3] = " AND [<@'@>Reply].Deleted = 0 ";
         SQL[4] = OnlyAuthor ? string.Concat(" AND [<@'@>Reply].AuthorId = ", _topic.AuthorId) : "";
         Query = string.Concat(SQL);
         if (_pager.CurrentPage > 1) {
@@ -125,7 +125,7 @@ public class _Topic : Main {
             paged[2] = _pager.PreviousRecords.ToString();
             paged[3] = " Id FROM [<@'@>Reply] WHERE TopicId = ";
             paged[4] = _topic.Id.ToString();
-            paged[5] = " ";
+            paged[5] = " AND Deleted = 0 ";
             paged[6] = OnlyAuthor ? " AND AuthorId = " + _topic.AuthorId.ToString() : "";
             paged[7] = " ORDER BY Id ASC) AS p)";
             Query = string.Concat(paged);

@@ -16,22 +16,26 @@ public class _Attach : BasePage
         {
             UtilityHandler.Prompt("Invalid");
         }
+        if (Settings.Attach.ProtectAttachLinks && !Fetch.Referrer.StartsWith(Fetch.SiteAddress))
+        {
+            UtilityHandler.Prompt("Invalid");
+        }
         int attId;
         int.TryParse(attIdText, out attId);
-        string cmdText = "select * from BBSAttchs where AttId=" + attId.ToString();
+        string cmdText = "select * from [<@'@>Attach] where Id=" + attId.ToString();
         IDataReader reader = base.conn.ExecuteReader(cmdText);
         if (!reader.Read())
         {
             reader.Close();
             UtilityHandler.Prompt("Invalid");
         }
-        string path = Fetch.MapPath("UploadFile/" + reader["SavedName"]);
-        string fileName = reader["FileName"].ToString();
-        string fileType = reader["FileType"].ToString();
+        string path = Fetch.MapPath("uploads/" + reader["AttachPath"]);
+        string fileName = reader["AttachName"].ToString();
+        string fileType = reader["AttachType"].ToString();
         reader.Close();
-        if (fileType != "image")
+        if (fileType != "1")
         {
-            base.conn.ExecuteNonQuery("update BBSAttchs set Downloads=Downloads+1 where AttId=" + attId.ToString());
+            base.conn.ExecuteNonQuery("update [<@'@>Attach] set Downloads=Downloads+1 where Id=" + attId.ToString());
         }
         base.conn.Close();
         if (!File.Exists(path))
@@ -69,7 +73,7 @@ public class _Attach : BasePage
                 break;
         }
         base.Response.ContentType = contentType;
-        if (fileType != "image")
+        if (fileType != "1")
         {
             if (extension != ".manifest")
             {

@@ -84,13 +84,13 @@ public class _Delete : Main
     {
         if (_action == "Delpostboard")
         {
-            var replyinfo = conn.ExecuteQuery("select * from [post] where postID=" + _replyid);
+            var replyinfo = conn.ExecuteQuery("select r.*, t.BoardId from [<@'@>Reply] r, [<@'@>Topic] t where t.Id=r.TopicId and r.Id=" + _replyid);
             if (replyinfo.Rows.Count < 1)
                 Prompt("没找到合法帖子。");
             var replyrow = replyinfo.Rows[0];
             if (!user.IsAdmin)
             {
-                var replyuserinfo = new User((int) replyrow["postuserID"], conn);
+                var replyuserinfo = new User((int) replyrow["AuthorId"], conn);
                 if (user.IsManager)
                 {
                     if (user.UID != replyuserinfo.UID)
@@ -123,13 +123,13 @@ public class _Delete : Main
                 }
             }
 
-            _ids = replyrow["parentID"].ToString();
+            _ids = replyrow["TopicId"].ToString();
         }
 
         var boardid = -1;
         _replies = 0;
         var boardname = "";
-        var topicinfo = conn.ExecuteQuery("select * from [post] where postID in (" + _ids + ")");
+        var topicinfo = conn.ExecuteQuery("select t.*, b.BoardName from [<@'@>Topic] t, [<@'@>Board] b where b.Id=t.BoardId and t.Id in (" + _ids + ")");
         foreach (DataRow topicrow in topicinfo.Rows)
         {
             if (boardid != (int) topicrow["boardID"])
@@ -140,9 +140,9 @@ public class _Delete : Main
                 boardname = topicrow["boardname"].ToString();
             }
 
-            _replies += (int) topicrow["child"];
+            _replies += (int) topicrow["Replies"];
             if (user.IsAdmin) continue;
-            var topicuserinfo = new User((int) topicrow["postuserID"], conn);
+            var topicuserinfo = new User((int) topicrow["AuthorId"], conn);
             if (user.IsManager)
             {
                 if (user.UID != topicuserinfo.UID)
@@ -178,7 +178,7 @@ public class _Delete : Main
             if (restrict.DisallowDeleteTopic) Prompt("当前版面禁止删除");
         }
 
-        AddStep(boardname, "list.aspx?boardid=" + _boardid);
+        AddStep(boardname, "board.aspx?boardid=" + _boardid);
         if (_action == "Delpostall")
         {
             Set("messagetype", UserHandler.OperationToken(user, _action + _ids + _replies));
@@ -202,13 +202,13 @@ public class _Delete : Main
     {
         if (_ids == "")
             Prompt("要删除的帖子的ID不能为空!");
-        var lastdeltopics = conn.ExecuteNonQuery("update [post] set poststatus=-1 where postID in (" + _ids + ")");
+        var lastdeltopics = conn.ExecuteNonQuery("update [<@'@>Topic] set Deleted=1 where Id in (" + _ids + ")");
         if (lastdeltopics == 0) return;
 
-        conn.ExecuteNonQuery("update [board] set topics=topics-" + lastdeltopics + ",replies=replies-" + _replies +
-                             " where boardID=" + _boardid);
-        var tablepostlist = conn.ExecuteQuery("select postuserID,title from [post] where postID in (" + _ids +
-                                              ") order by postuserID");
+        conn.ExecuteNonQuery("update [<@'@>Board] set topics=topics-" + lastdeltopics + ",replies=replies-" + _replies +
+                             " where Id=" + _boardid);
+        var tablepostlist = conn.ExecuteQuery("select AuthorId,title from [<@'@>Topic] where Id in (" + _ids +
+                                              ") order by AuthorId");
         var title = string.Empty;
         var userid = 0;
         var usertopics = 0;
@@ -216,13 +216,13 @@ public class _Delete : Main
         {
             title = tablepostlist_rows["title"].ToString();
             if (sndtome)
-                UserHandler.CalculateCredits((int) tablepostlist_rows["postuserID"], Action.DeleteTopic, conn);
-            if (userid != (int) tablepostlist_rows["postuserID"])
+                UserHandler.CalculateCredits((int) tablepostlist_rows["AuthorId"], Action.DeleteTopic, conn);
+            if (userid != (int) tablepostlist_rows["AuthorId"])
             {
                 if (userid != 0)
-                    conn.ExecuteNonQuery("update [user] set topics=topics-" + usertopics + " where userID=" +
+                    conn.ExecuteNonQuery("update [<@'@>Member] set topics=topics-" + usertopics + " where UID=" +
                                          userid.ToString());
-                userid = (int) tablepostlist_rows["postuserID"];
+                userid = (int) tablepostlist_rows["AuthorId"];
                 usertopics = 1;
             }
             else
@@ -236,7 +236,7 @@ public class _Delete : Main
                     Post("delreason"), conn);
         }
 
-        conn.ExecuteNonQuery("update [user] set topics=topics-" + usertopics + " where userID=" + userid.ToString());
+        conn.ExecuteNonQuery("update [<@'@>Member] set topics=topics-" + usertopics + " where UID=" + userid.ToString());
 
         var lastpost = new string[7];
         lastpost[0] = "0";
@@ -247,8 +247,8 @@ public class _Delete : Main
         lastpost[5] = "0";
         lastpost[6] = "";
         var dr = conn.ExecuteReader(
-            "select top 1 postID,title,postuserID,postusername,postdatetime,lastreplyuserID,lastreplyusername from [post] where boardID=" +
-            _boardid + " and poststatus>=0 order by lastdatetime desc");
+            "select top 1 Id,Title,AuthorId,AuthorName,IssueTime,LastReplyUID,LastReplyAuthor from [<@'@>Topic] where BoardId=" +
+            _boardid + " and Deleted=0 order by LastReplyTime desc");
         if (dr.Read())
         {
             lastpost[0] = dr[0].ToString();
@@ -266,11 +266,11 @@ public class _Delete : Main
         }
 
         dr.Close();
-        conn.ExecuteNonQuery("update [board] set lastpostID=" + lastpost[0] + ",lasttitle='" +
-                             lastpost[1].Replace("'", "''") + "',lastuserID=" + lastpost[2] + ",lastusername='" +
-                             lastpost[3].Replace("'", "''") + "',lastdatetime=" +
+        conn.ExecuteNonQuery("update [<@'@>Board] set LastTopicId=" + lastpost[0] + ",LastTopicTitle='" +
+                             lastpost[1].Replace("'", "''") + "',LastTopicUID=" + lastpost[2] + ",LastTopicAuthor='" +
+                             lastpost[3].Replace("'", "''") + "',LastTopicTime=" +
                              DalroNia.Kernel.DALFactory.DataAccess.DataService.DateVar(lastpost[4]) +
-                             " where boardID=" + _boardid);
+                             " where Id=" + _boardid);
         Statistic.Replies -= _replies;
         Statistic.Topics -= lastdeltopics;
         Statistic.Save();
@@ -278,27 +278,27 @@ public class _Delete : Main
         CacheProvider.Remove("forum_newposts");
         CacheProvider.Remove("forum_boardlist");
         Prompt(string.Concat("删除成功，在此操作中共删除主题", lastdeltopics, "个及回复", _replies, "个！"), "成功删除",
-            "list.aspx?boardid=" + _boardid, "list.aspx?boardid=" + _boardid, false);
+            "board.aspx?boardid=" + _boardid, "board.aspx?boardid=" + _boardid, false);
     }
 
     private void delreply()
     {
-        var replyinfo = conn.ExecuteQuery("select title,postuserID from [post] where postID=" + _replyid);
+        var replyinfo = conn.ExecuteQuery("select Body,AuthorId from [<@'@>Reply] where Id=" + _replyid);
         var postuserid = 0;
         var title = "";
         if (replyinfo.Rows.Count > 0)
         {
-            title = (string) replyinfo.Rows[0]["title"];
-            postuserid = (int) replyinfo.Rows[0]["postuserID"];
+            title = (string) replyinfo.Rows[0]["Body"];
+            postuserid = (int) replyinfo.Rows[0]["AuthorId"];
         }
 
-        conn.ExecuteNonQuery("delete from [post] where postID=" + _replyid);
-        conn.ExecuteNonQuery("update [board] set replies=replies-1 where boardID=" + _boardid);
-        var child = conn.ExecuteScalar("select count(*) from [post] where parentID=" + _ids +
-                                       " and postID<>parentID").ToString();
-        conn.ExecuteNonQuery("update [post] set lastreplyuserID=" + postuserid.ToString() + ",child=" + child +
-                             " where postID=" + _ids);
-        conn.ExecuteNonQuery("update [user] set replies=replies-1 where userID=" + postuserid.ToString());
+        conn.ExecuteNonQuery("update [<@'@>Reply] set Deleted=1 where Id=" + _replyid);
+        conn.ExecuteNonQuery("update [<@'@>Board] set replies=replies-1 where Id=" + _boardid);
+        var child = conn.ExecuteScalar("select count(*) from [<@'@>Reply] where TopicId=" + _ids +
+                                       " and Deleted=0 and Id<>(select min(Id) from [<@'@>Reply] where TopicId=" + _ids + ")").ToString();
+        conn.ExecuteNonQuery("update [<@'@>Topic] set LastReplyUID=" + postuserid.ToString() + ",Replies=" + child +
+                             " where Id=" + _ids);
+        conn.ExecuteNonQuery("update [<@'@>Member] set replies=replies-1 where UID=" + postuserid.ToString());
         if (sndtome)
             UserHandler.CalculateCredits(postuserid, Action.DeleteReply, conn);
         Statistic.Replies--;

@@ -73,7 +73,7 @@ public class _Search : Main
 
         if (Get("st") == "2" && (userKeyword != "" || userId != ""))
         {
-            _searchTable = "INNER JOIN Posts ON Posts.TopicID = Topics.TopicID ";
+            _searchTable = "INNER JOIN [<@'@>Reply] ON <@'@>Reply.TopicId = <@'@>Topic.Id ";
             _searchCondition = " WHERE 1=1";
             _listPager.SetItem("st", "2");
         }
@@ -98,7 +98,7 @@ public class _Search : Main
             {
                 Prompt("月份错误重试！");
             }
-            _searchCondition += " AND (Topics.PostTime BETWEEN " +
+            _searchCondition += " AND (<@'@>Topic.IssueTime BETWEEN " +
                                 DataService.DateVar(startMonthDateTime.ToString("yyyy-MM-dd")) + " AND " +
                                 DataService.DateVar(endMonthDateTime.ToString("yyyy-MM-dd HH:mm:ss")) + ")";
             _listPager.SetItem("start", startMonthDateTime.ToString("yyyy-MM-dd"));
@@ -112,29 +112,29 @@ public class _Search : Main
                 var boardIds = boardId.Split(',');
                 for (var i = 0; i < boardIds.Length; i++)
                     boardIds[i] = "'" + SqlEncode(boardIds[i].Trim()) + "'";
-                _searchCondition += " AND Topics.BoardID IN (" + string.Join(",", boardIds) + ")";
+                _searchCondition += " AND <@'@>Topic.BoardId IN (" + string.Join(",", boardIds) + ")";
             }
             else
-                _searchCondition += " AND Topics.BoardID = '" + SqlEncode(boardId) + "'";
+                _searchCondition += " AND <@'@>Topic.BoardId = '" + SqlEncode(boardId) + "'";
             _listPager.SetItem("posed_on", boardId);
         }
 
         if (userKeyword != "")
         {
             if (Get("scope") == "all")
-                _searchCondition += " AND (Topics.PostUserName = '" + SqlEncode(userKeyword) +
-                                    "' OR Topics.LastPostUserName = '" + SqlEncode(userKeyword) + "')";
+                _searchCondition += " AND (<@'@>Topic.AuthorName = '" + SqlEncode(userKeyword) +
+                                    "' OR <@'@>Topic.LastReplyAuthor = '" + SqlEncode(userKeyword) + "')";
             else
-                _searchCondition += " AND Topics.PostUserName = '" + SqlEncode(userKeyword) + "'";
+                _searchCondition += " AND <@'@>Topic.AuthorName = '" + SqlEncode(userKeyword) + "'";
             _listPager.SetItem("user", userKeyword);
         }
         else if (userId != "")
         {
             if (Get("scope") == "all")
-                _searchCondition += " AND (Topics.PostUserID = " + userId +
-                                    " OR Topics.LastPostUserID = " + userId + ")";
+                _searchCondition += " AND (<@'@>Topic.AuthorId = " + userId +
+                                    " OR <@'@>Topic.LastReplyUID = " + userId + ")";
             else
-                _searchCondition += " AND Topics.PostUserID = " + userId;
+                _searchCondition += " AND <@'@>Topic.AuthorId = " + userId;
         }
 
         if (_keyword != "")
@@ -143,12 +143,12 @@ public class _Search : Main
             string keywordCondition;
             if (searchField == "content" && user.NormalPermission.UserSearch == PermissionEnum.Disable)
             {
-                _searchTable = "INNER JOIN Posts ON Posts.TopicID = Topics.TopicID ";
-                keywordCondition = "(Topics.Title LIKE '%" + SqlEncode(_keyword) +
-                                   "%' OR Posts.Content LIKE '%" + SqlEncode(_keyword) + "%')";
+                _searchTable = "INNER JOIN [<@'@>Reply] ON <@'@>Reply.TopicId = <@'@>Topic.Id ";
+                keywordCondition = "(<@'@>Topic.Title LIKE '%" + SqlEncode(_keyword) +
+                                   "%' OR <@'@>Reply.Body LIKE '%" + SqlEncode(_keyword) + "%')";
             }
             else
-                keywordCondition = "Topics.Title LIKE '%" + SqlEncode(_keyword) + "%'";
+                keywordCondition = "<@'@>Topic.Title LIKE '%" + SqlEncode(_keyword) + "%'";
             _searchCondition += " AND " + keywordCondition;
             _listPager.SetItem("keyword", _keyword);
         }
@@ -159,9 +159,9 @@ public class _Search : Main
         _listPager.SetItem("order", _sortDirection);
 
         _sortField = Get("sort");
-        if (_sortField != "TopicID" && _sortField != "PostTime" && _sortField != "LastPostTime" &&
-            _sortField != "Hits")
-            _sortField = "TopicID";
+        if (_sortField != "Id" && _sortField != "IssueTime" && _sortField != "LastReplyTime" &&
+            _sortField != "Views")
+            _sortField = "Id";
         _listPager.SetItem("sort", _sortField);
         return true;
     }
@@ -172,7 +172,7 @@ public class _Search : Main
         if (!_listPager.GetTotal())
         {
             string searchResult = string.Empty;
-            searchResult = "SELECT COUNT(*) FROM Topics " + _searchTable + _searchCondition;
+            searchResult = "SELECT COUNT(*) FROM [<@'@>Topic] " + _searchTable + _searchCondition;
 
             _listPager.Total = (int)conn.ExecuteScalar(searchResult);
         }
@@ -198,12 +198,12 @@ public class _Search : Main
             aggregate = "MAX";
         }
         string sqlQuery;
-        sqlQuery = "SELECT TOP " + _listPager.Per + " * FROM Topics " + _searchTable + _searchCondition;
+        sqlQuery = "SELECT TOP " + _listPager.Per + " *, (SELECT BoardName FROM [<@'@>Board] WHERE <@'@>Board.Id = <@'@>Topic.BoardId) AS BoardName FROM [<@'@>Topic] " + _searchTable + _searchCondition;
         if (_listPager.CurrentPage > 1)
         {
             sqlQuery += " AND " + _sortField + " " + compare + " (SELECT " + aggregate + "(" + _sortField + ")";
             sqlQuery += " FROM (SELECT TOP " + (_listPager.PreviousRecords + 1) + " " + _sortField +
-                        " FROM Topics " + _searchTable + _searchCondition +
+                        " FROM [<@'@>Topic] " + _searchTable + _searchCondition +
                         " ORDER BY " + _sortField + " " + _sortDirection + ") AS T)";
         }
         sqlQuery += " ORDER BY " + _sortField + " " + _sortDirection;

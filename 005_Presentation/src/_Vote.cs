@@ -76,9 +76,9 @@ public class _Vote : Main
                 }
             }
             
-            string T = "<" + Vote.Users;
+            string T = ">" + Vote.Users;
             
-            if(T.IndexOf("<" + user.UID + ">") > -1)
+            if(T.IndexOf(">" + user.UID + ">") > -1)
             {
                 Prompt("You have already voted, and may not vote again.");
                 
@@ -143,14 +143,14 @@ public class _Vote : Main
             return;
         }
 
-        DataTable Dt = conn.ExecuteQuery("SELECT UID, Username FROM cv_users WHERE UID IN (" + Vote.Users + ") ORDER BY UID");
+        DataTable Dt = conn.ExecuteQuery("SELECT UID, Username FROM [<@'@>Member] WHERE UID IN (" + Vote.Users.TrimEnd('>').Replace('>', ',') + ") ORDER BY UID");
         string Str = "";
         foreach(DataRow Dr in Dt.Rows)
         {
             if(Str == "")
-                Str = "<a href=\"" + Url("profile.aspx?uid=" + Dr["UID"].ToString()) + "\">" + Dr["Username"] + "</a>";
+                Str = "<a href=\"" + Url("info.profile.aspx?id=" + Dr["UID"].ToString()) + "\">" + Dr["Username"] + "</a>";
             else
-                Str += ", <a href=\"" + Url("profile.aspx?uid=" + Dr["UID"].ToString()) + "\">" + Dr["Username"] + "</a>";
+                Str += ", <a href=\"" + Url("info.profile.aspx?id=" + Dr["UID"].ToString()) + "\">" + Dr["Username"] + "</a>";
         }
 
         switch(Str)

@@ -18,7 +18,7 @@ namespace DalroNia.Tests
 		const string TopicPosted = "\u93cb\u52eb\u7561\u934f\u72bb\u66d8\u93c6\u20ac\u935a\u5c7e\u574e\u6d42";
 		const string ReplyPosted = "\u93cb\u52eb\u7561\u934f\u72bb\u66d8\u935a\u5c7c\u59f8\u67de\u20ac\u637c\u59dd\u9353";
 
-		/// <summary>An installed site; the administrator 站长 and the member 买家 (100 金钱) logged in through the login page.</summary>
+		/// <summary>An installed site; the administrator 站长 and the member 买家 (1 经验, 100 金钱) logged in through the login page.</summary>
 		public class Forum : IDisposable
 		{
 			public readonly Site Site = new Site();
@@ -26,10 +26,24 @@ namespace DalroNia.Tests
 
 			public Forum()
 			{
-				Site.Install("access", "主题论坛", "站长", "secret1");
-				Site.Scalar("insert into dn_Member (Username, Password, Email, JoinIp, Credit1) values ('买家', '" + Md5("secret2") + "', 'b@x', '127.0.0.1', 100)");
-				Assert.Contains("登录成功", Send("/login.aspx", Admin, Encoding.UTF8.GetBytes("logintype=name&username=" + Uri.EscapeDataString("站长") + "&password=secret1"), null));
-				Assert.Contains("登录成功", Send("/login.aspx", Buyer, Encoding.UTF8.GetBytes("logintype=name&username=" + Uri.EscapeDataString("买家") + "&password=secret2"), null));
+				try
+				{
+					Site.Install("access", "主题论坛", "站长", "secret1");
+					Site.Scalar("insert into dn_Member (Username, Password, Email, JoinIp, Credit0, Credit1) values ('买家', '" + Md5("secret2") + "', 'b@x', '127.0.0.1', 1, 100)"); // 普通会员 from 1 经验
+					Login(Admin, "站长", "secret1");
+					Login(Buyer, "买家", "secret2");
+				}
+				catch
+				{
+					Site.Dispose();
+					throw;
+				}
+			}
+
+			void Login(CookieContainer who, string name, string password)
+			{
+				string answer = Send("/login.aspx", who, Encoding.UTF8.GetBytes("logintype=name&username=" + Uri.EscapeDataString(name) + "&password=" + password), null);
+				Assert.True(answer.Contains("登录成功"), answer);
 			}
 
 			static string Md5(string s)
@@ -117,10 +131,17 @@ namespace DalroNia.Tests
 			this.forum = forum;
 		}
 
+		/// <summary>A counter of Settings.Statistic as the site saved it.</summary>
+		int Statistic(string name)
+		{
+			string saved = File.ReadAllText(Path.Combine(forum.Site.Root, "Settings", "statistic.config"));
+			return int.Parse(Regex.Match(saved, "<" + name + ">(\\d+)</" + name + ">").Groups[1].Value);
+		}
+
 		[Fact]
 		public void F04_TopicWithAPollAndAnAttachmentIsReadBack()
 		{
-			int credit0 = forum.Int("select Credit0 from dn_Member where UID = 1");
+			int credit0 = forum.Int("select Credit0 from dn_Member where UID = 1"), topics = Statistic("Topics");
 			string answer = forum.PostEditor("/post.aspx?" + BoardKey + "=1", forum.Admin, new[] {
 				"title", "投票主题", "content", "主题正文\n" + VoteTag, "price", "0", "require", "0", "iconid", "3",
 				"m_votehidden_label1", "选项甲\n选项乙", "m_max_label1", "1", "m_expired_label1", "7", "m_multiple_label1", Multiple },
@@ -140,6 +161,7 @@ namespace DalroNia.Tests
 			string saved = (string)forum.Site.Scalar("select AttachPath from dn_Attach where AttachName = '说明.txt'");
 			Assert.Equal("附件内容", File.ReadAllText(Path.Combine(forum.Site.Root, "uploads", saved)));
 			Assert.Equal(credit0 + 2, forum.Int("select Credit0 from dn_Member where UID = 1"));
+			Assert.Equal(topics + 1, Statistic("Topics"));
 			Assert.Equal(3, forum.Int("select IconId from dn_Topic where Id = " + id));
 		}
 
@@ -151,6 +173,7 @@ namespace DalroNia.Tests
 			string page = "/post.aspx?" + TopicKey + "=" + id + "&quote=" + first;
 			string html = forum.Send(page, forum.Admin, null, null);
 			string quote = HttpUtility.HtmlDecode(Regex.Match(html, "<textarea name=\"content\"[^>]*>(.*?)</textarea>", RegexOptions.Singleline).Groups[1].Value);
+			int replies = Statistic("Replies");
 			Assert.StartsWith("[quote=站长 ", quote);
 			Assert.Contains("被引用的话[/quote]", quote);
 
@@ -159,6 +182,7 @@ namespace DalroNia.Tests
 			Assert.Contains("<blockquote class=\"quote\">被引用的话</blockquote><br />回复正文", topic);
 			Assert.Contains("2 楼", topic);
 			Assert.Equal(1, forum.Int("select Replies from dn_Topic where Id = " + id));
+			Assert.Equal(replies + 1, Statistic("Replies"));
 		}
 
 		[Fact]
@@ -208,7 +232,8 @@ namespace DalroNia.Tests
 			Assert.DoesNotContain("收费内容", prompt);
 			string buy = Regex.Match(prompt, "<a href=\"(Topic\\.aspx\\?id=" + id + "&amp;isBuy=\\w+)\">购买此主题</a>").Groups[1].Value;
 			Assert.NotEqual("", buy);
-			Assert.Contains("收费内容", forum.Send("/" + HttpUtility.HtmlDecode(buy), forum.Buyer, null, null));
+			string bought = forum.Send("/" + HttpUtility.HtmlDecode(buy), forum.Buyer, null, null);
+			Assert.True(bought.Contains("收费内容"), bought);
 
 			Assert.Equal(buyerCredit - 40, forum.Int("select Credit1 from dn_Member where UID = " + buyer));
 			Assert.Equal(sellerCredit + 38, forum.Int("select Credit1 from dn_Member where UID = 1")); // 5% tax

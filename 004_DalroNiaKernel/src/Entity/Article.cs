@@ -239,7 +239,7 @@ namespace DalroNia.Kernel.Entity
 		{
 			UtilityHandler.CheckActionSpan(user, ActionSpanEnum.Post);
 			checkContent();
-			DataService.SaveAsNewReply(_topicId, _boardId, Text.SqlEncode(_title), Text.SqlEncode(_content), _uid, Text.SqlEncode(_author), Text.SqlEncode(Fetch.UserIp), _tag, Text.SqlEncode(_attachIds), Text.SqlEncode(_voteIds), out _replyId, conn);
+			DataService.SaveAsNewReply(_topicId, _boardId, _title, _content, _uid, _author, Fetch.UserIp, _tag, _attachIds, _voteIds, out _replyId, conn);
 			update();
 			UserHandler.CalculateCredits(user.UID, Action.NewReply, conn);
 			Settings.Statistic.Replies++;
@@ -257,7 +257,7 @@ namespace DalroNia.Kernel.Entity
 			UtilityHandler.CheckActionSpan(user, ActionSpanEnum.Post);
 			checkTitle();
 			checkContent();
-			DataService.SaveAsNewTopic(_boardId, Text.SqlEncode(_title), Text.SqlEncode(_content), _uid, Text.SqlEncode(_author), Text.SqlEncode(Fetch.UserIp), _tag, _require, _price, _iconId, _subjectId, Text.SqlEncode(_attachIds), Text.SqlEncode(_voteIds), out _topicId, out _replyId, conn);
+			DataService.SaveAsNewTopic(_boardId, _title, _content, _uid, _author, Fetch.UserIp, _tag, _require, _price, _iconId, _subjectId, _attachIds, _voteIds, out _topicId, out _replyId, conn);
 			UserHandler.CalculateCredits(user.UID, Action.NewTopic, conn);
 			Settings.Statistic.Topics++;
 			Settings.Statistic.TodayTopics++;

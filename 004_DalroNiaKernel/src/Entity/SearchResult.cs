@@ -35,7 +35,7 @@ namespace DalroNia.Kernel.Entity
 			{
                 this.lastReplyTime =  Convert.ToDateTime(rs["lastreplytime"].ToString());
 			}
-			this.lastReplyAuthor = rs["lastreply"].ToString();
+			this.lastReplyAuthor = rs["LastReplyAuthor"].ToString();
             if (rs["lastreplyuid"].ToString() != "")
 			{
                 this.lastReplyUid = Convert.ToInt32(rs["lastreplyuid"].ToString());
@@ -57,23 +57,23 @@ namespace DalroNia.Kernel.Entity
 			{
                 this.authorId = Convert.ToInt32(rs["authorid"].ToString());
 			}
-            this.boardName = rs["name"].ToString();
+            this.boardName = rs["BoardName"].ToString();
 			this.title = rs["title"].ToString();
             if (rs["boardid"].ToString() != "")
 			{
                 this.boardId = Convert.ToInt32(rs["boardid"].ToString());
 			}
-            if (rs["parentid"].ToString() != "")
+            if (rs["Id"].ToString() != "")
 			{
-                this.id = Convert.ToInt32(rs["parentid"].ToString());
+                this.id = Convert.ToInt32(rs["Id"].ToString());
 			}
             if (rs["type"].ToString() != "")
 			{
                 this.type = Convert.ToInt32(rs["type"].ToString());
 			}
-            if(rs["closed"].ToString() != "")
+            if(rs["Locked"].ToString() != "")
 	        {//兼容处理版块表closed值为null
-                if ((rs["closed"].ToString() == "1") || (rs["closed"].ToString().ToLower() == "yes"))
+                if ((rs["Locked"].ToString() == "1") || (rs["Locked"].ToString().ToLower() == "yes"))
                 {
                     this.locked = true;
                 }

@@ -300,7 +300,7 @@ namespace DalroNia.Kernel.Entity {
 			_credit1 += credit1;
 			cookie.Values["Credit0"] = _credit0.ToString();
 			cookie.Values["Credit1"] = _credit1.ToString();
-			cookie.Values["Token"] = DalroNia.Provider.Text.Token(_group_id.ToString() + _password + _credit0.ToString() + _credit1.ToString() + _username + _uid.ToString() + _jointime.ToString(DalroNia.Provider.Format.StandardDateTime));
+			cookie.Values["Token"] = _cookietoken = DalroNia.Provider.Text.Token(_group_id.ToString() + _password + _credit0.ToString() + _credit1.ToString() + _username + _uid.ToString() + _jointime.ToString(DalroNia.Provider.Format.StandardDateTime));
 			if(cookie.Values["Expires"] != string.Empty) {
 				if(cookie.Values["Expires"] != null)
 					cookie.Expires = System.DateTime.Parse(cookie.Values["Expires"]);
