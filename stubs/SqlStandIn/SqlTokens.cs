@@ -9,7 +9,7 @@ using System.Text.RegularExpressions;
 
 namespace SqlStandIn
 {
-    internal enum TokKind { Word, Bracket, Quoted, String, Number, Op, Raw }
+    internal enum TokKind { Word, Bracket, String, Number, Op, Raw }
 
     /// <summary>A token, or (when <see cref="Kids"/> is set) a parenthesised group.</summary>
     internal sealed class Node
@@ -24,7 +24,6 @@ namespace SqlStandIn
         public static Node Group(List<Node> kids) { return new Node { Kids = kids }; }
         public static Node W(string text) { return Tok(TokKind.Word, text); }
         public static Node O(string text) { return Tok(TokKind.Op, text); }
-        public static Node N(string text) { return Tok(TokKind.Number, text); }
         public static Node R(string text) { return Tok(TokKind.Raw, text); }
         public static Node S(string value) { return Tok(TokKind.String, "'" + value.Replace("'", "''") + "'"); }
 
@@ -35,15 +34,15 @@ namespace SqlStandIn
 
         public bool IsOp(string op) { return Kids == null && Kind == TokKind.Op && Text == op; }
 
-        public bool IsName { get { return Kids == null && (Kind == TokKind.Word || Kind == TokKind.Bracket || Kind == TokKind.Quoted); } }
+        public bool IsName { get { return Kids == null && (Kind == TokKind.Word || Kind == TokKind.Bracket); } }
 
-        /// <summary>Identifier without its brackets or quotes.</summary>
+        /// <summary>Identifier without its brackets.</summary>
         public string Name
         {
             get
             {
                 if (Kids != null) return null;
-                if (Kind == TokKind.Bracket || Kind == TokKind.Quoted) return Text.Substring(1, Text.Length - 2);
+                if (Kind == TokKind.Bracket) return Text.Substring(1, Text.Length - 2);
                 return Text;
             }
         }
@@ -53,8 +52,6 @@ namespace SqlStandIn
         {
             get { return Kind == TokKind.String && Kids == null ? Text.Substring(1, Text.Length - 2).Replace("''", "'") : null; }
         }
-
-        public override string ToString() { return SqlTokens.Emit(new List<Node> { this }); }
     }
 
     internal static class SqlTokens
@@ -67,17 +64,6 @@ namespace SqlStandIn
             {
                 char c = s[i];
                 if (char.IsWhiteSpace(c)) { i++; continue; }
-                if (c == '-' && i + 1 < n && s[i + 1] == '-')
-                {
-                    while (i < n && s[i] != '\n') i++;
-                    continue;
-                }
-                if (c == '/' && i + 1 < n && s[i + 1] == '*')
-                {
-                    int e = s.IndexOf("*/", i + 2, StringComparison.Ordinal);
-                    i = e < 0 ? n : e + 2;
-                    continue;
-                }
                 if ((c == 'N' || c == 'n') && i + 1 < n && s[i + 1] == '\'' && (i == 0 || !IsIdentChar(s[i - 1])))
                 {
                     i++;
@@ -104,69 +90,32 @@ namespace SqlStandIn
                 }
                 if (c == '[')
                 {
-                    var sb = new StringBuilder();
-                    int j = i + 1;
-                    while (j < n)
-                    {
-                        if (s[j] == ']')
-                        {
-                            if (j + 1 < n && s[j + 1] == ']') { sb.Append(']'); j += 2; continue; }
-                            break;
-                        }
-                        sb.Append(s[j]);
-                        j++;
-                    }
-                    if (j >= n) throw new StandInException("Unterminated [identifier] in SQL: " + s);
-                    list.Add(Node.Tok(TokKind.Bracket, "[" + sb.ToString().Replace("]", "") + "]"));
-                    i = j + 1;
-                    continue;
-                }
-                if (c == '"' || c == '`')
-                {
-                    int e = s.IndexOf(c, i + 1);
-                    if (e < 0) throw new StandInException("Unterminated quoted identifier in SQL: " + s);
-                    list.Add(Node.Tok(TokKind.Bracket, "[" + s.Substring(i + 1, e - i - 1) + "]"));
+                    int e = s.IndexOf(']', i + 1);
+                    if (e < 0) throw new StandInException("Unterminated [identifier] in SQL: " + s);
+                    list.Add(Node.Tok(TokKind.Bracket, s.Substring(i, e - i + 1)));
                     i = e + 1;
                     continue;
                 }
                 if (c == '#')
                 {
                     int e = s.IndexOf('#', i + 1);
-                    if (e > i && e - i <= 40)
+                    string canon;
+                    if (e > i && TryCanonDate(s.Substring(i + 1, e - i - 1).Trim(), out canon))
                     {
-                        string canon;
-                        if (TryCanonDate(s.Substring(i + 1, e - i - 1).Trim(), out canon))
-                        {
-                            list.Add(Node.S(canon));
-                            i = e + 1;
-                            continue;
-                        }
+                        list.Add(Node.S(canon));
+                        i = e + 1;
+                        continue;
                     }
                 }
-                if (char.IsDigit(c) || (c == '.' && i + 1 < n && char.IsDigit(s[i + 1])))
+                if (char.IsDigit(c))
                 {
                     int j = i;
-                    if (c == '0' && i + 1 < n && (s[i + 1] == 'x' || s[i + 1] == 'X'))
-                    {
-                        j += 2;
-                        while (j < n && Uri.IsHexDigit(s[j])) j++;
-                    }
-                    else
-                    {
-                        while (j < n && char.IsDigit(s[j])) j++;
-                        if (j < n && s[j] == '.') { j++; while (j < n && char.IsDigit(s[j])) j++; }
-                        if (j < n && (s[j] == 'e' || s[j] == 'E') && j + 1 < n &&
-                            (char.IsDigit(s[j + 1]) || ((s[j + 1] == '+' || s[j + 1] == '-') && j + 2 < n && char.IsDigit(s[j + 2]))))
-                        {
-                            j += 2;
-                            while (j < n && char.IsDigit(s[j])) j++;
-                        }
-                    }
-                    list.Add(Node.N(s.Substring(i, j - i)));
+                    while (j < n && (char.IsDigit(s[j]) || s[j] == '.')) j++;
+                    list.Add(Node.Tok(TokKind.Number, s.Substring(i, j - i)));
                     i = j;
                     continue;
                 }
-                if (IsIdentStart(c))
+                if (char.IsLetter(c) || c == '_')
                 {
                     int j = i + 1;
                     while (j < n && IsIdentChar(s[j])) j++;
@@ -177,7 +126,7 @@ namespace SqlStandIn
                 if (i + 1 < n)
                 {
                     string two = s.Substring(i, 2);
-                    if (two == "<>" || two == "<=" || two == ">=" || two == "!=" || two == "!<" || two == "!>" || two == "||" || two == "==")
+                    if (two == "<>" || two == "<=" || two == ">=" || two == "!=")
                     {
                         list.Add(Node.O(two));
                         i += 2;
@@ -190,14 +139,9 @@ namespace SqlStandIn
             return list;
         }
 
-        static bool IsIdentStart(char c)
-        {
-            return char.IsLetter(c) || c == '_' || c == '@' || c == '#';
-        }
-
         static bool IsIdentChar(char c)
         {
-            return char.IsLetterOrDigit(c) || c == '_' || c == '@' || c == '#' || c == '$';
+            return char.IsLetterOrDigit(c) || c == '_';
         }
 
         public static List<Node> BuildTree(List<Node> toks)
@@ -229,11 +173,6 @@ namespace SqlStandIn
             var sb = new StringBuilder();
             EmitInto(sb, nodes);
             return sb.ToString();
-        }
-
-        public static string Emit(List<Node> nodes, int from, int to)
-        {
-            return Emit(nodes.GetRange(from, to - from));
         }
 
         static void EmitInto(StringBuilder sb, List<Node> nodes)
@@ -271,18 +210,6 @@ namespace SqlStandIn
             }
             if (cur.Count > 0 || parts.Count > 0) parts.Add(cur);
             return parts;
-        }
-
-        public static IEnumerable<Node> Leaves(List<Node> nodes)
-        {
-            foreach (var n in nodes)
-            {
-                if (n.IsGroup)
-                {
-                    foreach (var k in Leaves(n.Kids)) yield return k;
-                }
-                else yield return n;
-            }
         }
 
         // ----- dates --------------------------------------------------------------------------

@@ -2,6 +2,7 @@
 // connection strings the forum writes and opens the matching SQLite file:
 //   Provider=Microsoft.Jet.OLEDB.4.0;Data Source=/abs/path/data/db.ascx  -> that file (Jet dialect)
 //   Data Source=server; Database=forum; UID=sa; Password=x;             -> <app base>/data/forum.db (T-SQL)
+// The forum takes no transactions and stays on its one database.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -26,10 +27,6 @@ namespace SqlStandIn
         static readonly ConcurrentDictionary<string, Dictionary<string, string>> SchemaCache =
             new ConcurrentDictionary<string, Dictionary<string, string>>(StringComparer.OrdinalIgnoreCase);
 
-        public StandInConnection() { }
-
-        public StandInConnection(string connectionString) { ConnectionString = connectionString; }
-
         public override string ConnectionString
         {
             get { return _connectionString; }
@@ -41,21 +38,16 @@ namespace SqlStandIn
             }
         }
 
-        /// <summary>True when the connection string names the Jet/ACE OLE DB provider.</summary>
+        /// <summary>True when the connection string names the Jet OLE DB provider.</summary>
         public bool IsJet { get { return _jet; } }
-
-        /// <summary>The SQLite file this connection uses.</summary>
-        public string FilePath { get { return _file; } }
 
         public override string Database { get { return _database ?? ""; } }
 
         public override string DataSource { get { return _file ?? ""; } }
 
-        public override string ServerVersion { get { return _inner != null ? "SQLite " + _inner.ServerVersion : "SQLite"; } }
+        public override string ServerVersion { get { return "SQLite"; } }
 
         public override ConnectionState State { get { return _state; } }
-
-        public override int ConnectionTimeout { get { return 30; } }
 
         protected override DbProviderFactory DbProviderFactory { get { return StandInFactory.Instance; } }
 
@@ -68,8 +60,6 @@ namespace SqlStandIn
                 return _inner;
             }
         }
-
-        internal StandInTransaction Transaction { get; set; }
 
         // readers still open on this connection: closed with it, so no SQLite statement outlives it
         readonly List<WeakReference> _readers = new List<WeakReference>();
@@ -111,59 +101,27 @@ namespace SqlStandIn
             var b = new DbConnectionStringBuilder();
             b.ConnectionString = _connectionString;
             string provider = Get(b, "provider");
-            _jet = provider != null && (provider.IndexOf("jet", StringComparison.OrdinalIgnoreCase) >= 0 ||
-                                        provider.IndexOf("ace", StringComparison.OrdinalIgnoreCase) >= 0);
-            string database = Get(b, "database", "initial catalog");
-            string source = Get(b, "data source", "datasource", "dbq");
-            string attach = Get(b, "attachdbfilename");
-            string baseDir = AppDomain.CurrentDomain.BaseDirectory ?? Directory.GetCurrentDirectory();
-
-            if (!_jet && !string.IsNullOrWhiteSpace(database))
+            _jet = provider != null && provider.IndexOf("jet", StringComparison.OrdinalIgnoreCase) >= 0;
+            if (_jet)
             {
-                _database = database.Trim();
-                _file = Path.Combine(Path.Combine(baseDir, "data"), _database + ".db");
-            }
-            else if (!_jet && !string.IsNullOrWhiteSpace(attach))
-            {
-                _file = LocalPath(attach, baseDir);
+                string source = Get(b, "data source");
+                if (string.IsNullOrWhiteSpace(source)) throw new ArgumentException("The connection string names no database file: " + _connectionString);
+                _file = Path.GetFullPath(source.Trim());
                 _database = Path.GetFileNameWithoutExtension(_file);
             }
-            else if (_jet && !string.IsNullOrWhiteSpace(source))
+            else
             {
-                _file = LocalPath(source, baseDir);
-                _database = Path.GetFileNameWithoutExtension(_file);
+                // no database named: SQL Server would use the login's default one
+                string database = Get(b, "database");
+                _database = string.IsNullOrWhiteSpace(database) ? "master" : database.Trim();
+                _file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", _database + ".db");
             }
-            else if (!_jet)
-            {
-                // a server without a database: SQL Server would use the login's default database
-                _database = "master";
-                _file = Path.Combine(Path.Combine(baseDir, "data"), "master.db");
-            }
-            else throw new ArgumentException("The connection string names no database file: " + _connectionString);
         }
 
-        static string Get(DbConnectionStringBuilder b, params string[] keys)
+        static string Get(DbConnectionStringBuilder b, string key)
         {
-            foreach (var k in keys)
-            {
-                object v;
-                if (b.TryGetValue(k, out v) && v != null) return v.ToString();
-            }
-            return null;
-        }
-
-        static string LocalPath(string path, string baseDir)
-        {
-            path = path.Trim();
-            string dataDir = AppDomain.CurrentDomain.GetData("DataDirectory") as string ?? Path.Combine(baseDir, "App_Data");
-            path = path.Replace("|DataDirectory|", dataDir.TrimEnd('/', '\\') + Path.DirectorySeparatorChar);
-            if (Path.DirectorySeparatorChar == '/') path = path.Replace('\\', '/');
-            // the forum writes site-relative links as //data/db.ascx or ~/data/db.ascx
-            if (path.StartsWith("//", StringComparison.Ordinal) || path.StartsWith("~/", StringComparison.Ordinal))
-                path = Path.Combine(baseDir, path.TrimStart('~', '/'));
-            else if (!Path.IsPathRooted(path))
-                path = Path.Combine(baseDir, path);
-            return Path.GetFullPath(path);
+            object v;
+            return b.TryGetValue(key, out v) && v != null ? v.ToString() : null;
         }
 
         public override void Open()
@@ -199,14 +157,12 @@ namespace SqlStandIn
             try
             {
                 CloseReaders();
-                if (Transaction != null) Transaction.Abandon();
                 _inner.Close();
                 _inner.Dispose();
             }
             finally
             {
                 _inner = null;
-                Transaction = null;
                 _state = ConnectionState.Closed;
                 OnStateChange(new StateChangeEventArgs(ConnectionState.Open, ConnectionState.Closed));
             }
@@ -214,22 +170,12 @@ namespace SqlStandIn
 
         public override void ChangeDatabase(string databaseName)
         {
-            if (_jet) throw new NotSupportedException("An Access database has no other databases.");
-            bool open = _state == ConnectionState.Open;
-            if (open) Close();
-            var b = new DbConnectionStringBuilder();
-            b.ConnectionString = _connectionString;
-            b.Remove("initial catalog");
-            b["Database"] = databaseName;
-            ConnectionString = b.ConnectionString;
-            if (open) Open();
+            throw new NotSupportedException("The SQLite stand-in stays on the database its connection string names.");
         }
 
         protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel)
         {
-            if (Transaction != null) throw new InvalidOperationException("A transaction is already active.");
-            Transaction = new StandInTransaction(this, Inner.BeginTransaction(), isolationLevel);
-            return Transaction;
+            throw new NotSupportedException("The SQLite stand-in takes no transactions.");
         }
 
         protected override DbCommand CreateDbCommand() { return new StandInCommand { Connection = this }; }
@@ -266,59 +212,5 @@ namespace SqlStandIn
         }
 
         internal static void SchemaChanged() { SchemaCache.Clear(); }
-    }
-
-    public sealed class StandInTransaction : DbTransaction
-    {
-        readonly StandInConnection _connection;
-        readonly IsolationLevel _level;
-        SqliteTransaction _inner;
-
-        internal StandInTransaction(StandInConnection connection, SqliteTransaction inner, IsolationLevel level)
-        {
-            _connection = connection;
-            _inner = inner;
-            _level = level;
-        }
-
-        internal SqliteTransaction Inner { get { return _inner; } }
-
-        public override IsolationLevel IsolationLevel { get { return _level; } }
-
-        protected override DbConnection DbConnection { get { return _connection; } }
-
-        public override void Commit()
-        {
-            if (_inner == null) throw new InvalidOperationException("The transaction has completed.");
-            _inner.Commit();
-            Done();
-        }
-
-        public override void Rollback()
-        {
-            if (_inner == null) throw new InvalidOperationException("The transaction has completed.");
-            _inner.Rollback();
-            Done();
-        }
-
-        internal void Abandon()
-        {
-            if (_inner == null) return;
-            try { _inner.Rollback(); } catch { }
-            Done();
-        }
-
-        void Done()
-        {
-            if (_inner != null) _inner.Dispose();
-            _inner = null;
-            if (_connection.Transaction == this) _connection.Transaction = null;
-        }
-
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing) Abandon();
-            base.Dispose(disposing);
-        }
     }
 }

@@ -3,7 +3,6 @@
 // expression columns, by what the aggregate runs over), so callers get Int32, Boolean, DateTime.
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Globalization;
@@ -13,37 +12,27 @@ namespace SqlStandIn
 {
     public sealed class StandInDataReader : DbDataReader
     {
-        SqliteDataReader _inner;
+        readonly SqliteDataReader _inner;
         readonly SqliteCommand _command;
         readonly StandInConnection _connection;
         readonly bool _closeConnection;
-        readonly List<ColumnHints> _hints;
         readonly int _recordsAffected;
-        int _result;
-        Type[] _types;
-        string[] _decl;
+        readonly Type[] _types;
+        readonly string[] _decl;
         object[] _row;
         bool _closed;
 
         internal StandInDataReader(SqliteDataReader inner, StandInConnection connection, bool closeConnection,
-                                   List<ColumnHints> hints, int recordsAffected, SqliteCommand command = null)
+                                   ColumnHints hints, int recordsAffected, SqliteCommand command = null)
         {
             _inner = inner;
             _command = command;
             _connection = connection;
             _closeConnection = closeConnection;
-            _hints = hints;
             _recordsAffected = recordsAffected;
-            Describe();
-            if (_inner != null && _connection != null) _connection.Track(this);
-        }
-
-        void Describe()
-        {
             int n = _inner == null ? 0 : _inner.FieldCount;
             _types = new Type[n];
             _decl = new string[n];
-            ColumnHints hints = _hints != null && _result < _hints.Count ? _hints[_result] : null;
             for (int i = 0; i < n; i++)
             {
                 string decl = null;
@@ -51,10 +40,10 @@ namespace SqlStandIn
                 catch { }
                 _decl[i] = decl ?? "";
                 Type t = TypeMap.FromDecl(decl);
-                if (t == null && hints != null) t = hints.For(i, n);
+                if (t == null && hints != null) t = hints.For(i);
                 _types[i] = t ?? typeof(object);
             }
-            _row = null;
+            if (_inner != null && _connection != null) _connection.Track(this);
         }
 
         object[] Row
@@ -91,14 +80,11 @@ namespace SqlStandIn
             return _inner.Read();
         }
 
+        /// <summary>The forum sends one statement per command: there is never a next result.</summary>
         public override bool NextResult()
         {
             _row = null;
-            if (_inner == null || _closed) return false;
-            if (!_inner.NextResult()) return false;
-            _result++;
-            Describe();
-            return true;
+            return false;
         }
 
         public override void Close()
@@ -139,16 +125,7 @@ namespace SqlStandIn
 
         public override bool IsClosed { get { return _closed; } }
 
-        public override int RecordsAffected
-        {
-            get
-            {
-                if (_inner == null) return _recordsAffected;
-                int n = _inner.RecordsAffected;
-                if (n < 0) return _recordsAffected;
-                return _recordsAffected < 0 ? n : _recordsAffected + n;
-            }
-        }
+        public override int RecordsAffected { get { return _recordsAffected; } }
 
         public override object this[int ordinal] { get { return GetValue(ordinal); } }
 
@@ -165,23 +142,7 @@ namespace SqlStandIn
             throw new IndexOutOfRangeException(name);
         }
 
-        public override string GetDataTypeName(int ordinal)
-        {
-            return _decl[ordinal].Length > 0 ? _decl[ordinal] : TypeName(_types[ordinal]);
-        }
-
-        static string TypeName(Type t)
-        {
-            if (t == typeof(int)) return "int";
-            if (t == typeof(long)) return "bigint";
-            if (t == typeof(bool)) return "bit";
-            if (t == typeof(DateTime)) return "datetime";
-            if (t == typeof(decimal)) return "money";
-            if (t == typeof(double)) return "float";
-            if (t == typeof(string)) return "nvarchar";
-            if (t == typeof(byte[])) return "varbinary";
-            return "sql_variant";
-        }
+        public override string GetDataTypeName(int ordinal) { return _decl[ordinal]; }
 
         public override Type GetFieldType(int ordinal) { return _types[ordinal]; }
 
@@ -205,37 +166,13 @@ namespace SqlStandIn
             return (T)System.Convert.ChangeType(v, typeof(T), CultureInfo.InvariantCulture);
         }
 
-        public override bool GetBoolean(int ordinal)
-        {
-            object v = Row[ordinal];
-            if (v is string || v is long || v is int || v is double || v is decimal)
-            {
-                object b = TypeMap.Convert(v, typeof(bool));
-                if (b is bool) return (bool)b;
-            }
-            return As<bool>(ordinal);
-        }
+        public override bool GetBoolean(int ordinal) { return As<bool>(ordinal); }
 
         public override byte GetByte(int ordinal) { return As<byte>(ordinal); }
 
-        public override char GetChar(int ordinal)
-        {
-            object v = Row[ordinal];
-            var s = v as string;
-            if (s != null && s.Length > 0) return s[0];
-            return As<char>(ordinal);
-        }
+        public override char GetChar(int ordinal) { return As<char>(ordinal); }
 
-        public override DateTime GetDateTime(int ordinal)
-        {
-            object v = Row[ordinal];
-            if (v is string)
-            {
-                object d = TypeMap.Convert(v, typeof(DateTime));
-                if (d is DateTime) return (DateTime)d;
-            }
-            return As<DateTime>(ordinal);
-        }
+        public override DateTime GetDateTime(int ordinal) { return As<DateTime>(ordinal); }
 
         public override decimal GetDecimal(int ordinal) { return As<decimal>(ordinal); }
 
@@ -243,13 +180,7 @@ namespace SqlStandIn
 
         public override float GetFloat(int ordinal) { return As<float>(ordinal); }
 
-        public override Guid GetGuid(int ordinal)
-        {
-            object v = Row[ordinal];
-            if (v is Guid) return (Guid)v;
-            if (v is byte[]) return new Guid((byte[])v);
-            return new Guid(System.Convert.ToString(v, CultureInfo.InvariantCulture));
-        }
+        public override Guid GetGuid(int ordinal) { throw new NotSupportedException("The forum keeps no GUIDs."); }
 
         public override short GetInt16(int ordinal) { return As<short>(ordinal); }
 
@@ -257,36 +188,21 @@ namespace SqlStandIn
 
         public override long GetInt64(int ordinal) { return As<long>(ordinal); }
 
-        public override string GetString(int ordinal)
-        {
-            object v = Row[ordinal];
-            if (v is DBNull) throw new InvalidCastException("Data is Null. This method or property cannot be called on Null values.");
-            var s = v as string;
-            return s ?? (string)TypeMap.Convert(v, typeof(string));
-        }
+        public override string GetString(int ordinal) { return As<string>(ordinal); }
 
         public override long GetBytes(int ordinal, long dataOffset, byte[] buffer, int bufferOffset, int length)
         {
-            object v = Row[ordinal];
-            var bytes = v as byte[] ?? (v is DBNull ? new byte[0] : (byte[])TypeMap.Convert(v, typeof(byte[])));
-            if (buffer == null) return bytes.Length;
-            int n = (int)Math.Max(0, Math.Min(length, bytes.Length - dataOffset));
-            if (n > 0) Array.Copy(bytes, dataOffset, buffer, bufferOffset, n);
-            return n;
+            throw new NotSupportedException("The forum keeps no binary columns.");
         }
 
         public override long GetChars(int ordinal, long dataOffset, char[] buffer, int bufferOffset, int length)
         {
-            object v = Row[ordinal];
-            string s = v is DBNull ? "" : GetString(ordinal);
-            if (buffer == null) return s.Length;
-            int n = (int)Math.Max(0, Math.Min(length, s.Length - dataOffset));
-            if (n > 0) s.CopyTo((int)dataOffset, buffer, bufferOffset, n);
-            return n;
+            throw new NotSupportedException("The forum reads whole strings.");
         }
 
         public override IEnumerator GetEnumerator() { return new DbEnumerator(this, _closeConnection); }
 
+        /// <summary>What DataTable.Load asks for: the name, place and type of each column.</summary>
         public override DataTable GetSchemaTable()
         {
             if (_inner == null || _types.Length == 0) return null;
@@ -295,66 +211,9 @@ namespace SqlStandIn
             t.Columns.Add("ColumnName", typeof(string));
             t.Columns.Add("ColumnOrdinal", typeof(int));
             t.Columns.Add("ColumnSize", typeof(int));
-            t.Columns.Add("NumericPrecision", typeof(short));
-            t.Columns.Add("NumericScale", typeof(short));
             t.Columns.Add("DataType", typeof(Type));
-            t.Columns.Add("ProviderType", typeof(int));
-            t.Columns.Add("DataTypeName", typeof(string));
-            t.Columns.Add("IsLong", typeof(bool));
-            t.Columns.Add("AllowDBNull", typeof(bool));
-            t.Columns.Add("IsReadOnly", typeof(bool));
-            t.Columns.Add("IsRowVersion", typeof(bool));
-            t.Columns.Add("IsUnique", typeof(bool));
-            t.Columns.Add("IsKey", typeof(bool));
-            t.Columns.Add("IsAutoIncrement", typeof(bool));
-            t.Columns.Add("IsAliased", typeof(bool));
-            t.Columns.Add("IsExpression", typeof(bool));
-            t.Columns.Add("IsHidden", typeof(bool));
-            t.Columns.Add("BaseSchemaName", typeof(string));
-            t.Columns.Add("BaseCatalogName", typeof(string));
-            t.Columns.Add("BaseTableName", typeof(string));
-            t.Columns.Add("BaseColumnName", typeof(string));
-            for (int i = 0; i < _types.Length; i++)
-            {
-                var r = t.NewRow();
-                r["ColumnName"] = GetName(i);
-                r["ColumnOrdinal"] = i;
-                r["ColumnSize"] = -1;
-                r["NumericPrecision"] = DBNull.Value;
-                r["NumericScale"] = DBNull.Value;
-                r["DataType"] = _types[i];
-                r["ProviderType"] = (int)DbTypeOf(_types[i]);
-                r["DataTypeName"] = GetDataTypeName(i);
-                r["IsLong"] = false;
-                r["AllowDBNull"] = true;
-                r["IsReadOnly"] = false;
-                r["IsRowVersion"] = false;
-                r["IsUnique"] = false;
-                r["IsKey"] = false;
-                r["IsAutoIncrement"] = false;
-                r["IsAliased"] = false;
-                r["IsExpression"] = _decl[i].Length == 0;
-                r["IsHidden"] = false;
-                r["BaseSchemaName"] = DBNull.Value;
-                r["BaseCatalogName"] = DBNull.Value;
-                r["BaseTableName"] = DBNull.Value;
-                r["BaseColumnName"] = GetName(i);
-                t.Rows.Add(r);
-            }
+            for (int i = 0; i < _types.Length; i++) t.Rows.Add(GetName(i), i, -1, _types[i]);
             return t;
-        }
-
-        static DbType DbTypeOf(Type t)
-        {
-            if (t == typeof(int)) return DbType.Int32;
-            if (t == typeof(long)) return DbType.Int64;
-            if (t == typeof(bool)) return DbType.Boolean;
-            if (t == typeof(DateTime)) return DbType.DateTime;
-            if (t == typeof(decimal)) return DbType.Decimal;
-            if (t == typeof(double)) return DbType.Double;
-            if (t == typeof(string)) return DbType.String;
-            if (t == typeof(byte[])) return DbType.Binary;
-            return DbType.Object;
         }
     }
 }

@@ -7,7 +7,6 @@
 //   </DbProviderFactories></system.data>
 // and get it with DbProviderFactories.GetFactory("SqlStandIn").
 using System.Data.Common;
-using Mono.Data.Sqlite;
 
 namespace SqlStandIn
 {
@@ -20,26 +19,12 @@ namespace SqlStandIn
 
         public override DbConnection CreateConnection() { return new StandInConnection(); }
 
-        public override DbCommand CreateCommand() { return new StandInCommand(); }
-
         public override DbDataAdapter CreateDataAdapter() { return new StandInDataAdapter(); }
-
-        public override DbParameter CreateParameter() { return new SqliteParameter(); }
-
-        public override DbConnectionStringBuilder CreateConnectionStringBuilder() { return new DbConnectionStringBuilder(); }
     }
 
-    /// <summary>Fill/Update adapter over <see cref="StandInCommand"/>.</summary>
+    /// <summary>The adapter the forum fills its DataTables with, over <see cref="StandInCommand"/>.</summary>
     public sealed class StandInDataAdapter : DbDataAdapter
     {
-        public StandInDataAdapter() { }
-
-        public StandInDataAdapter(DbCommand selectCommand) { SelectCommand = selectCommand; }
-
-        public StandInDataAdapter(string selectCommandText, DbConnection connection)
-        {
-            SelectCommand = new StandInCommand(selectCommandText, (StandInConnection)connection);
-        }
     }
 
     /// <summary>Errors raised by the stand-in (translation or SQLite), with the SQL that failed.</summary>

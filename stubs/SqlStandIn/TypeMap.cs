@@ -11,48 +11,31 @@ namespace SqlStandIn
     /// <summary>Types for expression columns (which SQLite leaves without a declared type).</summary>
     internal sealed class ColumnHints
     {
-        public Type[] Before = new Type[0];   // select items before a '*' (or all of them)
-        public Type[] After = new Type[0];    // select items after a '*'
-        public bool HasStar;
+        public Type[] Items = new Type[0];   // select items before any '*'
 
-        public Type For(int ordinal, int fieldCount)
-        {
-            if (!HasStar) return ordinal < Before.Length ? Before[ordinal] : null;
-            if (ordinal < Before.Length) return Before[ordinal];
-            int fromEnd = fieldCount - ordinal;
-            if (fromEnd <= After.Length) return After[After.Length - fromEnd];
-            return null;
-        }
+        public Type For(int ordinal) { return ordinal < Items.Length ? Items[ordinal] : null; }
     }
 
     internal static class TypeMap
     {
-        /// <summary>CLR type for a declared column type (as written in the SQLite schema).</summary>
+        /// <summary>CLR type for a declared column type, as the translator writes them (int, bigint,
+        /// bit, datetime, nvarchar(n), ntext) and SQLite reports them (INTEGER for the identity).</summary>
         public static Type FromDecl(string decl)
         {
             if (string.IsNullOrWhiteSpace(decl)) return null;
             string b = decl.Trim().ToLowerInvariant();
             int p = b.IndexOf('(');
             if (p >= 0) b = b.Substring(0, p).Trim();
-            int sp = b.IndexOf(' ');
-            if (sp >= 0 && b != "double precision") b = b.Substring(0, sp);
             switch (b)
             {
-                case "int": case "integer": case "smallint": case "tinyint": case "byte": case "long": case "short":
-                case "mediumint": case "int2": case "int4": case "counter": case "autoincrement":
+                case "int": case "integer":
                     return typeof(int);
-                case "bigint": case "int8":
+                case "bigint":
                     return typeof(long);
-                case "bit": case "yesno": case "boolean": case "bool": case "logical":
+                case "bit":
                     return typeof(bool);
-                case "datetime": case "date": case "smalldatetime": case "datetime2": case "time": case "datetimeoffset":
+                case "datetime":
                     return typeof(DateTime);
-                case "money": case "smallmoney": case "currency": case "decimal": case "numeric":
-                    return typeof(decimal);
-                case "float": case "double": case "real": case "single": case "double precision":
-                    return typeof(double);
-                case "blob": case "image": case "binary": case "varbinary": case "longbinary": case "oleobject":
-                    return typeof(byte[]);
                 default:
                     return typeof(string);
             }
@@ -65,14 +48,13 @@ namespace SqlStandIn
             var inv = CultureInfo.InvariantCulture;
             try
             {
-                if (t == null || t == typeof(object))
+                if (t == typeof(object))
                 {
                     if (raw is long)
                     {
                         long l = (long)raw;
                         return l >= int.MinValue && l <= int.MaxValue ? (object)(int)l : l;
                     }
-                    if (raw is short || raw is byte) return System.Convert.ToInt32(raw, inv);
                     var s = raw as string;
                     if (s != null && SqlTokens.IsCanonicalDate(s))
                     {
@@ -85,8 +67,7 @@ namespace SqlStandIn
                     raw = DateTime.SpecifyKind((DateTime)raw, DateTimeKind.Unspecified);
                 if (raw.GetType() == t) return raw;
                 // SQL Server reads '' as 0 in a numeric column
-                if ((t == typeof(int) || t == typeof(long) || t == typeof(decimal) || t == typeof(double)) &&
-                    raw is string && ((string)raw).Trim().Length == 0)
+                if ((t == typeof(int) || t == typeof(long)) && raw is string && ((string)raw).Trim().Length == 0)
                     return System.Convert.ChangeType(0, t, inv);
                 if (t == typeof(int))
                 {
@@ -117,8 +98,8 @@ namespace SqlStandIn
                     if (raw is string)
                     {
                         string s = ((string)raw).Trim().ToLowerInvariant();
-                        if (s == "true" || s == "yes" || s == "on") return true;
-                        if (s == "false" || s == "no" || s == "off" || s == "") return false;
+                        if (s == "true") return true;
+                        if (s == "false" || s == "") return false;
                         double dbl;
                         if (double.TryParse(s, NumberStyles.Float, inv, out dbl)) return dbl != 0;
                         return DBNull.Value;
@@ -128,54 +109,16 @@ namespace SqlStandIn
                 if (t == typeof(DateTime))
                 {
                     var s = raw as string;
-                    if (s != null)
-                    {
-                        DateTime d;
-                        s = s.Trim();
-                        if (SqlTokens.TryParseDate(s, out d)) return d;
-                        if (DateTime.TryParse(s, inv, DateTimeStyles.AllowWhiteSpaces, out d)) return d;
-                        return DBNull.Value;
-                    }
-                    if (raw is DateTime) return raw;
-                    if (raw is double || raw is long || raw is int)
-                    {
-                        // a Julian day number, as SQLite's own date functions would read it
-                        double jd = System.Convert.ToDouble(raw, inv);
-                        if (jd > 1000000 && jd < 5373484) return new DateTime(1970, 1, 1).AddDays(jd - 2440587.5);
-                    }
+                    if (s == null) return DBNull.Value;
+                    DateTime d;
+                    s = s.Trim();
+                    if (SqlTokens.TryParseDate(s, out d)) return d;
+                    if (DateTime.TryParse(s, inv, DateTimeStyles.AllowWhiteSpaces, out d)) return d;
                     return DBNull.Value;
                 }
-                if (t == typeof(decimal))
-                {
-                    if (raw is string)
-                    {
-                        decimal m;
-                        return decimal.TryParse(((string)raw).Trim(), NumberStyles.Float, inv, out m) ? (object)m : DBNull.Value;
-                    }
-                    return System.Convert.ToDecimal(raw, inv);
-                }
-                if (t == typeof(double))
-                {
-                    if (raw is string)
-                    {
-                        double dbl;
-                        return double.TryParse(((string)raw).Trim(), NumberStyles.Float, inv, out dbl) ? (object)dbl : DBNull.Value;
-                    }
-                    return System.Convert.ToDouble(raw, inv);
-                }
-                if (t == typeof(string))
-                {
-                    if (raw is DateTime) return ((DateTime)raw).ToString(SqlTokens.DateFormat, inv);
-                    if (raw is byte[]) return System.Text.Encoding.UTF8.GetString((byte[])raw);
-                    if (raw is bool) return (bool)raw ? "1" : "0";
-                    return System.Convert.ToString(raw, inv);
-                }
-                if (t == typeof(byte[]))
-                {
-                    if (raw is string) return System.Text.Encoding.UTF8.GetBytes((string)raw);
-                    return raw;
-                }
-                return System.Convert.ChangeType(raw, t, inv);
+                // string
+                if (raw is DateTime) return ((DateTime)raw).ToString(SqlTokens.DateFormat, inv);
+                return System.Convert.ToString(raw, inv);
             }
             catch (FormatException) { return DBNull.Value; }
             catch (InvalidCastException) { return DBNull.Value; }
@@ -185,78 +128,49 @@ namespace SqlStandIn
         // ------------------------------------------------------------------ expression columns
 
         static readonly HashSet<string> EndOfFrom = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
-            { "where", "group", "order", "having", "limit", "union", "except", "intersect", "window" };
+            { "where", "group", "order", "having", "limit" };
 
         /// <summary>Works out the types of COUNT/MAX/MIN/SUM columns of a translated SELECT.</summary>
         public static ColumnHints Hints(List<Node> tree, Func<string, Dictionary<string, string>> columnsOf)
         {
             if (tree == null || tree.Count == 0 || !tree[0].Is("select")) return null;
-            int i = 1;
-            while (i < tree.Count && (tree[i].Is("distinct") || tree[i].Is("all"))) i++;
-            int from = tree.FindIndex(i, n => n.Is("from") || n.Is("into") || (EndOfFrom.Contains(n.Text ?? "") && n.Kind == TokKind.Word));
+            int from = tree.FindIndex(1, n => n.Is("from"));
             if (from < 0) from = tree.Count;
-            var items = SqlTokens.SplitCommas(tree.GetRange(i, from - i));
 
             // tables named in FROM / JOIN
             var tables = new List<string>();
-            if (from < tree.Count && tree[from].Is("from"))
+            for (int k = from + 1; k < tree.Count; k++)
             {
-                for (int k = from + 1; k < tree.Count; k++)
-                {
-                    var n = tree[k];
-                    if (n.Kind == TokKind.Word && !n.IsGroup && EndOfFrom.Contains(n.Text)) break;
-                    var prev = tree[k - 1];
-                    if (n.IsName && (prev.Is("from") || prev.IsOp(",") || prev.Is("join")))
-                    {
-                        // schema.table: take the last part
-                        int e = k;
-                        while (e + 2 < tree.Count && tree[e + 1].IsOp(".") && tree[e + 2].IsName) e += 2;
-                        tables.Add(tree[e].Name);
-                        k = e;
-                    }
-                }
+                var n = tree[k];
+                if (n.Kind == TokKind.Word && !n.IsGroup && EndOfFrom.Contains(n.Text)) break;
+                var prev = tree[k - 1];
+                if (n.IsName && (prev.Is("from") || prev.IsOp(",") || prev.Is("join"))) tables.Add(n.Name);
             }
 
-            var hints = new ColumnHints();
-            var before = new List<Type>();
-            var after = new List<Type>();
-            foreach (var item in items)
+            var types = new List<Type>();
+            foreach (var item in SqlTokens.SplitCommas(tree.GetRange(1, from - 1)))
             {
-                bool star = (item.Count == 1 && item[0].IsOp("*")) ||
-                            (item.Count == 3 && item[1].IsOp(".") && item[2].IsOp("*"));
-                if (star)
-                {
-                    if (hints.HasStar) return null; // two stars: cannot align
-                    hints.HasStar = true;
-                    continue;
-                }
-                (hints.HasStar ? after : before).Add(ItemType(item, tables, columnsOf));
+                // a '*' or t.*: the columns after it cannot be placed
+                if ((item.Count == 1 && item[0].IsOp("*")) || (item.Count == 3 && item[2].IsOp("*"))) break;
+                types.Add(ItemType(item, tables, columnsOf));
             }
-            hints.Before = before.ToArray();
-            hints.After = after.ToArray();
-            return hints;
+            return new ColumnHints { Items = types.ToArray() };
         }
 
         static Type ItemType(List<Node> item, List<string> tables, Func<string, Dictionary<string, string>> columnsOf)
         {
-            var core = item;
-            if (core.Count >= 3 && core[core.Count - 2].Is("as")) core = core.GetRange(0, core.Count - 2);
-            else if (core.Count >= 2 && (core[core.Count - 1].IsName || core[core.Count - 1].Kind == TokKind.String) &&
-                     !core[core.Count - 2].IsOp(".") && core[core.Count - 2].Kind != TokKind.Op)
-                core = core.GetRange(0, core.Count - 1);
-            if (core.Count != 2 || core[0].Kind != TokKind.Word || core[0].IsGroup || !core[1].IsGroup) return null;
+            // fn(arg) [[AS] alias]
+            int alias = item.Count >= 4 && item[item.Count - 2].Is("as") ? 2 : item.Count == 3 && item[2].IsName ? 1 : 0;
+            if (item.Count - alias != 2 || item[0].Kind != TokKind.Word || item[0].IsGroup || !item[1].IsGroup) return null;
 
-            string fn = core[0].Text.ToLowerInvariant();
+            string fn = item[0].Text.ToLowerInvariant();
             if (fn == "count") return typeof(int);
             if (fn != "max" && fn != "min" && fn != "sum") return null;
 
-            var inner = core[1].Kids;
-            if (inner.Count > 0 && (inner[0].Is("distinct") || inner[0].Is("all"))) inner = inner.GetRange(1, inner.Count - 1);
-            string col = null;
-            if (inner.Count == 1 && inner[0].IsName) col = inner[0].Name;
-            else if (inner.Count >= 3 && inner[inner.Count - 2].IsOp(".") && inner[inner.Count - 1].IsName && inner.All(x => x.IsName || x.IsOp(".")))
-                col = inner[inner.Count - 1].Name;
-            if (col == null) return null;
+            // c or t.c
+            var inner = item[1].Kids;
+            if (inner.Count == 0 || !inner.All(x => x.IsName || x.IsOp(".")) || !inner[inner.Count - 1].IsName) return null;
+            string col = inner[inner.Count - 1].Name;
 
             string decl = null;
             foreach (var t in tables)
@@ -272,7 +186,7 @@ namespace SqlStandIn
             if (fn == "sum")
             {
                 if (type == typeof(bool)) return typeof(int);
-                if (type == typeof(string) || type == typeof(DateTime) || type == typeof(byte[])) return null;
+                if (type == typeof(string) || type == typeof(DateTime)) return null;
             }
             return type;
         }

@@ -33,10 +33,12 @@ namespace DalroNia.Tests
 			{
 				try
 				{
-					Get("/favicon.ico");
-					return;
+					using (HttpWebResponse res = Get("/Install/Default.aspx"))
+						if (res.StatusCode == HttpStatusCode.OK)
+							return; // nginx answers 502 until the Mono server listens
 				}
-				catch (WebException) { Thread.Sleep(200); }
+				catch (WebException) { }
+				Thread.Sleep(200);
 			}
 			throw new Exception("the site did not start on port " + Port);
 		}
