@@ -416,6 +416,10 @@ namespace DalroNia.Installer
 		/// </summary>
 		private void Delete()
 		{
+			//设置完成状态（先于删除安装 DLL：删除会使站点重启）
+			Settings.Basis.Installed = true;
+			Settings.Basis.Save();
+
 			//删除安装目录
 			try
 			{
@@ -429,10 +433,6 @@ namespace DalroNia.Installer
 				File.Delete(Request.MapPath("bin/DalroNia.Installer.dll", "/", false));
 			}
 			catch { }
-
-			//设置完成状态
-			Settings.Basis.Installed = true;
-			Settings.Basis.Save();
 		}
 
 		/// <summary>

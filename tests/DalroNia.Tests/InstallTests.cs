@@ -20,7 +20,7 @@ namespace DalroNia.Tests
 				Assert.Equal(1L, site.Scalar("select count(*) from dn_Administrator where Username = '站长'"));
 				Assert.Equal(9L, site.Scalar("select count(*) from dn_Group"));
 				Assert.Contains("<Installed>true</Installed>", File.ReadAllText(Path.Combine(site.Root, "Settings", "basis.config")));
-				Assert.NotEqual(302, (int)site.Get("/").StatusCode);
+				Assert.NotEqual(302, (int)site.Send("/").StatusCode);
 
 				// the installer removed its assembly; put back, it refuses a second run and changes nothing
 				string dll = Path.Combine(site.Root, "bin", "DalroNia.Installer.dll");

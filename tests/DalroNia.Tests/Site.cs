@@ -1,9 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
+using System.Web;
+using Xunit;
 
 namespace DalroNia.Tests
 {
@@ -33,13 +38,14 @@ namespace DalroNia.Tests
 			{
 				try
 				{
-					using (HttpWebResponse res = Get("/Install/Default.aspx"))
+					using (HttpWebResponse res = Send("/Install/Default.aspx"))
 						if (res.StatusCode == HttpStatusCode.OK)
 							return; // nginx answers 502 until the Mono server listens
 				}
 				catch (WebException) { }
 				Thread.Sleep(200);
 			}
+			Dispose();
 			throw new Exception("the site did not start on port " + Port);
 		}
 
@@ -60,11 +66,22 @@ namespace DalroNia.Tests
 			return dir;
 		}
 
-		public HttpWebResponse Get(string path)
+		/// <summary>GET when body is null, else POST it (url-encoded, or multipart with the given boundary); with the cookies and referrer given.</summary>
+		public HttpWebResponse Send(string path, CookieContainer cookies = null, byte[] body = null, string boundary = null, string referrer = null)
 		{
 			HttpWebRequest req = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + Port + path);
+			req.CookieContainer = cookies;
 			req.AllowAutoRedirect = false;
 			req.Timeout = 120000;
+			if (referrer != null)
+				req.Referer = referrer;
+			if (body != null)
+			{
+				req.Method = "POST";
+				req.ContentType = boundary == null ? "application/x-www-form-urlencoded" : "multipart/form-data; boundary=" + boundary;
+				using (Stream s = req.GetRequestStream())
+					s.Write(body, 0, body.Length);
+			}
 			try
 			{
 				return (HttpWebResponse)req.GetResponse();
@@ -73,6 +90,19 @@ namespace DalroNia.Tests
 			{
 				return (HttpWebResponse)e.Response;
 			}
+		}
+
+		/// <summary>What the page answers: GET, or POST of the url-encoded form when one is given.</summary>
+		public string Text(string path, CookieContainer cookies = null, string form = null, string referrer = null)
+		{
+			return Read(Send(path, cookies, form == null ? null : Encoding.UTF8.GetBytes(form), null, referrer));
+		}
+
+		public static string Read(HttpWebResponse res)
+		{
+			using (res)
+			using (StreamReader reader = new StreamReader(res.GetResponseStream()))
+				return reader.ReadToEnd();
 		}
 
 		/// <summary>Runs the installer's actions in the wizard's order; returns what each answered.</summary>
@@ -85,17 +115,79 @@ namespace DalroNia.Tests
 			for (int i = 0; i < steps.Length; i++)
 			{
 				answers[i] = Text("/Install/Install.aspx?action=" + steps[i] + query);
-				if (steps[i] == "init")
-					Thread.Sleep(3000); // the site restarts to read the web.config that init wrote
+				if (steps[i] == "init" || steps[i] == "delete")
+					Thread.Sleep(3000); // the site restarts: init wrote web.config, delete removed the installer's assembly
 			}
 			return answers;
 		}
 
-		public string Text(string path)
+		/// <summary>Replaces text in a file of the site copy, such as "Settings/access.config".</summary>
+		public void Edit(string file, string from, string to)
 		{
-			using (HttpWebResponse res = Get(path))
-			using (StreamReader reader = new StreamReader(res.GetResponseStream()))
-				return reader.ReadToEnd();
+			string path = Path.Combine(Root, file);
+			File.WriteAllText(path, File.ReadAllText(path).Replace(from, to));
+		}
+
+		/// <summary>Posts the login page's form; returns its answer.</summary>
+		public string Login(CookieContainer cookies, string name, string password)
+		{
+			return Text("/login.aspx", cookies, "logintype=name&username=" + Uri.EscapeDataString(name) + "&password=" + Uri.EscapeDataString(password));
+		}
+
+		/// <summary>Adds a member to the database, the password as the site keeps it (MD5).</summary>
+		public void AddMember(string name, string password, int credit0 = 10, int credit1 = 0)
+		{
+			Scalar("insert into dn_Member (Username, Password, Email, JoinIp, Credit0, Credit1) values ('" + name + "', '" + Md5(password) + "', 'm@x', '127.0.0.1', " + credit0 + ", " + credit1 + ")");
+		}
+
+		public static string Md5(string text)
+		{
+			using (var md5 = System.Security.Cryptography.MD5.Create())
+				return BitConverter.ToString(md5.ComputeHash(Encoding.UTF8.GetBytes(text))).Replace("-", "").ToLowerInvariant();
+		}
+
+		/// <summary>Fills in the first post form of a page (its hidden fields kept, the given ones set) and sends it where it says, the page as referrer.</summary>
+		public string Submit(string page, CookieContainer who, string[] fields, string fileName = null, byte[] file = null)
+		{
+			string html = Text(page, who);
+			Match form = Regex.Match(html, "<form method=\"post\" action=\"([^\"]*)\"( enctype=\"multipart/form-data\")?[^>]*>(.*?)</form>", RegexOptions.Singleline);
+			Assert.True(form.Success, html);
+			var values = new Dictionary<string, string>();
+			foreach (Match m in Regex.Matches(form.Groups[3].Value, "<input type=\"hidden\" name=\"([^\"]*)\" value=\"([^\"]*)\" />"))
+				values[m.Groups[1].Value] = HttpUtility.HtmlDecode(m.Groups[2].Value);
+			for (int i = 0; i < fields.Length; i += 2)
+				values[fields[i]] = fields[i + 1];
+			string action = HttpUtility.HtmlDecode(form.Groups[1].Value), referrer = new Uri("http://127.0.0.1:" + Port + page).AbsoluteUri;
+			if (form.Groups[2].Value == "")
+			{
+				var body = new List<string>();
+				foreach (var kv in values)
+					body.Add(HttpUtility.UrlEncode(kv.Key) + "=" + HttpUtility.UrlEncode(kv.Value));
+				return Text(action, who, string.Join("&", body), referrer);
+			}
+			string boundary = "----dalronia" + Guid.NewGuid().ToString("N");
+			var data = new MemoryStream();
+			var text = new StringBuilder();
+			foreach (var kv in values)
+				text.Append("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + kv.Key + "\"\r\n\r\n" + kv.Value + "\r\n");
+			if (fileName != null)
+				text.Append("--" + boundary + "\r\nContent-Disposition: form-data; name=\"m_attach_1\"; filename=\"" + fileName + "\"\r\nContent-Type: text/plain\r\n\r\n");
+			byte[] head = Encoding.UTF8.GetBytes(text.ToString());
+			data.Write(head, 0, head.Length);
+			if (fileName != null)
+				data.Write(file, 0, file.Length);
+			byte[] end = Encoding.UTF8.GetBytes((fileName != null ? "\r\n" : "") + "--" + boundary + "--\r\n");
+			data.Write(end, 0, end.Length);
+			return Read(Send(action, who, data.ToArray(), boundary, referrer));
+		}
+
+		/// <summary>Posts a new topic in board 1 through the post page; returns its id.</summary>
+		public int NewTopic(CookieContainer who, string title, string content, params string[] more)
+		{
+			var fields = new List<string> { "title", title, "content", content };
+			fields.AddRange(more);
+			Assert.Contains(Post.TopicPosted, Submit("/post.aspx?" + Post.BoardKey + "=1", who, fields.ToArray()));
+			return Int("select max(Id) from dn_Topic where Title = '" + title + "'");
 		}
 
 		/// <summary>The database file the stand-in keeps for the installed choice.</summary>
@@ -113,10 +205,51 @@ namespace DalroNia.Tests
 			}
 		}
 
+		public int Int(string sql)
+		{
+			return Convert.ToInt32(Scalar(sql));
+		}
+
 		public void Dispose()
 		{
 			Process.Start("kill", "-TERM " + process.Id).WaitForExit();
 			process.WaitForExit(20000);
 		}
+	}
+
+	/// <summary>A class fixture's site, prepared by Setup; stopped with the fixture, or at once when Setup throws (xunit disposes no fixture whose constructor threw).</summary>
+	public abstract class SiteFixture : IDisposable
+	{
+		public readonly Site Site = new Site();
+
+		protected SiteFixture()
+		{
+			try
+			{
+				Setup();
+			}
+			catch
+			{
+				Site.Dispose();
+				throw;
+			}
+		}
+
+		/// <summary>Installs the site (administrator 站长, password secret1) and adds what the tests want; the fixture's own fields are already set.</summary>
+		protected abstract void Setup();
+
+		public void Dispose()
+		{
+			Site.Dispose();
+		}
+	}
+
+	/// <summary>The post page's query keys, poll tag and "multiple" value, and its answers to a new topic and a reply, as _Post.cs writes them.</summary>
+	public static class Post
+	{
+		public const string BoardKey = "\u93c2\u7248\u57cc", TopicKey = "\u93c2\u6408\u7edd";
+		public const string VoteTag = "\u60d6\u5a34m_vote=1;1;0;\u5a34", Multiple = "\u7035\u94bd";
+		public const string TopicPosted = "\u93cb\u52eb\u7561\u934f\u72bb\u66d8\u93c6\u20ac\u935a\u5c7e\u574e\u6d42";
+		public const string ReplyPosted = "\u93cb\u52eb\u7561\u934f\u72bb\u66d8\u935a\u5c7c\u59f8\u67de\u20ac\u637c\u59dd\u9353";
 	}
 }

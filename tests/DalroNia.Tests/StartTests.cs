@@ -8,7 +8,7 @@ namespace DalroNia.Tests
 		public void BeforeInstallationTheHomePageRedirectsToTheInstaller()
 		{
 			using (Site site = new Site())
-			using (var res = site.Get("/"))
+			using (var res = site.Send("/"))
 			{
 				Assert.Equal(302, (int)res.StatusCode);
 				Assert.EndsWith("/Install/Default.aspx", res.Headers["Location"]);

@@ -9,20 +9,13 @@ namespace DalroNia.Tests
 	public class VisitorTests : IClassFixture<VisitorTests.Forum>
 	{
 		/// <summary>An installed site whose first board holds a topic and a topped topic, as posting leaves them.</summary>
-		public class Forum : IDisposable
+		public class Forum : SiteFixture
 		{
-			public readonly Site Site = new Site();
-
-			public Forum()
+			protected override void Setup()
 			{
 				Site.Install("access", "访客论坛", "站长", "secret1");
 				Site.Scalar("insert into dn_Topic (BoardId, Title, Body, AuthorId, AuthorName) values (1, '版面主题', '内容', 1, '站长')");
 				Site.Scalar("insert into dn_Topic (BoardId, Title, Body, AuthorId, AuthorName, Topped) values (1, '置顶主题', '内容', 1, '站长', 1)");
-			}
-
-			public void Dispose()
-			{
-				Site.Dispose();
 			}
 		}
 
