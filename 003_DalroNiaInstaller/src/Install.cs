@@ -497,6 +497,8 @@ CREATE TABLE [<@'@>Adoration](
 	[IdolaterId] int NOT NULL,
 	[FansDescription] string(255) NULL,
 	[IdolsDescription] string(255) NULL,
+	[isspans1] bit NOT NULL DEFAULT 0,
+	[isspans2] bit NOT NULL DEFAULT 0,
 	[AddTime] datetime  NOT NULL DEFAULT now(),
 	Primary   Key   (Id)
 ) 
@@ -945,6 +947,8 @@ CREATE TABLE [dbo].[<@'@>Adoration](
 	[IdolaterId] [int] NOT NULL,
 	[FansDescription] [nvarchar](255) NULL,
 	[IdolsDescription] [nvarchar](255) NULL,
+	[isspans1] [bit] NOT NULL CONSTRAINT [DF_<@'@>Adoration_isspans1]  DEFAULT ((0)),
+	[isspans2] [bit] NOT NULL CONSTRAINT [DF_<@'@>Adoration_isspans2]  DEFAULT ((0)),
 	[AddTime] [datetime] NOT NULL CONSTRAINT [DF_<@'@>Adoration_AddTime]  DEFAULT (getdate()),
  CONSTRAINT [PK_<@'@>Adoration] PRIMARY KEY CLUSTERED 
 (

@@ -48,7 +48,7 @@ public class _Adoration : DalroNia.Kernel.Main {
 			string ids = Post("received[]");
 
 			if (ids != "" && DalroNia.Provider.Text.IsNumericList(ids) && Action == "1") {
-				conn.ExecuteNonQuery("UPDATE adoration SET isspans1 = 1 WHERE uid = " + user.UID + " AND id IN (" + ids + ")");
+				conn.ExecuteNonQuery("UPDATE [<@'@>Adoration] SET isspans1 = 1 WHERE IdolId = " + user.UID + " AND id IN (" + ids + ")");
 			}
 
 			string items = Post("select[]");
@@ -56,7 +56,7 @@ public class _Adoration : DalroNia.Kernel.Main {
 			if (items != "" && DalroNia.Provider.Text.IsNumericList(items) && (Action == "1" || Action == "2")) {
 
 				foreach (string item in items.Split(',')) {
-					conn.ExecuteNonQuery("UPDATE adoration SET isspans" + Action + " = 1 WHERE sender = " + SqlEncode(Post("user-" + item)) + " AND id = " + item);
+					conn.ExecuteNonQuery("UPDATE [<@'@>Adoration] SET isspans" + Action + " = 1 WHERE IdolaterId = " + SqlEncode(Post("user-" + item)) + " AND id = " + item);
 				}
 			}
 
@@ -65,8 +65,8 @@ public class _Adoration : DalroNia.Kernel.Main {
 	}
 
 	private void Query() {
-		string from = " FROM adoration f LEFT JOIN user u1 ON(u1.UID = f.uid) LEFT JOIN user u2 ON(u2.nick = f.sender)";
-		string where = " WHERE f.isspans1 <> 1 AND f.uid = " + user.UID;
+		string from = " FROM [<@'@>Adoration] f LEFT JOIN [<@'@>Member] u1 ON(u1.UID = f.IdolId) LEFT JOIN [<@'@>Member] u2 ON(u2.UID = f.IdolaterId)";
+		string where = " WHERE f.isspans1 <> 1 AND f.IdolId = " + user.UID;
 
 		if (Action == "sended") {
 			where = " WHERE f.isspans2 <> 1 AND u2.UID = " + user.UID;
@@ -82,10 +82,10 @@ public class _Adoration : DalroNia.Kernel.Main {
 
 		Set("page", (object)page.ToString());
 
-		string sql = "SELECT TOP " + page.Per + " f.*,u2.Real" + from + where;
+		string sql = "SELECT TOP " + page.Per + " f.*,f.IdolsDescription AS Description,u2.*" + from + where;
 
 		if (Action == "sended") {
-			sql = "SELECT TOP " + page.Per + " f.*,u1.Real" + from + where;
+			sql = "SELECT TOP " + page.Per + " f.*,f.IdolsDescription AS Description,u1.*" + from + where;
 		}
 
 		if (page.CurrentPage > 1) {

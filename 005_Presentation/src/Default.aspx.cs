@@ -18,7 +18,7 @@ public class _Favourite : DalroNia.Kernel.Main
             {
                 if (DalroNia.Provider.Text.IsNumericList(sel))
                 {
-                    this.conn.ExecuteNonQuery("DELETE FROM [Favourite] WHERE [ID] IN (" + sel + ") AND [IsPrivate]=2 AND [UID]=" + this.user.UID.ToString());
+                    this.conn.ExecuteNonQuery("DELETE FROM [<@'@>Favourite] WHERE [ID] IN (" + sel + ") AND [UID]=" + this.user.UID.ToString());
                 }
             }
 
@@ -47,27 +47,27 @@ public class _Favourite : DalroNia.Kernel.Main
             }
 
             this.pager.SetItem("type", type.ToString());
-            this.Set("$pager", this.pager.ToString());
+            this.Set("pager", this.pager.ToString());
             this.Output();
         }
     }
 
     private void ManageTopics()
     {
-        string where = " WHERE [Types]=1 AND [UID]=" + this.user.UID.ToString();
+        string where = " WHERE f.[Item]=1 AND f.[UID]=" + this.user.UID.ToString();
         string Sql = "";
 
-        this.pager.Total = (int)this.conn.ExecuteScalar("SELECT COUNT([ID]) FROM [Favourite]" + where);
+        this.pager.Total = (int)this.conn.ExecuteScalar("SELECT COUNT(f.[Id]) FROM [<@'@>Favourite] AS f" + where);
         this.pager.Calculate();
 
-        Sql = "SELECT TOP " + this.pager.Per.ToString() + " [Value] FROM [Favourite]" + where;
+        Sql = "SELECT TOP " + this.pager.Per.ToString() + " f.[Id],f.[AddTime],f.[ItemId] AS TopicID,t.[Title],t.[AuthorId] AS AuthorID,t.[AuthorName],t.[Replies],t.[Views],t.[LastReplyUID] AS LastReplyUserID,t.[LastReplyAuthor],t.[LastReplyTime] FROM [<@'@>Favourite] AS f LEFT JOIN [<@'@>Topic] AS t ON t.[Id]=f.[ItemId]" + where;
 
         if (this.pager.CurrentPage > 1)
         {
-            Sql = string.Concat(Sql, " AND [ID] NOT IN (SELECT TOP ", this.pager.PreviousRecords.ToString(), " [ID] FROM [Favourite]", where, " ORDER BY [ID] DESC)");
+            Sql = string.Concat(Sql, " AND f.[Id] NOT IN (SELECT TOP ", this.pager.PreviousRecords.ToString(), " f.[Id] FROM [<@'@>Favourite] AS f", where, " ORDER BY f.[Id] DESC)");
         }
 
-        Sql += " ORDER BY [ID] DESC";
+        Sql += " ORDER BY f.[Id] DESC";
 
         System.Data.DataTable table = this.conn.ExecuteQuery(Sql);
         DalroNia.Kernel.Entity.CollectedTopic[] tops = new DalroNia.Kernel.Entity.CollectedTopic[table.Rows.Count];
@@ -77,28 +77,28 @@ public class _Favourite : DalroNia.Kernel.Main
             tops[i] = new DalroNia.Kernel.Entity.CollectedTopic(table.Rows[i]);
         }
 
-        this.Set("$topics", tops);
-        this.Set("$istops", true);
+        this.Set("topics", tops);
+        this.Set("istops", true);
         this.AddStep(this.GetText("folder"), this.GetText("favourites"));
-        this.Set("$current", "topics");
+        this.Set("current", "topics");
     }
 
     private void ManageBoards()
     {
-        string where = " WHERE [Types]=2 AND [UID]=" + this.user.UID.ToString();
+        string where = " WHERE f.[Item]=2 AND f.[UID]=" + this.user.UID.ToString();
         string Sql = "";
 
-        this.pager.Total = (int)this.conn.ExecuteScalar("SELECT COUNT([ID]) FROM [Favourite]" + where);
+        this.pager.Total = (int)this.conn.ExecuteScalar("SELECT COUNT(f.[Id]) FROM [<@'@>Favourite] AS f" + where);
         this.pager.Calculate();
 
-        Sql = "SELECT TOP " + this.pager.Per.ToString() + " [Value] FROM [Favourite]" + where;
+        Sql = "SELECT TOP " + this.pager.Per.ToString() + " f.[Id],f.[AddTime],f.[ItemId],b.[BoardName],b.[Topics],b.[Replies],b.[LastTopicId],b.[LastTopicTitle],b.[LastTopicUID],b.[LastTopicAuthor],b.[LastTopicTime] FROM [<@'@>Favourite] AS f LEFT JOIN [<@'@>Board] AS b ON b.[Id]=f.[ItemId]" + where;
 
         if (this.pager.CurrentPage > 1)
         {
-            Sql = string.Concat(Sql, " AND [ID] NOT IN (SELECT TOP ", this.pager.PreviousRecords.ToString(), " [ID] FROM [Favourite]", where, " ORDER BY [ID] DESC)");
+            Sql = string.Concat(Sql, " AND f.[Id] NOT IN (SELECT TOP ", this.pager.PreviousRecords.ToString(), " f.[Id] FROM [<@'@>Favourite] AS f", where, " ORDER BY f.[Id] DESC)");
         }
 
-        Sql += " ORDER BY [ID] DESC";
+        Sql += " ORDER BY f.[Id] DESC";
 
         System.Data.DataTable table = this.conn.ExecuteQuery(Sql);
         DalroNia.Kernel.Entity.CollectedBoard[] bors = new DalroNia.Kernel.Entity.CollectedBoard[table.Rows.Count];
@@ -108,28 +108,28 @@ public class _Favourite : DalroNia.Kernel.Main
             bors[i] = new DalroNia.Kernel.Entity.CollectedBoard(table.Rows[i]);
         }
 
-        this.Set("$boards", bors);
-        this.Set("$isbors", true);
+        this.Set("boards", bors);
+        this.Set("isbors", true);
         this.AddStep(this.GetText("folder"), this.GetText("boards"));
-        this.Set("$current", "borders");
+        this.Set("current", "borders");
     }
 
     private void ManageAttachs()
     {
-        string where = " WHERE [Types]=0 AND [UID]=" + this.user.UID.ToString();
+        string where = " WHERE f.[Item]=0 AND f.[UID]=" + this.user.UID.ToString();
         string Sql = "";
 
-        this.pager.Total = (int)this.conn.ExecuteScalar("SELECT COUNT([ID]) FROM [Favourite]" + where);
+        this.pager.Total = (int)this.conn.ExecuteScalar("SELECT COUNT(f.[Id]) FROM [<@'@>Favourite] AS f" + where);
         this.pager.Calculate();
 
-        Sql = "SELECT TOP " + this.pager.Per.ToString() + " [Value] FROM [Favourite]" + where;
+        Sql = "SELECT TOP " + this.pager.Per.ToString() + " f.[Id],f.[AddTime],a.[Id] AS attachid,a.[AttachName],a.[AttachSize],a.[UID],a.[Username],a.[Downloads],a.[UploadTime] FROM [<@'@>Favourite] AS f LEFT JOIN [<@'@>Attach] AS a ON a.[Id]=f.[ItemId]" + where;
 
         if (this.pager.CurrentPage > 1)
         {
-            Sql = string.Concat(Sql, " AND [ID] NOT IN (SELECT TOP ", this.pager.PreviousRecords.ToString(), " [ID] FROM [Favourite]", where, " ORDER BY [ID] DESC)");
+            Sql = string.Concat(Sql, " AND f.[Id] NOT IN (SELECT TOP ", this.pager.PreviousRecords.ToString(), " f.[Id] FROM [<@'@>Favourite] AS f", where, " ORDER BY f.[Id] DESC)");
         }
 
-        Sql += " ORDER BY [ID] DESC";
+        Sql += " ORDER BY f.[Id] DESC";
 
         System.Data.DataTable table = this.conn.ExecuteQuery(Sql);
         DalroNia.Kernel.Entity.CollectedAttach[] atts = new DalroNia.Kernel.Entity.CollectedAttach[table.Rows.Count];
@@ -139,10 +139,10 @@ public class _Favourite : DalroNia.Kernel.Main
             atts[i] = new DalroNia.Kernel.Entity.CollectedAttach(table.Rows[i]);
         }
 
-        this.Set("$attachs", atts);
-        this.Set("$isatts", true);
+        this.Set("attachs", atts);
+        this.Set("isatts", true);
         this.AddStep(this.GetText("folder"), this.GetText("attachs"));
-        this.Set("$current", "attachs");
+        this.Set("current", "attachs");
     }
 
     /// <summary>

@@ -45,15 +45,15 @@ public class _Friend : Main
         if (qfadd != "" && Text.IsNumericList(qfadd)) {
             string[] qfaddParts = qfadd.Split(',');
             if (qfaddParts.Length == 2) {
-                conn.ExecuteNonQuery(@"INSERT INTO NFT_Friend (F_UserID, F_FriendID) VALUES (" + user.UID + "," + qfaddParts[1] + ")");
+                conn.ExecuteNonQuery(@"INSERT INTO [<@'@>Friend] (UID, FriendId) VALUES (" + user.UID + "," + qfaddParts[1] + ")");
             }
         }
 
         string qfriends = Post("qfriends");
         if (qfriends != "" && Text.IsNumericList(qfriends)) {
             foreach (string qfid in qfriends.Split(',')) {
-                conn.ExecuteNonQuery(@"DELETE FROM NFT_Friend 
-                where F_UserID=" + user.UID + " and F_FriendID=" + qfid.ToString());
+                conn.ExecuteNonQuery(@"DELETE FROM [<@'@>Friend] 
+                where UID=" + user.UID + " and FriendId=" + qfid.ToString());
             }
         }
         Response.Redirect(Regex.Replace(Fetch.Referrer,@".qfriends=[^&]*",""));
@@ -62,17 +62,17 @@ public class _Friend : Main
     void GetFriendList()
     {
         int pageNumber;
-        string sql = @" from NFT_Friend where F_UserID=" + user.UID;
+        string sql = @" from [<@'@>Friend] where UID=" + user.UID;
         if (!RenderPager.GetTotal()) {
-            RenderPager.Total = (int)conn.ExecuteScalar(@"select count(F_FriendID)" + sql);
+            RenderPager.Total = (int)conn.ExecuteScalar(@"select count(FriendId)" + sql);
         }
         RenderPager.Per = 20;
 
         RenderPager.Calculate();  // Compute the current records
         Set("CurrentPage", RenderPager.ToString());
-        string sql_allFriend = @"select top " + RenderPager.Per + " * from NFT_User where UID in (select F_FriendID" + sql;
+        string sql_allFriend = @"select top " + RenderPager.Per + " f.Id,f.AddTime,f.Description,m.* from [<@'@>Member] m INNER JOIN [<@'@>Friend] f ON f.FriendId=m.UID AND f.UID=" + user.UID + " where m.UID in (select FriendId" + sql;
         if (RenderPager.CurrentPage > 1) {
-            sql_allFriend = sql_allFriend + " and F_FriendID not in (select top " + RenderPager.PreviousRecords.ToString() + " F_FriendID" + sql + ")";
+            sql_allFriend = sql_allFriend + " and FriendId not in (select top " + RenderPager.PreviousRecords.ToString() + " FriendId" + sql + ")";
         }
         sql_allFriend += ")";
             System.Data.DataTable dt = conn.ExecuteQuery(sql_allFriend);

@@ -32,7 +32,7 @@ public class _Collect : Main
     }
     private void AddFriend()
     {
-        int count = (int)conn.ExecuteScalar("SELECT COUNT(UID) FROM cv_Friends WHERE UserName = " + user.UID);
+        int count = (int)conn.ExecuteScalar("SELECT COUNT(UID) FROM [<@'@>Friend] WHERE UID = " + user.UID);
         if (count >= user.NormalPermission.FriendCount)
         {
             Prompt("您的好友数量已满", null, "返回来路" + Fetch.Referrer, null, false);
@@ -49,7 +49,7 @@ public class _Collect : Main
     }
     private void Favorite(int fav)
     {
-        int count = (int)conn.ExecuteScalar("SELECT COUNT(UID) FROM cv_Favorites WHERE UID=" + user.UID.ToString());
+        int count = (int)conn.ExecuteScalar("SELECT COUNT(UID) FROM [<@'@>Favourite] WHERE UID=" + user.UID.ToString());
         if (count >= user.NormalPermission.FavouriteCount)
         {
             Prompt("您的收藏数量已满", null, "返回来路" + Fetch.Referrer, null, false);
@@ -65,19 +65,19 @@ public class _Collect : Main
             Prompt("此内容很早之前你已收藏啦! 返回刚刚的" + favorite[fav] + "。");
             return;
         }
-        string cmdText = "INSERT INTO cv_Favorites (UID, Type, TargetID) VALUES (" + user.UID.ToString() + ", " + fav.ToString() + ", " + targetId.ToString() + ")";
+        string cmdText = "INSERT INTO [<@'@>Favourite] (UID, Item, ItemId) VALUES (" + user.UID.ToString() + ", " + fav.ToString() + ", " + targetId.ToString() + ")";
         conn.ExecuteNonQuery(cmdText);
         Prompt("添加收藏成功！返回刚刚的" + favorite[fav] + "。", null, "收藏类别" + fav + "，返回来路" + Fetch.Referrer, null, false);
     }
     private bool IsFavorited(int type, int targetId)
     {
-        string cmdText = "SELECT COUNT(UID) FROM cv_Favorites WHERE UID=" + user.UID.ToString() + " AND Type=" + type.ToString() + " AND TargetID=" + targetId.ToString();
+        string cmdText = "SELECT COUNT(UID) FROM [<@'@>Favourite] WHERE UID=" + user.UID.ToString() + " AND Item=" + type.ToString() + " AND ItemId=" + targetId.ToString();
         int count = (int)conn.ExecuteScalar(cmdText);
         return count != 0;
     }
     private bool TargetExists(int type, int targetId)
     {
-        string[] tables = {"cv_Moments","cv_Posts","cv_Shows"};
+        string[] tables = {"[<@'@>Attach]","[<@'@>Topic]","[<@'@>Board]"};
         string cmdText = "SELECT COUNT(*) FROM " + tables[type] + " WHERE ID=" + targetId.ToString();
         int count = (int)conn.ExecuteScalar(cmdText);
         return count != 0;

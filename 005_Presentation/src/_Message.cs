@@ -27,11 +27,11 @@ public class _Message : Main
             if (msgIDs != "" && Text.IsNumericList(msgIDs))
             {
                 if (UserHandler.OperationToken(user, "Message_Remove_In") == token)
-                    conn.ExecuteNonQuery("Delete From Message where receiveruid=" + user.UID + " and AutoID IN (" + msgIDs + ")");
+                    conn.ExecuteNonQuery("Delete From [<@'@>Message] where RecipientId=" + user.UID + " and Id IN (" + msgIDs + ")");
                 if (UserHandler.OperationToken(user, "Message_Remove_Out") == token)
-                    conn.ExecuteNonQuery("Delete From Message where senderuid=" + user.UID + " and AutoID IN (" + msgIDs + ")");
+                    conn.ExecuteNonQuery("Delete From [<@'@>Message] where SenderId=" + user.UID + " and Id IN (" + msgIDs + ")");
                 if (UserHandler.OperationToken(user, "Message_Remove_Waiting") == token)
-                    conn.ExecuteNonQuery("Delete From Message where senderuid=" + user.UID + " and sent=0 and AutoID IN (" + msgIDs + ")");
+                    conn.ExecuteNonQuery("Delete From [<@'@>Message] where SenderId=" + user.UID + " and Readed=0 and Id IN (" + msgIDs + ")");
             }
 
             if (UserHandler.OperationToken(user, "Message_Send") == token)
@@ -83,16 +83,16 @@ public class _Message : Main
     {
         DataTable dt;
         string sql;
-        string condition = " from Message where receiverUID=" + user.UID + " AND Deleted=0";
+        string condition = " from [<@'@>Message] where RecipientId=" + user.UID + " AND RecipientDeleted=0";
 
         if (!pager1.GetTotal())
-            pager1.Total = (int)conn.ExecuteScalar("select count(AutoID)" + condition);
+            pager1.Total = (int)conn.ExecuteScalar("select count(Id)" + condition);
 
         pager1.Calculate();
-        sql = "Select Top " + pager1.Per + " AutoID,SenderUID as UID,SenderUserName as Username,SendTime as Time,Title,CASE when len(content)>20 THEN LEFT(content, 20)+'&#8230;' ELSE content end as Content,Type, 0 as Status" + condition;
+        sql = "Select Top " + pager1.Per + " Id,SenderId as UID,SenderName as Username,SendTime,Title,CASE when len(Body)>20 THEN LEFT(Body, 20)+'&#8230;' ELSE Body end as Content,Readed, 0 as Status" + condition;
         if (pager1.CurrentPage > 1)
-            sql += " and AutoID<(Select Min(AutoID) from (Select Top " + pager1.PreviousRecords + " AutoID" + condition + " order by AutoID DESC) table1)";
-        sql += " order by AutoID DESC";
+            sql += " and Id<(Select Min(Id) from (Select Top " + pager1.PreviousRecords + " Id" + condition + " order by Id DESC) table1)";
+        sql += " order by Id DESC";
 
         dt = conn.ExecuteQuery(sql);
         this.FillMessageEntities(dt);
@@ -106,16 +106,16 @@ public class _Message : Main
     {
         DataTable dt;
         string sql;
-        string condition = " from Message where SenderUID=" + user.UID + " AND Deleted=0";
+        string condition = " from [<@'@>Message] where SenderId=" + user.UID + " AND SenderDeleted=0";
 
         if (!pager1.GetTotal())
-            pager1.Total = (int)conn.ExecuteScalar("select count(AutoID)" + condition);
+            pager1.Total = (int)conn.ExecuteScalar("select count(Id)" + condition);
 
         pager1.Calculate();
-        sql = "Select Top " + pager1.Per + " AutoID,ReceiverUID as UID,ReceiverUserName as Username,SendTime as Time,Title,CASE when len(content)>20 THEN LEFT(content, 20)+'&#8230;' ELSE content end as Content,Type, 0 as Status, Sent" + condition;
+        sql = "Select Top " + pager1.Per + " Id,RecipientId as UID,RecipientName as Username,SendTime,Title,CASE when len(Body)>20 THEN LEFT(Body, 20)+'&#8230;' ELSE Body end as Content,Readed, 0 as Status" + condition;
         if (pager1.CurrentPage > 1)
-            sql += " and AutoID<(Select Min(AutoID) from (Select Top " + pager1.PreviousRecords + " AutoID" + condition + " order by AutoID DESC) table1)";
-        sql += " order by AutoID DESC";
+            sql += " and Id<(Select Min(Id) from (Select Top " + pager1.PreviousRecords + " Id" + condition + " order by Id DESC) table1)";
+        sql += " order by Id DESC";
 
         dt = conn.ExecuteQuery(sql);
         this.FillMessageEntities(dt);
@@ -129,16 +129,16 @@ public class _Message : Main
     {
         DataTable dt;
         string sql;
-        string condition = " from Message where SenderUID=" + user.UID + " and len(ReminderTime)>0 and sent=0 AND Deleted=0";
+        string condition = " from [<@'@>Message] where SenderId=" + user.UID + " and Readed=0 AND SenderDeleted=0";
 
         if (!pager1.GetTotal())
-            pager1.Total = (int)conn.ExecuteScalar("select count(AutoID)" + condition);
+            pager1.Total = (int)conn.ExecuteScalar("select count(Id)" + condition);
 
         pager1.Calculate();
-        sql = "Select Top " + pager1.Per + " AutoID,ReceiverUID as UID,ReceiverUserName as Username,SendTime as Time,Title,CASE when len(content)>20 THEN LEFT(content, 20)+'&#8230;' ELSE content end as Content,Type, 0 as Status,Remindertime" + condition;
+        sql = "Select Top " + pager1.Per + " Id,RecipientId as UID,RecipientName as Username,SendTime,Title,CASE when len(Body)>20 THEN LEFT(Body, 20)+'&#8230;' ELSE Body end as Content,Readed, 0 as Status" + condition;
         if (pager1.CurrentPage > 1)
-            sql += " and AutoID<(Select Min(AutoID) from (Select Top " + pager1.PreviousRecords + " AutoID" + condition + " order by AutoID DESC) table1)";
-        sql += " order by AutoID DESC";
+            sql += " and Id<(Select Min(Id) from (Select Top " + pager1.PreviousRecords + " Id" + condition + " order by Id DESC) table1)";
+        sql += " order by Id DESC";
 
         dt = conn.ExecuteQuery(sql);
         this.FillMessageEntities(dt);
@@ -171,9 +171,9 @@ public class _Message : Main
             Set("RecipientUID", user.Username);
         }
         CheckAction(this.user.NormalPermission.AllowSendMessage);
-        Set("Friends", conn.ExecuteQuery("SELECT FriendUID,FriendUsername FROM Friends WHERE UID=" + this.user.UID).Rows);
-        Set("RecentContacts", conn.ExecuteQuery("SELECT DISTINCT TOP 10 ReceiverUID,ReceiverUserName FROM Message WHERE SenderUID=" + this.user.UID).Rows);
-        Set("TipInfo", conn.ExecuteQuery("SELECT TabOptions FROM [Table] WHERE UID=" + this.user.UID).Rows);
+        Set("Friends", conn.ExecuteQuery("SELECT FriendId AS FriendUID,Username AS FriendUsername FROM [<@'@>Friend] f INNER JOIN [<@'@>Member] m ON m.UID=f.FriendId WHERE f.UID=" + this.user.UID).Rows);
+        Set("RecentContacts", conn.ExecuteQuery("SELECT DISTINCT TOP 10 RecipientId,RecipientName FROM [<@'@>Message] WHERE SenderId=" + this.user.UID).Rows);
+        Set("TipInfo", conn.ExecuteQuery("SELECT Personal AS TabOptions FROM [<@'@>Member] WHERE UID=" + this.user.UID).Rows);
         Set("Compose", true);
         Set("MessageFolder", "NEW");
         AddStep("Message_Write", "Message_Write_Desc");
@@ -188,12 +188,12 @@ public class _Message : Main
         string title = "";
         string content = "";
 
-        IDataReader reader = conn.ExecuteReader("SELECT SenderUserName,Title,Content FROM Message WHERE AutoID=" + msgID.ToString() + " AND (ReceiverUID=" + user.UID + " OR SenderUID=" + user.UID + ")");
+        IDataReader reader = conn.ExecuteReader("SELECT SenderName,Title,Body FROM [<@'@>Message] WHERE Id=" + msgID.ToString() + " AND (RecipientId=" + user.UID + " OR SenderId=" + user.UID + ")");
         if (reader.Read())
         {
-            recipient = reader["SenderUserName"].ToString();
+            recipient = reader["SenderName"].ToString();
             title = reader["Title"].ToString();
-            content = reader["Content"].ToString();
+            content = reader["Body"].ToString();
         }
         content = Regex.Replace(content, @"\[quote\][\s\S]*?\[/quote\]", "", RegexOptions.IgnoreCase);
         reader.Close();
@@ -216,11 +216,11 @@ public class _Message : Main
 
         if (Text.IsNumeric(id))
         {
-            string condition = " AutoID=" + id + " AND (ReceiverUID=" + user.UID + " OR SenderUID=" + user.UID + ")";
-            DataTable dt = conn.ExecuteQuery("Select content,senderuid FROM Message WHERE" + condition);
+            string condition = " Id=" + id + " AND (RecipientId=" + user.UID + " OR SenderId=" + user.UID + ")";
+            DataTable dt = conn.ExecuteQuery("Select Body,SenderId FROM [<@'@>Message] WHERE" + condition);
             if (dt.Rows.Count > 0)
             {
-                conn.ExecuteNonQuery("UPDATE Message SET IsRead=1 WHERE AutoID=" + id + " AND ReceiverUID=" + user.UID);
+                conn.ExecuteNonQuery("UPDATE [<@'@>Message] SET Readed=1 WHERE Id=" + id + " AND RecipientId=" + user.UID);
                 html = new Ubb().Ubb2Html(dt.Rows[0][0].ToString());
                 if (user.UID != (int)dt.Rows[0][1])
                     html = "<div class=\"reply\"><a href=\"?AC=ReplyMsg&amp;MsgID=" + id + "\">Reply</a></div>" + html;
@@ -232,7 +232,7 @@ public class _Message : Main
             html = "Error_InvalidParameter";
 
         conn.Close();
-        CacheProvider.Remove("Message:");
+        CacheProvider.Remove(CacheKey.NewMessages);
         Response.Write(html);
         Response.End();
     }

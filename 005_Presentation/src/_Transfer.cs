@@ -80,8 +80,8 @@ public class _Transfer : Main
         {
             Prompt(Lang.AttemptedToTransfer + credit.Name + " " + num + credit.Unit + App.CostTransferTax + num2 + credit.Unit + App.InTotal + (num + num2) + credit.Unit + Lang.ButBalance + credit.Name + " " + credit.Value + credit.Unit);
         }
-        conn.ExecuteNonQuery("UPDATE cv_Statistics SET " + credit.Field + "=" + credit.Field + "-" + (num + num2) + " WHERE UID=" + user.UID.ToString());
-        conn.ExecuteNonQuery("UPDATE cv_Statistics SET " + credit.Field + "=" + credit.Field + "+" + num + " WHERE UID=" + targetUser.UID.ToString());
+        conn.ExecuteNonQuery("UPDATE [<@'@>Member] SET " + credit.Field + "=" + credit.Field + "-" + (num + num2) + " WHERE UID=" + user.UID.ToString());
+        conn.ExecuteNonQuery("UPDATE [<@'@>Member] SET " + credit.Field + "=" + credit.Field + "+" + num + " WHERE UID=" + targetUser.UID.ToString());
         TransactionHandler.Record(TradeItem.Transfer, 0, App.TransferTransactionFlag + user.Username + App.TransferTransactionConfirmed + num + credit.Unit + credit.Name + App.TransferredTo + targetUser.Username + App.TransferTransactionFlag, user.Username, user.UID, targetUser.Username, targetUser.UID, num, num2, conn);
 
         string transactionMessage = App.TransferTransactionApplied + num + credit.Unit + credit.Name + App.TransferredTo + postUsername + App.CostTransferTax + num2 + credit.Unit + App.TransferTheRequest;

@@ -259,17 +259,18 @@ namespace SqlStandIn
                 list.RemoveAt(i + 1);
             }
 
-            // SELECT TOP n ... -> SELECT ... LIMIT n
-            if (list.Count > 2 && list[0].Is("select") && list[1].Is("top"))
+            // SELECT [DISTINCT] TOP n ... -> SELECT [DISTINCT] ... LIMIT n
+            int top = list.Count > 3 && list[1].Is("distinct") ? 2 : 1;
+            if (list.Count > top + 1 && list[0].Is("select") && list[top].Is("top"))
             {
-                var limit = list[2];
-                list.RemoveRange(1, 2);
+                var limit = list[top + 1];
+                list.RemoveRange(top, 2);
                 list.Add(Node.W("LIMIT"));
                 list.Add(limit);
             }
         }
 
-        /// <summary>getdate()/now() and what IDataService.DateAdd/DateDiff write.</summary>
+        /// <summary>getdate()/now(), what IDataService.DateAdd/DateDiff write, and T-SQL len()/left().</summary>
         Node Function(string name, List<Node> kids)
         {
             var args = SqlTokens.SplitCommas(kids);
@@ -283,6 +284,10 @@ namespace SqlStandIn
                         : null;
                 case "datediff":
                     return args.Count == 3 ? Node.R(DateDiff(Unit(args[0]), SqlTokens.Emit(args[1]), SqlTokens.Emit(args[2]))) : null;
+                case "len":
+                    return args.Count == 1 ? Node.R("length(" + SqlTokens.Emit(args[0]) + ")") : null;
+                case "left":
+                    return args.Count == 2 ? Node.R("substr(" + SqlTokens.Emit(args[0]) + ", 1, " + SqlTokens.Emit(args[1]) + ")") : null;
                 default:
                     return null;
             }

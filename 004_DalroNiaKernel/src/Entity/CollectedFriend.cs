@@ -70,9 +70,9 @@ namespace DalroNia.Kernel.Entity
             {
                 _credit1 = int.Parse(rs["Credit1"].ToString());
             }
-            if (rs["LastLoginTime"].ToString() != "")
+            if (rs["LastTime"].ToString() != "")
             {
-                _last_login_time = DateTime.Parse(rs["LastLoginTime"].ToString());
+                _last_login_time = DateTime.Parse(rs["LastTime"].ToString());
             }
             if (rs["JoinTime"].ToString() != "")
             {

@@ -337,7 +337,7 @@ namespace DalroNia.Kernel.Handlers
                 conn.Close();
                 UtilityHandler.Prompt("指定的用户不存在");
             }
-            sql = "SELECT COUNT(*) FROM kp_friends WHERE uid =" + user.UID.ToString() + " AND fid =" + fid.ToString();
+            sql = "SELECT COUNT(*) FROM [<@'@>Friend] WHERE UID =" + user.UID.ToString() + " AND FriendId =" + fid.ToString();
             count = (int)conn.ExecuteScalar(sql);
             if (count != 0)
             {
@@ -346,7 +346,7 @@ namespace DalroNia.Kernel.Handlers
                 return;
             }
             string[] strArray = new string[7];
-            strArray[0] = "INSERT INTO kp_friends (uid, fid,add_time, remark) VALUES (";
+            strArray[0] = "INSERT INTO [<@'@>Friend] (UID, FriendId, AddTime, Description) VALUES (";
             strArray[1] = user.UID.ToString();
             strArray[2] = ",";
             strArray[3] = fid.ToString();
@@ -378,14 +378,14 @@ namespace DalroNia.Kernel.Handlers
                 conn.Close();
                 UtilityHandler.Prompt("指定的用户不存在");
             }
-            sql = "SELECT COUNT(*) FROM kp_idols WHERE uid = " + user.UID.ToString() + " AND fid = " + idolid.ToString();
+            sql = "SELECT COUNT(*) FROM [<@'@>Adoration] WHERE IdolaterId = " + user.UID.ToString() + " AND IdolId = " + idolid.ToString();
             if (((int)conn.ExecuteScalar(sql)) != 0)
             {
                 conn.Close();
                 UtilityHandler.Prompt("用户已存在");
                 return;
             }
-            sql = "INSERT INTO kp_idols (uid, fid,add_time, remark) VALUES (" + user.UID.ToString() + "," + idolid.ToString() + ",GETDATE(),'" + Text.SqlEncode(desc) + "')";
+            sql = "INSERT INTO [<@'@>Adoration] (IdolaterId, IdolId, AddTime, IdolsDescription) VALUES (" + user.UID.ToString() + "," + idolid.ToString() + ",GETDATE(),'" + Text.SqlEncode(desc) + "')";
             conn.ExecuteNonQuery(sql);
         }
         /// <summary>
@@ -408,7 +408,7 @@ namespace DalroNia.Kernel.Handlers
             }
             sql = string.Format("INSERT INTO [<@'@>Message] (SenderId, SenderName, RecipientId, RecipientName, Title, SendTime, Body) VALUES ({0},'{1}',{2},'{3}','{4}',GETDATE(),'{5}')", new object[] { user.UID, Text.SqlEncode(user.Username), u.UID, Text.SqlEncode(u.Username), Text.SqlEncode(title), Text.SqlEncode(body) });
             conn.ExecuteNonQuery(sql);
-            CacheProvider.Remove("LE_Cache_ShortMessageTable");
+            CacheProvider.Remove(CacheKey.NewMessages);
         }
         /// <summary>
         /// 发短信
@@ -426,7 +426,7 @@ namespace DalroNia.Kernel.Handlers
             }
             string sql = string.Format("INSERT INTO [<@'@>Message] (SenderId, SenderName, RecipientId, RecipientName, Title, SendTime, Body) VALUES ({0},'{1}',{2},'{3}','{4}',GETDATE(),'{5}')", new object[] { user.UID, Text.SqlEncode(user.Username), u.UID, Text.SqlEncode(u.Username), Text.SqlEncode(title), Text.SqlEncode(body) });
             conn.ExecuteNonQuery(sql);
-            CacheProvider.Remove("LE_Cache_ShortMessageTable");
+            CacheProvider.Remove(CacheKey.NewMessages);
         }
         /// <summary>
         /// 管理员发短信
@@ -440,7 +440,7 @@ namespace DalroNia.Kernel.Handlers
             }
             string sql = string.Format("INSERT INTO [<@'@>Message] (SenderId, SenderName, RecipientId, RecipientName, Title, SendTime, Body) VALUES ({0},'{1}',{2},'{3}','{4}',GETDATE(),'{5}')", new object[] { 0, "系统消息", u.UID, Text.SqlEncode(u.Username), Text.SqlEncode(title), Text.SqlEncode(body) });
             conn.ExecuteNonQuery(sql);
-            CacheProvider.Remove("LE_Cache_ShortMessageTable");
+            CacheProvider.Remove(CacheKey.NewMessages);
         }
         /// <summary>
         /// 修改用户积分

@@ -62,7 +62,7 @@ namespace DalroNia.Presentation {
 				Prompt("您的数量不足够进行转换，您做多只能进行"+ source.Value +source.Unit+source.Name +"的转换。");
 			}
 
-			string sql = "update "+BaseConfigs.GetTablePrefix+"ForumUsers set "+source.Field+"="+source.Field+"-"+cost+",";
+			string sql = "update "+BaseConfigs.GetTablePrefix+"Member set "+source.Field+"="+source.Field+"-"+cost+",";
 			sql += target.Field+"="+target.Field+"+"+change+" where UID="+user.UID;
 			conn.ExecuteNonQuery(sql);
 
