@@ -48,14 +48,14 @@ public class _Topic : Main {
                 return;
             }
             int topicBoardId = (int)topicReader["BoardId"];
-            bool topicDeleted = (bool)topicReader["IsDeleted"];
+            bool topicDeleted = (bool)topicReader["Deleted"];
             topicReader.Close();
             if (!user.IsAdmin && topicDeleted) {
                 this.Prompt("The topic has been deleted.");
                 return;
             }
             DataTable dt = UtilityHandler.GetBoardList(this.conn);
-            DataRow[] drs = dt.Select("BoardId=" + topicBoardId);
+            DataRow[] drs = dt.Select("Id=" + topicBoardId);
             UtilityHandler.GetModeratorList(this.conn);
             if (drs != null) {
                 if (drs.Length > 0) {
@@ -273,7 +273,7 @@ public class _Topic : Main {
         SQL_STMT[8] = credit1Unit;
         SQL_STMT[9] = credit1Name;
         SQL_STMT[10] = " from your account and pays them to <a href=\"";
-        SQL_STMT[11] = Url("Profile.aspx?uid=" + _topic.AuthorId);
+        SQL_STMT[11] = Url("info.profile.aspx?id=" + _topic.AuthorId);
         SQL_STMT[12] = "\">the author</a>. Do you want to continue?";
         Prompt(string.Concat(SQL_STMT), null, string.Concat("购买此主题,Topic.aspx?id=", _topic.Id.ToString(), "&isBuy=", UserHandler.OperationToken(user, "BuyTopic")), null, true);
     }
@@ -311,6 +311,7 @@ public class _Topic : Main {
         _editor.Title = _topic.Title;
         _editor.Caption = "Quick Reply";
         _editor.Permission = (BoardPermission)user.NormalPermission;
+        _editor.st.SetAttribute("quickReply", Url("Topic.aspx?id=" + _topic.Id));
         Set("Editor", _editor.ToString());
     }
 

@@ -276,7 +276,7 @@ public class _Delete : Main
         Statistic.Save();
         CacheProvider.Remove("forum_postlasttopics");
         CacheProvider.Remove("forum_newposts");
-        CacheProvider.Remove("forum_boardlist");
+        CacheProvider.Remove("$velsarix.forum.boardlist");
         Prompt(string.Concat("删除成功，在此操作中共删除主题", lastdeltopics, "个及回复", _replies, "个！"), "成功删除",
             "board.aspx?boardid=" + _boardid, "board.aspx?boardid=" + _boardid, false);
     }
@@ -308,7 +308,7 @@ public class _Delete : Main
                 "您的回复[" + Text.Left(title.Replace("<br>", "").Replace("<br />", ""), 30, false) + "]已被删除",
                 Post("delreason"), conn);
         CacheProvider.Remove("forum_newposts");
-        CacheProvider.Remove("forum_boardlist");
+        CacheProvider.Remove("$velsarix.forum.boardlist");
         CacheProvider.Remove("forum_postlasttopics");
         Prompt("删除成功", "成功删除", "topic.aspx?id=" + _ids + "&boardid=" + _boardid, "topic.aspx?id=" + _ids, false);
     }

@@ -141,7 +141,7 @@ public class _Search : Main
         {
             _listPager.SetItem("field", searchField);
             string keywordCondition;
-            if (searchField == "content" && user.NormalPermission.UserSearch == PermissionEnum.Disable)
+            if (searchField == "content" && user.NormalPermission.UserSearch != PermissionEnum.Disable)
             {
                 _searchTable = "INNER JOIN [<@'@>Reply] ON <@'@>Reply.TopicId = <@'@>Topic.Id ";
                 keywordCondition = "(<@'@>Topic.Title LIKE '%" + SqlEncode(_keyword) +

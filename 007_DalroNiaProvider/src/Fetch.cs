@@ -96,13 +96,13 @@ namespace DalroNia.Provider
 		}
 
 		/// <summary>
-		/// 当前请求的地址（路径与查询字符串）
+		/// 当前请求的完整地址（如 http://host:port/路径?查询字符串，与浏览器的 Referer 同一形式）
 		/// </summary>
 		public static string CurrentUrl
 		{
 			get
 			{
-				return Request.RawUrl;
+				return Request.Url.GetLeftPart(UriPartial.Authority) + Request.RawUrl;
 			}
 		}
 

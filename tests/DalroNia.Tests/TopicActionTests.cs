@@ -49,11 +49,11 @@ namespace DalroNia.Tests
 		{
 			int id = site.NewTopic(forum.A, "待编辑主题", "原来的内容");
 			int post = site.Int("select min(Id) from dn_Reply where TopicId = " + id);
-			string answer = site.Submit("/Modify.aspx?id=" + post, forum.A, new[] { "title", "编辑后的主题", "content", "编辑后的内容" });
+			string answer = site.Submit("/Modify.aspx?id=" + post, forum.A, new[] { "title", "编辑后的主题", "content", "it's 编辑后的内容" });
 			Assert.Contains("Topic.aspx?id=" + id + "&replyid=" + post, answer);
 			Assert.Equal("编辑后的主题", site.Scalar("select Title from dn_Topic where Id = " + id));
-			Assert.Equal("编辑后的内容", site.Scalar("select Body from dn_Reply where Id = " + post));
-			Assert.Contains("编辑后的内容", site.Text("/topic-" + id, forum.A));
+			Assert.Equal("it's 编辑后的内容", site.Scalar("select Body from dn_Reply where Id = " + post));
+			Assert.Contains("it&#39;s 编辑后的内容", site.Text("/topic-" + id, forum.A));
 		}
 
 		[Fact]
@@ -94,7 +94,7 @@ namespace DalroNia.Tests
 		public void F06_DeleteAReply()
 		{
 			int id = site.NewTopic(forum.Admin, "有回复的主题", "主题内容");
-			Assert.Contains(ReplyPosted, site.Submit("/topic-" + id, forum.B, new[] { "content", "要删除的回复" }));
+			Assert.Contains(ReplyPosted, site.Submit("/post.aspx?" + TopicKey + "=" + id, forum.B, new[] { "content", "要删除的回复" }));
 			int reply = site.Int("select max(Id) from dn_Reply where TopicId = " + id);
 			Assert.Contains("要删除的回复", site.Text("/topic-" + id, forum.Admin));
 
@@ -147,9 +147,12 @@ namespace DalroNia.Tests
 		[Fact]
 		public void F11_SearchByKeywordAndAuthor()
 		{
-			int id = site.NewTopic(forum.B, "独一无二的标题", "内容");
+			int id = site.NewTopic(forum.B, "独一无二的标题", "藏在正文里的词");
 			string link = "<a href=\"/topic-" + id + "\">独一无二的标题</a>";
 			Assert.Contains(link, site.Text("/search.aspx?keyword=" + Uri.EscapeDataString("一无二"), forum.A));
+			string body = "/search.aspx?keyword=" + Uri.EscapeDataString("正文里") + "&field=";
+			Assert.Contains(link, site.Text(body + "content", forum.A));
+			Assert.Equal("没有找到匹配的记录", Message(site.Text(body + "title", forum.A)));
 			Assert.Contains(link, site.Text("/search.aspx?user=" + Uri.EscapeDataString("会员乙"), forum.A));
 			Assert.Equal("没有找到匹配的记录", Message(site.Text("/search.aspx?keyword=" + Uri.EscapeDataString("一无二") + "&user=" + Uri.EscapeDataString("会员甲"), forum.A)));
 		}

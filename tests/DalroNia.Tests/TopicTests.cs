@@ -61,6 +61,7 @@ namespace DalroNia.Tests
 			Assert.Equal(7, site.Int("select Expirty from dn_Vote where Id = " + vote));
 
 			Assert.Equal(id, site.Int("select TopicId from dn_Attach where AttachName = '说明.txt'"));
+			Assert.Contains("<a href=\"/attach.aspx?AttId=" + site.Int("select Id from dn_Attach where AttachName = '说明.txt'") + "\">说明.txt</a>", topic);
 			string saved = (string)site.Scalar("select AttachPath from dn_Attach where AttachName = '说明.txt'");
 			Assert.Equal("附件内容", File.ReadAllText(Path.Combine(site.Root, "uploads", saved)));
 			Assert.Equal(credit0 + 2, site.Int("select Credit0 from dn_Member where UID = 1"));
@@ -114,10 +115,13 @@ namespace DalroNia.Tests
 		}
 
 		[Fact]
-		public void F03_AuthorViewShowsOnlyTheAuthorsPosts()
+		public void F03_QuickReplyOnTheTopicPageAndAuthorView()
 		{
 			int id = site.NewTopic(forum.Admin, "楼主主题", "楼主的话");
-			Assert.Contains(ReplyPosted, site.Submit("/topic-" + id, forum.Buyer, new[] { "content", "路人的话" }));
+			Assert.Contains("<form method=\"post\" action=\"/topic-" + id + "\"", site.Text("/topic-" + id, forum.Buyer));
+			string answer = site.Submit("/topic-" + id, forum.Buyer, new[] { "content", "路人的话" });
+			Assert.Contains("Topic.aspx?id=" + id + "#" + site.Int("select max(Id) from dn_Reply where TopicId = " + id), answer);
+			Assert.Equal(1, site.Int("select Replies from dn_Topic where Id = " + id));
 			Assert.Contains("路人的话", site.Text("/topic-" + id, forum.Admin));
 			string author = site.Text("/Topic.aspx?id=" + id + "&view=author", forum.Admin);
 			Assert.Contains("楼主的话", author);
@@ -131,11 +135,15 @@ namespace DalroNia.Tests
 			int buyer = site.Int("select UID from dn_Member where Username = '买家'");
 			int buyerCredit = site.Int("select Credit1 from dn_Member where UID = " + buyer), sellerCredit = site.Int("select Credit1 from dn_Member where UID = 1");
 
+			string page = "http://127.0.0.1:" + site.Port + "/topic-" + id;
 			string prompt = site.Text("/topic-" + id, forum.Buyer);
 			Assert.DoesNotContain("收费内容", prompt);
-			string buy = Regex.Match(prompt, "<a href=\"(Topic\\.aspx\\?id=" + id + "&amp;isBuy=\\w+)\">购买此主题</a>").Groups[1].Value;
+			Assert.Contains("<a href=\"info.profile.aspx?id=1\">", prompt);
+			string buy = Regex.Match(prompt, "<a href=\"(/topic-" + id + "\\?isBuy=\\w+)\">购买此主题</a>").Groups[1].Value;
 			Assert.NotEqual("", buy);
-			string bought = site.Text("/" + HttpUtility.HtmlDecode(buy), forum.Buyer);
+			Assert.DoesNotContain("收费内容", site.Text(buy, forum.Buyer, referrer: "http://elsewhere.example/"));
+			Assert.Equal(buyerCredit, site.Int("select Credit1 from dn_Member where UID = " + buyer));
+			string bought = site.Text(buy, forum.Buyer, referrer: page);
 			Assert.True(bought.Contains("收费内容"), bought);
 
 			Assert.Equal(buyerCredit - 40, site.Int("select Credit1 from dn_Member where UID = " + buyer));

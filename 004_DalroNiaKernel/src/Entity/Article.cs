@@ -271,7 +271,7 @@ namespace DalroNia.Kernel.Entity
 			checkTitle();
 			checkContent();
 			appendAuthean(effectminutes);
-			DataService.ModifyTopic(_replyId, _topicId, _boardId, Text.SqlEncode(_title), Text.SqlEncode(_content), Text.SqlEncode(_attachIds), Text.SqlEncode(_voteIds), _tag, _require, _price, _iconId, _subjectId, conn);
+			DataService.ModifyTopic(_replyId, _topicId, _boardId, _title, _content, _attachIds, _voteIds, _tag, _require, _price, _iconId, _subjectId, conn);
 			SessionProvider.Set(DataSessionKey.DoDelete, "true");
 			CacheProvider.Remove(DataCacheKey.NewestReply);
 			CacheProvider.Remove(DataCacheKey.NewestAttach);
@@ -281,7 +281,7 @@ namespace DalroNia.Kernel.Entity
 			checkContent();
 			appendAuthean(effectminutes);
 			SessionProvider.Set(DataSessionKey.DoDelete, "true");
-			DataService.ModifyReply(_replyId, _topicId, _boardId, Text.SqlEncode(_content), Text.SqlEncode(_attachIds), Text.SqlEncode(_voteIds), _tag, conn);
+			DataService.ModifyReply(_replyId, _topicId, _boardId, _content, _attachIds, _voteIds, _tag, conn);
 		}
 		private void appendAuthean(int effectminutes)
 		{

@@ -455,6 +455,14 @@ namespace DalroNia.Kernel.Entity
             set { _body = value; }
         }
 
+        /// <summary>
+        /// 帖子的附件（保存时按 AttachIds 记下了本帖编号的附件）.
+        /// </summary>
+        public System.Data.DataRow[] Attachs
+        {
+            get { return _connection.ExecuteQuery("SELECT Id, AttachName FROM [<@'@>Attach] WHERE ReplyId = " + _id + " ORDER BY Id").Select(); }
+        }
+
         public int AuthorId
         {
             get { return _authorid; }
