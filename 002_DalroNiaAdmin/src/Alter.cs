@@ -111,7 +111,7 @@ namespace DalroNia.Admin
 			DataTable dt = conn.ExecuteQuery("select * from [<@'@>Member] where UID = " + int.Parse(Fetch.Get("uid")));
 			if(dt.Rows.Count < 1)Prompt("用户不存在！");
 
-			Member member = new Member(dt.Rows[0], conn);
+			Kernel.Entity.Member member = new Kernel.Entity.Member(dt.Rows[0], conn);
 			if(member.Info == null)member.Info = new MemberInfo();
 
 			Username.Text = member.Username;

@@ -91,7 +91,7 @@ namespace DalroNia.Admin
                 conn.ExecuteNonQuery("update [<@'@>topic] set replies=replies+1 where id = " + itemRow["topicid"]);
                 conn.ExecuteNonQuery("update [<@'@>board] set replies=replies+1 where id = " + itemRow["boardid"]);
                 conn.ExecuteNonQuery("update [<@'@>member] set deletes=deletes-1 where uid=" + itemRow["authorid"]);
-                UserHandler.CalculateCredits((int)itemRow["authorid"], Kernel.Action.ReplyPost, conn);
+                UserHandler.CalculateCredits((int)itemRow["authorid"], Kernel.Action.NewReply, conn);
             }
 
             int affectedRows = conn.ExecuteNonQuery("update [<@'@>reply] set deleted=0 where id in (" + idList + ")");

@@ -105,7 +105,7 @@ namespace DalroNia.Admin
             foreach (DataRow item in topics.Rows)
             {
                 conn.ExecuteNonQuery("update [<@'@>member] set deletes=deletes-1 where uid=" + item["authorid"]);
-                UserHandler.CalculateCredits((int)item["authorid"], Kernel.Action.PostTopic, conn);
+                UserHandler.CalculateCredits((int)item["authorid"], Kernel.Action.NewTopic, conn);
                 affectedpllies += (int)item["replies"];
                 if (currentBoardId != (int)item["boardid"])
                 {

@@ -408,7 +408,7 @@ namespace DalroNia.Admin {
                     string file = GetFile(Fetch.Get("fn"));
                     edit.Visible = true;
                     filename.Text = Fetch.Get("fn");
-                    content.Text = File.ReadAllText(file, Encoding.Default);
+                    content.Text = System.IO.File.ReadAllText(file, Encoding.Default);
                     back.Attributes.Add("onclick", "location.href='facies.aspx?action=files&identifier=" + Fetch.Get("identifier") + "'; return false;");
                 }
                 if (operation == "delete") {
@@ -445,7 +445,7 @@ namespace DalroNia.Admin {
             public void Save(object sender, EventArgs e) {
                 string file = GetFile(Fetch.Get("fn"));
                 try {
-                    File.WriteAllText(file, content.Text, Encoding.Default);
+                    System.IO.File.WriteAllText(file, content.Text, Encoding.Default);
                 }
                 catch {
                     Prompt("保存失败，请确保目录有可写权限！");

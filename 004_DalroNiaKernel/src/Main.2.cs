@@ -70,7 +70,7 @@ namespace DalroNia.Kernel
 		{
 			this.Prompt(message,null,null,null,true);
 		}
-		public void Prompt(string message,string title,string links,string autojump,bool showback)
+		public void Prompt(string message,string title=null,string links=null,string autojump=null,bool showback=true)
 		{
 			this.Finish();
 			Server.Transfer("/prompt.aspx?message="+Text.UrlEncode(message)+"&title="+title+"&links="+links+"&autojump="+autojump+(showback?"&showback=true":"&showback=false"));

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.IO.Compression;
 using System.Net;
 using System.Net.Mail;
 using System.Reflection;
@@ -93,23 +92,6 @@ namespace DalroNia.Provider
 		{
 			if (Directory.Exists(path))
 				Directory.Delete(path, true);
-		}
-	}
-
-	/// <summary>
-	/// ZIP 压缩
-	/// </summary>
-	public class Zip
-	{
-		/// <summary>
-		/// 把目录压缩为 zip 文件（已存在则覆盖）
-		/// </summary>
-		public void CompressDirectory(string directory, string zipFile)
-		{
-			if (File.Exists(zipFile))
-				File.Delete(zipFile);
-			Directory.CreateDirectory(Path.GetDirectoryName(zipFile));
-			ZipFile.CreateFromDirectory(directory, zipFile);
 		}
 	}
 

@@ -116,6 +116,13 @@ namespace DalroNia.Kernel.Handlers
             return group;
         }
         /// <summary>
+        /// 按编号获取用户组（不按积分换算）
+        /// </summary>
+        public static Group GetGroup(int groupid, GroupDomain domain, Connection conn)
+        {
+            return GetGroup(groupid, -10000, conn);
+        }
+        /// <summary>
         /// 获取用户组名称
         /// </summary>
         public static string GroupName(int groupid, int credit, Connection conn)
