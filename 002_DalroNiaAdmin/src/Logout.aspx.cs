@@ -11,7 +11,7 @@ namespace DalroNia.Admin
         #region Form Code
         public void Page_Load(object sender, EventArgs e)
         {
-            CookieProvider.Remove("admin");
+            CookieProvider.Remove("maintenance");
             Response.Redirect("../index.aspx");
         }
         #endregion

@@ -71,7 +71,7 @@ namespace DalroNia.Admin
             if (qjump != null && qjump != string.Empty)
             {
                 string u = qjump == "back" ? "javascript:history.back()" : qjump;
-                AutoJump = "<meta http-equiv='refresh' content='3; url=" + u;
+                AutoJump = "<meta http-equiv='refresh' content='3; url=" + u + "'>";
             }
             else
                 AutoJump = "<!-- no jump -->";

@@ -95,7 +95,7 @@ namespace DalroNia.Kernel
 		{
 			base.OnInit(e);
 			DataTable dt = UserHandler.GetAdministratorList(conn);
-			DataRow[] rows = dt.Select("_uid="+user.UID);
+			DataRow[] rows = dt.Select("UID="+user.UID);
 			if(rows.Length<1)
 				new Terminator().Throw("你不具备管理员身分!");
 			this._administrator = new Administrator(rows[0]);

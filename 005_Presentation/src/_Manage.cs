@@ -75,11 +75,11 @@ public class _Manage : Main
             return;
         }
 
-        conn.ExecuteNonQuery("UPDATE cv_users SET LoginTime = " + DataService.Now() + ", LoginIp = '" + (Fetch.UserIp ?? "").Replace("'", "''") + "' WHERE UID = " + user.UID);
+        conn.ExecuteNonQuery("UPDATE [<@'@>Member] SET LastTime = " + DataService.Now() + ", LastIp = '" + (Fetch.UserIp ?? "").Replace("'", "''") + "' WHERE UID = " + user.UID);
 
-        HttpCookie Cookie = CookieProvider.Set("manage");
+        HttpCookie Cookie = CookieProvider.Set("maintenance");
 
-        Cookie.Values["ManageToken"] = Text.Token(Server.UrlEncode(user.Username + user.UID));
+        Cookie.Values["password"] = Text.Token(Server.UrlEncode(user.Username + user.UID));
         CookieProvider.Save(Cookie);
         conn.Close();
         Response.Redirect("manage.aspx?act=process");

@@ -134,6 +134,13 @@ namespace DalroNia.Tests
 			return Text("/login.aspx", cookies, "logintype=name&username=" + Uri.EscapeDataString(name) + "&password=" + Uri.EscapeDataString(password));
 		}
 
+		/// <summary>Logs the member in and enters the password at /manage.aspx (F37), opening the management session that the admin pages (/admin/) ask for; returns manage.aspx's answer.</summary>
+		public string Manage(CookieContainer cookies, string name = "站长", string password = "secret1")
+		{
+			Login(cookies, name, password);
+			return Text("/manage.aspx", cookies, "password=" + Uri.EscapeDataString(password));
+		}
+
 		/// <summary>Adds a member to the database, the password as the site keeps it (MD5).</summary>
 		public void AddMember(string name, string password, int credit0 = 10, int credit1 = 0)
 		{

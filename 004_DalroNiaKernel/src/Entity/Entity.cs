@@ -203,27 +203,27 @@ namespace DalroNia.Kernel.Entity
 		
 		public Administrator(DataRow rs)
 		{
-			this._id = (int)rs["_id"];
-			this._uid = (int)rs["_uid"];
-			this._logins = (int)rs["_logins"];
-			this._username = rs["_username"].ToString();
-			this._password = rs["_password"].ToString();
-			this._lastIp = rs["_lastip"].ToString();
-			if(rs["_expirty"].ToString()!="")
+			this._id = (int)rs["Id"];
+			this._uid = (int)rs["UID"];
+			this._logins = (int)rs["Logins"];
+			this._username = rs["Username"].ToString();
+			this._password = rs["Password"].ToString();
+			this._lastIp = rs["LastIp"].ToString();
+			if(rs["Expirty"].ToString()!="")
 			{
-			this._expirty = (DateTime)rs["_expirty"];
+			this._expirty = (DateTime)rs["Expirty"];
 			}
-			if(rs["_addtime"].ToString()!="")
+			if(rs["AddTime"].ToString()!="")
 			{
-			this._addTime = (DateTime)rs["_addtime"];
+			this._addTime = (DateTime)rs["AddTime"];
 			}
-			if(rs["_lasttime"].ToString()!="")
+			if(rs["LastTime"].ToString()!="")
 			{
-			this._lastTime = (DateTime)rs["_lasttime"];
+			this._lastTime = (DateTime)rs["LastTime"];
 			}
-			if(rs["_permission"].ToString()!="")
+			if(rs["Permission"].ToString()!="")
 			{
-			this._permission = (AdministerPermission)Serializer.XmlToObject(typeof(AdministerPermission),rs["_permission"].ToString());
+			this._permission = (AdministerPermission)Serializer.XmlToObject(typeof(AdministerPermission),rs["Permission"].ToString());
 			}
 			else
 			{

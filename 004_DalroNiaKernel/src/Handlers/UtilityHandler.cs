@@ -525,7 +525,7 @@ namespace DalroNia.Kernel.Handlers
         /// </summary>
         public static void Log(string action, int uid, string username, bool forsystem, Connection conn)
         {
-            conn.ExecuteNonQuery("INSERT INTO [cv_sys_logs]([title],[uid],[username],[ip],[timestamp],[forsystem],[url]) VALUES ('" + DalroNia.Provider.Text.SqlEncode(action) + "'," + uid + ",'" + DalroNia.Provider.Text.SqlEncode(username) + "','" + DalroNia.Provider.Text.SqlEncode(Fetch.UserIp) + "',getdate(),'" + (forsystem ? "1" : "0") + "','')");
+            conn.ExecuteNonQuery("INSERT INTO [<@'@>Log]([Action],[UID],[Username],[Ip],[AddTime],[ForSystem]) VALUES ('" + DalroNia.Provider.Text.SqlEncode(action) + "'," + uid + ",'" + DalroNia.Provider.Text.SqlEncode(username) + "','" + DalroNia.Provider.Text.SqlEncode(Fetch.UserIp) + "',getdate(),'" + (forsystem ? "1" : "0") + "')");
         }
 
         /// <summary>
