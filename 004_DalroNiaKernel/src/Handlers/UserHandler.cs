@@ -42,7 +42,7 @@ namespace DalroNia.Kernel.Handlers
             object cache = CacheProvider.Get("Cache_AdministratorList");
             if (null == cache)
             {
-                administratorlist = conn.ExecuteQuery("SELECT UID,AddTime,Expirty,Permission FROM [<@'@>Administrator] WHERE UID != 0 ORDER BY UID");
+                administratorlist = conn.ExecuteQuery("SELECT Id,UID,Username,Password,Permission,Expirty,Logins,LastTime,LastIp,AddTime FROM [<@'@>Administrator] WHERE UID != 0 ORDER BY UID");
                 CacheProvider.Set("Cache_AdministratorList", administratorlist, null);
             }
             else
@@ -114,6 +114,13 @@ namespace DalroNia.Kernel.Handlers
             group = new Group();
             group.Initialize(dr[0]);
             return group;
+        }
+        /// <summary>
+        /// 按编号获取用户组（不按积分换算）
+        /// </summary>
+        public static Group GetGroup(int groupid, GroupDomain domain, Connection conn)
+        {
+            return GetGroup(groupid, -10000, conn);
         }
         /// <summary>
         /// 获取用户组名称
