@@ -28,7 +28,7 @@ public class _Forget : Main {
         int rows;
         if (IsGet) {
             if (!user.IsGuest) {
-                Prompt("", null, "您已登陆!正在转向原页...", "正在转向原页...", true);
+                Prompt("", null, "您已登陆!正在转向原页...", Fetch.Referrer, true);
             }
             Set("forget", true);
         } else if (Post("type") == "get") {
@@ -103,7 +103,7 @@ public class _Forget : Main {
                 } catch {
                     Prompt("解密邮件发送失败!请确认您的email资料无误!或与管理人员联系, 注明用户名后直接提供密码变更认可. <br>服务邮箱是" + Settings.Service.ServiceMail);
                 }
-                Prompt("解密邮件发送成功!已发送至" + email + "中!<br>", null, "点击进入邮箱", "请查收邮件...", false);
+                Prompt("解密邮件发送成功!已发送至" + email + "中!<br>", null, "点击进入邮箱", null, false);
             }
         } else if (Post("type") == "reset") {
             userid = Post("userid");
@@ -120,7 +120,7 @@ public class _Forget : Main {
             int id;
             int.TryParse(userid, out id);
             rows = conn.ExecuteNonQuery("UPDATE [<@'@>Member] SET [password]='" + Text.MD5(password) + "' WHERE [UID]=" + id.ToString());
-            Prompt("密码更改成功！", null, "密码更改成功！正在转向登录页...", "正在转向登录页...", true);
+            Prompt("密码更改成功！", null, "密码更改成功！正在转向登录页...", "login.aspx", true);
         }
         Output();
     }

@@ -59,7 +59,7 @@ public class _Login : DalroNia.Kernel.Main
 			int loginfailtimes = Post(DalroNia.Kernel.Skin.Via.Login.LoginFailTimes) != "" ? int.Parse(Post(DalroNia.Kernel.Skin.Via.Login.LoginFailTimes)) : 2;
 
 			UserHandler.CheckLogin(byUserId, username, DalroNia.Provider.Text.MD5(Post(DalroNia.Kernel.Skin.Via.Login.Password)), Post(DalroNia.Kernel.Skin.Via.Login.Question), DalroNia.Provider.Text.MD5(Post(DalroNia.Kernel.Skin.Via.Login.SecureCode)), times, loginStyle, loginfailtimes, conn);
-			Prompt("登录成功", DalroNia.Kernel.Skin.Via.Redirect, (url != "" ? TextEncode(url) + "<br /><br />" + url + "<br />" : "") + string.Concat("<br /><br />", "此信息由系统直接转入指定页面", "<br /><br />"), url != "" ? url : "论坛首页", false);
+			Prompt("登录成功", DalroNia.Kernel.Skin.Via.Redirect, (url != "" ? TextEncode(url) + "<br /><br />" + url + "<br />" : "") + string.Concat("<br /><br />", "此信息由系统直接转入指定页面", "<br /><br />"), url != "" ? url : "index.aspx", false);
 		}
 	}
 }

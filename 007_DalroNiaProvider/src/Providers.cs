@@ -9,22 +9,34 @@ namespace DalroNia.Provider
 	/// </summary>
 	public static class CacheProvider
 	{
+		/// <summary>数据变动标记：不依赖文件的缓存都依赖它</summary>
+		const string DataChanged = "$velsarix.cache.datachanged";
+
 		public static object Get(string key)
 		{
 			return HttpRuntime.Cache[key];
 		}
 
 		/// <summary>
-		/// 写入缓存，dependency 可为 null
+		/// 写入缓存，dependency 可为 null（此时随下一次 Remove 失效）
 		/// </summary>
 		public static void Set(string key, object value, CacheDependency dependency)
 		{
+			if (dependency == null)
+			{
+				HttpRuntime.Cache.Add(DataChanged, DataChanged, null, Cache.NoAbsoluteExpiration, Cache.NoSlidingExpiration, CacheItemPriority.NotRemovable, null);
+				dependency = new CacheDependency(null, new string[] { DataChanged });
+			}
 			HttpRuntime.Cache.Insert(key, value, dependency);
 		}
 
+		/// <summary>
+		/// 移除缓存；数据有变动，各处以不同的键名移除，故不依赖文件的缓存一并失效
+		/// </summary>
 		public static void Remove(string key)
 		{
 			HttpRuntime.Cache.Remove(key);
+			HttpRuntime.Cache.Remove(DataChanged);
 		}
 	}
 

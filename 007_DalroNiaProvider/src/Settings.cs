@@ -183,7 +183,7 @@ namespace DalroNia.Provider
 			ActivateMode = 0;
 			EmailSubject = "{$BBSName} 帐号激活";
 			EmailBody = "{$Username}，您好！\n欢迎注册 {$BBSName}，请访问以下地址激活您的帐号：\n{$ActivateURL}";
-			PasswordGetBackMode = 1;
+			PasswordGetBackMode = 0;
 			WaitMinutesToPostAfterReg = 0;
 			MaxReeditDelayHours = 24;
 			ReeditEffectMinutes = 5;

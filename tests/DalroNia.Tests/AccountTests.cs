@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Text.RegularExpressions;
+using System.Threading;
 using Xunit;
 
 namespace DalroNia.Tests
@@ -96,18 +98,59 @@ namespace DalroNia.Tests
 		}
 
 		[Fact]
-		public void F18_ForgottenPasswordMailArrivesAtTheSmtpServer()
+		public void F15_MemberWithALoginQuestionStaysLoggedInAsHeLoggedIn()
+		{
+			site.AddMember("提问会员", "secret12");
+			site.Scalar("update dn_Member set LoginQuestion = @p0, LoginAnswer = @p1 where Username = @p2", "生日", Site.Md5("五月"), "提问会员");
+			CookieContainer member = new CookieContainer();
+			string form = "logintype=name&username=" + Uri.EscapeDataString("提问会员") + "&password=secret12&question=" + Uri.EscapeDataString("生日") + "&fadedlogin=1&answer=";
+			Assert.Contains("问题答案错误", site.Text("/login.aspx", member, form + Uri.EscapeDataString("六月")));
+			string done = site.Text("/login.aspx", member, form + Uri.EscapeDataString("五月"));
+			Assert.Contains("登录成功", done);
+			Assert.Contains("location.href='index.aspx'", done);
+			Assert.Contains("<h2>测试版面1</h2>", site.Text("/board-1", member));
+			Assert.Contains("登录到论坛", site.Text("/login.aspx", member));
+			Assert.Contains("Faded=1", member.GetCookieHeader(new Uri("http://127.0.0.1:" + site.Port + "/")));
+		}
+
+		/// <summary>Sends the forgotten-password page the member's name, then the given answer; returns the answer's page.</summary>
+		string Forget(CookieContainer who, string name, string answer)
+		{
+			string step = site.Text("/Forget.aspx", who, "type=get&username=" + Uri.EscapeDataString(name));
+			return site.Text("/Forget.aspx", who, "type=forget&userid=" + Field(step, "userid") + "&token=" + Field(step, "token") + "&answer=" + Uri.EscapeDataString(answer));
+		}
+
+		static string Field(string page, string name)
+		{
+			return Regex.Match(page, "name=\"" + name + "\" value=\"([^\"]*)\"").Groups[1].Value;
+		}
+
+		[Fact]
+		public void F18_ForgottenPasswordIsSetAgainThroughTheQuestionOrMailed()
 		{
 			CookieContainer member = new CookieContainer();
 			Register(member, "新会员丁", "secret12", "ding@forum.example");
 			site.Text("/abandon.aspx?action=quit", member);
-			site.Scalar("update dn_Member set Question = '宠物', Answer = '" + Site.Md5("旺财") + "' where Username = '新会员丁'");
+			site.Scalar("update dn_Member set Question = @p0, Answer = @p1 where Username = @p2", "宠物", Site.Md5("旺财"), "新会员丁");
 
-			string step = site.Text("/Forget.aspx", member, "type=get&username=" + Uri.EscapeDataString("新会员丁"));
-			string token = System.Text.RegularExpressions.Regex.Match(step, "name=\"token\" value=\"([^\"]*)\"").Groups[1].Value;
-			string uid = System.Text.RegularExpressions.Regex.Match(step, "name=\"userid\" value=\"([^\"]*)\"").Groups[1].Value;
-			Assert.Contains("密码提示答案不正确", site.Text("/Forget.aspx", member, "type=forget&userid=" + uid + "&token=" + token + "&answer=" + Uri.EscapeDataString("错的")));
-			Assert.Contains("解密邮件发送成功", site.Text("/Forget.aspx", member, "type=forget&userid=" + uid + "&token=" + token + "&answer=" + Uri.EscapeDataString("旺财")));
+			Assert.Contains("密码提示答案不正确", Forget(member, "新会员丁", "错的"));
+			string reset = Forget(member, "新会员丁", "旺财");
+			string done = site.Text("/Forget.aspx", member, "type=reset&userid=" + Field(reset, "userid") + "&logintoken=" + Field(reset, "logintoken") + "&password=newpass1&repassword=newpass1");
+			Assert.Contains("密码更改成功！", done);
+			Assert.Contains("location.href='login.aspx'", done);
+			Assert.Contains("密码错误", site.Login(new CookieContainer(), "新会员丁", "secret12"));
+			Assert.Contains("登录成功", site.Login(new CookieContainer(), "新会员丁", "newpass1"));
+
+			// in mail mode the answer sends a code instead
+			site.Edit("Settings/access.config", "<PasswordGetBackMode>0<", "<PasswordGetBackMode>1<");
+			File.SetLastWriteTime(Path.Combine(site.Root, "web.config"), DateTime.Now); // the site restarts and reads the setting again
+			string sent = "";
+			for (int i = 0; i < 60 && !sent.Contains("解密邮件发送成功"); i++)
+			{
+				Thread.Sleep(500);
+				sent = Forget(new CookieContainer(), "新会员丁", "旺财");
+			}
+			Assert.Contains("解密邮件发送成功", sent);
 			Assert.Contains("To: ding@forum.example", File.ReadAllText(Path.Combine(Path.GetDirectoryName(site.Root), "mail.log")));
 		}
 	}

@@ -137,7 +137,7 @@ namespace DalroNia.Tests
 		/// <summary>Adds a member to the database, the password as the site keeps it (MD5).</summary>
 		public void AddMember(string name, string password, int credit0 = 10, int credit1 = 0)
 		{
-			Scalar("insert into dn_Member (Username, Password, Email, JoinIp, Credit0, Credit1) values ('" + name + "', '" + Md5(password) + "', 'm@x', '127.0.0.1', " + credit0 + ", " + credit1 + ")");
+			Scalar("insert into dn_Member (Username, Password, Email, JoinIp, Credit0, Credit1) values (@p0, @p1, 'm@x', '127.0.0.1', @p2, @p3)", name, Md5(password), credit0, credit1);
 		}
 
 		public static string Md5(string text)
@@ -190,8 +190,8 @@ namespace DalroNia.Tests
 			return Int("select max(Id) from dn_Topic where Title = '" + title + "'");
 		}
 
-		/// <summary>The database file the stand-in keeps for the installed choice.</summary>
-		public object Scalar(string sql)
+		/// <summary>Runs SQL on the database file the stand-in keeps for the installed choice; values are bound to @p0, @p1, ...</summary>
+		public object Scalar(string sql, params object[] values)
 		{
 			string file = Path.Combine(Root, "data", File.Exists(Path.Combine(Root, "data", "db.ascx")) ? "db.ascx" : "forum.db");
 			using (var conn = new Mono.Data.Sqlite.SqliteConnection("Data Source=" + file + ";Journal Mode=WAL;Default Timeout=30"))
@@ -200,6 +200,8 @@ namespace DalroNia.Tests
 				using (var cmd = conn.CreateCommand())
 				{
 					cmd.CommandText = sql;
+					for (int i = 0; i < values.Length; i++)
+						cmd.Parameters.AddWithValue("@p" + i, values[i]);
 					return cmd.ExecuteScalar();
 				}
 			}

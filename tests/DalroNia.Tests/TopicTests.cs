@@ -8,7 +8,7 @@ using static DalroNia.Tests.Post;
 
 namespace DalroNia.Tests
 {
-	/// <summary>F02 quick new topic, F03 read and buy a topic, F04 post a topic or a reply: one installed site, two members logged in.</summary>
+	/// <summary>F01 home and F02 board after posting, F02 quick new topic, F03 read and buy a topic, F04 post a topic or a reply: one installed site, two members logged in.</summary>
 	public class TopicTests : IClassFixture<TopicTests.Forum>
 	{
 		/// <summary>An installed site; the administrator 站长 and the member 买家 (1 经验, 100 金钱) logged in through the login page.</summary>
@@ -89,13 +89,20 @@ namespace DalroNia.Tests
 		}
 
 		[Fact]
-		public void F02_QuickNewTopicFromTheBoardPageGoesToThePostPage()
+		public void F02_QuickNewTopicFromTheBoardPageShowsOnTheBoardAndHome()
 		{
+			site.Text("/", forum.Admin); // the home page and the board list are cached before the post
 			string board = site.Text("/board-1", forum.Admin);
 			Assert.Contains("<h3>快速发表主题</h3>", board);
-			Assert.Contains("action=\"/post.aspx?" + BoardKey + "=1\"", board);
-			Assert.Contains(TopicPosted, site.Submit("/board-1", forum.Admin, new[] { "title", "快速主题", "content", "快速内容" }));
-			Assert.Contains(">快速主题</a>", site.Text("/board-1", forum.Admin));
+			Assert.Contains("action=\"/Board.aspx?boardid=1\"", board);
+			string answer = site.Submit("/board-1", forum.Admin, new[] { "title", "快速主题", "content", "快速内容" });
+			Assert.Contains("<div class=\"message\">发表主题成功！</div>", answer);
+			int id = site.Int("select max(Id) from dn_Topic where Title = '快速主题'");
+			Assert.Contains("<a href=\"/topic-" + id + "\">查看新主题</a>", answer);
+			board = site.Text("/board-1", forum.Admin);
+			Assert.Contains(">快速主题</a>", board);
+			Assert.Contains("共 " + site.Int("select Topics from dn_Board where Id = 1") + " 条", board);
+			Assert.Contains("<td><a href=\"/topic-" + id + "\">快速主题</a>", site.Text("/", forum.Admin));
 		}
 
 		[Fact]

@@ -186,7 +186,11 @@ namespace DalroNia.Kernel.Handlers
                 {
                     signCookie.Values[_tag_cookie_value] = "*";
                     user.VerifyStatus();
-                    UserHandler.CheckLogin(false, user.Username, user.Password, "", "", -1, user.personal.Template, 2, conn);
+                    // 会员已凭 Cookie 登录：沿用其登录提问与隐身状态
+                    System.Data.DataRow[] member = DataService.GetMemberById(user.UID, conn).Select();
+                    string question = member.Length > 0 ? member[0]["LoginQuestion"].ToString() : "";
+                    string answer = member.Length > 0 ? member[0]["LoginAnswer"].ToString() : "";
+                    UserHandler.CheckLogin(false, user.Username, user.Password, question, answer, -1, user.personal.Template, user.Faded ? 1 : 0, conn);
                 }
                 CacheProvider.Remove("onlines");
             }

@@ -258,6 +258,7 @@ namespace DalroNia.Presentation {
 			editor.UID = user.UID;
 			editor.Caption = GetLanguage("EDITOR_CAPTION_NEW_TOPIC");
 			editor.Permission = (BoardPermission)user.NormalPermission;
+			editor.st.SetAttribute("quickPost", "/Board.aspx?boardid=" + curr_b.Id);
 			Set("editor", editor.ToString());
 		}
 		
