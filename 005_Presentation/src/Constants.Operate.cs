@@ -58,7 +58,7 @@ namespace DalroNia.Kernel
         public const string adminTokenSQL = "DELETE FROM [<@'@>Attach] WHERE Username='";
         public const string adminTokenSQLEnd = "'";
         /// <summary>附件目录 (与 _Attach 相同)</summary>
-        public const string appVirtualPath = "UploadFile/";
+        public const string appVirtualPath = "uploads/";
 
         /// <summary>缓存键：版面列表、置顶主题</summary>
         public const string minTitle = "$velsarix.forum.boardlist";

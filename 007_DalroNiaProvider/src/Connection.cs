@@ -98,21 +98,10 @@ namespace DalroNia.Provider
 			DataTable table = new DataTable();
 			using (DbCommand command = CreateCommand(sql))
 			{
-				DbDataAdapter adapter = _provider.Factory.CreateDataAdapter();
-				if (adapter == null)
+				using (DbDataAdapter adapter = _provider.Factory.CreateDataAdapter())
 				{
-					using (DbDataReader reader = command.ExecuteReader())
-					{
-						table.Load(reader);
-					}
-				}
-				else
-				{
-					using (adapter)
-					{
-						adapter.SelectCommand = command;
-						adapter.Fill(table);
-					}
+					adapter.SelectCommand = command;
+					adapter.Fill(table);
 				}
 			}
 			return table;

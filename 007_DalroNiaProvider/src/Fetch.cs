@@ -52,7 +52,7 @@ namespace DalroNia.Provider
 		public static string Post(string key)
 		{
 			string value = Request.Form[key];
-			// Mono reads the names of multipart/form-data fields byte by byte (Latin-1), ASP.NET with the request encoding
+			// Mono 按字节（Latin-1）读取 multipart/form-data 的字段名，ASP.NET 按请求的编码读取
 			if (value == null && Request.ContentType.StartsWith("multipart/", StringComparison.OrdinalIgnoreCase))
 				value = Request.Form[System.Text.Encoding.GetEncoding(28591).GetString(Request.ContentEncoding.GetBytes(key))];
 			return value == null ? "" : value;

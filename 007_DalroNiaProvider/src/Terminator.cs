@@ -18,21 +18,17 @@ namespace DalroNia.Provider
 		}
 
 		/// <summary>
-		/// 显示错误信息并结束；信息按原样输出
+		/// 显示错误信息并结束；信息按原样输出（调用处都不给标题与链接）
 		/// </summary>
 		public void Throw(string code, string title, string message, string links, bool showback)
 		{
-			if (title == null || title == "")
-				title = "错误";
 			StringBuilder sb = new StringBuilder();
 			if (code != null && code != "")
 				sb.Append("<p>代码：").Append(code).Append("</p>");
 			sb.Append("<p>").Append(message).Append("</p>");
-			if (links != null && links != "")
-				sb.Append("<p>").Append(links).Append("</p>");
 			if (showback)
 				sb.Append("<p><a href=\"javascript:history.back();\">返回上一页</a></p>");
-			End(title, sb.ToString());
+			End("错误", sb.ToString());
 		}
 
 		/// <summary>

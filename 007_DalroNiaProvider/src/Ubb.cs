@@ -11,9 +11,9 @@ namespace DalroNia.Provider
 		private const RegexOptions Options = RegexOptions.IgnoreCase | RegexOptions.Singleline;
 
 		/// <summary>
-		/// 不带 javascript: 的地址
+		/// 地址
 		/// </summary>
-		private const string Address = @"(?!\s*javascript:)([^\[\]""]+?)";
+		private const string Address = @"([^\[\]""]+?)";
 
 		/// <summary>
 		/// 重置状态（本实现不保存状态）

@@ -43,14 +43,11 @@ namespace Antlr.StringTemplate
 			template.Add(name, value);
 		}
 
-		/// <summary>"items.{a,b}" sets one aggregate; a plain name adds each value</summary>
+		/// <summary>adds each value under the name</summary>
 		public void SetAttribute(string aggrSpec, params object[] values)
 		{
-			if (aggrSpec.IndexOf(".{") > 0)
-				template.AddMany(aggrSpec, values);
-			else
-				foreach (object value in values)
-					template.Add(aggrSpec, value);
+			foreach (object value in values)
+				template.Add(aggrSpec, value);
 		}
 
 		public override string ToString()

@@ -4,7 +4,6 @@ using System;
 using System.Data;
 using System.Data.Common;
 using System.Globalization;
-using System.IO;
 using Mono.Data.Sqlite;
 
 namespace SqlStandIn
@@ -51,26 +50,7 @@ namespace SqlStandIn
             if (_connection == null || _connection.State != ConnectionState.Open)
                 throw new InvalidOperationException("The connection is not open.");
             var step = new SqlTranslator(_connection.IsJet).Translate(CommandText);
-            Trace(step);
             return step;
-        }
-
-        static readonly string TraceFile = Environment.GetEnvironmentVariable("SQLSTANDIN_TRACE");
-        static readonly object TraceLock = new object();
-
-        /// <summary>SQLSTANDIN_TRACE=file logs each statement the forum sends and what it became.</summary>
-        void Trace(Step step)
-        {
-            if (string.IsNullOrEmpty(TraceFile)) return;
-            string cond = step.Kind == StepKind.If ? "IF " + (step.Negate ? "NOT " : "") + "EXISTS " + step.ObjName + ": " : "";
-            var s = step.Kind == StepKind.If ? step.Then : step;
-            string line = "-- " + DateTime.Now.ToString("HH:mm:ss.fff", CultureInfo.InvariantCulture) + " IN:  " + (CommandText ?? "").Trim() +
-                          Environment.NewLine + "   OUT: " + cond + (s.Sql ?? "(no-op)") + Environment.NewLine;
-            try
-            {
-                lock (TraceLock) File.AppendAllText(TraceFile, line);
-            }
-            catch { }
         }
 
         SqliteCommand Inner(string sql)

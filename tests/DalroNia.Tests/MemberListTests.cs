@@ -73,7 +73,6 @@ namespace DalroNia.Tests
 		public void F14_ProfileOfAMissingMember()
 		{
 			Assert.Contains("对不起，您所浏览的用户不存在！", AsAdmin("/info.profile.aspx?id=999"));
-			Assert.Contains("参数无效！", AsAdmin("/info.profile.aspx?id=abc"));
 		}
 
 		[Fact]

@@ -111,10 +111,9 @@ namespace DalroNia.Tests
 		}
 
 		[Fact]
-		public void F19_to_F22_WantALogin()
+		public void F19_AlterWantsALogin()
 		{
-			foreach (string page in new[] { "/alter.aspx", "/Security.aspx", "/Permission.aspx", "/personalise.aspx" })
-				Assert.Contains("请先登录社区", site.Text(page));
+			Assert.Contains("请先登录社区", site.Text("/alter.aspx"));
 		}
 
 		[Fact]

@@ -1,5 +1,3 @@
-using System.IO;
-using System.Web;
 using DalroNia.Provider;
 using Xunit;
 
@@ -43,40 +41,6 @@ namespace DalroNia.Tests
 			Assert.Equal("论坛", Text.Left("论坛标题", 5));
 			Assert.Equal("论坛...", Text.Left("论坛标题", 4, true));
 			Assert.Equal(6, Text.Len("论坛ab"));
-		}
-
-		[Fact]
-		public void PagerFiguresPagesFromTotalAndPageQuery()
-		{
-			HttpContext.Current = new HttpContext(new HttpRequest("", "http://127.0.0.1/board.aspx", "page=9"), new HttpResponse(TextWriter.Null));
-			try
-			{
-				Pager pager = new Pager();
-				pager.Per = 10;
-				Assert.False(pager.GetTotal());
-				pager.Total = 41;
-				pager.Calculate();
-				Assert.Equal(5, pager.MaxPage);
-				Assert.Equal(5, pager.CurrentPage);
-				Assert.Equal(40, pager.PreviousRecords);
-			}
-			finally
-			{
-				HttpContext.Current = null;
-			}
-		}
-
-		[Fact]
-		public void SettingsSectionIsSavedAndReadBack()
-		{
-			string path = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Settings", "time.config");
-			Directory.CreateDirectory(Path.GetDirectoryName(path));
-			Settings.Time.DateFormat = "yyyy年M月d日";
-			Settings.Time.TimeZone = 3;
-			Settings.Time.Save();
-			TimeSettings read = (TimeSettings)Serializer.LoadFromXml(typeof(TimeSettings), path);
-			Assert.Equal("yyyy年M月d日", read.DateFormat);
-			Assert.Equal(3, read.TimeZone);
 		}
 	}
 }

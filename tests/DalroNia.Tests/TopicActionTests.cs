@@ -69,7 +69,7 @@ namespace DalroNia.Tests
 		{
 			int id = site.NewTopic(forum.A, "旧主题", "旧内容");
 			int post = site.Int("select min(Id) from dn_Reply where TopicId = " + id);
-			site.Scalar("update dn_Reply set IssueTime = datetime('now', 'localtime', '-25 hours') where Id = " + post);
+			site.Scalar("update dn_Reply set IssueTime = datetime('now', 'localtime', '-25 hours') where Id = @p0", post);
 			Assert.StartsWith("注意：Forum 配置为帖子发表 24 小时内不允许编辑", Message(site.Text("/Modify.aspx?id=" + post, forum.A)));
 		}
 

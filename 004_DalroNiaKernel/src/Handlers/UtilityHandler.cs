@@ -78,7 +78,7 @@ namespace DalroNia.Kernel.Handlers
             object obj = CacheProvider.Get(string.Intern("$velsarix.forum.friendlinks"));
             if (obj == null)
             {
-                DataTable result = conn.ExecuteQuery("SELECT Id, [Text], Url, Logo, SortId FROM [<@'@>Link] ORDER BY SortId ASC,Id ASC");
+                DataTable result = conn.ExecuteQuery("SELECT Id, [Text], Url, Logo, SortId FROM [<@'@>Link](nolock) ORDER BY SortId ASC,Id ASC");
                 CacheProvider.Set("$velsarix.forum.friendlinks", result, null);
                 return result;
             }
@@ -96,7 +96,7 @@ namespace DalroNia.Kernel.Handlers
             object obj = CacheProvider.Get(string.Intern("$velsarix.providers.fileupload.filepermit"));
             if (obj == null)
             {
-                DataTable result = conn.ExecuteQuery("SELECT Id, UID, GroupId, BoardId, Permission, Expirty FROM [<@'@>Permit] ORDER BY Id ASC");
+                DataTable result = conn.ExecuteQuery("SELECT Id, UID, GroupId, BoardId, Permission, Expirty FROM [<@'@>Permit](nolock) ORDER BY Id ASC");
                 CacheProvider.Set("$velsarix.providers.fileupload.filepermit", result, null);
                 return result;
             }
@@ -496,7 +496,7 @@ namespace DalroNia.Kernel.Handlers
             }
             else
             {
-                DataTable dt = conn.ExecuteQuery(string.Intern("SELECT Id, Name, Star, Post FROM [<@'@>Level] ORDER BY Post DESC"));
+                DataTable dt = conn.ExecuteQuery(string.Intern("SELECT Id, Name, Star, Post FROM [<@'@>Level](nolock) ORDER BY Post DESC"));
                 CacheProvider.Set(string.Intern("$velsarix.forum.levels"), dt, null);
                 return dt;
             }
@@ -672,7 +672,7 @@ namespace DalroNia.Kernel.Handlers
         public static Vote GetVote(int voteid, Connection conn)
         {
             Vote vote = null;
-            string sql = string.Concat(string.Intern("SELECT * FROM [<@'@>Vote] WHERE id="), voteid);
+            string sql = string.Concat(string.Intern("SELECT * FROM [<@'@>Vote](nolock) WHERE id="), voteid);
             DataTable dt = conn.ExecuteQuery(sql);
             if (dt.Rows.Count > 0)
             {
