@@ -73,7 +73,7 @@ namespace DalroNia.Kernel
 		public void Prompt(string message,string title=null,string links=null,string autojump=null,bool showback=true)
 		{
 			this.Finish();
-			Server.Transfer("/prompt.aspx?message="+Text.UrlEncode(message)+"&title="+title+"&links="+links+"&autojump="+autojump+(showback?"&showback=true":"&showback=false"));
+			Server.Transfer("/prompt.aspx?message="+Text.UrlEncode(message)+"&title="+Text.UrlEncode(title)+"&links="+Text.UrlEncode(links)+"&autojump="+Text.UrlEncode(autojump)+(showback?"&showback=true":"&showback=false"));
 			Fetch.End();
 		}
 		/// <summary>

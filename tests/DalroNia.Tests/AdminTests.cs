@@ -52,6 +52,16 @@ namespace DalroNia.Tests
 		}
 
 		[Fact]
+		public void A04_BasisSavedShowsOnTheFrontEnd()
+		{
+			CookieContainer admin = new CookieContainer();
+			site.Manage(admin);
+			string answer = site.Postback("/admin/setting.aspx?action=basis", admin, "ctl01$ForumName", "改名论坛", "ctl01$btn", "保存");
+			Assert.Contains("保存修改成功！", answer);
+			Assert.Contains("改名论坛", site.Text("/index.aspx"));
+		}
+
+		[Fact]
 		public void A01_RequestWithoutTheSessionOrWithAForgedOneGetsAdminMainsRefusal()
 		{
 			CookieContainer admin = new CookieContainer();

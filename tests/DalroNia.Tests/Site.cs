@@ -166,12 +166,7 @@ namespace DalroNia.Tests
 				values[fields[i]] = fields[i + 1];
 			string action = HttpUtility.HtmlDecode(form.Groups[1].Value), referrer = new Uri("http://127.0.0.1:" + Port + page).AbsoluteUri;
 			if (form.Groups[2].Value == "")
-			{
-				var body = new List<string>();
-				foreach (var kv in values)
-					body.Add(HttpUtility.UrlEncode(kv.Key) + "=" + HttpUtility.UrlEncode(kv.Value));
-				return Text(action, who, string.Join("&", body), referrer);
-			}
+				return Text(action, who, Form(values), referrer);
 			string boundary = "----dalronia" + Guid.NewGuid().ToString("N");
 			var data = new MemoryStream();
 			var text = new StringBuilder();
@@ -186,6 +181,50 @@ namespace DalroNia.Tests
 			byte[] end = Encoding.UTF8.GetBytes((fileName != null ? "\r\n" : "") + "--" + boundary + "--\r\n");
 			data.Write(end, 0, end.Length);
 			return Read(Send(action, who, data.ToArray(), boundary, referrer));
+		}
+
+		static string Form(Dictionary<string, string> values)
+		{
+			var body = new List<string>();
+			foreach (var kv in values)
+				body.Add(HttpUtility.UrlEncode(kv.Key) + "=" + HttpUtility.UrlEncode(kv.Value));
+			return string.Join("&", body);
+		}
+
+		/// <summary>Posts an admin page back to itself as a browser does: every field of the page as it shows it
+		/// (checked boxes, selected options, text), the given ones set (posted names such as "ctl01$ForumName"; null removes one).</summary>
+		public string Postback(string page, CookieContainer who, params string[] fields)
+		{
+			string html = Text(page, who);
+			var values = new Dictionary<string, string>();
+			foreach (Match m in Regex.Matches(html, "<input([^>]*)>"))
+			{
+				string tag = m.Groups[1].Value, name = Attribute(tag, "name"), type = Attribute(tag, "type") ?? "text";
+				if (name != null && type != "submit" && type != "button" && type != "image" && (type != "checkbox" && type != "radio" || tag.Contains("checked")))
+					values[name] = HttpUtility.HtmlDecode(Attribute(tag, "value") ?? (type == "checkbox" ? "on" : ""));
+			}
+			foreach (Match m in Regex.Matches(html, "<textarea[^>]*name=\"([^\"]*)\"[^>]*>(.*?)</textarea>", RegexOptions.Singleline))
+				values[m.Groups[1].Value] = HttpUtility.HtmlDecode(m.Groups[2].Value);
+			foreach (Match m in Regex.Matches(html, "<select[^>]*name=\"([^\"]*)\"[^>]*>(.*?)</select>", RegexOptions.Singleline))
+			{
+				Match option = Regex.Match(m.Groups[2].Value, "<option[^>]*selected[^>]*>");
+				if (!option.Success)
+					option = Regex.Match(m.Groups[2].Value, "<option[^>]*>");
+				if (option.Success)
+					values[m.Groups[1].Value] = HttpUtility.HtmlDecode(Attribute(option.Value, "value") ?? "");
+			}
+			for (int i = 0; i < fields.Length; i += 2)
+				if (fields[i + 1] == null)
+					values.Remove(fields[i]);
+				else
+					values[fields[i]] = fields[i + 1];
+			return Text(page, who, Form(values), "http://127.0.0.1:" + Port + page);
+		}
+
+		static string Attribute(string tag, string name)
+		{
+			Match m = Regex.Match(tag, "\\b" + name + "=\"([^\"]*)\"");
+			return m.Success ? m.Groups[1].Value : null;
 		}
 
 		/// <summary>Posts a new topic in board 1 through the post page; returns its id.</summary>
