@@ -460,7 +460,7 @@ namespace DalroNia.Kernel.Entity
         /// </summary>
         public System.Data.DataRow[] Attachs
         {
-            get { return _connection.ExecuteQuery("SELECT Id, AttachName FROM [<@'@>Attach] WHERE ReplyId = " + _id + " ORDER BY Id").Select(); }
+            get { return DalroNia.Kernel.DALFactory.DataAccess.DataService.GetAttachByReplyId(_id, _connection).Select(); }
         }
 
         public int AuthorId
