@@ -166,7 +166,7 @@ public class _Move : DalroNia.Kernel.Main
 
         #region Process sql string
         string cmd = Keys.SQL_MOVE_TOPIC + boardid;
-        cmd += " WHERE TopicID IN(" + topicstring + ")";
+        cmd += " WHERE Id IN(" + topicstring + ")";
         #endregion
 
         int moved = conn.ExecuteNonQuery(cmd);

@@ -52,11 +52,11 @@ public class _Restart : Main
         }
 
         DataTable administratorList = UserHandler.GetAdministratorList(conn);
-        DataRow[] rows = administratorList.Select("UserName=" + SqlEncode(username) + "");
+        DataRow[] rows = administratorList.Select("UserName='" + SqlEncode(username) + "'");
         if (rows.Length < 1) {
             base.Prompt("admin_null");
         }
-        if (!Text.ComparePassword(rows[0]["UserPassword"].ToString(), Text.MD5(pws))) {
+        if (!Text.ComparePassword(rows[0]["Password"].ToString(), Text.MD5(pws))) {
             base.Prompt("wrong_password");
         }
         Settings.Basis.ServiceDown = false;
