@@ -42,7 +42,7 @@ namespace DalroNia.Kernel.Handlers
             object cache = CacheProvider.Get("Cache_AdministratorList");
             if (null == cache)
             {
-                administratorlist = conn.ExecuteQuery("SELECT UID,Username,Password,AddTime,Expirty,Permission FROM [<@'@>Administrator] WHERE UID != 0 ORDER BY UID");
+                administratorlist = conn.ExecuteQuery("SELECT Id,UID,Username,Password,Permission,Expirty,Logins,LastTime,LastIp,AddTime FROM [<@'@>Administrator] WHERE UID != 0 ORDER BY UID");
                 CacheProvider.Set("Cache_AdministratorList", administratorlist, null);
             }
             else
