@@ -169,6 +169,8 @@ public class _Topic : Main {
         _topic.Price = (int)IDR["Price"];
         _topic.AuthorId = (int)IDR["AuthorId"];
         _topic.AuthorName = IDR["AuthorName"].ToString();
+        _topic.Locked = (bool)IDR["Locked"];
+        _topic.Elited = (bool)IDR["Elited"];
         IDR.Close();
         CheckTopicAccess();
         Set("Topic", _topic);

@@ -62,6 +62,7 @@ namespace DalroNia.Tests
 			Assert.Equal("操作成功：共 1 个主题已锁定。", Operate(forum.Moderator, "lock", id));
 			Assert.Contains("<tr><td>[置顶] [锁定] <a href=\"/topic-" + id + "\">要置顶的主题</a>", site.Text("/board-1", forum.Member));
 			Assert.Equal("This topic is locked.", Message(site.Text("/post.aspx?" + TopicKey + "=" + id, forum.Member)));
+			Assert.Contains("<h2>[锁定] 要置顶的主题</h2>", site.Text("/topic-" + id, forum.Member));
 		}
 
 		[Fact]
