@@ -84,7 +84,7 @@ namespace DalroNia.Admin
         #region 还原
         private void Restore(String idList)
         {
-            DataTable dtTopics = conn.ExecuteQuery("select topic.boardid, reply.authorid, reply.authorname, reply.topicid from [<@'@>reply] inner join [<@'@>topic] on reply.topicid=topic.id where reply.deleted<>0 and reply.id in (" + idList + ")");
+            DataTable dtTopics = conn.ExecuteQuery("select <@'@>topic.boardid, <@'@>reply.authorid, <@'@>reply.authorname, <@'@>reply.topicid from [<@'@>reply] inner join [<@'@>topic] on <@'@>reply.topicid=<@'@>topic.id where <@'@>reply.deleted<>0 and <@'@>reply.id in (" + idList + ")");
 
             foreach (DataRow itemRow in dtTopics.Rows)
             {
@@ -127,7 +127,7 @@ namespace DalroNia.Admin
                 try
                 {
                     affectedRows++;
-                    System.IO.File.Delete(Fetch.MapPath("//uploadfiles/" + currentPath));
+                    System.IO.File.Delete(Fetch.MapPath("//uploads/" + currentPath));
                 }
                 catch
                 {

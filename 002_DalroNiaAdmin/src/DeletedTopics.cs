@@ -150,7 +150,7 @@ namespace DalroNia.Admin
             {
                 try
                 {
-                    File.Delete(Fetch.MapPath("//uploadfiles/" + reader[0]));
+                    File.Delete(Fetch.MapPath("//uploads/" + reader[0]));
                 }
                 catch
                 {
