@@ -15,7 +15,7 @@ namespace DalroNia.Admin
             if (downtype == "template")
             {
                 string folder = Fetch.Get("identifier");
-                string source = Fetch.MapPath("//templates/" + folder);
+                string source = Fetch.MapPath("//common/styles/" + folder);
                 string dest = Fetch.MapPath("//temporary/" + folder + ".zip");
                 Zip z = new Zip();
                 z.CompressDirectory(source, dest);

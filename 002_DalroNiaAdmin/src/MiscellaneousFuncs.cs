@@ -387,8 +387,8 @@ namespace DalroNia.Admin {
             string currentprefix = "";
 
             public void Page_Load(object sender, EventArgs e) {
-                path = Fetch.MapPath("//templates/" + Fetch.Get("identifier"));
-                if (!IsInside(Fetch.MapPath("//templates/"), path)) {
+                path = Fetch.MapPath("//common/styles/" + Fetch.Get("identifier"));
+                if (!IsInside(Fetch.MapPath("//common/styles/"), path)) {
                     throw new HttpException(400, "Bad Request");
                 }
 
@@ -482,8 +482,8 @@ namespace DalroNia.Admin {
             }
 
             private static bool IsInside(string folder, string target) {
-                string root = System.IO.Path.GetFullPath(folder).TrimEnd('\\', '/') + "\\";
-                string full = System.IO.Path.GetFullPath(target).TrimEnd('\\', '/') + "\\";
+                string root = System.IO.Path.GetFullPath(folder).TrimEnd('\\', '/') + System.IO.Path.DirectorySeparatorChar;
+                string full = System.IO.Path.GetFullPath(target).TrimEnd('\\', '/') + System.IO.Path.DirectorySeparatorChar;
                 return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
             }
 

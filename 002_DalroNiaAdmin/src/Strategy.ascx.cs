@@ -24,8 +24,8 @@ namespace DalroNia.Admin
         #region Form Code
         public void Page_Load(object sender, EventArgs e)
         {
-            path = Fetch.MapPath("//settings/credits.config");
-            path2 = Fetch.MapPath("//settings/strategy.config");
+            path = Fetch.MapPath("//Settings/credits.config");
+            path2 = Fetch.MapPath("/config/Creditsolution.config");
 
             if (!IsPostBack)
             {

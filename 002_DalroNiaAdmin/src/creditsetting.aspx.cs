@@ -18,7 +18,7 @@ namespace DalroNia.Admin
 		public void Page_Load(object sender, System.EventArgs e) 
 		{
 			// The path is set on every request because Submit needs it on postback.
-			path = Fetch.MapPath("//settings/credits.config");
+			path = Fetch.MapPath("//Settings/credits.config");
 			if (!IsPostBack)
 			{
 				XmlDocument xmldoc = new XmlDocument();

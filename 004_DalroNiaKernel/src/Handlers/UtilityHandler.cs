@@ -614,7 +614,7 @@ namespace DalroNia.Kernel.Handlers
             XmlDocument doc = null;
             if (obj == null)
             {
-                string path = Fetch.MapPath(string.Intern("common/config/credits.xml"));
+                string path = Fetch.MapPath(string.Intern("Settings/credits.config"));
                 doc = new XmlDocument();
                 doc.Load(path);
                 CacheProvider.Set(string.Intern("$velsarix.sys.credits"), doc, new System.Web.Caching.CacheDependency(path));
@@ -628,11 +628,11 @@ namespace DalroNia.Kernel.Handlers
             for (int i = 0; i < nodes.Count; i++)
             {
                 Credit credit = new Credit();
-                credit.Field = nodes[i].SelectSingleNode(string.Intern("field")).InnerText;
-                credit.Name = nodes[i].SelectSingleNode(string.Intern("name")).InnerText;
-                credit.Unit = nodes[i].SelectSingleNode(string.Intern("unit")).InnerText;
-                credit.Rate = int.Parse(nodes[i].SelectSingleNode(string.Intern("rate")).InnerText);
-                credit.Enabled = bool.Parse(nodes[i].SelectSingleNode(string.Intern("enabled")).InnerText);
+                credit.Field = nodes[i].SelectSingleNode(string.Intern("Field")).InnerText;
+                credit.Name = nodes[i].SelectSingleNode(string.Intern("Name")).InnerText;
+                credit.Unit = nodes[i].SelectSingleNode(string.Intern("Unit")).InnerText;
+                credit.Rate = int.Parse(nodes[i].SelectSingleNode(string.Intern("Rate")).InnerText);
+                credit.Enabled = bool.Parse(nodes[i].SelectSingleNode(string.Intern("Enabled")).InnerText);
                 credits.Add(credit);
             }
             return credits;
