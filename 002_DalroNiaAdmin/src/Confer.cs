@@ -27,7 +27,7 @@ namespace DalroNia.Admin
 			string [] ss = Name.Text.Split('\n');
 			foreach(string s in ss)
 			{
-				User UFactory = new User(s, conn);
+				User UFactory = new User(s.Trim(), conn);
 				if(UFactory.Exists)
 				{
 					int ret = (int)conn.ExecuteScalar("select count(1) from [<@'@>conferred] where uid=" + UFactory.UID + " and medalid=" + mid);

@@ -704,27 +704,27 @@ namespace DalroNia.Kernel.Handlers
         {
             destUsername = DalroNia.Provider.Text.SqlEncode(destUsername);
 
-            conn.ExecuteNonQuery(string.Intern("UPDATE [cv_forum_posts](nolock) SET uid=") + destUID + string.Intern(", username='") + destUsername + string.Intern("' WHERE UID=") + sourceUID);
-            conn.ExecuteNonQuery(string.Intern("UPDATE [cv_forum_topics](nolock) SET authorid=") + destUID + string.Intern(", author='") + destUsername + string.Intern("' WHERE authorid = ") + sourceUID);
-            conn.ExecuteNonQuery(string.Intern("UPDATE [cv_forum_topics](nolock) SET lastposterid=") + destUID + string.Intern(", lastposter='") + destUsername + string.Intern("' WHERE lastposterid = ") + sourceUID);
-            conn.ExecuteNonQuery(string.Intern("UPDATE [cv_forum_topics](nolock) SET deluid=") + destUID + string.Intern(", delusername='") + destUsername + string.Intern("' WHERE deluid = ") + sourceUID);
-            conn.ExecuteNonQuery(string.Intern("UPDATE [cv_sys_logs](nolock) SET uid=") + destUID + string.Intern(", username='") + destUsername + string.Intern("' WHERE uid = ") + sourceUID);
-            conn.ExecuteNonQuery(string.Intern("UPDATE [cv_forum_putrdlist](nolock) SET uid=") + destUID + string.Intern(", username='") + destUsername + string.Intern("' WHERE uid = ") + sourceUID);
-            conn.ExecuteNonQuery(string.Intern("UPDATE [cv_forum_reppms](nolock) SET fromuid=") + destUID + string.Intern(", fromusername='") + destUsername + string.Intern("' WHERE fromuid = ") + sourceUID);
-            conn.ExecuteNonQuery(string.Intern("UPDATE [cv_forum_reppms](nolock) SET touid=") + destUID + string.Intern(" WHERE touid = ") + sourceUID);
-            conn.ExecuteNonQuery(string.Intern("UPDATE [cv_forum_pms](nolock) SET fromuid=") + destUID + string.Intern(" WHERE fromuid = ") + sourceUID);
-            conn.ExecuteNonQuery(string.Intern("UPDATE [cv_forum_pms](nolock) SET touid=") + destUID + string.Intern(" WHERE touid = ") + sourceUID);
-            conn.ExecuteNonQuery(string.Intern("UPDATE [cv_forum_posts](nolock) SET edituid=") + destUID + string.Intern(" WHERE edituid = ") + sourceUID);
-            conn.ExecuteNonQuery(string.Intern("UPDATE [cv_sys_accesslogs](nolock) SET uid=") + destUID + string.Intern(" WHERE uid = ") + sourceUID);
-            conn.ExecuteNonQuery(string.Intern("UPDATE [cv_forum_visiterecs](nolock) SET uid=") + destUID + string.Intern(", username='") + destUsername + string.Intern("' WHERE uid = ") + sourceUID);
-            conn.ExecuteNonQuery(string.Intern("UPDATE [cv_forum_cookies](nolock) SET uid=") + destUID + string.Intern(" WHERE uid = ") + sourceUID);
-            conn.ExecuteNonQuery(string.Intern("UPDATE [cv_forum_moderators](nolock) SET uid=") + destUID + string.Intern(", username='") + destUsername + string.Intern("' WHERE uid = ") + sourceUID);
-            conn.ExecuteNonQuery(string.Intern("UPDATE [cv_forum_ratelog](nolock) SET uid=") + destUID + string.Intern(", username='") + destUsername + string.Intern("' WHERE uid = ") + sourceUID);
-            conn.ExecuteNonQuery(string.Intern("UPDATE [cv_forum_searchcaches](nolock) SET Posterid=") + destUID + string.Intern(", poster='") + destUsername + string.Intern("' WHERE Posterid = ") + sourceUID);
-            conn.ExecuteNonQuery(string.Intern("UPDATE [cv_forum_topics](nolock) SET digestposterid=") + destUID + string.Intern(", digestposter='") + destUsername + string.Intern("' WHERE digestposterid = ") + sourceUID);
-            conn.ExecuteNonQuery(string.Intern("UPDATE [cv_forum_topics](nolock) SET closedbyuid=") + destUID + string.Intern(", closedby='") + destUsername + string.Intern("' WHERE closedbyuid = ") + sourceUID);
-            conn.ExecuteNonQuery(string.Intern("UPDATE [cv_forum_usergroups](nolock) SET founderuid=") + destUID + string.Intern(", founder='") + destUsername + string.Intern("' WHERE founderuid = ") + sourceUID);
-            conn.ExecuteNonQuery(string.Intern("UPDATE [cv_forum_logs](nolock) SET uid=") + destUID + string.Intern(", username='") + destUsername + string.Intern("' WHERE uid = ") + sourceUID);
+            conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Reply](nolock) SET AuthorId=") + destUID + string.Intern(", AuthorName='") + destUsername + string.Intern("' WHERE AuthorId=") + sourceUID);
+            conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Topic](nolock) SET authorid=") + destUID + string.Intern(", AuthorName='") + destUsername + string.Intern("' WHERE authorid = ") + sourceUID);
+            conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Topic](nolock) SET LastReplyUID=") + destUID + string.Intern(", LastReplyAuthor='") + destUsername + string.Intern("' WHERE LastReplyUID = ") + sourceUID);
+            conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Board](nolock) SET LastTopicUID=") + destUID + string.Intern(", LastTopicAuthor='") + destUsername + string.Intern("' WHERE LastTopicUID = ") + sourceUID);
+            conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Log](nolock) SET uid=") + destUID + string.Intern(", username='") + destUsername + string.Intern("' WHERE uid = ") + sourceUID);
+            conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Attach](nolock) SET uid=") + destUID + string.Intern(", username='") + destUsername + string.Intern("' WHERE uid = ") + sourceUID);
+            conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Message](nolock) SET SenderId=") + destUID + string.Intern(", SenderName='") + destUsername + string.Intern("' WHERE SenderId = ") + sourceUID);
+            conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Adoration](nolock) SET IdolaterId=") + destUID + string.Intern(" WHERE IdolaterId = ") + sourceUID);
+            conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Favourite](nolock) SET UID=") + destUID + string.Intern(" WHERE UID = ") + sourceUID);
+            conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Friend](nolock) SET FriendId=") + destUID + string.Intern(" WHERE FriendId = ") + sourceUID);
+            conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Friend](nolock) SET UID=") + destUID + string.Intern(" WHERE UID = ") + sourceUID);
+            conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Permit](nolock) SET uid=") + destUID + string.Intern(" WHERE uid = ") + sourceUID);
+            conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Online](nolock) SET uid=") + destUID + string.Intern(", username='") + destUsername + string.Intern("' WHERE uid = ") + sourceUID);
+            conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Adoration](nolock) SET IdolId=") + destUID + string.Intern(" WHERE IdolId = ") + sourceUID);
+            conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Moderator](nolock) SET uid=") + destUID + string.Intern(", username='") + destUsername + string.Intern("' WHERE uid = ") + sourceUID);
+            conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Conferred](nolock) SET uid=") + destUID + string.Intern(", username='") + destUsername + string.Intern("' WHERE uid = ") + sourceUID);
+            conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Transaction](nolock) SET SellerId=") + destUID + string.Intern(", Seller='") + destUsername + string.Intern("' WHERE SellerId = ") + sourceUID);
+            conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Transaction](nolock) SET BuyerId=") + destUID + string.Intern(", Buyer='") + destUsername + string.Intern("' WHERE BuyerId = ") + sourceUID);
+            conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Manager](nolock) SET uid=") + destUID + string.Intern(", username='") + destUsername + string.Intern("' WHERE uid = ") + sourceUID);
+            conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Message](nolock) SET RecipientId=") + destUID + string.Intern(", RecipientName='") + destUsername + string.Intern("' WHERE RecipientId = ") + sourceUID);
+            conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Log](nolock) SET uid=") + destUID + string.Intern(", username='") + destUsername + string.Intern("' WHERE uid = ") + sourceUID);
         }
     }
 }
