@@ -408,6 +408,7 @@ namespace DalroNia.Admin
 
 			// Single quotes in the XML are doubled so the text stays one SQL string literal.
 			conn.ExecuteNonQuery("update [<@'@>Permit] set [Permission]='" + Serializer.ObjectToXml(pem).Replace("'", "''") + "' where id=" + this.id);
+			CacheProvider.Remove("$velsarix.providers.fileupload.filepermit");
 
 			base.Prompt("保存修改成功！", null, "返回查看许可证列表," + refurl.Text + "|返回版面列表,structure.aspx?action=board&operation=list", null, false);
 		}

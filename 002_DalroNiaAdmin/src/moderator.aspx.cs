@@ -107,6 +107,7 @@ namespace DalroNia.Admin
 			// An id of 0 means missing or invalid, and nothing is deleted. The redirect back
 			// happens either way.
 			if (id != 0) DataService.DeleteModerator(id, conn);
+			CacheProvider.Remove("Cache_ModeratorList");
 
 			Response.Redirect(Fetch.Referrer);
 
@@ -122,6 +123,7 @@ namespace DalroNia.Admin
 			string[] NameList = Name.Text.Split('\n');
 
 			DataService.AddModerator(NameList, int.Parse(Boards.SelectedValue), Fetch.Post("expirty"), conn);
+			CacheProvider.Remove("Cache_ModeratorList");
 
 			Response.Redirect("structure.aspx?action=moderator&boardid=" + Boards.SelectedValue);
 		}

@@ -141,6 +141,7 @@ namespace DalroNia.Admin
 				}
 			}
 
+			CacheProvider.Remove("$velsarix.providers.fileupload.filepermit");
 			Response.Redirect("structure.aspx?action=permission&operation=list&boardid=" + bid);
 		}
 

@@ -543,22 +543,22 @@ namespace DalroNia.Kernel.Handlers
 
             foreach (DataRow dr in dt.Rows)
             {
-                if (currentCatid != (int)dr[string.Intern("catid")])
+                if (currentCatid != (int)dr[string.Intern("CategoryId")])
                 {
-                    currentCatid = (int)dr[string.Intern("catid")];
+                    currentCatid = (int)dr[string.Intern("CategoryId")];
                     treeAllBoards.Replace(treeIndent, treeOptions + string.Intern("\r\n"));
                     treeOptions = string.Empty;
-                    treeAllBoards.Append("<tree text=\"" + treeIndent + "\" bid=\"" + dr[string.Intern("catid")].ToString() + "\" parentbid=\"0\" value=\"-\" fruit=\"公共节点\">\r\n");
+                    treeAllBoards.Append("<tree text=\"" + treeIndent + "\" bid=\"" + dr[string.Intern("CategoryId")].ToString() + "\" parentbid=\"0\" value=\"-\" fruit=\"公共节点\">\r\n");
                 }
 
-                treeOptions = treeOptions + dr[string.Intern("name")].ToString() + string.Intern("\r\n");
-                string layer = (int)dr[string.Intern("layer")] < 1 ? string.Intern("折叠节点") : string.Intern("版块");
+                treeOptions = treeOptions + dr[string.Intern("BoardName")].ToString() + string.Intern("\r\n");
+                string layer = (int)dr[string.Intern("ParentId")] < 1 ? string.Intern("折叠节点") : string.Intern("版块");
 
-                treeAllBoards.Append(string.Concat("<tree bid=\"", dr[string.Intern("boardid")].ToString(), "\" fruit=\"", layer, "\" text=\"", dr[string.Intern("boardname")].ToString(), "\" />\r\n"));
+                treeAllBoards.Append(string.Concat("<tree bid=\"", dr[string.Intern("Id")].ToString(), "\" fruit=\"", layer, "\" text=\"", dr[string.Intern("boardname")].ToString(), "\" />\r\n"));
             }
 
             treeAllBoards.Replace(treeIndent, treeOptions + string.Intern("\r\n"));
-            string physicalTreeIndent = Fetch.MapPath(string.Intern("common/style/def/treeOptions.xml"));
+            string physicalTreeIndent = Fetch.MapPath(string.Intern("common/styles/default/treeOptions.xml"));
             using (StreamWriter objSw = new StreamWriter(physicalTreeIndent, false, Encoding.UTF8))
             {
                 objSw.Write(treeAllBoards.ToString());
