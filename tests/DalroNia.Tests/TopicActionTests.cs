@@ -39,7 +39,7 @@ namespace DalroNia.Tests
 			site = forum.Site;
 		}
 
-		static string Message(string html)
+		internal static string Message(string html)
 		{
 			return Regex.Match(html, "<div class=\"message\">(.*?)</div>", RegexOptions.Singleline).Groups[1].Value;
 		}
