@@ -144,6 +144,7 @@ namespace DalroNia.Tests
 			// in mail mode the answer sends a code instead
 			site.Edit("Settings/access.config", "<PasswordGetBackMode>0<", "<PasswordGetBackMode>1<");
 			File.SetLastWriteTime(Path.Combine(site.Root, "web.config"), DateTime.Now); // the site restarts and reads the setting again
+			site.Restarted();
 			string sent = "";
 			for (int i = 0; i < 60 && !sent.Contains("解密邮件发送成功"); i++)
 			{

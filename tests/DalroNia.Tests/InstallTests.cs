@@ -26,7 +26,7 @@ namespace DalroNia.Tests
 				string dll = Path.Combine(site.Root, "bin", "DalroNia.Installer.dll");
 				Assert.False(File.Exists(dll));
 				File.Copy(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "../bin/DalroNia.Installer.dll"), dll);
-				System.Threading.Thread.Sleep(3000);
+				site.Restarted();
 				Assert.Equal("失败：论坛已经安装完成，安装模块不可再次运行！",
 					site.Text("/Install/Install.aspx?action=init&ForumName=other&tableprefix=x_&dbtype=access"));
 				Assert.Contains("测试论坛", File.ReadAllText(Path.Combine(site.Root, "Settings", "basis.config")));

@@ -122,7 +122,7 @@ namespace DalroNia.Tests
 		{
 			site.Edit("Settings/basis.config", "<ServiceDown>false</ServiceDown>", "<ServiceDown>true</ServiceDown>");
 			site.Edit("web.config", "</configuration>", "</configuration>"); // the site restarts and reads its settings again
-			Thread.Sleep(3000);
+			site.Restarted();
 			Assert.Contains("论坛正在维护，请稍后访问。", site.Text("/index.aspx"));
 
 			Assert.Contains("<form method=\"post\" action=\"/restart.aspx\">", site.Text("/restart.aspx"));

@@ -67,12 +67,12 @@ namespace DalroNia.Tests
 		}
 
 		/// <summary>GET when body is null, else POST it (url-encoded, or multipart with the given boundary); with the cookies and referrer given.</summary>
-		public HttpWebResponse Send(string path, CookieContainer cookies = null, byte[] body = null, string boundary = null, string referrer = null)
+		public HttpWebResponse Send(string path, CookieContainer cookies = null, byte[] body = null, string boundary = null, string referrer = null, int timeout = 120000)
 		{
 			HttpWebRequest req = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + Port + path);
 			req.CookieContainer = cookies;
 			req.AllowAutoRedirect = false;
-			req.Timeout = 120000;
+			req.Timeout = timeout;
 			if (referrer != null)
 				req.Referer = referrer;
 			if (body != null)
@@ -116,9 +116,23 @@ namespace DalroNia.Tests
 			{
 				answers[i] = Text("/Install/Install.aspx?action=" + steps[i] + query);
 				if (steps[i] == "init" || steps[i] == "delete")
-					Thread.Sleep(3000); // the site restarts: init wrote web.config, delete removed the installer's assembly
+					Restarted(); // init wrote web.config, delete removed the installer's assembly
 			}
 			return answers;
+		}
+
+		/// <summary>Waits while the site restarts after a change to web.config or bin/: a request that reaches the
+		/// Mono server during the restart may get no answer, so each try gives up after a while.</summary>
+		public void Restarted()
+		{
+			Thread.Sleep(3000);
+			for (int i = 0; i < 8; i++)
+				try
+				{
+					Send("/index.aspx", timeout: 15000).Close();
+					return;
+				}
+				catch (WebException) { }
 		}
 
 		/// <summary>Replaces text in a file of the site copy, such as "Settings/access.config".</summary>

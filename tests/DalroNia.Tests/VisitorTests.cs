@@ -56,6 +56,7 @@ namespace DalroNia.Tests
 
 			site.Scalar("update dn_Group set Permission = replace(Permission, '<AllowViewOnlineList>false', '<AllowViewOnlineList>true') where Id = 1");
 			File.SetLastWriteTime(Path.Combine(site.Root, "web.config"), DateTime.Now); // the site restarts and reads the groups again
+			site.Restarted();
 			string online = "";
 			for (int i = 0; i < 60 && !online.Contains("<h2>在线用户</h2>"); i++)
 			{
