@@ -330,7 +330,7 @@ namespace DalroNia.Kernel.Handlers
             if (user.IsGuest)
             {
                 conn.Close();
-                UtilityHandler.Prompt("您尚未登录", null, "back", "返回上一页", true);
+                UtilityHandler.Prompt("您尚未登录", null, "返回上一页", "javascript:history.back();", true);
             }
             if (user.UID == fid)
             {
@@ -372,7 +372,7 @@ namespace DalroNia.Kernel.Handlers
             if (user.IsGuest)
             {
                 conn.Close();
-                UtilityHandler.Prompt("您尚未登录", null, "back", "返回上一页", true);
+                UtilityHandler.Prompt("您尚未登录", null, "返回上一页", "javascript:history.back();", true);
             }
             if (user.UID == idolid)
             {
