@@ -71,11 +71,11 @@ namespace DalroNia.Admin
 
             primarykey.Text = "<input type='checkbox' name='primarykey' class='smallbox' value='" + item["id"] + "' />";
             content.Text = Text.Left(item["body"].ToString().Replace("\r", "").Replace("\n", " "), 56);
-            content.Href = "../topic.aspx?topicid=" + item["topicid"];
-            topic.Href = "../topic.aspx?topicid=" + item["topicid"];
+            content.Href = "../topic.aspx?id=" + item["topicid"];
+            topic.Href = "../topic.aspx?id=" + item["topicid"];
             topicid.Text = item["topicid"].ToString();
             name.Text = (String)item["authorname"];
-            name.Href = "alter.aspx?uid=" + item["authorid"];
+            name.Href = "member.aspx?action=alter&uid=" + item["authorid"];
             addtime.Text = ((DateTime)item["issuetime"]).ToString("g");
         }
         #endregion

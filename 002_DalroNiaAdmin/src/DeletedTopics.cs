@@ -77,11 +77,11 @@ namespace DalroNia.Admin
 
             primarykey.Text = "<input type='checkbox' name='primarykey' class='smallbox' value='" + item["id"] + "' />";
             title.Text = Text.Left(item["title"].ToString(), 48, true);
-            title.Href = "../topic.aspx?topicid=" + item["id"];
+            title.Href = "../topic.aspx?id=" + item["id"];
             board.Text = Text.Left(item["boardname"].ToString(), 14);
             board.Href = "../board.aspx?boardid=" + item["boardid"];
             name.Text = Text.TextEncode(item["authorname"].ToString());
-            name.Href = "alter.aspx?uid=" + item["authorid"];
+            name.Href = "member.aspx?action=alter&uid=" + item["authorid"];
             addtime.Text = ((DateTime)item["issuetime"]).ToString("g");
             replies.Text = ((int)item["replies"]).ToString();
         }

@@ -109,7 +109,9 @@ namespace DalroNia.Tests
 			int boardTopics = site.Int("select Topics from dn_Board where Id = 1");
 			site.Submit("/delete.aspx?postid=" + id, forum.Admin, new string[0]);
 			Assert.DoesNotContain(">回收再还原</a>", site.Text("/board-1"));
-			Assert.Contains(">回收再还原</a>", site.Text("/admin/contents.aspx?action=deletedtopics", forum.Admin));
+			string bin = site.Text("/admin/contents.aspx?action=deletedtopics", forum.Admin);
+			Assert.Contains("<a href=\"../topic.aspx?id=" + id + "\"", bin); // the topic page reads id
+			Assert.Contains("member.aspx?action=alter&amp;uid=1", bin);
 
 			string answer = site.Postback("/admin/contents.aspx?action=deletedtopics", forum.Admin, "primarykey", id.ToString(), "option", "1");
 			Assert.Equal(" 操作完毕， 1个主题和相关0篇回帖被还原到论坛中。", Result(answer));
