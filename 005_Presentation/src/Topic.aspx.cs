@@ -313,7 +313,7 @@ public class _Topic : Main {
         _editor.Title = _topic.Title;
         _editor.Caption = "Quick Reply";
         _editor.Permission = (BoardPermission)user.NormalPermission;
-        _editor.st.SetAttribute("quickReply", Url("Topic.aspx?id=" + _topic.Id));
+        _editor.st.SetAttribute("quickPost", Url("Topic.aspx?id=" + _topic.Id));
         Set("Editor", _editor.ToString());
     }
 

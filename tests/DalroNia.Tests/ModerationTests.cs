@@ -1,9 +1,8 @@
 using System;
 using System.Net;
-using System.Text.RegularExpressions;
-using System.Threading;
 using Xunit;
 using static DalroNia.Tests.Post;
+using static DalroNia.Tests.TopicActionTests;
 
 namespace DalroNia.Tests
 {
@@ -40,11 +39,6 @@ namespace DalroNia.Tests
 		{
 			this.forum = forum;
 			site = forum.Site;
-		}
-
-		internal static string Message(string html)
-		{
-			return Regex.Match(html, "<div class=\"message\">(.*?)</div>", RegexOptions.Singleline).Groups[1].Value;
 		}
 
 		string Operate(CookieContainer who, string action, int topic)
@@ -126,9 +120,9 @@ namespace DalroNia.Tests
 			Assert.Contains("论坛正在维护，请稍后访问。", site.Text("/index.aspx"));
 
 			Assert.Contains("<form method=\"post\" action=\"/restart.aspx\">", site.Text("/restart.aspx"));
-			Assert.Equal("wrong_password", ModerationTests.Message(site.Text("/restart.aspx", null, "username=" + Uri.EscapeDataString("站长") + "&password=wrong")));
+			Assert.Equal("wrong_password", Message(site.Text("/restart.aspx", null, "username=" + Uri.EscapeDataString("站长") + "&password=wrong")));
 			Assert.Contains("论坛正在维护，请稍后访问。", site.Text("/index.aspx"));
-			Assert.Equal("option_succeed", ModerationTests.Message(site.Text("/restart.aspx", null, "username=" + Uri.EscapeDataString("站长") + "&password=secret1")));
+			Assert.Equal("option_succeed", Message(site.Text("/restart.aspx", null, "username=" + Uri.EscapeDataString("站长") + "&password=secret1")));
 			Assert.DoesNotContain("论坛正在维护", site.Text("/index.aspx"));
 			Assert.Contains("<ServiceDown>false</ServiceDown>", System.IO.File.ReadAllText(System.IO.Path.Combine(site.Root, "Settings/basis.config")));
 		}
