@@ -36,9 +36,9 @@ namespace DalroNia.Admin
         public void Submit()
         {
             int dayCount;
-            int.TryParse(days.Value, out dayCount);
+            int.TryParse(Fetch.Post(days.UniqueID), out dayCount);
             string strSql = "delete from [<@'@>message] where " + Kernel.DALFactory.DataAccess.DataService.DateDiff("d", "SendTime", Kernel.DALFactory.DataAccess.DataService.Now()) + ">" + dayCount;
-            switch(items.Value)
+            switch(Fetch.Post(items.UniqueID))
             {
                 case "1":
                 default:

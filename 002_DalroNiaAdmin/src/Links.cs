@@ -53,6 +53,7 @@ namespace DalroNia.Admin
                 conn.ExecuteNonQuery(strSql);
             }
 
+            CacheProvider.Remove("$velsarix.forum.friendlinks");
             Response.Redirect(Fetch.CurrentUrl);
         }
 

@@ -495,13 +495,13 @@ namespace DalroNia.Kernel
         private void IsFormInjectedToken()
         {
             String _garbled = DalroNia.Provider.Fetch.Post("garbled");
-            if (DalroNia.Provider.SessionProvider.Get("garble_") == null)
+            if (DalroNia.Provider.SessionProvider.Get("Captcha") == null)
             {
                 return;
             }
-            if (DalroNia.Provider.SessionProvider.Get("garble_").ToString() == _garbled.ToUpper())
+            if (DalroNia.Provider.SessionProvider.Get("Captcha").ToString() == _garbled.ToUpper())
             {
-                DalroNia.Provider.SessionProvider.Remove("garble_");
+                DalroNia.Provider.SessionProvider.Remove("Captcha");
                 return;
             }
             new DalroNia.Provider.Terminator().Alert("验证判断失效");

@@ -23,7 +23,7 @@ namespace DalroNia.Kernel
         public const string cancelDecorate = "none";
 
         /// <summary>主题 SQL：… WHERE Id IN(列表 + topicsTypeSQLEnd</summary>
-        public const string selectTopicsSQL = "SELECT Id, BoardId, AuthorId FROM [<@'@>Topic] WHERE Id IN(";
+        public const string selectTopicsSQL = "SELECT Id, BoardId, AuthorId, Replies FROM [<@'@>Topic] WHERE Id IN(";
         public const string topicsTypeSQLHead = "' WHERE Id IN(";
         public const string topicsTypeSQLEnd = ")";
         public const string updateTopicsTopSQLCommand = "UPDATE [<@'@>Topic] SET Topped=";

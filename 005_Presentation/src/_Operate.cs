@@ -10,6 +10,7 @@ using static DalroNia.Kernel.DALFactory.DataAccess;
 public class _Operate:Main
 {
 	string TopicsList,fid,action,username;
+	DataTable dtb;
 	void Page_Load( object sender , System.EventArgs e )
 	{
 		if (IsPost)
@@ -53,10 +54,11 @@ public class _Operate:Main
 	{
 		if (Text.IsSafety(TopicsList) && Text.IsNumericList(TopicsList))
 		{
-			DataTable dtb=conn.ExecuteQuery(SingleCodeWord.selectTopicsSQL+TopicsList+SingleCodeWord.topicsTypeSQLEnd);
+			dtb=conn.ExecuteQuery(SingleCodeWord.selectTopicsSQL+TopicsList+SingleCodeWord.topicsTypeSQLEnd);
 			int Fid=-1;
 			foreach (DataRow row in dtb.Rows)
 			{
+				username+=SingleCodeWord.separation+SqlEncode(row[QueryColumnWords.postUsername].ToString());
 				if (user.IsAdmin)
 				{
 					continue;
@@ -126,8 +128,6 @@ public class _Operate:Main
 						}
 					}
 				}
-
-				username+=SingleCodeWord.separation+SqlEncode(row[QueryColumnWords.postUsername].ToString());
 			}
 		}
 		else
@@ -165,6 +165,13 @@ public class _Operate:Main
 	void Del()
 	{
 		int rows=conn.ExecuteNonQuery(SingleCodeWord.delTopicsSQL+TopicsList+SingleCodeWord.topicsTypeSQLEnd);
+		foreach (DataRow row in dtb.Rows)
+		{
+			conn.ExecuteNonQuery("UPDATE [<@'@>Board] SET Topics=Topics-1, Replies=Replies-@p0 WHERE Id=@p1",row["Replies"],row["BoardId"]);
+			Settings.Statistic.Topics--;
+			Settings.Statistic.Replies-=(int)row["Replies"];
+		}
+		Settings.Statistic.Save();
 
 		ResetTopicsList(rows,SingleTipWord.succeededDelTopicsMessage);
 	}

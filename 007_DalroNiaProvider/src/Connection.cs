@@ -119,6 +119,24 @@ namespace DalroNia.Provider
 		}
 
 		/// <summary>
+		/// 执行带参数的语句（参数依次为 @p0, @p1, ...），返回影响的行数
+		/// </summary>
+		public int ExecuteNonQuery(string sql, params object[] values)
+		{
+			using (DbCommand command = CreateCommand(sql))
+			{
+				for (int i = 0; i < values.Length; i++)
+				{
+					DbParameter parameter = command.CreateParameter();
+					parameter.ParameterName = "@p" + i;
+					parameter.Value = values[i];
+					command.Parameters.Add(parameter);
+				}
+				return command.ExecuteNonQuery();
+			}
+		}
+
+		/// <summary>
 		/// 执行查询，返回第一行第一列
 		/// </summary>
 		public object ExecuteScalar(string sql)

@@ -44,22 +44,32 @@ function install() {
 	}
 	var list = document.getElementById("steps");
 	list.innerHTML = "";
-	for (var s = 0; s < steps.length; s++) {
-		var xhr = new XMLHttpRequest();
-		xhr.open("GET", "Install.aspx?action=" + steps[s][0] + steps[s][1] + query, false);
+	run(0, 0);
+	function run(s, tries) {
+		// init 改写了 web.config，站点随之重启：等 3 秒后发下一步；重启完成前它可能由旧站点应答或无人应答，每秒重发，至多一分钟
+		var again = s > 0 && steps[s - 1][0] == "init", xhr = new XMLHttpRequest();
+		xhr.open("GET", "Install.aspx?action=" + steps[s][0] + steps[s][1] + query);
+		if (again) xhr.timeout = 15000;
+		xhr.onloadend = function () {
+			var failed = xhr.status != 200 || xhr.responseText != "";
+			if (failed && again && tries < 60) {
+				setTimeout(function () { run(s, tries + 1); }, 1000);
+				return;
+			}
+			var item = document.createElement("li");
+			item.appendChild(document.createTextNode(steps[s][2] + "：" + (failed ? (xhr.responseText || xhr.status) : "成功")));
+			list.appendChild(item);
+			if (failed) return;
+			if (s + 1 < steps.length) {
+				setTimeout(function () { run(s + 1, 0); }, steps[s][0] == "init" ? 3000 : 0);
+				return;
+			}
+			var done = document.createElement("li");
+			done.innerHTML = '安装完成，<a href="/">进入论坛</a>';
+			list.appendChild(done);
+		};
 		xhr.send(null);
-		var item = document.createElement("li"), failed = xhr.status != 200 || xhr.responseText != "";
-		item.appendChild(document.createTextNode(steps[s][2] + "：" + (failed ? (xhr.responseText || xhr.status) : "成功")));
-		list.appendChild(item);
-		if (failed) return;
-		if (steps[s][0] == "init") { // 站点读取新的 web.config 需要重启
-			var until = new Date().getTime() + 3000;
-			while (new Date().getTime() < until) {}
-		}
 	}
-	var done = document.createElement("li");
-	done.innerHTML = '安装完成，<a href="/">进入论坛</a>';
-	list.appendChild(done);
 }
 </script>
 </body>

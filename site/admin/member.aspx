@@ -4,6 +4,7 @@
 <head>
 <meta charset="utf-8" />
 <title>用户管理</title>
+<script type="text/javascript" src="calendar.js"></script>
 </head>
 <body>
 <form runat="server">

@@ -183,7 +183,7 @@ namespace SqlStandIn
                 if (prev != null)
                 {
                     bool space = true;
-                    if (node.IsOp(",") || node.IsOp(".") || prev.IsOp(".")) space = false;
+                    if (node.IsOp(",") || node.IsOp(".") || prev.IsOp(".") || prev.IsOp("@")) space = false;
                     else if (node.IsGroup && prev.IsName) space = false;
                     if (space) sb.Append(' ');
                 }

@@ -11,7 +11,7 @@ namespace SqlStandIn
     public sealed class StandInCommand : DbCommand
     {
         StandInConnection _connection;
-        // DbCommand must offer a parameter collection; the forum writes its values into the SQL
+        // the parameters (@p0, ...) that the forum's new SQL binds; each SQLite command gets a copy
         readonly SqliteCommand _paramHolder = new SqliteCommand();
 
         public override string CommandText { get; set; }
@@ -40,7 +40,7 @@ namespace SqlStandIn
 
         protected override DbParameter CreateDbParameter()
         {
-            throw new NotSupportedException("The SQLite stand-in takes no parameters.");
+            return new SqliteParameter();
         }
 
         // ------------------------------------------------------------------ execution
@@ -57,6 +57,8 @@ namespace SqlStandIn
         {
             var c = _connection.Inner.CreateCommand();
             c.CommandText = sql;
+            foreach (SqliteParameter p in _paramHolder.Parameters)
+                c.Parameters.Add(new SqliteParameter(p.ParameterName, p.Value));
             return c;
         }
 

@@ -41,16 +41,26 @@ namespace DalroNia.Tests
 		[Fact]
 		public void A12_LinkAddedShowsOnTheHomePage()
 		{
+			CookieContainer visitor = new CookieContainer(); // a visitor already online: his requests clear no cache
+			site.Text("/index.aspx", visitor);
+			Assert.DoesNotContain("新的链接", site.Text("/index.aspx", visitor));
 			site.Postback("/admin/contents.aspx?action=links", forum.Admin, "newtext", "新的链接", "newlogo", "images/new.gif", "newurl", "http://links.example/", "ctl01$btn", "提交");
 			Assert.Contains("<input type='text' name='url" + site.Int("select Id from dn_Link where [Text] = '新的链接'") + "' value='http://links.example/' />",
 				site.Text("/admin/contents.aspx?action=links", forum.Admin));
-			Assert.Contains("<a href=\"http://links.example/\" target=\"_blank\">新的链接</a>", site.Text("/index.aspx"));
+			Assert.Contains("<a href=\"http://links.example/\" target=\"_blank\">新的链接</a>", site.Text("/index.aspx", visitor));
+			Assert.Contains("src=\"../images/logo/dalronia.gif\"", site.Text("/admin/contents.aspx?action=links", forum.Admin));
+			using (HttpWebResponse logo = site.Send("/images/logo/dalronia.gif"))
+				Assert.Equal(200, (int)logo.StatusCode);
 		}
 
 		[Fact]
-		public void A13_AdvertiseAddedThenEdited()
+		public void A13_AdvertiseAddedThenEditedShowsOnEachFloor()
 		{
+			int topic = site.NewTopic(forum.Admin, "带广告的主题", "一楼");
+			Assert.Contains(ReplyPosted, site.Submit("/post.aspx?" + TopicKey + "=" + topic, forum.Admin, new[] { "content", "二楼" }));
+			Assert.Contains("<div class=\"advertise\"></div>", site.Text("/topic-" + topic));
 			site.Postback("/admin/contents.aspx?action=advertise", forum.Admin, "ctl01$ADDname", "帖间一号", "ADDcontent", "[b]it's 广告[/b]", "ctl01$btn", "提交");
+			Assert.Equal(2, Regex.Matches(site.Text("/topic-" + topic), "<div class=\"advertise\"><b>it&#39;s 广告</b></div>").Count);
 			int id = site.Int("select Id from dn_Advertise where Name = '帖间一号'");
 			Assert.Contains("<a href='contents.aspx?action=advertise&operation=edit&id=" + id + "'>帖间一号</a>", site.Text("/admin/contents.aspx?action=advertise", forum.Admin));
 
@@ -59,6 +69,7 @@ namespace DalroNia.Tests
 			site.Postback(edit, forum.Admin, "ctl01$EDname", "帖间二号", "EDcontent", "新的广告", "ctl01$edit", "保存");
 			Assert.Equal("帖间二号", site.Scalar("select Name from dn_Advertise where Id = @p0", id));
 			Assert.Equal("新的广告", site.Scalar("select Content from dn_Advertise where Id = @p0", id));
+			Assert.Contains("<div class=\"advertise\">新的广告</div>", site.Text("/topic-" + topic));
 		}
 
 		[Fact]
@@ -90,16 +101,20 @@ namespace DalroNia.Tests
 		}
 
 		[Fact]
-		public void A16_PurgeRemovesOldMessagesThatBothSidesDeleted()
+		public void A16_PurgeRemovesTheChosenKindOlderThanTheChosenDays()
 		{
-			foreach (var m in new[] { new { Title = "旧而双删", Days = -10, Deleted = 1 }, new { Title = "新而双删", Days = 0, Deleted = 1 }, new { Title = "旧而未删", Days = -10, Deleted = 0 } })
-				site.Scalar("insert into dn_Message (SenderId, SenderName, RecipientId, RecipientName, Title, Body, SendTime, SenderDeleted, RecipientDeleted)"
-					+ " values (1, '站长', 1, '站长', @p0, '内容', datetime('now', 'localtime', @p1 || ' days'), @p2, 1)", m.Title, m.Days, m.Deleted);
+			CookieContainer member = new CookieContainer();
+			site.Login(member, "会员甲", "pass1");
+			foreach (string title in new[] { "旧而已读", "旧而未读", "新而已读" })
+				site.Submit("/message.aspx?AC=GetUser", forum.Admin, new[] { "RecipientUsername", "会员甲", "Title", title, "Content", "内容" });
+			foreach (string title in new[] { "旧而已读", "新而已读" })
+				site.Text("/message.aspx?AC=GetTopicByID&TopicID=" + site.Int("select Id from dn_Message where Title = '" + title + "'"), member);
+			site.Scalar("update dn_Message set SendTime = datetime('now', 'localtime', '-10 days') where Title like @p0", "旧%");
 
-			string answer = site.Postback("/admin/contents.aspx?action=access", forum.Admin, "ctl01$days", "7", "ctl01$items", "1");
+			string answer = site.Postback("/admin/contents.aspx?action=access", forum.Admin, "ctl01$days", "7", "ctl01$items", "2");
 			Assert.Equal("操作完成，1条短信被删除。", Result(answer));
-			Assert.Equal(0, site.Int("select count(*) from dn_Message where Title = '旧而双删'"));
-			Assert.Equal(2, site.Int("select count(*) from dn_Message where Title in ('新而双删', '旧而未删')"));
+			Assert.Equal(0, site.Int("select count(*) from dn_Message where Title = '旧而已读'"));
+			Assert.Equal(2, site.Int("select count(*) from dn_Message where Title in ('旧而未读', '新而已读')"));
 		}
 
 		[Fact]

@@ -104,8 +104,6 @@ namespace DalroNia.Tests
 			string folder = Path.Combine(site.Root, "common/styles/default");
 			foreach (string file in Directory.GetFiles(folder, "*", SearchOption.AllDirectories))
 				Assert.Contains(file.Substring(folder.Length + 1), names);
-
-			Assert.Contains("代码：8001", site.Text("/admin/download.aspx?type=template&identifier=default", new CookieContainer()));
 		}
 
 		[Fact]

@@ -1,7 +1,9 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using Xunit;
 using static DalroNia.Tests.Post;
 
@@ -75,11 +77,21 @@ namespace DalroNia.Tests
 		}
 
 		[Fact]
-		public void A09_LoginPageAsksForTheCode()
+		public void A09_LoginAndRegisterShowTheCodeAndRefuseAWrongOne()
 		{
 			Assert.DoesNotContain("name=\"captcha\"", site.Text("/login.aspx"));
-			Assert.Contains("保存修改成功！", Save(new CookieContainer(), "verifier", "ctl01$EnabledCode$1", "2"));
-			Assert.Contains("验证码：<input type=\"text\" name=\"captcha\" />", site.Text("/login.aspx"));
+			CookieContainer admin = new CookieContainer(), guest = new CookieContainer();
+			Assert.Contains("保存修改成功！", Save(admin, "verifier", "ctl01$EnabledCode$0", "1", "ctl01$EnabledCode$1", "2", "ctl01$Width", "80"));
+			Assert.Contains("保存修改成功！", Save(admin, "access", "ctl01$EnabledRegistration", "on"));
+			Assert.Contains("验证码：<input type=\"text\" name=\"captcha\" /> <img src=\"/captcha.aspx\"", site.Text("/login.aspx", guest));
+			using (HttpWebResponse image = site.Send("/captcha.aspx", guest))
+			using (Bitmap code = new Bitmap(image.GetResponseStream()))
+				Assert.Equal(80, code.Width);
+
+			Assert.Contains("验证码输入错误！", site.Text("/login.aspx", guest, "logintype=name&username=" + Uri.EscapeDataString("站长") + "&password=secret1&captcha=0000"));
+			site.Send("/captcha.aspx", guest).Close();
+			Assert.Contains("验证码输入错误！", site.Text("/register.aspx", guest, "Sex=1&Username=coded1&Pwd=secret12&Email=c@forum.example&captcha=0000"));
+			Assert.Equal(0, site.Int("select count(*) from dn_Member where Username = 'coded1'"));
 		}
 
 		[Fact]
@@ -92,6 +104,14 @@ namespace DalroNia.Tests
 			string mail = File.ReadAllText(Path.Combine(Path.GetDirectoryName(site.Root), "mail.log"));
 			Assert.Contains("From: service@forum.example", mail);
 			Assert.Contains("To: mailed@forum.example", mail);
+
+			// the mailed link activates the member; a wrong key does not
+			string body = Encoding.UTF8.GetString(Convert.FromBase64String(Regex.Match(mail, "To: mailed@forum.example\n.*?\n\n(.*?)\n-----", RegexOptions.Singleline).Groups[1].Value));
+			string link = new Uri(Regex.Match(body, "http://[^<\\s]*activate\\.aspx[^<\\s]*").Value).PathAndQuery;
+			Assert.Contains("激活码错误", site.Text(link.Replace("key=", "key=0")));
+			Assert.Equal(0, site.Int("select count(*) from dn_Member where Username = 'mailed1' and Activated = 1"));
+			Assert.Contains("<a href=\"login.aspx\">登录论坛</a>", site.Text(link));
+			Assert.Equal(1, site.Int("select count(*) from dn_Member where Username = 'mailed1' and Activated = 1"));
 		}
 
 		[Fact]

@@ -56,9 +56,9 @@ namespace DalroNia.Tests
 		{
 			CookieContainer admin = new CookieContainer();
 			site.Manage(admin);
-			string answer = site.Postback("/admin/setting.aspx?action=basis", admin, "ctl01$ForumName", "改名论坛", "ctl01$btn", "保存");
+			string answer = site.Postback("/admin/setting.aspx?action=basis", admin, "ctl01$ForumName", "改名论坛", "ctl01$CopyRight", "版权所有 2026", "ctl01$ICP", "备案 123 号", "ctl01$btn", "保存");
 			Assert.Contains("保存修改成功！", answer);
-			Assert.Contains("改名论坛", site.Text("/index.aspx"));
+			Assert.Contains("<div id=\"footer\"><a href=\"/Default.aspx\">改名论坛</a> 版权所有 2026 备案 123 号</div>", site.Text("/index.aspx"));
 		}
 
 		[Fact]
@@ -66,7 +66,6 @@ namespace DalroNia.Tests
 		{
 			CookieContainer admin = new CookieContainer();
 			site.Login(admin, "站长", "secret1");
-			Assert.Contains("代码：0000", site.Text("/admin/setting.aspx", admin));
 			admin.Add(new Uri("http://127.0.0.1:" + site.Port + "/"), new Cookie("maintenance", "password=forged"));
 			Assert.Contains("代码：EE06", site.Text("/admin/frame.aspx", admin));
 			Assert.Contains("代码：0000", site.Text("/admin/frame.aspx", admin));

@@ -1,6 +1,10 @@
 using System;
 using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Web;
 using Xunit;
+using static DalroNia.Tests.Post;
 
 namespace DalroNia.Tests
 {
@@ -42,6 +46,15 @@ namespace DalroNia.Tests
 			return site.Text("/online.aspx", who);
 		}
 
+		/// <summary>Follows the link that a page shows under the given text; returns what it answers.</summary>
+		string Follow(string page, CookieContainer who, string text)
+		{
+			string html = site.Text(page, who);
+			Match link = Regex.Match(html, "<a href=\"([^\"]*)\">" + text + "</a>");
+			Assert.True(link.Success, html);
+			return site.Text(HttpUtility.HtmlDecode(link.Groups[1].Value), who);
+		}
+
 		[Fact]
 		public void F25_AMessageSentIsInTheOthersInboxAndCounted()
 		{
@@ -71,7 +84,7 @@ namespace DalroNia.Tests
 		[Fact]
 		public void F26_F27_AFriendAddedIsListed()
 		{
-			Assert.Contains("已成功发送好友请求", site.Text("/collect.aspx?action=addfriend&friend=" + forum.UidA, forum.B));
+			Assert.Contains("已成功发送好友请求", Follow("/info.profile.aspx?id=" + forum.UidA, forum.B, "加为好友"));
 			Assert.Contains("用户已存在", site.Text("/collect.aspx?action=addfriend&friend=" + forum.UidA, forum.B));
 			Assert.Contains("自己不能添加自己为好友", site.Text("/collect.aspx?action=addfriend&friend=" + forum.UidB, forum.B));
 			string friends = site.Text("/friend.aspx", forum.B);
@@ -84,11 +97,14 @@ namespace DalroNia.Tests
 		[Fact]
 		public void F27_F28_AFavouriteIsListed()
 		{
-			int topic = site.NewTopic(forum.B, "值得收藏的主题", "好内容");
-			Assert.Contains("添加收藏成功！", site.Text("/collect.aspx?action=fav&target=" + topic, forum.A));
+			Assert.Contains(TopicPosted, site.Submit("/post.aspx?" + BoardKey + "=1", forum.B, new[] { "title", "值得收藏的主题", "content", "好内容" },
+				"收藏.txt", Encoding.UTF8.GetBytes("附件")));
+			int topic = site.Int("select max(Id) from dn_Topic where Title = '值得收藏的主题'");
+			Assert.Contains("添加收藏成功！", Follow("/topic-" + topic, forum.A, "收藏主题"));
+			Assert.Contains("添加收藏成功！", Follow("/topic-" + topic, forum.A, "收藏附件"));
 			Assert.Contains("此内容很早之前你已收藏啦!", site.Text("/collect.aspx?action=fav&target=" + topic, forum.A));
 			Assert.Contains("不存在！", site.Text("/collect.aspx?action=fav&target=99999", forum.A));
-			Assert.Contains("添加收藏成功！", site.Text("/collect.aspx?action=at&target=1", forum.A));
+			Assert.Contains("添加收藏成功！", Follow("/board-1", forum.A, "收藏版面"));
 			string topics = site.Text("/favourite/Default.aspx", forum.A);
 			Assert.Contains("<a href=\"/Topic.aspx?id=" + topic + "\">值得收藏的主题</a>", topics);
 			Assert.Contains("<a href=\"/Board.aspx?boardid=1\">", site.Text("/favourite/Default.aspx?type=1", forum.A));
@@ -100,7 +116,7 @@ namespace DalroNia.Tests
 		[Fact]
 		public void F29_AFollowIsAnAppreciationBothSidesSeeAndHide()
 		{
-			Assert.Contains("已成功添加关注", site.Text("/collect.aspx?action=attention&target=" + forum.UidB, forum.A));
+			Assert.Contains("已成功添加关注", Follow("/info.profile.aspx?id=" + forum.UidB, forum.A, "关注"));
 			Assert.Contains("<a href=\"/info.profile.aspx?id=" + forum.UidA + "\">会员甲</a>", site.Text("/adoration.aspx", forum.B));
 			Assert.Contains("<a href=\"/info.profile.aspx?id=" + forum.UidB + "\">会员乙</a>", site.Text("/adoration.aspx?whiich=sended", forum.A));
 			site.Submit("/adoration.aspx", forum.B, new[] { "received[]", site.Int("select max(Id) from dn_Adoration").ToString() });

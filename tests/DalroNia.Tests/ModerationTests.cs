@@ -29,7 +29,7 @@ namespace DalroNia.Tests
 		/// <summary>Appoints a member moderator of a board in the installer's table, as the admin area would.</summary>
 		static void AddModerator(Site site, string name, int boardId)
 		{
-			site.Scalar("insert into dn_Moderator (UID, Username, BoardId) select UID, Username, " + boardId + " from dn_Member where Username = '" + name + "'");
+			site.Scalar("insert into dn_Moderator (UID, Username, BoardId) select UID, Username, @p0 from dn_Member where Username = @p1", boardId, name);
 		}
 
 		readonly Forum forum;
@@ -57,6 +57,27 @@ namespace DalroNia.Tests
 			Assert.Contains("<tr><td>[置顶] [锁定] <a href=\"/topic-" + id + "\">要置顶的主题</a>", site.Text("/board-1", forum.Member));
 			Assert.Equal("This topic is locked.", Message(site.Text("/post.aspx?" + TopicKey + "=" + id, forum.Member)));
 			Assert.Contains("<h2>[锁定] 要置顶的主题</h2>", site.Text("/topic-" + id, forum.Member));
+		}
+
+		[Fact]
+		public void F08_DeletedTopicsLeaveTheCountsAndTheAdministratorsEliteCreditsTheAuthor()
+		{
+			int deleted = site.NewTopic(forum.Member, "要删除的主题", "内容"), elite = site.NewTopic(forum.Member, "要加精的主题", "内容");
+			string home = site.Text("/index.aspx");
+			int topics = site.Int("select Topics from dn_Board where Id = 1"), credits = site.Int("select Credit0 from dn_Member where Username = '会员'");
+
+			Assert.Equal("操作成功：共 1 个主题已删除。", Operate(forum.Moderator, "delete", deleted));
+			Assert.Equal(topics - 1, site.Int("select Topics from dn_Board where Id = 1"));
+			Assert.Equal(Topics(home) - 1, Topics(site.Text("/index.aspx")));
+
+			Assert.Equal("操作成功：共 1 个主题已设为精华。", Operate(forum.Admin, "elite", elite));
+			Assert.Equal(credits + 5, site.Int("select Credit0 from dn_Member where Username = '会员'"));
+		}
+
+		/// <summary>The forum's topics as the home page's statistics line counts them ("主题 3 个").</summary>
+		static int Topics(string home)
+		{
+			return int.Parse(System.Text.RegularExpressions.Regex.Match(home, "，主题 (\\d+) 个").Groups[1].Value);
 		}
 
 		[Fact]

@@ -114,11 +114,33 @@ namespace DalroNia.Tests
 			string[] answers = new string[steps.Length];
 			for (int i = 0; i < steps.Length; i++)
 			{
-				answers[i] = Text("/Install/Install.aspx?action=" + steps[i] + query);
+				string path = "/Install/Install.aspx?action=" + steps[i] + query;
+				answers[i] = i > 0 && steps[i - 1] == "init" ? Again(path) : Text(path);
 				if (steps[i] == "init" || steps[i] == "delete")
 					Restarted(); // init wrote web.config, delete removed the installer's assembly
 			}
 			return answers;
+		}
+
+		/// <summary>Sends a GET until the site answers it with nothing, as the installer's steps do when they succeed, for a minute at most:
+		/// after init wrote web.config, the old site, or none, may answer until the site has restarted. Returns the last answer.</summary>
+		string Again(string path)
+		{
+			string answer = null;
+			for (int tries = 0; answer != "" && tries < 60; tries++)
+			{
+				if (tries > 0)
+					Thread.Sleep(1000);
+				try
+				{
+					answer = Read(Send(path, timeout: 15000));
+				}
+				catch (WebException e)
+				{
+					answer = e.Message;
+				}
+			}
+			return answer;
 		}
 
 		/// <summary>Waits while the site restarts after a change to web.config or bin/: a request that reaches the

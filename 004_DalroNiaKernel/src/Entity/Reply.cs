@@ -577,7 +577,7 @@ namespace DalroNia.Kernel.Entity
                 System.Data.DataTable rs = DalroNia.Kernel.Handlers.UtilityHandler.GetRandomAdvertise(_connection);
                 if (rs.Rows.Count < 1) return "";
                 if (_ubbProvider == null) _ubbProvider = new Provider.Ubb();
-                return _ubbProvider.Ubb2Html(rs.Rows[rnd.Next(rs.Rows.Count)]["terms"].ToString());
+                return _ubbProvider.Ubb2Html(rs.Rows[rnd.Next(rs.Rows.Count)]["Content"].ToString());
             }
         }
     }

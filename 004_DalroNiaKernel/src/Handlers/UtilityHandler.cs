@@ -507,11 +507,11 @@ namespace DalroNia.Kernel.Handlers
         /// </summary>
         public static DataTable GetRandomAdvertise(Connection conn)
         {
-            object obj = DalroNia.Provider.CacheProvider.Get(string.Intern("forumadvertisementKE"));
+            object obj = DalroNia.Provider.CacheProvider.Get(string.Intern("RandomAdvertise"));
             if (obj == null)
             {
-                DataTable rowResult = conn.ExecuteQuery(string.Intern("SELECT id, title, content, linkurl FROM [cv_sys_advertisement](nolock) where (beginTime <= getdate()) AND (endTime >= getdate())"));
-                CacheProvider.Set(string.Intern("forumadvertisementKE"), rowResult, null);
+                DataTable rowResult = conn.ExecuteQuery(string.Intern("SELECT Id, Name, Content FROM [<@'@>Advertise](nolock) where (Expirty IS NULL) OR (Expirty >= getdate())"));
+                CacheProvider.Set(string.Intern("RandomAdvertise"), rowResult, null);
                 return rowResult;
             }
             else
