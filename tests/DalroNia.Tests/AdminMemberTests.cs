@@ -147,8 +147,14 @@ namespace DalroNia.Tests
 		{
 			Assert.Contains("操作终止！用户不存在。", site.Postback(Page + "managers", admin, "newusername", "无此人", "ctl01$btn", "保存"));
 			Assert.Contains("列表已经成功更新！", site.Postback(Page + "managers", admin, "newusername", "候选版主", "ctl01$btn", "保存"));
-			Assert.Contains(">候选版主</a>", site.Text(Page + "managers", admin));
+			string list = site.Text(Page + "managers", admin);
+			Assert.Contains(">候选版主</a>", list);
 			Assert.Contains("<tr><th>用户组</th><td>超级版主</td></tr>", site.Text("/info.profile.aspx?id=" + Uid("候选版主"), admin));
+
+			// the expiry field calls calendar.setHook, which the member section's script holds
+			Assert.Contains("onclick='calendar.setHook(this)'", list);
+			Assert.Contains("<script type=\"text/javascript\" src=\"calendar.js\"></script>", list);
+			Assert.Contains("var calendar = {", site.Text("/admin/calendar.js"));
 		}
 
 		[Fact]
