@@ -70,7 +70,7 @@ public class _Register : Main
         }
 
         AddStep("CS_REGISTER_XSTEP1", "CS_REGISTER_XSTEP2");
-        Set("RegisterManner", (Settings.Verifier.EnabledCode & 2) != 0);
+        Set("RegisterManner", (Settings.Verifier.EnabledCode & 1) != 0);
         Output();
     }
 

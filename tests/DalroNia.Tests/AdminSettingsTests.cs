@@ -81,9 +81,13 @@ namespace DalroNia.Tests
 		{
 			Assert.DoesNotContain("name=\"captcha\"", site.Text("/login.aspx"));
 			CookieContainer admin = new CookieContainer(), guest = new CookieContainer();
-			Assert.Contains("保存修改成功！", Save(admin, "verifier", "ctl01$EnabledCode$0", "1", "ctl01$EnabledCode$1", "2", "ctl01$Width", "80"));
+			string field = "验证码：<input type=\"text\" name=\"captcha\" /> <img src=\"/captcha.aspx\"";
 			Assert.Contains("保存修改成功！", Save(admin, "access", "ctl01$EnabledRegistration", "on"));
-			Assert.Contains("验证码：<input type=\"text\" name=\"captcha\" /> <img src=\"/captcha.aspx\"", site.Text("/login.aspx", guest));
+			Assert.Contains("保存修改成功！", Save(admin, "verifier", "ctl01$EnabledCode$0", "1", "ctl01$Width", "80")); // 注册 alone
+			Assert.Contains(field, site.Text("/register.aspx", guest));
+			Assert.DoesNotContain("name=\"captcha\"", site.Text("/login.aspx", guest));
+			Assert.Contains("保存修改成功！", Save(admin, "verifier", "ctl01$EnabledCode$1", "2"));
+			Assert.Contains(field, site.Text("/login.aspx", guest));
 			using (HttpWebResponse image = site.Send("/captcha.aspx", guest))
 			using (Bitmap code = new Bitmap(image.GetResponseStream()))
 				Assert.Equal(80, code.Width);
