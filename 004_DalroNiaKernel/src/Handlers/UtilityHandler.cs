@@ -724,7 +724,6 @@ namespace DalroNia.Kernel.Handlers
             conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Transaction](nolock) SET BuyerId=") + destUID + string.Intern(", Buyer='") + destUsername + string.Intern("' WHERE BuyerId = ") + sourceUID);
             conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Manager](nolock) SET uid=") + destUID + string.Intern(", username='") + destUsername + string.Intern("' WHERE uid = ") + sourceUID);
             conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Message](nolock) SET RecipientId=") + destUID + string.Intern(", RecipientName='") + destUsername + string.Intern("' WHERE RecipientId = ") + sourceUID);
-            conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Log](nolock) SET uid=") + destUID + string.Intern(", username='") + destUsername + string.Intern("' WHERE uid = ") + sourceUID);
         }
     }
 }
