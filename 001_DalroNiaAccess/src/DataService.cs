@@ -76,7 +76,7 @@ namespace DalroNia.Access
         {
             for (int i = 0; i < ids.Length; i++)
             {
-                conn.ExecuteNonQuery("update [<@'@>Moderator] set SortId=" + sortids[i] + " WHERE Id=" + ids[i]);
+                conn.ExecuteNonQuery("update [<@'@>Moderator] set SortId=@p0 WHERE Id=@p1", sortids[i], ids[i]);
             }
         }
 
@@ -184,7 +184,7 @@ namespace DalroNia.Access
                 " '" + Provider.Text.SqlEncode(loginquestion) + "', '" + Provider.Text.SqlEncode(loginanswer) + "', '" + info.ToString() + "')";
             conn.ExecuteNonQuery(sSQL);
 
-            int uid = (int)conn.ExecuteScalar("select max(uid) from [<@'@>member]");
+            int uid = (int)conn.ExecuteScalar("select @@IDENTITY");
             return uid;
         }
 
@@ -366,8 +366,8 @@ namespace DalroNia.Access
         {
             for (int i = 0; i < ids.Length; i++)
             {
-                conn.ExecuteNonQuery("update [<@'@>Board] set SortId=" + sortids[i] + " WHERE Id=" + ids[i]);
-                conn.ExecuteNonQuery("update [<@'@>Board] set ParentSortId=" + sortids[i] + " WHERE ParentId=" + ids[i]);
+                conn.ExecuteNonQuery("update [<@'@>Board] set SortId=@p0 WHERE Id=@p1", sortids[i], ids[i]);
+                conn.ExecuteNonQuery("update [<@'@>Board] set ParentSortId=@p0 WHERE ParentId=@p1", sortids[i], ids[i]);
             }
         }
 
@@ -558,7 +558,7 @@ namespace DalroNia.Access
             conn.ExecuteNonQuery("insert into [<@'@>Reply] (TopicId, Body, AuthorName, Ip, Tag, AuthorId, AttachIds, VoteIds) VALUES (" + topicid + ", '" + Provider.Text.SqlEncode(content) + "', '" + Provider.Text.SqlEncode(author) + "', '" + Provider.Text.SqlEncode(Provider.Fetch.UserIp) + "', " + tag + ", " + uid + ", '" + Provider.Text.SqlEncode(attachids) + "',  '" + Provider.Text.SqlEncode(voteids) + "')");
 
             // 取得回复Id
-            replyid = (int)conn.ExecuteScalar("SELECT MAX(Id) from [<@'@>Reply]");
+            replyid = (int)conn.ExecuteScalar("SELECT @@IDENTITY");
 
             // 更新附件信息
             if (null != attachids && attachids != string.Empty && attachids != "-1")
@@ -596,7 +596,7 @@ namespace DalroNia.Access
             //////////////////////////// Add Topic
             conn.ExecuteNonQuery("insert into [<@'@>Topic] (BoardId, [Title], [Body], AuthorName, AuthorId, Require, Price, IconId, SubjectId) VALUES (" + boardid + ", '" + Provider.Text.SqlEncode(title) + "', '" + Provider.Text.SqlEncode(content) + "', '" + Provider.Text.SqlEncode(author) + "', " + uid + ", " + browserequire + ", " + price + ", " + iconid + ", " + subjectid + ")");
             //// Fetch Max Topic ID
-            topicid = (int)conn.ExecuteScalar("SELECT MAX(Id) from [<@'@>Topic]");
+            topicid = (int)conn.ExecuteScalar("SELECT @@IDENTITY");
             //////////////////////////// Update Board
             conn.ExecuteNonQuery("update [<@'@>Board] set TodayTopics= TodayTopics + 1, LastTopicId=" + topicid + ", LastTopicTitle='" + Provider.Text.SqlEncode(title) + "', LastTopicAuthor='" + Provider.Text.SqlEncode(author) + "', LastTopicUID=" + uid + ", LastTopicTime=" + Now() + ", Topics=Topics+1 WHERE Id=" + boardid);
 
@@ -605,7 +605,7 @@ namespace DalroNia.Access
             //////////////////////////// Insert Reply
             conn.ExecuteNonQuery("insert into [<@'@>Reply] (TopicId, [Body], AuthorId, AuthorName, Ip, Tag, AttachIds, VoteIds) VALUES (" + topicid + ", '" + Provider.Text.SqlEncode(content) + "', " + uid + ", '" + Provider.Text.SqlEncode(author) + "', '" + Provider.Text.SqlEncode(Provider.Fetch.UserIp) + "', " + tag + ", '" + Provider.Text.SqlEncode(attachids) + "',  '" + Provider.Text.SqlEncode(voteids) + "')");
             //// Fetch Reply ID
-            replyid = (int)conn.ExecuteScalar("SELECT MAX(Id) from [<@'@>Reply]");
+            replyid = (int)conn.ExecuteScalar("SELECT @@IDENTITY");
             //////////////////////////// Update Attach
             if (null != attachids && attachids != string.Empty && attachids != "-1")
             {

@@ -207,7 +207,8 @@ namespace DalroNia.Installer
 			Settings.Basis.TablePrefix = Fetch.Get("tableprefix");
 
 			Settings.Basis.Save();
-			SetWebConfig();
+			if (!SetWebConfig())
+				ErrorMessage("失败：文件 web.config 拒绝访问，没有可写权限！");
 		}
 
 		/// <summary>

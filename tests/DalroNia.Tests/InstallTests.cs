@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.IO;
 using Xunit;
 
@@ -30,6 +31,35 @@ namespace DalroNia.Tests
 				Assert.Equal("失败：论坛已经安装完成，安装模块不可再次运行！",
 					site.Text("/Install/Install.aspx?action=init&ForumName=other&tableprefix=x_&dbtype=access"));
 				Assert.Contains("测试论坛", File.ReadAllText(Path.Combine(site.Root, "Settings", "basis.config")));
+			}
+		}
+
+		/// <summary>I1: an init step that cannot write web.config says so instead of answering as done.</summary>
+		[Fact]
+		public void InitSaysWhenWebConfigCannotBeWritten()
+		{
+			using (Site site = new Site())
+			{
+				string config = Path.Combine(site.Root, "web.config");
+				Chattr("+i", config); // the tests run as root, who writes a read-only file
+				try
+				{
+					Assert.Equal("失败：文件 web.config 拒绝访问，没有可写权限！",
+						site.Text("/Install/Install.aspx?action=init&ForumName=x&tableprefix=dn_&dbtype=access"));
+				}
+				finally
+				{
+					Chattr("-i", config);
+				}
+			}
+		}
+
+		static void Chattr(string flag, string file)
+		{
+			using (Process p = Process.Start("chattr", flag + " \"" + file + "\""))
+			{
+				p.WaitForExit();
+				Assert.Equal(0, p.ExitCode);
 			}
 		}
 	}
