@@ -57,6 +57,7 @@ namespace DalroNia.Admin
             if(ids!="" && Text.IsNumericList(ids))
             {
                 conn.ExecuteNonQuery("DELETE from [<@'@>advertise] WHERE Id in(" + ids + ")");
+                CacheProvider.Remove("RandomAdvertise");
                 Response.Redirect(Fetch.CurrentUrl);
             }
 

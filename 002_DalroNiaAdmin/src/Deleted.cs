@@ -111,6 +111,8 @@ namespace DalroNia.Admin
 			{
 				Operate();
 			}
+			pager.Total = (int)conn.ExecuteScalar("select count(1) from [<@'@>member] " + _sqlFilter);
+			pager.Calculate();
 			RepeatUsers();
 			Finish();
 		}

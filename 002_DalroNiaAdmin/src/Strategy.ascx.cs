@@ -66,6 +66,7 @@ namespace DalroNia.Admin
         void Roll(object sender, RepeaterItemEventArgs e)
         {
             XmlNode d = (XmlNode)e.Item.DataItem;
+            if (d == null) return;
             Span n = e.Item.FindControl("name") as Span;
             bool enabled = bool.Parse(d.SelectSingleNode("Enabled").InnerText);
             n.Text = enabled ? d.SelectSingleNode("Name").InnerText : d.SelectSingleNode("Field").InnerText;
@@ -76,6 +77,7 @@ namespace DalroNia.Admin
         void Roll2(object sender, RepeaterItemEventArgs e)
         {
             XmlNode n = (XmlNode)e.Item.DataItem;
+            if (n == null) return;
             Span s = e.Item.FindControl("Action") as Span;
             s.Text = n.SelectSingleNode("Action").InnerText;
             for (int i = 0; i <= 6; i++)

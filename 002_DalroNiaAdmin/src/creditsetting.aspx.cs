@@ -59,6 +59,7 @@ namespace DalroNia.Admin
 		private void Roll(object sender, RepeaterItemEventArgs e)
 		{
 			XmlNode node = (XmlNode) e.Item.DataItem;
+			if (node == null) return;
 			Span field = e.Item.FindControl("field") as Span;
 			Span name = e.Item.FindControl("name") as Span;
 			Span unit = e.Item.FindControl("unit") as Span;

@@ -24,7 +24,7 @@ namespace DalroNia.Admin
       {
         Prompt("旧密码不正确");
       }
-      conn.ExecuteNonQuery("update [<@'@>administrator] set [password]='" + Text.MD5(Fetch.Post("newpassword")) + "'");
+      conn.ExecuteNonQuery("update [<@'@>administrator] set [password]='" + Text.MD5(Fetch.Post("newpassword")) + "' where [uid]=" + administrator.UID);
       CacheProvider.Remove("AdministratorList");
       Prompt("重置密码成功！",null,"返回上一页," + Fetch.CurrentUrl,null);
     }

@@ -69,7 +69,10 @@ namespace DalroNia.Tests
 			site.Postback(edit, forum.Admin, "ctl01$EDname", "帖间二号", "EDcontent", "新的广告", "ctl01$edit", "保存");
 			Assert.Equal("帖间二号", site.Scalar("select Name from dn_Advertise where Id = @p0", id));
 			Assert.Equal("新的广告", site.Scalar("select Content from dn_Advertise where Id = @p0", id));
-			Assert.Contains("<div class=\"advertise\">新的广告</div>", site.Text("/topic-" + topic));
+			CookieContainer visitor = new CookieContainer(); // already online: his requests clear no cache
+			Assert.Contains("<div class=\"advertise\">新的广告</div>", site.Text("/topic-" + topic, visitor));
+			site.Postback("/admin/contents.aspx?action=advertise", forum.Admin, "ids", id.ToString(), "ctl01$btn", "提交");
+			Assert.DoesNotContain("新的广告", site.Text("/topic-" + topic, visitor));
 		}
 
 		[Fact]

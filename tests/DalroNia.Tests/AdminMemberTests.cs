@@ -62,7 +62,9 @@ namespace DalroNia.Tests
 		public void A21_DeletedMemberIsListedAndRestored()
 		{
 			site.Scalar("update dn_Member set Deleted = 1 where Username = @p0", "已删除");
-			Assert.Contains(">已删除</a>", site.Text(Page + "deleted", admin));
+			string list = site.Text(Page + "deleted", admin);
+			Assert.Contains(">已删除</a>", list);
+			Assert.Contains("共 " + site.Int("select count(*) from dn_Member where Deleted = 1") + " 条", list);
 			string answer = site.Postback(Page + "deleted", admin, "primarykey", Uid("已删除").ToString(), "option", "restore");
 			Assert.Contains("操作完毕, 1行记录受影响。", answer);
 			Assert.DoesNotContain(">已删除</a>", answer);

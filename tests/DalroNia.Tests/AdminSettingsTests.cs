@@ -122,9 +122,11 @@ namespace DalroNia.Tests
 		public void A11_ResetPasswordIsAskedAtTheNextManagementSession()
 		{
 			CookieContainer admin = new CookieContainer();
+			site.Scalar("insert into dn_Administrator (UID, Username, Password) values (2, '副站长', 'kept')");
 			Assert.Contains("旧密码不正确", Save(admin, "reset", "oldpassword", "wrong1", "newpassword", "newpass9", "confirmpassword", "newpass9"));
 			Assert.Contains("新密码和确认密码不一致", Save(admin, "reset", "oldpassword", "secret1", "newpassword", "newpass9", "confirmpassword", "other9"));
 			Assert.Contains("重置密码成功！", Save(admin, "reset", "oldpassword", "secret1", "newpassword", "newpass9", "confirmpassword", "newpass9"));
+			Assert.Equal("kept", site.Scalar("select Password from dn_Administrator where UID = 2"));
 
 			CookieContainer next = new CookieContainer();
 			site.Login(next, "站长", "secret1");
