@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -38,10 +39,10 @@ namespace DalroNia.Tests
 			site = forum.Site;
 		}
 
-		/// <summary>Adds a category and a board in it through the admin pages; returns the home page.</summary>
-		internal static string AddCategoryAndBoard(Site site, CookieContainer admin, string category, string board)
+		/// <summary>Adds a category (more: its other fields) and a board in it through the admin pages; returns the home page.</summary>
+		internal static string AddCategoryAndBoard(Site site, CookieContainer admin, string category, string board, params string[] more)
 		{
-			site.Postback("/admin/structure.aspx?action=category&operation=add", admin, "ctl01$Name", category, "ctl01$Desc", category + "简介", "ctl01$btn", "添加");
+			site.Postback("/admin/structure.aspx?action=category&operation=add", admin, new[] { "ctl01$Name", category, "ctl01$Desc", category + "简介", "ctl01$btn", "添加" }.Concat(more).ToArray());
 			int id = Convert.ToInt32(site.Scalar("select Id from dn_Category where CategoryName = @p0", category));
 			string answer = site.Postback("/admin/structure.aspx?action=board&operation=add", admin, "ctl01$Name", board, "ctl01$CategoryId", id.ToString(), "Desc", board + "简介", "ctl01$btn", "保存");
 			Assert.Contains("action=board&operation=list", answer);
@@ -54,6 +55,13 @@ namespace DalroNia.Tests
 			string home = AddCategoryAndBoard(site, forum.Admin, "新分类", "新版面");
 			Assert.Contains(">新分类</a>", home);
 			Assert.Contains(">新版面</a><br />新版面简介", home);
+		}
+
+		[Fact]
+		public void A33_HorizontalCategoryRowIsFilledToItsColumns()
+		{
+			string home = AddCategoryAndBoard(site, forum.Admin, "横排分类", "横排版面", "ctl01$Horizontal", "on", "ctl01$Columns", "4");
+			Assert.Contains(">横排版面</a> (0/0)</td><td>&nbsp;</td><td>&nbsp;</td><td>&nbsp;</td></tr>", home);
 		}
 
 		[Fact]

@@ -107,6 +107,13 @@ namespace DalroNia.Tests
 		}
 
 		[Fact]
+		public void F03_VoteTagOfNoPossibleVoteShowsNothing()
+		{
+			int id = site.NewTopic(forum.Admin, "大号投票", "正文[VOTE=99999999999]");
+			Assert.Contains("<div>正文</div>", site.Text("/topic-" + id, forum.Admin));
+		}
+
+		[Fact]
 		public void F04_EmptyTitleIsRefused()
 		{
 			string answer = site.Submit("/post.aspx?" + BoardKey + "=1", forum.Admin, new[] { "title", "", "content", "没有标题" });

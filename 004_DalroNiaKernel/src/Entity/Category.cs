@@ -193,13 +193,12 @@ namespace DalroNia.Kernel.Entity
 				return;
 			}
 			int count = this._columns;
-			while (count >= row.Cells.Count)
+			while (count > row.Cells.Count)
 			{
 				Board value;
 				value = new Board();
 				value.Empty = true;
 				row.Cells.Add(value);
-				count--;
 			}
 		}
 	}

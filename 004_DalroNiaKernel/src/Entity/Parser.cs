@@ -35,7 +35,11 @@ namespace DalroNia.Kernel.Entity
 
 		private string _InnerParseVote(Match m)
 		{
-			int id = Int32.Parse(m.Groups[1].Value);
+			int id;
+			if (!Int32.TryParse(m.Groups[1].Value, out id))
+			{
+				return "";
+			}
 
 			Vote vote = UtilityHandler.GetVote(id, Conn);
 			if (vote == null)

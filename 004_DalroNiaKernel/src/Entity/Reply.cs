@@ -154,7 +154,7 @@ namespace DalroNia.Kernel.Entity
             _username = rs["Username"].ToString();
             if (rs["Sex"].ToString() != "")
             {
-                if (rs["Sex"].ToString() == "False")
+                if (rs["Sex"].ToString() == "1")
                 {
                     _sex = true;
                 }
@@ -213,7 +213,7 @@ namespace DalroNia.Kernel.Entity
                 _deletes = int.Parse(rs["Deletes"].ToString());
             }
             if (rs["Faded"].ToString() != "")
-                if (rs["Faded"].ToString() == "False")
+                if (rs["Faded"].ToString() == "1")
                     _faded = true;
                 else if (rs["Faded"].ToString().ToLower() == "true")
                     _faded = true;

@@ -641,7 +641,7 @@ namespace DalroNia.Kernel.Entity
 		{
 			get
 			{
-                return _locked ? ("topiclocked.gif") : ( (_type == 1) ? ("TempTopicBottom.gif") : ( (_topped > 0) ? (" Topped:" + _topped) : ( _elited ? ("TempHotTopicElite.gif") : ( (_replies >= Settings.Style.HotTopicReplies) ? ("TopicIconBFireMid.gif") : ("TopicIconBNewMid.gif") ))));
+                return _locked ? ("topiclocked.gif") : ( (_type == 1) ? ("TempTopicBottom.gif") : ( (_topped > 0) ? ("topped.gif") : ( _elited ? ("TempHotTopicElite.gif") : ( (_replies >= Settings.Style.HotTopicReplies) ? ("TopicIconBFireMid.gif") : ("TopicIconBNewMid.gif") ))));
 			}
 		}
 

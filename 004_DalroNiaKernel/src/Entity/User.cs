@@ -422,8 +422,9 @@ namespace DalroNia.Kernel.Entity {
 		/// 版主对应版面权限
 		/// </summary>
 		public ModeratorPermission GetModeratorPermission(int boardid) {
-			if(_moderatorpermissions == null) {
+			if(_moderatorpermissions == null || _moderatorboardid != boardid) {
 				_moderatorpermissions = DalroNia.Kernel.Handlers.UserHandler.GetModeratorPermission(_uid,boardid,_connection);
+				_moderatorboardid = boardid;
 			}
 			return _moderatorpermissions;
 		}
@@ -561,6 +562,7 @@ namespace DalroNia.Kernel.Entity {
 			}
 		}
 		private ModeratorPermission _moderatorpermissions;
+		private int _moderatorboardid;
 		private ManagePermission _managepermission;
 		private NormalPermission _groupppermissions;
 

@@ -21,9 +21,10 @@ namespace DalroNia.Kernel.Handlers
     public class UtilityHandler
     {
         /// <summary>
-        /// 全局使用的随机数对象
+        /// 全局使用的随机数对象（每个线程一个）
         /// </summary>
         /// <returns>System.Random</returns>
+        [ThreadStatic]
         private static System.Random random = null;
         public static Random GetRandom()
         {
@@ -38,6 +39,7 @@ namespace DalroNia.Kernel.Handlers
         /// 获得UBB对象
         /// </summary>
         /// <returns>DalroNia.Provider.Ubb</returns>
+        [ThreadStatic]
         private static DalroNia.Provider.Ubb ubb = null;
         public static Ubb GetUbb()
         {
@@ -212,6 +214,8 @@ namespace DalroNia.Kernel.Handlers
             requestStream = response.GetResponseStream();
             StreamReader streamReader = new StreamReader(requestStream, Encoding.GetEncoding("UTF-8"));
             string receiveXmlStr = streamReader.ReadToEnd();
+            streamReader.Close();
+            response.Close();
             XmlDocument responseDoc = new XmlDocument();
             responseDoc.XmlResolver = null;
             responseDoc.LoadXml(receiveXmlStr);
