@@ -234,7 +234,7 @@ public class _Modify : Main
 				keyword = "image";
 			}
 			
-			html = System.Text.RegularExpressions.Regex.Replace(html, "\\[" + keyword + ":" + AttachName + "\\](.*?)\\[/" + keyword + "\\]", "[" + keyword + ":" + attach.AttachId + "]" + attach.AttachName + " (" + UtilityHandler.ParseSize(attach.AttachSize) + ")[/" + keyword + "]");
+			html = System.Text.RegularExpressions.Regex.Replace(html, "\\[" + keyword + ":" + Regex.Escape(AttachName) + "\\](.*?)\\[/" + keyword + "\\]", "[" + keyword + ":" + attach.AttachId + "]" + attach.AttachName + " (" + UtilityHandler.ParseSize(attach.AttachSize) + ")[/" + keyword + "]");
 			
 			attachIds = attachIds + "," + attach.AttachId;
 		}
@@ -284,7 +284,7 @@ public class _Modify : Main
 	
 	private string ParseBBCode(string html)
 	{
-		return Regex.Replace(html, @"\[hide:([a-fA-F0-9]{32})\](.*)\[/hide:([a-fA-F0-9]{32})\]",
+		return Regex.Replace(html, @"\[hide:([a-fA-F0-9]{32})\](.*?)\[/hide:([a-fA-F0-9]{32})\]",
                     new MatchEvaluator(ProcessHideSnippet), RegexOptions.IgnoreCase | RegexOptions.Compiled);
 	}
 	

@@ -49,9 +49,14 @@ public class _Topic : Main {
             }
             int topicBoardId = (int)topicReader["BoardId"];
             bool topicDeleted = (bool)topicReader["Deleted"];
+            bool topicLocked = (bool)topicReader["Locked"];
             topicReader.Close();
             if (!user.IsAdmin && topicDeleted) {
                 this.Prompt("The topic has been deleted.");
+                return;
+            }
+            if (topicLocked) {
+                this.Prompt("This topic is locked.");
                 return;
             }
             DataTable dt = UtilityHandler.GetBoardList(this.conn);
@@ -65,6 +70,12 @@ public class _Topic : Main {
                         UtilityHandler.RequireLogin();
                     }
                     this.CheckAction(this.user.BoardPermission.AllowNewReply);
+                    if (this._board.Restrict.DisallowNewReply && !this.user.IsAdmin) {
+                        this.Prompt("This board does not allow new replies.");
+                    }
+                    if (this._board.Restrict.RequireCreditForNewReply > this.user.Credit0) {
+                        this.Prompt("You need at least " + this._board.Restrict.RequireCreditForNewReply.ToString() + " credits to reply in this board.");
+                    }
                     Article article = new Article(this.conn);
                     article.BoardId = topicBoardId;
                     article.TopicId = _editor.TopicId;

@@ -43,7 +43,7 @@ public class _Operate:Main
 		{
 			if (Get(SingleQuestWord.action)==SingleCodeWord.move && Text.IsNumericList(Get(SingleQuestWord.topicID)))
 			{
-				conn.ExecuteNonQuery(SingleCodeWord.delMovedSQL+SqlEncode(Get(SingleQuestWord.pid))+SingleCodeWord.delMovedSQLMiddle+Get(SingleQuestWord.topicID));
+				conn.ExecuteNonQuery(SingleCodeWord.delMovedSQL+SqlEncode(Get(SingleQuestWord.fid))+SingleCodeWord.delMovedSQLMiddle+Get(SingleQuestWord.topicID));
 				CacheProvider.Remove(SingleCodeWord.minTitle);
 				CacheProvider.Remove(SingleCodeWord.topicsList);
 			}

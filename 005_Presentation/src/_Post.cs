@@ -158,11 +158,18 @@ public class _Post : Main
         BoardId = msg.BoardId;
         ValidateBoardById();
 
+        if (board.Restrict.DisallowNewTopic)
+            if (user.IsAdmin == false)
+                Prompt(string.Intern("\u93b5\u20ac\u93be\u589c\u6993\u93c8\u20ac\u93be\u30e7\u6811\u9354\u72bb\u73af\u93bb\u30e7\u6882"));
+
         if (user.BoardPermission.AllowNewTopic == false)
             if (user.IsGuest)
                 DalroNia.Kernel.Handlers.UtilityHandler.RequireLogin();
 
         CheckAction(user.BoardPermission.AllowNewTopic);
+        if (board.Restrict.RequireCreditForNewTopic > user.Credit0)
+            if (user.IsAdmin == false)
+                Prompt(string.Intern("\u93b5\u20ac\u93be\u589c\u6993\u93c2\u6408\u7edd\u93be\u30e7\u66d8\u5a34\u52ed\u74d5\u93b7\u62bd\u4e0d\u6d93\u5b2f\u7053\u93c8\u20ac\u6fb6\u5065") + board.Restrict.RequireCreditForNewTopic.ToString() + string.Intern("\u93c9\u3104\u65c0\u93bb\u30e7\u6882"));
         msg.CheckHiddenInputToken();
 
         string[] fileKeys = HttpContext.Current.Request.Files.AllKeys;
@@ -182,7 +189,7 @@ public class _Post : Main
             string MediaType = string.Intern("\u7459\u785a\u7a54\u7039\u59f0\u689f");
             if (a.AttachType == 1)
                 MediaType = string.Intern("");
-            Content = Regex.Replace(Content, string.Intern("\u60d6") + MediaType + string.Intern("\u7459\u574a\u6897\u9352\u5206\u7d70\u20ac\u937c?") + FieldId + string.Intern("(?:[^\u937c\u20ac\u8231]+?)\u7459\u574a\u6897\u9352\u5206\u7d70\u20ac") + MediaType + string.Intern("\u935c?"), string.Intern("\u60d6") + MediaType + string.Intern("\u7459\u574a\u6897\u9352\u5206\u7d70\u20ac\u93c8\u20ac") + a.AttachId + string.Intern("\");\u20ac\u705e") + a.AttachName + string.Intern(" (") + DalroNia.Kernel.Handlers.UtilityHandler.ParseSize(a.AttachSize) + string.Intern(")") + MediaType + string.Intern("\u59aa?"));
+            Content = Regex.Replace(Content, string.Intern("\u60d6") + MediaType + string.Intern("\u7459\u574a\u6897\u9352\u5206\u7d70\u20ac\u937c?") + Regex.Escape(FieldId) + string.Intern("(?:[^\u937c\u20ac\u8231]+?)\u7459\u574a\u6897\u9352\u5206\u7d70\u20ac") + MediaType + string.Intern("\u935c?"), string.Intern("\u60d6") + MediaType + string.Intern("\u7459\u574a\u6897\u9352\u5206\u7d70\u20ac\u93c8\u20ac") + a.AttachId + string.Intern("\");\u20ac\u705e") + a.AttachName + string.Intern(" (") + DalroNia.Kernel.Handlers.UtilityHandler.ParseSize(a.AttachSize) + string.Intern(")") + MediaType + string.Intern("\u59aa?"));
 
             attachs += string.Intern(",") + a.AttachId;
         }
@@ -208,16 +215,32 @@ public class _Post : Main
 
     private void Post_Reply()
     {
-        BoardId = msg.BoardId;
         TopicId = msg.TopicId;
+        IDataReader reader = DalroNia.Kernel.DALFactory.DataAccess.DataService.GetTopicById(TopicId, conn);
+        if (!reader.Read())
+        {
+            reader.Close();
+            Prompt(string.Intern("\u93c8\u20ac\u93c2\u654d\u982a\u751f\u602a\u6fb6\u4f7a\u7b09\u93bf\u546d"));
+        }
+        bool locked = (bool)reader[string.Intern("Locked")];
+        BoardId = (int)reader[string.Intern("BoardId")];
+        reader.Close();
+        if (locked)
+            Prompt(string.Intern("This topic is locked."));
 
         ValidateBoardById();
+
+        if (board.Restrict.DisallowNewReply == true)
+            if (user.IsAdmin == false)
+                Prompt(string.Intern("\u93b5\u20ac\u93be\u589c\u6993\u9417\u6988\u7d30\u9359\u546d\u741b\u93bb\u30e7\u6882"));
 
         if (user.BoardPermission.AllowNewReply == false)
             if (user.IsGuest)
                 DalroNia.Kernel.Handlers.UtilityHandler.RequireLogin();
 
         CheckAction(user.BoardPermission.AllowNewReply);
+        if (board.Restrict.RequireCreditForNewReply > user.Credit0)
+            Prompt(string.Intern("\u93b5\u20ac\u93be\u589c\u6993\u9416\u626e\u5d01\u590b\u6ad2\u93b7\u62bd\u4e0d\u6d93\u5b2f\u7053\u93c8\u20ac\u6fb6\u5065") + board.Restrict.RequireCreditForNewReply.ToString() + string.Intern("\u93c9\u3104\u65c0\u93bb\u30e7\u6882"));
         msg.CheckHiddenInputToken();
 
         string[] fileKeys = HttpContext.Current.Request.Files.AllKeys;
@@ -239,7 +262,7 @@ public class _Post : Main
                 string MediaType = string.Intern("\u7459\u785a\u7a54");
                 if (a.AttachType == 1)
                     MediaType = string.Intern("");
-                Content = Regex.Replace(Content, string.Intern("\u60d6") + MediaType + string.Intern("\u7459\u574a\u6897\u9352\u5206\u7d70\u20ac\u937c?") + FieldId + string.Intern("(?:[^\u937c\u20ac\u8231]+?)\u7459\u574a\u6897\u9352\u5206\u7d70\u20ac") + MediaType + string.Intern("\u935c?"), string.Intern("\u60d6") + MediaType + string.Intern("\u7459\u574a\u6897\u9352\u5206\u7d70\u20ac\u93c8\u20ac") + a.AttachId + string.Intern("\");\u20ac\u705e") + a.AttachName + string.Intern(" (") + DalroNia.Kernel.Handlers.UtilityHandler.ParseSize(a.AttachSize) + string.Intern(")") + MediaType + string.Intern("\u59aa?"));
+                Content = Regex.Replace(Content, string.Intern("\u60d6") + MediaType + string.Intern("\u7459\u574a\u6897\u9352\u5206\u7d70\u20ac\u937c?") + Regex.Escape(FieldId) + string.Intern("(?:[^\u937c\u20ac\u8231]+?)\u7459\u574a\u6897\u9352\u5206\u7d70\u20ac") + MediaType + string.Intern("\u935c?"), string.Intern("\u60d6") + MediaType + string.Intern("\u7459\u574a\u6897\u9352\u5206\u7d70\u20ac\u93c8\u20ac") + a.AttachId + string.Intern("\");\u20ac\u705e") + a.AttachName + string.Intern(" (") + DalroNia.Kernel.Handlers.UtilityHandler.ParseSize(a.AttachSize) + string.Intern(")") + MediaType + string.Intern("\u59aa?"));
                 attachs += string.Intern(",") + a.AttachId;
             }
         }
@@ -247,7 +270,7 @@ public class _Post : Main
         Content = ProcessVote(Content);
 
         Article post = new Article(conn);
-        post.BoardId = msg.BoardId;
+        post.BoardId = BoardId;
         post.TopicId = msg.TopicId;
         post.Author = user.Username;
         post.UID = user.UID;
@@ -268,7 +291,7 @@ public class _Post : Main
         if (DalroNia.Provider.Text.IsNumeric(quoteId))
         {
             CheckAction(((BoardPermission)user.NormalPermission).AllowQuote);
-            string sql = string.Intern("select * from [<@'@>Reply] where id=") + quoteId;
+            string sql = string.Intern("select * from [<@'@>Reply] where id=") + quoteId + string.Intern(" and TopicId=") + TopicId;
             IDataReader reader = conn.ExecuteReader(sql);
             if (!reader.Read())
             {

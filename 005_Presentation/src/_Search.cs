@@ -201,12 +201,12 @@ public class _Search : Main
         sqlQuery = "SELECT TOP " + _listPager.Per + " *, (SELECT BoardName FROM [<@'@>Board] WHERE <@'@>Board.Id = <@'@>Topic.BoardId) AS BoardName FROM [<@'@>Topic] " + _searchTable + _searchCondition;
         if (_listPager.CurrentPage > 1)
         {
-            sqlQuery += " AND " + _sortField + " " + compare + " (SELECT " + aggregate + "(" + _sortField + ")";
-            sqlQuery += " FROM (SELECT TOP " + (_listPager.PreviousRecords + 1) + " " + _sortField +
+            sqlQuery += " AND <@'@>Topic." + _sortField + " " + compare + " (SELECT " + aggregate + "(" + _sortField + ")";
+            sqlQuery += " FROM (SELECT TOP " + _listPager.PreviousRecords + " <@'@>Topic." + _sortField +
                         " FROM [<@'@>Topic] " + _searchTable + _searchCondition +
-                        " ORDER BY " + _sortField + " " + _sortDirection + ") AS T)";
+                        " ORDER BY <@'@>Topic." + _sortField + " " + _sortDirection + ") AS T)";
         }
-        sqlQuery += " ORDER BY " + _sortField + " " + _sortDirection;
+        sqlQuery += " ORDER BY <@'@>Topic." + _sortField + " " + _sortDirection;
 
         var dataTable = conn.ExecuteQuery(sqlQuery);
         var result = new SearchResult[dataTable.Rows.Count];

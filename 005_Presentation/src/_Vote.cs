@@ -148,9 +148,9 @@ public class _Vote : Main
         foreach(DataRow Dr in Dt.Rows)
         {
             if(Str == "")
-                Str = "<a href=\"" + Url("info.profile.aspx?id=" + Dr["UID"].ToString()) + "\">" + Dr["Username"] + "</a>";
+                Str = "<a href=\"" + Url("info.profile.aspx?id=" + Dr["UID"].ToString()) + "\">" + Text.HtmlEncode(Dr["Username"].ToString()) + "</a>";
             else
-                Str += ", <a href=\"" + Url("info.profile.aspx?id=" + Dr["UID"].ToString()) + "\">" + Dr["Username"] + "</a>";
+                Str += ", <a href=\"" + Url("info.profile.aspx?id=" + Dr["UID"].ToString()) + "\">" + Text.HtmlEncode(Dr["Username"].ToString()) + "</a>";
         }
 
         switch(Str)

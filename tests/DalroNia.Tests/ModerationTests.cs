@@ -50,10 +50,14 @@ namespace DalroNia.Tests
 		public void F08_ModeratorTopsAndLocksATopicAndTheBoardShowsIt()
 		{
 			int id = site.NewTopic(forum.Member, "要置顶的主题", "内容");
+			string reply = "/post.aspx?" + TopicKey + "=" + id, form = site.Text(reply, forum.Member); // opened before the lock
 			Assert.Contains("<input type=\"checkbox\" name=\"topicids\" value=\"" + id + "\" />", site.Text("/board-1", forum.Moderator));
 
 			Assert.Equal("操作成功：共 1 个主题已置顶。", Operate(forum.Moderator, "top", id));
 			Assert.Equal("操作成功：共 1 个主题已锁定。", Operate(forum.Moderator, "lock", id));
+			Assert.Equal("This topic is locked.", Message(site.Submit(reply, forum.Member, new[] { "content", "锁定后的回复" }, html: form)));
+			Assert.Equal("This topic is locked.", Message(site.Submit("/topic-" + id, forum.Member, new[] { "content", "锁定后的快速回复" })));
+			Assert.Equal(0, site.Int("select Replies from dn_Topic where Id = " + id));
 			Assert.Contains("<tr><td>[置顶] [锁定] <a href=\"/topic-" + id + "\">要置顶的主题</a>", site.Text("/board-1", forum.Member));
 			Assert.Equal("This topic is locked.", Message(site.Text("/post.aspx?" + TopicKey + "=" + id, forum.Member)));
 			Assert.Contains("<h2>[锁定] 要置顶的主题</h2>", site.Text("/topic-" + id, forum.Member));
@@ -72,6 +76,16 @@ namespace DalroNia.Tests
 
 			Assert.Equal("操作成功：共 1 个主题已设为精华。", Operate(forum.Admin, "elite", elite));
 			Assert.Equal(credits + 5, site.Int("select Credit0 from dn_Member where Username = '会员'"));
+		}
+
+		[Fact]
+		public void F08_ModeratorRemovesMovedTopicsOfHisOwnBoardOnly()
+		{
+			int mine = site.NewTopic(forum.Member, "本版的转移主题", "内容"), other = site.NewTopic(forum.Member, "别版的转移主题", "内容");
+			site.Scalar("update dn_Topic set Type = 1, BoardId = case Id when @p0 then 2 else 1 end where Id in (@p0, @p1)", other, mine);
+			site.Text("/operate.aspx?action=move&boardid=1&pid=2&topicid=" + other, forum.Moderator);
+			site.Text("/operate.aspx?action=move&boardid=1&topicid=" + mine, forum.Moderator);
+			Assert.Equal(other, site.Int("select max(Id) from dn_Topic where Id in (" + mine + "," + other + ")"));
 		}
 
 		/// <summary>The forum's topics as the home page's statistics line counts them ("主题 3 个").</summary>

@@ -189,10 +189,11 @@ namespace DalroNia.Tests
 				return BitConverter.ToString(md5.ComputeHash(Encoding.UTF8.GetBytes(text))).Replace("-", "").ToLowerInvariant();
 		}
 
-		/// <summary>Fills in the first post form of a page (its hidden fields kept, the given ones set) and sends it where it says, the page as referrer.</summary>
-		public string Submit(string page, CookieContainer who, string[] fields, string fileName = null, byte[] file = null)
+		/// <summary>Fills in the first post form of a page (its hidden fields kept, the given ones set) and sends it where it says, the page as referrer;
+		/// html is the page as fetched earlier, when the form was opened before a change.</summary>
+		public string Submit(string page, CookieContainer who, string[] fields, string fileName = null, byte[] file = null, string html = null)
 		{
-			string html = Text(page, who);
+			html = html ?? Text(page, who);
 			Match form = Regex.Match(html, "<form method=\"post\" action=\"([^\"]*)\"( enctype=\"multipart/form-data\")?[^>]*>(.*?)</form>", RegexOptions.Singleline);
 			Assert.True(form.Success, html);
 			var values = new Dictionary<string, string>();

@@ -128,6 +128,12 @@ namespace DalroNia.Tests
 			// the second voter, not only the first, is known again
 			Assert.Equal("You have already voted, and may not vote again.", Message(site.Submit("/topic-" + id, forum.A, new[] { "vote", "0" })));
 			Assert.Equal("1,1", site.Scalar("select Tickets from dn_Vote where Id = " + vote));
+
+			var c = new CookieContainer();
+			site.AddMember("<i>丙</i>", "secret2");
+			site.Login(c, "<i>丙</i>", "secret2");
+			site.Submit("/topic-" + id, c, new[] { "vote", "0" });
+			Assert.Contains(">&lt;i&gt;丙&lt;/i&gt;</a>", site.Text("/vote.aspx?verify=verify&view=" + vote, forum.Admin));
 		}
 
 		[Fact]
@@ -155,6 +161,17 @@ namespace DalroNia.Tests
 			Assert.Equal("没有找到匹配的记录", Message(site.Text(body + "title", forum.A)));
 			Assert.Contains(link, site.Text("/search.aspx?user=" + Uri.EscapeDataString("会员乙"), forum.A));
 			Assert.Equal("没有找到匹配的记录", Message(site.Text("/search.aspx?keyword=" + Uri.EscapeDataString("一无二") + "&user=" + Uri.EscapeDataString("会员甲"), forum.A)));
+		}
+
+		[Fact]
+		public void F11_SecondPageOfTitleAndBodySearchStartsWithTheNextRecord()
+		{
+			int first = site.NewTopic(forum.B, "翻页的词", "正文");
+			site.Scalar("with recursive n(i) as (select 1 union all select i + 1 from n where i < 20) insert into dn_Topic (BoardId, Title, AuthorId, AuthorName, LastReplyTime) select 1, '翻页的词', 1, '站长', '2000-01-01' from n");
+			site.Scalar("insert into dn_Reply (TopicId, Body, AuthorId, AuthorName) select Id, '', 1, '站长' from dn_Topic where Title = '翻页的词' and Id > @p0", first);
+			string search = "/search.aspx?page=2&keyword=" + Uri.EscapeDataString("翻页的词"), link = "<a href=\"/topic-" + first + "\">";
+			Assert.Contains(link, site.Text(search, forum.A));
+			Assert.Contains(link, site.Text(search + "&field=content", forum.A));
 		}
 
 		[Fact]

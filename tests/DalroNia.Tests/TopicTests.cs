@@ -11,15 +11,18 @@ namespace DalroNia.Tests
 	/// <summary>F01 home and F02 board after posting, F02 quick new topic, F03 read and buy a topic, F04 post a topic or a reply: one installed site, two members logged in.</summary>
 	public class TopicTests : IClassFixture<TopicTests.Forum>
 	{
-		/// <summary>An installed site; the administrator 站长 and the member 买家 (1 经验, 100 金钱) logged in through the login page.</summary>
+		/// <summary>An installed site; the administrator 站长, the member 买家 (1 经验, 100 金钱) and 楼主 (board 1 permits topics, not replies) logged in through the login page.</summary>
 		public class Forum : SiteFixture
 		{
-			public readonly CookieContainer Admin = new CookieContainer(), Buyer = new CookieContainer();
+			public readonly CookieContainer Admin = new CookieContainer(), Buyer = new CookieContainer(), Starter = new CookieContainer();
 
 			protected override void Setup()
 			{
 				Site.Install("access", "主题论坛", "站长", "secret1");
 				Site.AddMember("买家", "secret2", 1, 100); // 普通会员 from 1 经验
+				Site.AddMember("楼主", "secret2");
+				Site.Scalar("insert into dn_Permit (UID, BoardId, Permission) select UID, 1, '<BoardPermission><AllowNewReply>false</AllowNewReply></BoardPermission>' from dn_Member where Username = '楼主'");
+				Assert.Contains("登录成功", Site.Login(Starter, "楼主", "secret2"));
 				Assert.Contains("登录成功", Site.Login(Admin, "站长", "secret1"));
 				Assert.Contains("登录成功", Site.Login(Buyer, "买家", "secret2"));
 			}
@@ -87,6 +90,9 @@ namespace DalroNia.Tests
 			Assert.Contains("2 楼", topic);
 			Assert.Equal(1, site.Int("select Replies from dn_Topic where Id = " + id));
 			Assert.Equal(replies + 1, Statistic("Replies"));
+
+			int other = site.NewTopic(forum.Admin, "另一主题", "别处的话");
+			Assert.Contains("<div class=\"message\">The post to quote was not found.</div>", site.Text("/post.aspx?" + TopicKey + "=" + other + "&quote=" + first, forum.Buyer));
 		}
 
 		[Fact]
@@ -104,6 +110,20 @@ namespace DalroNia.Tests
 			Assert.Contains(">快速主题</a>", board);
 			Assert.Contains("共 " + site.Int("select Topics from dn_Board where Id = 1") + " 条", board);
 			Assert.Contains("<td><a href=\"/topic-" + id + "\">快速主题</a>", site.Text("/", forum.Admin));
+		}
+
+		[Fact]
+		public void F02_F04_NewTopicsFollowTheTopicPermitAndTheBoardClosedAfterTheFormOpened()
+		{
+			site.NewTopic(forum.Admin, "许可之后", "内容"); // a post drops the cached permits
+			Assert.Contains("<div class=\"message\">发表主题成功！</div>", site.Submit("/board-1", forum.Starter, new[] { "title", "楼主的快速主题", "content", "内容" }));
+
+			string post = "/post.aspx?" + BoardKey + "=3", quick = site.Text("/board-3", forum.Buyer), form = site.Text(post, forum.Starter);
+			site.Scalar("update dn_Board set Restrict = '<Restrict><DisallowNewTopic>true</DisallowNewTopic></Restrict>' where Id = 3");
+			site.NewTopic(forum.Admin, "关版之后", "内容");
+			Assert.Contains("<div class=\"message\">本版面不允许发表新主题。</div>", site.Submit("/board-3", forum.Buyer, new[] { "title", "关版后", "content", "内容" }, html: quick));
+			Assert.DoesNotContain(TopicPosted, site.Submit(post, forum.Starter, new[] { "title", "关版后", "content", "内容" }, html: form));
+			Assert.Equal(0, site.Int("select count(*) from dn_Topic where Title = '关版后'"));
 		}
 
 		[Fact]

@@ -40,9 +40,13 @@ namespace DalroNia.Presentation {
 				DataRow dr = drs[0];
 				curr_b = new Board(dr);
 				CalcPostPermission();
-				if (!user.BoardPermission.AllowNewReply && user.IsGuest)
+				if (!user.BoardPermission.AllowNewTopic && user.IsGuest)
 					UtilityHandler.RequireLogin();
-				CheckAction(user.BoardPermission.AllowNewReply);
+				CheckAction(user.BoardPermission.AllowNewTopic);
+				if (curr_b.Restrict.DisallowNewTopic && !user.IsAdmin)
+					Prompt("本版面不允许发表新主题。");
+				if (curr_b.Restrict.RequireCreditForNewTopic > user.Credit0 && !user.IsAdmin)
+					Prompt("在本版面发表主题至少需要 " + curr_b.Restrict.RequireCreditForNewTopic.ToString() + " 积分。");
 				Article article = new Article(conn);
 				article.BoardId = editor.BoardId;
 				article.Author = user.Username;
