@@ -81,7 +81,7 @@ public class _Alter : Main
                 {
                     Prompt(Utility.ASS[54]);
                 }
-                if ((user.NormalPermission.UserCustomFace & 2) == 0 && avatarPath.StartsWith(Utility.POST_INDEX[28]))
+                if ((user.NormalPermission.UserCustomFace & 4) == 0 && avatarPath.StartsWith(Utility.POST_INDEX[28]))
                 {
                     Prompt(Utility.ASS[81]);
                 }
@@ -96,7 +96,7 @@ public class _Alter : Main
                 {
                     Prompt(Utility.ASS[38]);
                 }
-                if ((user.NormalPermission.UserCustomFace & 4) == 0)
+                if ((user.NormalPermission.UserCustomFace & 2) == 0)
                 {
                     Prompt(Utility.ASS[40]);
                 }
@@ -115,7 +115,7 @@ public class _Alter : Main
                 {
                     string oldPath = Path.GetFullPath(Fetch.MapPath(avatarPath));
                     string uploadFolder = Path.GetDirectoryName(Path.GetFullPath(savePath));
-                    if (string.Equals(Path.GetDirectoryName(oldPath), uploadFolder, StringComparison.OrdinalIgnoreCase) && File.Exists(oldPath))
+                    if (string.Equals(Path.GetDirectoryName(oldPath), uploadFolder, StringComparison.OrdinalIgnoreCase) && Path.GetFileNameWithoutExtension(oldPath) == user.UID.ToString() && File.Exists(oldPath))
                     {
                         File.Delete(oldPath);
                     }

@@ -66,7 +66,7 @@ public class _Forget : Main {
             if (Settings.Access.PasswordGetBackMode == 0) {
                 Set("reset", true);
                 Set("userid", (object)dr["UID"].ToString());
-                Set("logintoken", UserHandler.OperationToken(user, dr["UID"].ToString()));
+                Set("logintoken", UserHandler.OperationToken(user, "reset" + dr["UID"].ToString()));
             } else {
                 email = dr["Email"].ToString();
                 username = dr["UserName"].ToString();
@@ -107,7 +107,7 @@ public class _Forget : Main {
             }
         } else if (Post("type") == "reset") {
             userid = Post("userid");
-            if (UserHandler.OperationToken(user, userid) != Post("logintoken")) {
+            if (UserHandler.OperationToken(user, "reset" + userid) != Post("logintoken")) {
                 Prompt("指令被非法篡改");
             }
             password = Post("password");

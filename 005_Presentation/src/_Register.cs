@@ -190,7 +190,7 @@ public class _Register : Main
             }
             catch
             {
-                Prompt("IS_REGISTER_FAILED");
+                Prompt("注册成功，但激活邮件发送失败！请与管理人员联系激活您的帐号。<br>服务邮箱是" + Settings.Service.ServiceMail);
             }
             Prompt("IS_REGISTER_SUCCESS_INACTIVATE", "IS_REGISTER_SUCCESS_HEAD", "IS_REGISTER_SUCCESS", null, false);
         }

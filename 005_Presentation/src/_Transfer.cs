@@ -76,11 +76,10 @@ public class _Transfer : Main
         Member member = new Member(dataTable.Rows[0], conn);
         Credit credit = member.Credits[Post("para")];
         int num2 = TransactionHandler.GetTax(TradeItem.Transfer, num);
-        if (num + num2 > credit.Value)
+        if (num + num2 > credit.Value || conn.ExecuteNonQuery("UPDATE [<@'@>Member] SET " + credit.Field + "=" + credit.Field + "-" + (num + num2) + " WHERE UID=" + user.UID.ToString() + " AND " + credit.Field + ">=" + (num + num2)) == 0)
         {
             Prompt(Lang.AttemptedToTransfer + credit.Name + " " + num + credit.Unit + App.CostTransferTax + num2 + credit.Unit + App.InTotal + (num + num2) + credit.Unit + Lang.ButBalance + credit.Name + " " + credit.Value + credit.Unit);
         }
-        conn.ExecuteNonQuery("UPDATE [<@'@>Member] SET " + credit.Field + "=" + credit.Field + "-" + (num + num2) + " WHERE UID=" + user.UID.ToString());
         conn.ExecuteNonQuery("UPDATE [<@'@>Member] SET " + credit.Field + "=" + credit.Field + "+" + num + " WHERE UID=" + targetUser.UID.ToString());
         TransactionHandler.Record(TradeItem.Transfer, 0, App.TransferTransactionFlag + user.Username + App.TransferTransactionConfirmed + num + credit.Unit + credit.Name + App.TransferredTo + targetUser.Username + App.TransferTransactionFlag, user.Username, user.UID, targetUser.Username, targetUser.UID, num, num2, conn);
 

@@ -134,6 +134,8 @@ namespace DalroNia.Tests
 			site.Scalar("update dn_Member set Question = @p0, Answer = @p1 where Username = @p2", "宠物", Site.Md5("旺财"), "新会员丁");
 
 			Assert.Contains("密码提示答案不正确", Forget(member, "新会员丁", "错的"));
+			string get = site.Text("/Forget.aspx", member, "type=get&username=" + Uri.EscapeDataString("新会员丁"));
+			Assert.Contains("指令被非法篡改", site.Text("/Forget.aspx", member, "type=reset&userid=" + Field(get, "userid") + "&logintoken=" + Field(get, "token") + "&password=newpass1&repassword=newpass1"));
 			string reset = Forget(member, "新会员丁", "旺财");
 			string done = site.Text("/Forget.aspx", member, "type=reset&userid=" + Field(reset, "userid") + "&logintoken=" + Field(reset, "logintoken") + "&password=newpass1&repassword=newpass1");
 			Assert.Contains("密码更改成功！", done);

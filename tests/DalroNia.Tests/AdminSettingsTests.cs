@@ -116,6 +116,10 @@ namespace DalroNia.Tests
 			Assert.Equal(0, site.Int("select count(*) from dn_Member where Username = 'mailed1' and Activated = 1"));
 			Assert.Contains("<a href=\"login.aspx\">登录论坛</a>", site.Text(link));
 			Assert.Equal(1, site.Int("select count(*) from dn_Member where Username = 'mailed1' and Activated = 1"));
+
+			// with the mail server down the member is registered all the same, and the page says so
+			Assert.Contains("保存修改成功！", Save(admin, "service", "ctl01$SmtpServerAddress", "127.0.0.1:1"));
+			Assert.Contains("注册成功，但激活邮件发送失败", site.Text("/register.aspx", null, "Sex=1&Username=mailed2&Pwd=secret12&Email=mailed2@forum.example"));
 		}
 
 		[Fact]

@@ -60,6 +60,16 @@ namespace DalroNia.Tests
 		}
 
 		[Fact]
+		public void F12_MembersWhoPostedLately()
+		{
+			forum.Site.Scalar("update dn_Member set Topics = 1, LastTime = datetime('now', 'localtime') where Username = '会员01'");
+			forum.Site.Scalar("update dn_Member set Topics = 1, LastTime = '2001-01-02 10:00:00' where Username = '会员02'");
+			string page = AsAdmin("/Members.aspx?Chat=more");
+			Assert.Contains("会员01", page);
+			Assert.DoesNotContain("会员02", page);
+		}
+
+		[Fact]
 		public void F14_Profile()
 		{
 			string page = AsAdmin("/info.profile.aspx?id=1");

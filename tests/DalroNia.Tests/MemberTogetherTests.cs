@@ -2,6 +2,7 @@ using System;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Web;
 using Xunit;
 using static DalroNia.Tests.Post;
@@ -165,6 +166,13 @@ namespace DalroNia.Tests
 			Assert.Equal(credit0 + 5, site.Int("select Credit0 from dn_Member where UID = " + forum.UidA));
 			Assert.Equal(credit1 - 5, Money()[0]);
 			Assert.Contains("您的数量不足够进行转换", site.Submit("/action.exchange.aspx", forum.A, new[] { "source", "Credit1", "target", "Credit0", "amount", "100000", "pwd", "pw1" }));
+
+			// 魅力 worth 4 金钱: an amount whose worth passes the int range is refused too
+			site.Edit("Settings/credits.config", "<Name>魅力</Name><Unit>点</Unit><Rate>1<", "<Name>魅力</Name><Unit>点</Unit><Rate>4<");
+			site.Scalar("update dn_Member set Credit2 = 10 where UID = " + forum.UidA);
+			for (int i = 0; i < 20 && !site.Submit("/action.exchange.aspx", forum.A, new[] { "source", "Credit2", "target", "Credit1", "amount", "1", "pwd", "pw1" }).Contains("到4元金钱"); i++)
+				Thread.Sleep(250); // the credits are read again once the file has changed
+			Assert.Contains("您的数量不足够进行转换", site.Submit("/action.exchange.aspx", forum.A, new[] { "source", "Credit2", "target", "Credit1", "amount", "1000000000", "pwd", "pw1" }));
 		}
 	}
 }

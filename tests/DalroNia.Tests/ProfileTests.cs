@@ -64,6 +64,33 @@ namespace DalroNia.Tests
 			Assert.Contains("name=\"Honor\" value=\"老站长\"", form);
 		}
 
+		string Upload(CookieContainer who, string password, string oldAvatar)
+		{
+			string boundary = "----avatar", body = "";
+			foreach (string[] f in new[] { new[] { "OperationToken", Token(site.Text("/alter.aspx", who)) }, new[] { "Password", password }, new[] { "Sex", "1" }, new[] { "AvatarMode", "upload" }, new[] { "Avatar", oldAvatar } })
+				body += "--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + f[0] + "\"\r\n\r\n" + f[1] + "\r\n";
+			body += "--" + boundary + "\r\nContent-Disposition: form-data; name=\"AvatarFile\"; filename=\"a.gif\"\r\nContent-Type: image/gif\r\n\r\nGIF89a\r\n--" + boundary + "--\r\n";
+			return Site.Read(site.Send("/alter.aspx", who, System.Text.Encoding.UTF8.GetBytes(body), boundary));
+		}
+
+		[Fact]
+		public void F19_AvatarsFollowTheGroupsBitsAndAnUploadDeletesOnlyTheMembersOwnOldOne()
+		{
+			// 中级会员 may use system and remote avatars (1 + 4) but not upload (2)
+			site.AddMember("会员丙", "pw1");
+			site.Scalar("update dn_Member set GroupId = 8 where Username = '会员丙'");
+			var member = new CookieContainer();
+			site.Login(member, "会员丙", "pw1");
+			Assert.Contains("个人资料修改成功！", site.Text("/alter.aspx", member, "OperationToken=" + Token(site.Text("/alter.aspx", member)) + "&Password=pw1&Sex=1&AvatarMode=select&Avatar=http%3A%2F%2Fimg.example%2Fa.gif"));
+			Assert.Contains("您没有上传头像的权限。", Upload(member, "pw1", "avatars/01.gif"));
+
+			string other = Path.Combine(site.Root, "avatars", "upload", "2.gif");
+			Directory.CreateDirectory(Path.GetDirectoryName(other));
+			File.WriteAllText(other, "GIF89a");
+			Assert.Contains("个人资料修改成功！", Upload(forum.Admin, "secret1", "avatars/upload/2.gif"));
+			Assert.True(File.Exists(other));
+		}
+
 		[Fact]
 		public void F19_AlterRefusesAWrongPasswordOrSex()
 		{

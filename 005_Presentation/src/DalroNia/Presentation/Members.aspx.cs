@@ -57,13 +57,13 @@ namespace DalroNia.Presentation
 				_where = string.Concat(new string[]
 				{
 					_where,
-					" AND (a.Topics+a.Replies <> 0) AND (a.LastTime >='",
+					" AND (a.Topics+a.Replies <> 0) AND (a.LastTime >=",
+					DataService.DateAdd("d", -1, DataService.Now()),
+					" AND a.LastTime <= ",
 					DataService.Now(),
-					"' AND a.LastTime <= '",
+					" OR a.LastTime = ",
 					DataService.Now(),
-					"' OR a.LastTime = '",
-					DataService.Now(),
-					"')"
+					")"
 				});
 				_pager.SetItem("Chat", "more");
 			}

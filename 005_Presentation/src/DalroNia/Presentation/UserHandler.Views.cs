@@ -56,15 +56,17 @@ namespace DalroNia.Presentation {
 			if( target == null ) {
 				Prompt("不存在您欲进行转换的目标币种。");
 			}
-			int change = amount*source.Rate/target.Rate;
-			int cost = change*target.Rate/source.Rate;
+			long change = (long)amount*source.Rate/target.Rate;
+			long cost = change*target.Rate/source.Rate;
 			if( cost > source.Value) {
 				Prompt("您的数量不足够进行转换，您做多只能进行"+ source.Value +source.Unit+source.Name +"的转换。");
 			}
 
 			string sql = "update "+BaseConfigs.GetTablePrefix+"Member set "+source.Field+"="+source.Field+"-"+cost+",";
-			sql += target.Field+"="+target.Field+"+"+change+" where UID="+user.UID;
-			conn.ExecuteNonQuery(sql);
+			sql += target.Field+"="+target.Field+"+"+change+" where UID="+user.UID+" and "+source.Field+">="+cost;
+			if( conn.ExecuteNonQuery(sql) == 0 ) {
+				Prompt("您的数量不足够进行转换。");
+			}
 
 			Prompt("成功转换币种"+cost+source.Unit+source.Name+"到"+change+target.Unit+target.Name,null,"已完成操作！",null,false);
         }
