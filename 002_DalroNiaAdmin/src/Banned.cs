@@ -69,7 +69,7 @@ namespace DalroNia.Admin
             box.Text = String.Format("<input type='checkbox' name='ids' value='{0}' /><input type='hidden' name='id' value='{0}' />", view["id"].ToString());
             start.Text = String.Format("<input type='text' name='start{0}' value='{1}' />", view["id"].ToString(), Text.Int2Ip(Int64.Parse(view["startip"].ToString())));
             end.Text = String.Format("<input type='text' name='end{0}' value='{1}' />", view["id"].ToString(), Text.Int2Ip(Int64.Parse(view["endip"].ToString())));
-            remark.Text = String.Format("<input type='text' name='remark{0}' value='{1}' />", view["id"].ToString(), view["remark"].ToString());
+            remark.Text = String.Format("<input type='text' name='remark{0}' value='{1}' />", view["id"].ToString(), Text.HtmlEncode(view["remark"].ToString()));
         }
 
         #region Web 窗体设计器生成的代码

@@ -8,7 +8,7 @@ namespace DalroNia.Admin
     /// <summary>
     /// 数据管理主框架页面。
     /// </summary>		
-    public class Data : Page
+    public class Data : DalroNia.Kernel.AdminMain
     {
         protected PlaceHolder Holder;
 

@@ -70,7 +70,7 @@ namespace DalroNia.Admin
             Span addtime = e.Item.FindControl("addtime") as Span;
 
             primarykey.Text = "<input type='checkbox' name='primarykey' class='smallbox' value='" + item["id"] + "' />";
-            content.Text = Text.Left(item["body"].ToString().Replace("\r", "").Replace("\n", " "), 56);
+            content.Text = Text.HtmlEncode(Text.Left(item["body"].ToString().Replace("\r", "").Replace("\n", " "), 56));
             content.Href = "../topic.aspx?id=" + item["topicid"];
             topic.Href = "../topic.aspx?id=" + item["topicid"];
             topicid.Text = item["topicid"].ToString();

@@ -16,6 +16,8 @@ namespace DalroNia.Admin
             {
                 string folder = Fetch.Get("identifier");
                 string source = Fetch.MapPath("//common/styles/" + folder);
+                if (!source.StartsWith(Fetch.MapPath("//common/styles/"), StringComparison.OrdinalIgnoreCase))
+                    throw new System.Web.HttpException(400, "Bad Request");
                 string dest = Fetch.MapPath("//temporary/" + folder + ".zip");
                 Zip z = new Zip();
                 z.CompressDirectory(source, dest);
@@ -30,6 +32,8 @@ namespace DalroNia.Admin
             {
                 string folder = Fetch.Get("folder");
                 string source = Fetch.MapPath("//languages/" + folder);
+                if (!source.StartsWith(Fetch.MapPath("//languages/"), StringComparison.OrdinalIgnoreCase))
+                    throw new System.Web.HttpException(400, "Bad Request");
                 string dest = Fetch.MapPath("//temporary/" + folder + ".zip");
                 Zip z = new Zip();
                 z.CompressDirectory(source, dest);

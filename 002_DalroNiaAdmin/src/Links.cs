@@ -73,10 +73,10 @@ namespace DalroNia.Admin
             Img img = e.Item.FindControl("img") as Img;
             
             box.Text = String.Format("<input type='checkbox' name='ids' value='{0}' /><input type='hidden' name='id' value='{0}' />", view["id"].ToString());
-            text.Text = String.Format("<input type='text' name='text{0}' value='{1}' />", view["id"].ToString(), view["text"].ToString());
-            logo.Text = String.Format("<input type='text' name='logo{0}' value='{1}' />", view["id"].ToString(), view["logo"].ToString());
+            text.Text = String.Format("<input type='text' name='text{0}' value='{1}' />", view["id"].ToString(), Text.HtmlEncode(view["text"].ToString()));
+            logo.Text = String.Format("<input type='text' name='logo{0}' value='{1}' />", view["id"].ToString(), Text.HtmlEncode(view["logo"].ToString()));
             img.Src = (view["logo"].ToString().StartsWith("http://")?view["logo"].ToString():"../"+view["logo"].ToString());
-            url.Text = String.Format("<input type='text' name='url{0}' value='{1}' />", view["id"].ToString(), view["url"].ToString());
+            url.Text = String.Format("<input type='text' name='url{0}' value='{1}' />", view["id"].ToString(), Text.HtmlEncode(view["url"].ToString()));
             sortid.Text = String.Format("<input type='text' alt='numeric' size='3' name='sortid{0}' value='{1}' />", view["id"].ToString(), view["sortid"].ToString());
         }
 

@@ -42,8 +42,8 @@ namespace DalroNia.Admin
             string qmessage = Fetch.Get("message");
             string qjump = Fetch.Get("autojump");
             bool bShowBack = Fetch.Get("showback") == "1";
-            Message = qmessage;
-            PromptTitle = title == null || title == "" ? "系统提示" : title;
+            Message = Text.HtmlEncode(qmessage);
+            PromptTitle = title == null || title == "" ? "系统提示" : Text.HtmlEncode(title);
 
             if (qlinks != null && qlinks != "")
             {
@@ -56,22 +56,24 @@ namespace DalroNia.Admin
                             o[1] = Fetch.Referrer;
                         if (o[1] != string.Empty && o[1] != null)
                         {
-                            string l = "<p><a href='" + o[1] + "'";
+                            string l = "<p><a href='" + Text.HtmlEncode(o[1]) + "'";
                             if (o.Length == 3)
-                                l += " target='" + o[2].Trim() + "'";
+                                l += " target='" + Text.HtmlEncode(o[2].Trim()) + "'";
                             if (o[0].Trim() == "RefText")
-                                o[0] = Text.TextEncode(Fetch.Referrer);
-                            l += ">" + o[0].Trim() + "</a></p>\r\n\t\t\t\t";
+                                o[0] = Fetch.Referrer;
+                            l += ">" + Text.TextEncode(o[0].Trim()) + "</a></p>\r\n\t\t\t\t";
                             Links += l;
                         }
                     }
                 }
             }
 
-            if (qjump != null && qjump != string.Empty)
+            Uri target;
+            if (qjump != null && qjump != string.Empty && (qjump == "back" || !System.Text.RegularExpressions.Regex.IsMatch(qjump, @"[\x00-\x20\\]")
+                && Uri.TryCreate(Request.Url, qjump, out target) && target.Authority == Request.Url.Authority))
             {
                 string u = qjump == "back" ? "javascript:history.back()" : qjump;
-                AutoJump = "<meta http-equiv='refresh' content='3; url=" + u + "'>";
+                AutoJump = "<meta http-equiv='refresh' content='3; url=" + Text.HtmlEncode(u) + "'>";
             }
             else
                 AutoJump = "<!-- no jump -->";

@@ -28,9 +28,9 @@ namespace DalroNia.Admin
 
       op.Href = "?action=confer&medalid=" + foo["Id"];
       box.Text   = "<input type='hidden' name='id' value='" + foo["Id"] + "' /><input type='checkbox' name='ids' value='" + foo["Id"] + "' />";
-      name.Text  = string.Format("<input type='text' id='name{0}' name='name{0}' value='{1}' />", foo["Id"].ToString(), foo["Name"].ToString());
-      desc.Text  = string.Format("<input type='text' id='desc{0}' name='desc{0}' value='{1}' size='40' />", foo["Id"].ToString(), foo["Description"].ToString());
-      icon.Text  = string.Format("<input type='text' id='icon{0}' name='icon{0}' value='{1}' size='40' />", foo["Id"].ToString(), foo["Icon"].ToString());
+      name.Text  = string.Format("<input type='text' id='name{0}' name='name{0}' value='{1}' />", foo["Id"].ToString(), Text.HtmlEncode(foo["Name"].ToString()));
+      desc.Text  = string.Format("<input type='text' id='desc{0}' name='desc{0}' value='{1}' size='40' />", foo["Id"].ToString(), Text.HtmlEncode(foo["Description"].ToString()));
+      icon.Text  = string.Format("<input type='text' id='icon{0}' name='icon{0}' value='{1}' size='40' />", foo["Id"].ToString(), Text.HtmlEncode(foo["Icon"].ToString()));
 		}
 
     private void Page_Load(object sender, EventArgs e)

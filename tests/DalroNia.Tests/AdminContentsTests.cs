@@ -101,6 +101,22 @@ namespace DalroNia.Tests
 		}
 
 		[Fact]
+		public void A12_A15_QuoteOrMarkupInAStoredFieldShowsAsTyped()
+		{
+			try
+			{
+				site.Postback("/admin/contents.aspx?action=links", forum.Admin, "newtext", "it's <b>链</b>", "newlogo", "images/a.gif", "newurl", "http://a.example/", "ctl01$btn", "提交");
+				site.Postback("/admin/contents.aspx?action=banned", forum.Admin, "newstart", "10.0.0.1", "newend", "10.0.0.2", "newremark", "it's <b>禁</b>", "ctl01$btn", "提交");
+				Assert.Contains("value='it&#39;s &lt;b&gt;链&lt;/b&gt;'", site.Text("/admin/contents.aspx?action=links", forum.Admin));
+				Assert.Contains("value='it&#39;s &lt;b&gt;禁&lt;/b&gt;'", site.Text("/admin/contents.aspx?action=banned", forum.Admin));
+			}
+			finally
+			{
+				site.Scalar("delete from dn_Banned where Remark = @p0", "it's <b>禁</b>");
+			}
+		}
+
+		[Fact]
 		public void A16_PurgeRemovesTheChosenKindOlderThanTheChosenDays()
 		{
 			CookieContainer member = new CookieContainer();
@@ -153,10 +169,11 @@ namespace DalroNia.Tests
 		public void A18_RestoredReplyIsBackInItsTopic()
 		{
 			int id = site.NewTopic(forum.Admin, "回复回收", "主题内容");
-			Assert.Contains(ReplyPosted, site.Submit("/post.aspx?" + TopicKey + "=" + id, forum.Admin, new[] { "content", "回收的回复" }));
+			Assert.Contains(ReplyPosted, site.Submit("/post.aspx?" + TopicKey + "=" + id, forum.Admin, new[] { "content", "回收的回复<i>" }));
 			int reply = site.Int("select max(Id) from dn_Reply where TopicId = " + id);
 			site.Submit("/delete.aspx?boardname=" + reply, forum.Admin, new string[0]);
 			Assert.DoesNotContain("回收的回复", site.Text("/topic-" + id, forum.Admin));
+			Assert.Contains(">回收的回复&lt;i&gt;</a>", site.Text("/admin/contents.aspx?action=deletedreplies", forum.Admin));
 
 			string answer = site.Postback("/admin/contents.aspx?action=deletedreplies", forum.Admin, "primarykey", reply.ToString(), "option", "1");
 			Assert.Equal("操作完毕，1个回帖已被还原到论坛中。", Result(answer));

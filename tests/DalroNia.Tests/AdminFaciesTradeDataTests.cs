@@ -104,6 +104,9 @@ namespace DalroNia.Tests
 			string folder = Path.Combine(site.Root, "common/styles/default");
 			foreach (string file in Directory.GetFiles(folder, "*", SearchOption.AllDirectories))
 				Assert.Contains(file.Substring(folder.Length + 1), names);
+			foreach (string outside in new[] { "template&identifier=../../Settings", "language&folder=../Settings" })
+				using (HttpWebResponse res = site.Send("/admin/download.aspx?type=" + outside, admin))
+					Assert.Null(res.Headers["Content-Disposition"]);
 		}
 
 		[Fact]
@@ -171,6 +174,9 @@ namespace DalroNia.Tests
 			string answer = site.Postback("/admin/data.aspx?action=executesql", admin, "ctl01$sql", "update [<@'@>Board] set Description = '执行后的说明' where Id = 3", "ctl01$btn", "执行");
 			Assert.Contains("执行完毕，1条记录受影响", answer);
 			Assert.Contains("执行后的说明", site.Text("/index.aspx"));
+			CookieContainer noSession = new CookieContainer();
+			site.Login(noSession, "站长", "secret1");
+			Assert.Contains("代码：0000", site.Text("/admin/data.aspx?action=executesql", noSession));
 		}
 
 		[Fact]

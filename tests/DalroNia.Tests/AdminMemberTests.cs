@@ -171,9 +171,11 @@ namespace DalroNia.Tests
 		[Fact]
 		public void A30_MedalAddedIsListedOnBothHostPages()
 		{
-			Assert.Contains("勋章列表已经成功更新！", site.Postback(Page + "medal", admin, "newname", "新星", "newdesc", "新人", "newicon", "", "ctl01$btn", "保存"));
+			Assert.Contains("勋章列表已经成功更新！", site.Postback(Page + "medal", admin, "newname", "新星", "newdesc", "it's <b>新人</b>", "newicon", "", "ctl01$btn", "保存"));
 			Assert.Contains("已经存在同名勋章！", site.Postback("/admin/extenssion.aspx", admin, "newname", "新星", "ctl01$btn", "保存"));
-			Assert.Contains("value='新星'", site.Text("/admin/extenssion.aspx", admin));
+			string list = site.Text("/admin/extenssion.aspx", admin);
+			Assert.Contains("value='新星'", list);
+			Assert.Contains("value='it&#39;s &lt;b&gt;新人&lt;/b&gt;'", list);
 		}
 
 		[Fact]

@@ -96,6 +96,13 @@ namespace DalroNia.Tests
 			Assert.Contains("<a href='setting.aspx'>返回</a>", page);
 			Assert.Contains("<meta http-equiv='refresh' content='3; url=setting.aspx'>", page);
 			Assert.Contains("history.back()", page);
+
+			page = site.Text("/admin/prompt.aspx?title=" + Uri.EscapeDataString("<b>题</b>") + "&message=" + Uri.EscapeDataString("<b>讯</b>")
+				+ "&links=" + Uri.EscapeDataString("<i>回</i>,a.aspx?x=1&y=2,_blank") + "&autojump=" + Uri.EscapeDataString("http://other.example/"), admin);
+			Assert.Contains("<title>&lt;b&gt;题&lt;/b&gt;</title>", page);
+			Assert.Contains("<div class=\"message\">&lt;b&gt;讯&lt;/b&gt;</div>", page);
+			Assert.Contains("<a href='a.aspx?x=1&amp;y=2' target='_blank'>&lt;i&gt;回&lt;/i&gt;</a>", page);
+			Assert.Contains("<!-- no jump -->", page);
 		}
 	}
 }
