@@ -69,7 +69,7 @@ namespace DalroNia.Admin
             }
 
             Uri target;
-            if (qjump != null && qjump != string.Empty && (qjump == "back" || !System.Text.RegularExpressions.Regex.IsMatch(qjump, @"[\x00-\x20\\]")
+            if (qjump != null && qjump != string.Empty && (qjump == "back" || !System.Text.RegularExpressions.Regex.IsMatch(qjump, @"[\x00-\x1f\\]")
                 && Uri.TryCreate(Request.Url, qjump, out target) && target.Authority == Request.Url.Authority))
             {
                 string u = qjump == "back" ? "javascript:history.back()" : qjump;
