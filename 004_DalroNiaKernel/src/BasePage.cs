@@ -62,7 +62,7 @@ namespace DalroNia.Kernel
         {
             string CaptchaInput = Fetch.Post("captcha");
             if (SessionProvider.Get("Captcha") == null)
-                return;
+                new Terminator().Alert("验证码输入错误！");
             if (SessionProvider.Get("Captcha").ToString() != CaptchaInput.ToUpper())
                 new Terminator().Alert("验证码输入错误！");
             SessionProvider.Remove("Captcha");

@@ -458,7 +458,7 @@ namespace DalroNia.Kernel
             _str += "tinyMCE.xupload.Media.flash = " + (Permission.AllowFlash ? "true" : "false") + ";";
             _str += "tinyMCE.xupload.Media.media = " + (Permission.AllowMedia ? "true" : "false") + ";";
             _str += "tinyMCE.xupload.Media.code = " + (Permission.AllowCode ? "true" : "false") + ";";
-            _str += "tinyMCE.xupload.Img.flashPath =\"" + _mode + "CVTemplates/Common/Media/Swf/XUpload2K5Component.swf\";";
+            _str += "tinyMCE.xupload.Img.flashPath =\"" + DalroNia.Provider.Fetch.SiteAddress + "CVTemplates/Common/Media/Swf/XUpload2K5Component.swf\";";
             _str += "tinyMCE.xupload.Info.baseURL = \"\";";
             return _str;
         }
@@ -497,7 +497,7 @@ namespace DalroNia.Kernel
             String _garbled = DalroNia.Provider.Fetch.Post("garbled");
             if (DalroNia.Provider.SessionProvider.Get("Captcha") == null)
             {
-                return;
+                new DalroNia.Provider.Terminator().Alert("验证判断失效");
             }
             if (DalroNia.Provider.SessionProvider.Get("Captcha").ToString() == _garbled.ToUpper())
             {

@@ -49,7 +49,7 @@ public class _Forget : Main {
             Set("userid", (object)dr["UID"].ToString());
             Set("token", UserHandler.OperationToken(user, dr["UID"].ToString()));
         } else if (Post("type") == "forget") {
-            Verify();
+            if (SessionProvider.Get("Captcha") != null) Verify(); // 此表单不显示验证码，会话中无码时不核对
             userid = Post("userid");
             answer = Post("answer");
             if (answer == "") {

@@ -37,7 +37,7 @@ public class _Restart : Main
         string pws = Post("password");
         string username = Post("username");
 
-        Verify();
+        if (SessionProvider.Get("Captcha") != null) Verify(); // 此表单不显示验证码，会话中无码时不核对
 
         switch (username) {
             case "":

@@ -56,7 +56,7 @@ public class _Manage : Main
             return;
         }
 
-        Verify();
+        if (SessionProvider.Get("Captcha") != null) Verify(); // 此表单不显示验证码，会话中无码时不核对
 
         DataTable Dt = UserHandler.GetAdministratorList(conn);
         DataRow[] Drs = Dt.Select("UID=" + user.UID);

@@ -77,7 +77,7 @@ namespace DalroNia.Tests
 		}
 
 		[Fact]
-		public void A09_LoginAndRegisterShowTheCodeAndRefuseAWrongOne()
+		public void A09_FormsShowTheCodeAndRefuseAWrongOrMissingOne()
 		{
 			Assert.DoesNotContain("name=\"captcha\"", site.Text("/login.aspx"));
 			CookieContainer admin = new CookieContainer(), guest = new CookieContainer();
@@ -96,6 +96,10 @@ namespace DalroNia.Tests
 			site.Send("/captcha.aspx", guest).Close();
 			Assert.Contains("验证码输入错误！", site.Text("/register.aspx", guest, "Sex=1&Username=coded1&Pwd=secret12&Email=c@forum.example&captcha=0000"));
 			Assert.Equal(0, site.Int("select count(*) from dn_Member where Username = 'coded1'"));
+			Assert.Contains("验证码输入错误！", site.Login(new CookieContainer(), "站长", "secret1")); // the image never loaded
+			Assert.Contains("保存修改成功！", Save(admin, "verifier", "ctl01$EnabledCode$2", "4"));
+			Assert.Contains("验证判断失效", site.Submit("/post.aspx?" + BoardKey + "=1", admin, new[] { "title", "无码主题", "content", "正文" }));
+			Assert.Contains("保存修改成功！", Save(admin, "verifier", "ctl01$EnabledCode$0", null, "ctl01$EnabledCode$1", null, "ctl01$EnabledCode$2", null)); // the other tests post without loading the image
 		}
 
 		[Fact]
