@@ -63,6 +63,7 @@ namespace DalroNia.Tests
 			Assert.Equal(id, site.Int("select TopicId from dn_Attach where AttachName = '说明.txt'"));
 			Assert.Contains("<a href=\"/attach.aspx?AttId=" + site.Int("select Id from dn_Attach where AttachName = '说明.txt'") + "\">说明.txt</a>", topic);
 			string saved = (string)site.Scalar("select AttachPath from dn_Attach where AttachName = '说明.txt'");
+			Assert.EndsWith(".attach", saved); // a type the forum does not know is not kept under its own extension
 			Assert.Equal("附件内容", File.ReadAllText(Path.Combine(site.Root, "uploads", saved)));
 			Assert.Equal(credit0 + 2, site.Int("select Credit0 from dn_Member where UID = 1"));
 			Assert.Equal(topics + 1, Statistic("Topics"));

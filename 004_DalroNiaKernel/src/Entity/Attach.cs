@@ -79,10 +79,11 @@ namespace DalroNia.Kernel.Entity {
                     break;
                 default:
                     AttachType = 5;
+                    extension = ".attach"; //其它文件不以原扩展名存放，以免服务器执行
                     break;
             }
             AttachSaveAtRoot = CreateAttachFolder();
-            AttachPath += AttachSaveAtRoot + DateTime.Now.ToString("yyyyMMdd") + DateTime.Now.Millisecond + extension;
+            AttachPath += AttachSaveAtRoot + DateTime.Now.ToString("yyyyMMdd") + Guid.NewGuid().ToString("N") + extension;
             return string.Empty;
         }
 
