@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net;
 using System.Threading;
 using Xunit;
 
@@ -64,6 +65,24 @@ namespace DalroNia.Tests
 				online = site.Text("/online.aspx");
 			}
 			Assert.Contains("<tr><td>游客</td><td>游客</td><td>WhereIs</td>", online);
+		}
+
+		[Fact]
+		public void F13_TheOnlineRecordFollowsItsVisitorFromPageToPage()
+		{
+			Uri uri = new Uri("http://127.0.0.1:" + site.Port + "/");
+			CookieContainer guest = new CookieContainer(), reopened = new CookieContainer(), admin = new CookieContainer();
+			site.Text("/board-1", guest);
+			site.Text("/index.aspx", guest);
+			reopened.Add(uri, guest.GetCookies(uri)["onlinesign"]); // the browser opened again: the session cookie is gone
+			site.Text("/board-1", reopened);
+			Assert.Equal(0, site.Int("select count(*) from dn_Online where SessionId = '" + guest.GetCookies(uri)["ASP.NET_SessionId"].Value + "'"));
+
+			site.Login(admin, "站长", "secret1");
+			site.Text("/board-1", admin);
+			admin.Add(uri, new Cookie("onlinerefresh", "time=" + DateTime.Now.AddMinutes(-2).ToString("yyyy-MM-dd HH:mm:ss"))); // last refreshed two minutes ago
+			site.Text("/index.aspx", admin);
+			Assert.Equal("Index", site.Scalar("select Action from dn_Online where SessionId = '" + admin.GetCookies(uri)["ASP.NET_SessionId"].Value + "'"));
 		}
 
 		[Fact]

@@ -9,6 +9,8 @@ namespace DalroNia.Kernel.Handlers
         private const string _tag_cookie_sign = "onlinesign";
         /// <summary>在线标识 COOKIE 中的值键</summary>
         private const string _tag_cookie_value = "value";
+        /// <summary>在线标识 COOKIE 中上次所到页面的键</summary>
+        private const string _tag_cookie_page = "page";
         /// <summary>在线缓存刷新 COOKIE 名</summary>
         private const string _tag_cookie_refresh_tag = "onlinerefresh";
         /// <summary>刷新 COOKIE 中的套接字时间键</summary>

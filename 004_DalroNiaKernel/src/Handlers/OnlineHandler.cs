@@ -52,10 +52,10 @@ namespace DalroNia.Kernel.Handlers
             HttpCookie signCookie = CookieProvider.Get(_tag_cookie_sign);
             if (signCookie == null)
             { signCookie = CookieProvider.Set(_tag_cookie_sign); }
-            if (signCookie.Values[_tag_cookie_value] !=thisfile )
+            if (signCookie.Values[_tag_cookie_page] !=thisfile )
             {
                 SetOnlineCacheTimestamp(user, conn);
-                signCookie.Values[_tag_cookie_value] =thisfile ;
+                signCookie.Values[_tag_cookie_page] =thisfile ;
                 signCookie.Expires = System.DateTime.Now.AddYears(1);
                 CookieProvider.Save(signCookie);
                 Refresh(user, action, boardid, conn);
@@ -100,7 +100,7 @@ namespace DalroNia.Kernel.Handlers
                 int timeCounter = (int)timeSpan.TotalMinutes;
                 if (timeCounter > 0)
                 {
-                    conn.ExecuteNonQuery("Delete From [<@'@>Online] Where ((" + timeCounter + ")) And UID=" + user.UID );
+                    conn.ExecuteNonQuery("Delete From [<@'@>Online] Where " + DataService.DateDiff("N", "ActiveTime", DataService.Now()) + ">" + UserTimeOut + " And UID=" + user.UID );
                     refreshCookie.Values[_tag_cookie_refresh_time] = refreshTime.AddMinutes(timeCounter).ToString(Constant.FORMAT_DATE_SIMPLE);
                 }
             }
