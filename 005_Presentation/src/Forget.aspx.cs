@@ -86,16 +86,16 @@ public class _Forget : Main {
                         Property.ForumName,
                         "</font>”系统中此账号的密码。<br>请访问：<a href='",
                         weburi,
-                        "Forget.aspx'>",
+                        "login.aspx'>",
                         weburi,
-                        "Forget.aspx</a><br>您的验证码是：<b>",
+                        "login.aspx</a><br>您的新密码是：<b>",
                         code,
-                        "</b><p>如果你根本没有请求这个消息，那可能是其他用户误输入了你的账号，你可以忽略此邮件。<p>感谢你对“",
+                        "</b><p>如果你根本没有请求这个消息，那可能是其他用户误输入了你的账号，请用新密码登录后修改密码。<p>感谢你对“",
                         Property.ForumName,
                         "”的支持!</body></html>"
                     });
                     Mail.Send(Settings.Service.SmtpServerAddress, Settings.Service.ServiceMail, Settings.Service.PasswordOfServiceMail, email, t, Text);
-                    string iString = "UPDATE [<@'@>Member] SET [Question]='" + DalroNia.Provider.Text.MD5(code) + "' WHERE [UID]=" + userid.ToString();
+                    string iString = "UPDATE [<@'@>Member] SET [Password]='" + DalroNia.Provider.Text.MD5(code) + "' WHERE [UID]=" + userid.ToString();
                     rows = conn.ExecuteNonQuery(iString);
                     if (rows == 0) {
                         Prompt("验证码保存失败!请与管理人员联系。");

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
@@ -143,7 +144,7 @@ namespace DalroNia.Tests
 			Assert.Contains("密码错误", site.Login(new CookieContainer(), "新会员丁", "secret12"));
 			Assert.Contains("登录成功", site.Login(new CookieContainer(), "新会员丁", "newpass1"));
 
-			// in mail mode the answer sends a code instead
+			// in mail mode the answer mails a new password; the question stays
 			site.Edit("Settings/access.config", "<PasswordGetBackMode>0<", "<PasswordGetBackMode>1<");
 			File.SetLastWriteTime(Path.Combine(site.Root, "web.config"), DateTime.Now); // the site restarts and reads the setting again
 			site.Restarted();
@@ -154,7 +155,10 @@ namespace DalroNia.Tests
 				sent = Forget(new CookieContainer(), "新会员丁", "旺财");
 			}
 			Assert.Contains("解密邮件发送成功", sent);
-			Assert.Contains("To: ding@forum.example", File.ReadAllText(Path.Combine(Path.GetDirectoryName(site.Root), "mail.log")));
+			string mail = File.ReadAllText(Path.Combine(Path.GetDirectoryName(site.Root), "mail.log"));
+			string body = Encoding.UTF8.GetString(Convert.FromBase64String(Regex.Match(mail, "To: ding@forum.example\n.*?\n\n(.*?)\n-----", RegexOptions.Singleline).Groups[1].Value));
+			Assert.Contains("登录成功", site.Login(new CookieContainer(), "新会员丁", Regex.Match(body, "新密码是：<b>(\\w+)</b>").Groups[1].Value));
+			Assert.Equal("宠物", site.Scalar("select Question from dn_Member where Username = '新会员丁'"));
 		}
 	}
 }
