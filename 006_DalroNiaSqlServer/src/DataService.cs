@@ -63,7 +63,7 @@ namespace DalroNia.SqlServer
                 "', " + credit + ", '" + Text.SqlEncode(ip) + "', " + (activated ? "1," : "0,") + " '" + Text.SqlEncode(loginquestion) + "', '" +
                 Text.SqlEncode(loginanswer) + "', '" + info.ToString() + "')";
             conn.ExecuteNonQuery(sql);
-            int uid = (int)conn.ExecuteScalar("select cast(scope_identity() as int)");
+            int uid = (int)conn.ExecuteScalar("SELECT CAST(@@IDENTITY AS int)");
             return uid;
         }
 
@@ -184,7 +184,7 @@ namespace DalroNia.SqlServer
             conn.ExecuteNonQuery("update [<@'@>Member] set Replies=Replies + 1 WHERE UID= " + uid);
             conn.ExecuteNonQuery("update [<@'@>Board] set TodayReplies= TodayReplies + 1, LastTopicId=" + topicid + ", LastTopicTitle='" + Text.SqlEncode(title) + "', LastTopicUID = " + uid + ", LastTopicAuthor='" + Text.SqlEncode(author) + "', LastTopicTime=getdate(), Replies = Replies + 1 WHERE Id=" + boardid);
             conn.ExecuteNonQuery("insert into [<@'@>Reply] (TopicId, Body, AuthorName, Ip, Tag, AuthorId, AttachIds, VoteIds) VALUES (" + topicid + ", '" + Text.SqlEncode(content) + "', '" + Text.SqlEncode(author) + "', '" + Text.SqlEncode(Fetch.UserIp) + "', " + tag + ", " + uid + ", '" + Text.SqlEncode(attachids) + "',  '" + Text.SqlEncode(voteids) + "')");
-            replyid = (int)conn.ExecuteScalar("SELECT CAST(SCOPE_IDENTITY() AS int)");
+            replyid = (int)conn.ExecuteScalar("SELECT CAST(@@IDENTITY AS int)");
             if (attachids != null && attachids != string.Empty && attachids != "-1")
             {
                 conn.ExecuteNonQuery("update [<@'@>Attach] set BoardId = " + boardid + ", TopicId = " + topicid + ", ReplyId=" + replyid + " WHERE Id IN (" + IdList(attachids) + ")");
@@ -218,11 +218,11 @@ namespace DalroNia.SqlServer
             conn.ExecuteNonQuery(@"insert into [<@'@>Topic] (BoardId, [Title], [Body], AuthorName, AuthorId, Require, Price, IconId, SubjectId) VALUES (" +
                 boardid + ", '" + Text.SqlEncode(title) + "', '" + Text.SqlEncode(content) + "', '" + Text.SqlEncode(author) + "', " + uid + ", " + browserequire + ", " + price + ", " +
                 iconid + ", " + subjectid + ")");
-            topicid = (int)conn.ExecuteScalar("SELECT CAST(SCOPE_IDENTITY() AS int)");
+            topicid = (int)conn.ExecuteScalar("SELECT CAST(@@IDENTITY AS int)");
             conn.ExecuteNonQuery("update [<@'@>Board] set TodayTopics= TodayTopics + 1, LastTopicId=" + topicid + ", LastTopicTitle='" + Text.SqlEncode(title) + "', LastTopicAuthor='" + Text.SqlEncode(author) + "', LastTopicUID=" + uid + ", LastTopicTime=getdate(), Topics=Topics+1 WHERE Id=" + boardid);
             conn.ExecuteNonQuery("update [<@'@>Member] set Topics=Topics+1 WHERE UID=" + uid);
             conn.ExecuteNonQuery("insert into [<@'@>Reply] (TopicId, [Body], AuthorId, AuthorName, Ip, Tag, AttachIds, VoteIds) VALUES (" + topicid + ", '" + Text.SqlEncode(content) + "', " + uid + ", '" + Text.SqlEncode(author) + "', '" + Text.SqlEncode(Fetch.UserIp) + "', " + tag + ", '" + Text.SqlEncode(attachids) + "',  '" + Text.SqlEncode(voteids) + "')");
-            replyid = (int)conn.ExecuteScalar("SELECT CAST(SCOPE_IDENTITY() AS int)");
+            replyid = (int)conn.ExecuteScalar("SELECT CAST(@@IDENTITY AS int)");
             if (attachids != null && attachids != string.Empty && attachids != "-1")
             {
                 conn.ExecuteNonQuery("update [<@'@>Attach] set BoardId=" + boardid + ", TopicId=" + topicid + ", ReplyId=" + replyid + " WHERE Id IN (" + IdList(attachids) + ")");

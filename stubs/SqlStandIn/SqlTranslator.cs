@@ -244,7 +244,7 @@ namespace SqlStandIn
 
             for (int i = 0; i + 1 < list.Count; i++)
             {
-                // Jet's @@IDENTITY: the id that this connection inserted last
+                // @@IDENTITY, Jet's and SQL Server's alike: the id that this connection inserted last
                 if (list[i].IsOp("@") && list[i + 1].IsOp("@") && i + 2 < list.Count && list[i + 2].Is("identity"))
                 {
                     list[i] = Node.R("last_insert_rowid()");
@@ -277,7 +277,7 @@ namespace SqlStandIn
             }
         }
 
-        /// <summary>getdate()/now(), what IDataService.DateAdd/DateDiff write, and T-SQL scope_identity()/len()/left().</summary>
+        /// <summary>getdate()/now(), what IDataService.DateAdd/DateDiff write, and T-SQL len()/left().</summary>
         Node Function(string name, List<Node> kids)
         {
             var args = SqlTokens.SplitCommas(kids);
@@ -291,8 +291,6 @@ namespace SqlStandIn
                         : null;
                 case "datediff":
                     return args.Count == 3 ? Node.R(DateDiff(Unit(args[0]), SqlTokens.Emit(args[1]), SqlTokens.Emit(args[2]))) : null;
-                case "scope_identity":
-                    return args.Count == 0 ? Node.R("last_insert_rowid()") : null;
                 case "len":
                     return args.Count == 1 ? Node.R("length(" + SqlTokens.Emit(args[0]) + ")") : null;
                 case "left":
