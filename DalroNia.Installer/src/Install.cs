@@ -225,8 +225,7 @@ namespace DalroNia.Installer
 			}
 			else
 			{
-				string tmp = "Data Source={0}; Database={1}; UID={2}; Password={3};";
-				link = string.Format(tmp, Fetch.Get("server"), Fetch.Get("dbname"), Fetch.Get("uid"), Fetch.Get("pwd"));
+				link = string.Format("Data Source={0}; Database={1}; UID={2}; Password={3};", Fetch.Get("server"), Fetch.Get("dbname"), Fetch.Get("uid"), Fetch.Get("pwd"));
 				dbprovider = "DalroNia.Provider.SqlDbFactory, DalroNia.Provider";
 				dal = "DalroNia.SqlServer";
 			}
