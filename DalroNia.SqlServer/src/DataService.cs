@@ -383,16 +383,16 @@ namespace DalroNia.SqlServer
         {
             object obj = conn.ExecuteScalar("SELECT MAX(SortId) from [<@'@>Board] WHERE CategoryId=" + categoryid);
             int sortid = Text.IsNumeric(obj.ToString()) ? ((int)obj + 1) : 1;
-            int POrder = 0;
+            int parentSortId = 0;
             if (parentid > 0)
             {
                 conn.ExecuteNonQuery("update [<@'@>Board] set Childs=Childs+1 WHERE Id=" + parentid);
-                POrder = (int)conn.ExecuteScalar("SELECT SortId from [<@'@>Board] WHERE Id=" + parentid);
+                parentSortId = (int)conn.ExecuteScalar("SELECT SortId from [<@'@>Board] WHERE Id=" + parentid);
             }
             string sql = @"
             insert into [<@'@>Board](BoardName, CategoryId, ParentId, Description, Icon, Announcement, SortId, ParentSortId, Hidden, ChildHorizontal, ChildColumns)
             VALUES
-            ('" + Text.SqlEncode(name) + "', " + categoryid + ", " + parentid + ", '" + Text.SqlEncode(desc) + "', '" + Text.SqlEncode(icon) + "', '" + Text.SqlEncode(announcement) + "', " + sortid + ", " + POrder + ", " + (hidden ? "1" : "0") + ", " + (horizontal ? "1" : "0") + ", " + columns + ")";
+            ('" + Text.SqlEncode(name) + "', " + categoryid + ", " + parentid + ", '" + Text.SqlEncode(desc) + "', '" + Text.SqlEncode(icon) + "', '" + Text.SqlEncode(announcement) + "', " + sortid + ", " + parentSortId + ", " + (hidden ? "1" : "0") + ", " + (horizontal ? "1" : "0") + ", " + columns + ")";
             return conn.ExecuteNonQuery(sql);
         }
 
