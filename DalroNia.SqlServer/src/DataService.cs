@@ -126,11 +126,11 @@ namespace DalroNia.SqlServer
         
         public DataTable GetCategoryList(string condition, string sortby, Connection conn)
         {
-            if (condition != null && condition != "" && condition != string.Empty)
+            if (condition != null && condition != string.Empty)
             {
                 condition = " WHERE " + condition;
             }
-            if (sortby != null && sortby != "" && sortby != string.Empty)
+            if (sortby != null && sortby != string.Empty)
             {
                 sortby = " ORDER BY " + sortby;
             }
@@ -367,11 +367,11 @@ namespace DalroNia.SqlServer
 
         public DataTable GetSimpleBoardList(string condition, string sortby, Connection conn)
         {
-            if (condition != null && condition != "" && condition != string.Empty)
+            if (condition != null && condition != string.Empty)
             {
                 condition = " WHERE " + condition;
             }
-            if (sortby != null && sortby != "" && sortby != string.Empty)
+            if (sortby != null && sortby != string.Empty)
             {
                 sortby = " ORDER BY " + sortby;
             }
