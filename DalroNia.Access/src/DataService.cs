@@ -595,7 +595,7 @@ namespace DalroNia.Access
         {
             //////////////////////////// Add Topic
             conn.ExecuteNonQuery("insert into [<@'@>Topic] (BoardId, [Title], [Body], AuthorName, AuthorId, Require, Price, IconId, SubjectId) VALUES (" + boardid + ", '" + Provider.Text.SqlEncode(title) + "', '" + Provider.Text.SqlEncode(content) + "', '" + Provider.Text.SqlEncode(author) + "', " + uid + ", " + browserequire + ", " + price + ", " + iconid + ", " + subjectid + ")");
-            //// Fetch Max Topic ID
+            //// Fetch Topic ID
             topicid = (int)conn.ExecuteScalar("SELECT @@IDENTITY");
             //////////////////////////// Update Board
             conn.ExecuteNonQuery("update [<@'@>Board] set TodayTopics= TodayTopics + 1, LastTopicId=" + topicid + ", LastTopicTitle='" + Provider.Text.SqlEncode(title) + "', LastTopicAuthor='" + Provider.Text.SqlEncode(author) + "', LastTopicUID=" + uid + ", LastTopicTime=" + Now() + ", Topics=Topics+1 WHERE Id=" + boardid);
