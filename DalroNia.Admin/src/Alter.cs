@@ -172,7 +172,7 @@ namespace DalroNia.Admin
 			Avatar.Value = dt.Rows[0]["Avatar"].ToString();
 			Visualization.Value = dt.Rows[0]["Visualization"].ToString();
 			
-			string[] str1 = ".,管理组,特殊组,会员组".Split(',');
+			string[] groupTypes = ".,管理组,特殊组,会员组".Split(',');
 			DataTable dt1 = conn.ExecuteQuery("SELECT id, type, groupname from [<@'@>group] order by type asc");
 			ListItem li = null;
 			foreach(DataRow dr in dt1.Rows)
@@ -180,7 +180,7 @@ namespace DalroNia.Admin
 				if( dr["id"].ToString() != "1")
 				{
 					li = new ListItem();
-					li.Text = "[" + str1[(int)dr["type"]] + "]  " + dr["groupname"].ToString();
+					li.Text = "[" + groupTypes[(int)dr["type"]] + "]  " + dr["groupname"].ToString();
 					li.Value = dr["id"].ToString();
 					grouplist.Items.Add(li);
 				}
@@ -261,35 +261,35 @@ namespace DalroNia.Admin
 
             TSql += " Signature='" + Quote(Signature.Value) + "' ,";
 
-            MemberInfo Minfo = new MemberInfo();
-            Minfo.NickName = NickName.Value;
-            Minfo.Rank = Rank.Value;
-            Minfo.QQ = QQ.Value;
-            Minfo.Msn = Msn.Value;
-            Minfo.Yahoo = Yahoo.Value;
-            Minfo.GTalk = GTalk.Value;
-            Minfo.Taobao = Taobao.Value;
-            Minfo.Alipay = Alipay.Value;
-            Minfo.Homepage = Homepage.Value;
-            Minfo.Year = Year.Value;
-            Minfo.Month = Month.Value;
-            Minfo.Day = Day.Value;
-            Minfo.Income = Income.Value;
-            Minfo.Marriage = Marriage.Value;
-            Minfo.Work = Work.Value;
-            Minfo.Occupation = Occupation.Value;
-            Minfo.Star = Star.Value;
-            Minfo.Blood = Blood.Value;
-            Minfo.Education = Education.Value;
-            Minfo.IdType = IdType.Value;
-            Minfo.Nationality = Nationality.Value;
-            Minfo.IdNumber = IdNumber.Value;
-            Minfo.Telephone = Telephone.Value;
-            Minfo.Cellphone = Cellphone.Value;
-            Minfo.Address = Address.Value;
-            Minfo.Postcode = Postcode.Value;
-            Minfo.Province = Fetch.Post("Province");
-            Minfo.City = Fetch.Post("City");
+            MemberInfo memberInfo = new MemberInfo();
+            memberInfo.NickName = NickName.Value;
+            memberInfo.Rank = Rank.Value;
+            memberInfo.QQ = QQ.Value;
+            memberInfo.Msn = Msn.Value;
+            memberInfo.Yahoo = Yahoo.Value;
+            memberInfo.GTalk = GTalk.Value;
+            memberInfo.Taobao = Taobao.Value;
+            memberInfo.Alipay = Alipay.Value;
+            memberInfo.Homepage = Homepage.Value;
+            memberInfo.Year = Year.Value;
+            memberInfo.Month = Month.Value;
+            memberInfo.Day = Day.Value;
+            memberInfo.Income = Income.Value;
+            memberInfo.Marriage = Marriage.Value;
+            memberInfo.Work = Work.Value;
+            memberInfo.Occupation = Occupation.Value;
+            memberInfo.Star = Star.Value;
+            memberInfo.Blood = Blood.Value;
+            memberInfo.Education = Education.Value;
+            memberInfo.IdType = IdType.Value;
+            memberInfo.Nationality = Nationality.Value;
+            memberInfo.IdNumber = IdNumber.Value;
+            memberInfo.Telephone = Telephone.Value;
+            memberInfo.Cellphone = Cellphone.Value;
+            memberInfo.Address = Address.Value;
+            memberInfo.Postcode = Postcode.Value;
+            memberInfo.Province = Fetch.Post("Province");
+            memberInfo.City = Fetch.Post("City");
 
             Personal personal = new Personal();
             personal.Template = template.Value;
@@ -303,7 +303,7 @@ namespace DalroNia.Admin
             personal.FadedLogin = fadedlogin.SelectedValue == "1";
             personal.ShowSignature = showsignature.SelectedValue == "1";
             
-            TSql += " info='" + Quote(Minfo.ToString()) + "', personal='" + Quote(personal.ToString()) + "' where uid=" + int.Parse(Fetch.Get("uid"));
+            TSql += " info='" + Quote(memberInfo.ToString()) + "', personal='" + Quote(personal.ToString()) + "' where uid=" + int.Parse(Fetch.Get("uid"));
 
             conn.ExecuteNonQuery(TSql);
             Response.Redirect(ViewState["REF"].ToString());

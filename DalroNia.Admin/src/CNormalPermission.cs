@@ -66,7 +66,7 @@ namespace DalroNia.Admin
 			if (!IsPostBack)
 			{
         string permissions = "";
-        NormalPermission nools = null;
+        NormalPermission normalPermission = null;
 
         IDataReader dr = conn.ExecuteReader("select Permission from [<@'@>group] where id=" + id);
         if (dr.Read())
@@ -77,121 +77,121 @@ namespace DalroNia.Admin
         
         refurl.Text = Fetch.Referrer;
         if(permissions != "")
-          nools = (NormalPermission)Serializer.XmlToObject(typeof(NormalPermission),permissions);
+          normalPermission = (NormalPermission)Serializer.XmlToObject(typeof(NormalPermission),permissions);
         else
-          nools = new NormalPermission();
+          normalPermission = new NormalPermission();
 
-        AllowAccessForum.Checked = nools.AllowAccessForum;
-        AllowViewUserInfo.Checked = nools.AllowViewUserInfo;
-        AllowFade.Checked = nools.AllowFade;
-        AllowChangeStyle.Checked = nools.AllowChangeStyle;
-        AllowViewOnlineList.Checked = nools.AllowViewOnlineList;
-        AllowViewUserList.Checked = nools.AllowViewUserList;
-        AllowViewIP.Checked = nools.AllowViewIP;
-        AllowViewAttachList.Checked = nools.AllowViewAttachList;
-        AllowCustomHonor.Checked = nools.AllowCustomHonor;
-        AllowSendMessage.Checked = nools.AllowSendMessage;
+        AllowAccessForum.Checked = normalPermission.AllowAccessForum;
+        AllowViewUserInfo.Checked = normalPermission.AllowViewUserInfo;
+        AllowFade.Checked = normalPermission.AllowFade;
+        AllowChangeStyle.Checked = normalPermission.AllowChangeStyle;
+        AllowViewOnlineList.Checked = normalPermission.AllowViewOnlineList;
+        AllowViewUserList.Checked = normalPermission.AllowViewUserList;
+        AllowViewIP.Checked = normalPermission.AllowViewIP;
+        AllowViewAttachList.Checked = normalPermission.AllowViewAttachList;
+        AllowCustomHonor.Checked = normalPermission.AllowCustomHonor;
+        AllowSendMessage.Checked = normalPermission.AllowSendMessage;
 
-        UserSearch.Items[0].Selected = ((nools.UserSearch & (int)OperateUserSearch.ByName  ) !=0);        
-        UserSearch.Items[1].Selected = ((nools.UserSearch & (int)OperateUserSearch.ByDate ) !=0);
+        UserSearch.Items[0].Selected = ((normalPermission.UserSearch & (int)OperateUserSearch.ByName  ) !=0);        
+        UserSearch.Items[1].Selected = ((normalPermission.UserSearch & (int)OperateUserSearch.ByDate ) !=0);
 
-        UserCustomFace.Items[0].Selected = ((nools.UserCustomFace & (int)OperateUserCustomFace.Default ) != 0);
-        UserCustomFace.Items[1].Selected = ((nools.UserCustomFace & (int)OperateUserCustomFace.Custom  ) != 0);
-        UserCustomFace.Items[2].Selected = ((nools.UserCustomFace & (int)OperateUserCustomFace.Remote  ) != 0);
+        UserCustomFace.Items[0].Selected = ((normalPermission.UserCustomFace & (int)OperateUserCustomFace.Default ) != 0);
+        UserCustomFace.Items[1].Selected = ((normalPermission.UserCustomFace & (int)OperateUserCustomFace.Custom  ) != 0);
+        UserCustomFace.Items[2].Selected = ((normalPermission.UserCustomFace & (int)OperateUserCustomFace.Remote  ) != 0);
 
-        UserSignature.Items[0].Selected = ((nools.UserSignature & (int)OperateUserSignature.Text  ) != 0);
-        UserSignature.Items[1].Selected = ((nools.UserSignature & (int)OperateUserSignature.Forum ) != 0);
-        UserSignature.Items[2].Selected = ((nools.UserSignature & (int)OperateUserSignature.HTML  ) != 0);
-        UserSignature.Items[3].Selected = ((nools.UserSignature & (int)OperateUserSignature.Code  ) != 0);
+        UserSignature.Items[0].Selected = ((normalPermission.UserSignature & (int)OperateUserSignature.Text  ) != 0);
+        UserSignature.Items[1].Selected = ((normalPermission.UserSignature & (int)OperateUserSignature.Forum ) != 0);
+        UserSignature.Items[2].Selected = ((normalPermission.UserSignature & (int)OperateUserSignature.HTML  ) != 0);
+        UserSignature.Items[3].Selected = ((normalPermission.UserSignature & (int)OperateUserSignature.Code  ) != 0);
 
-        SignatureSize.Text  = nools.SignatureSize.ToString();
-        MessageSize.Text    = nools.MessageSize.ToString();
-        FavouriteCount.Text = nools.FavouriteCount.ToString();
-        FriendCount.Text    = nools.FriendCount.ToString();
+        SignatureSize.Text  = normalPermission.SignatureSize.ToString();
+        MessageSize.Text    = normalPermission.MessageSize.ToString();
+        FavouriteCount.Text = normalPermission.FavouriteCount.ToString();
+        FriendCount.Text    = normalPermission.FriendCount.ToString();
 
-        LimitRequire.Text = nools.LimitRequire.ToString();
-        LimitPrice.Text = nools.LimitPrice.ToString();
-        TopicContentSize.Text = nools.TopicContentSize.ToString();
-        ReplyContentSize.Text = nools.ReplyContentSize.ToString();
-        AttachType.Text = nools.AttachType;
-        AttachSizePerDay.Text = nools.AttachSizePerDay.ToString();
-        AttachCountPerDay.Text = nools.AttachCountPerDay.ToString();
+        LimitRequire.Text = normalPermission.LimitRequire.ToString();
+        LimitPrice.Text = normalPermission.LimitPrice.ToString();
+        TopicContentSize.Text = normalPermission.TopicContentSize.ToString();
+        ReplyContentSize.Text = normalPermission.ReplyContentSize.ToString();
+        AttachType.Text = normalPermission.AttachType;
+        AttachSizePerDay.Text = normalPermission.AttachSizePerDay.ToString();
+        AttachCountPerDay.Text = normalPermission.AttachCountPerDay.ToString();
 
-        AllowAccess.Checked = nools.AllowAccess;
-        AllowNewVote.Checked = nools.AllowNewVote;
-        AllowVote.Checked = nools.AllowVote;
-        AllowNewTopic.Checked = nools.AllowNewTopic;
-        AllowNewReply.Checked = nools.AllowNewReply;
-        AllowViewElite.Checked = nools.AllowViewElite;
-        AllowUpload.Checked = nools.AllowUpload;
-        AllowImage.Checked = nools.AllowImage;
-        AllowFlash.Checked = nools.AllowFlash;
-        AllowMedia.Checked = nools.AllowMedia;
-        AllowQuote.Checked = nools.AllowQuote;
-        AllowCode.Checked = nools.AllowCode;
+        AllowAccess.Checked = normalPermission.AllowAccess;
+        AllowNewVote.Checked = normalPermission.AllowNewVote;
+        AllowVote.Checked = normalPermission.AllowVote;
+        AllowNewTopic.Checked = normalPermission.AllowNewTopic;
+        AllowNewReply.Checked = normalPermission.AllowNewReply;
+        AllowViewElite.Checked = normalPermission.AllowViewElite;
+        AllowUpload.Checked = normalPermission.AllowUpload;
+        AllowImage.Checked = normalPermission.AllowImage;
+        AllowFlash.Checked = normalPermission.AllowFlash;
+        AllowMedia.Checked = normalPermission.AllowMedia;
+        AllowQuote.Checked = normalPermission.AllowQuote;
+        AllowCode.Checked = normalPermission.AllowCode;
 			}
     }
     
     protected void Save(object sender, EventArgs e)
     {
-      NormalPermission nools = new NormalPermission();
+      NormalPermission normalPermission = new NormalPermission();
 
-      nools.AllowAccessForum = AllowAccessForum.Checked;
-      nools.AllowViewUserInfo = AllowViewUserInfo.Checked;
-      nools.AllowFade = AllowFade.Checked;
-      nools.AllowChangeStyle = AllowChangeStyle.Checked;
-      nools.AllowViewOnlineList = AllowViewOnlineList.Checked;
-      nools.AllowViewUserList = AllowViewUserList.Checked;
-      nools.AllowViewIP = AllowViewIP.Checked;
-      nools.AllowViewAttachList = AllowViewAttachList.Checked;
-      nools.AllowCustomHonor = AllowCustomHonor.Checked;
-      nools.AllowSendMessage = AllowSendMessage.Checked;
+      normalPermission.AllowAccessForum = AllowAccessForum.Checked;
+      normalPermission.AllowViewUserInfo = AllowViewUserInfo.Checked;
+      normalPermission.AllowFade = AllowFade.Checked;
+      normalPermission.AllowChangeStyle = AllowChangeStyle.Checked;
+      normalPermission.AllowViewOnlineList = AllowViewOnlineList.Checked;
+      normalPermission.AllowViewUserList = AllowViewUserList.Checked;
+      normalPermission.AllowViewIP = AllowViewIP.Checked;
+      normalPermission.AllowViewAttachList = AllowViewAttachList.Checked;
+      normalPermission.AllowCustomHonor = AllowCustomHonor.Checked;
+      normalPermission.AllowSendMessage = AllowSendMessage.Checked;
 
       int search = 0;
       search |= UserSearch.Items[0].Selected ? (int)OperateUserSearch.ByName : 0;
       search |= UserSearch.Items[1].Selected ? (int)OperateUserSearch.ByDate : 0;
-      nools.UserSearch = search;
+      normalPermission.UserSearch = search;
 
       int customface = 0;
       customface |= UserCustomFace.Items[0].Selected ? (int)OperateUserCustomFace.Default : 0;
       customface |= UserCustomFace.Items[1].Selected ? (int)OperateUserCustomFace.Custom : 0;
       customface |= UserCustomFace.Items[2].Selected ? (int)OperateUserCustomFace.Remote : 0;
-      nools.UserCustomFace = customface;
+      normalPermission.UserCustomFace = customface;
 
       int signature = 0;
       signature |= UserSignature.Items[0].Selected ? (int)OperateUserSignature.Text : 0;
       signature |= UserSignature.Items[1].Selected ? (int)OperateUserSignature.Forum : 0;
       signature |= UserSignature.Items[2].Selected ? (int)OperateUserSignature.HTML : 0;
       signature |= UserSignature.Items[3].Selected ? (int)OperateUserSignature.Code : 0;
-      nools.UserSignature = signature;
+      normalPermission.UserSignature = signature;
 
-      nools.SignatureSize = int.Parse(SignatureSize.Text);
-      nools.MessageSize   = int.Parse(MessageSize.Text);
-      nools.FavouriteCount = int.Parse(FavouriteCount.Text);
-      nools.FriendCount = int.Parse(FriendCount.Text);
+      normalPermission.SignatureSize = int.Parse(SignatureSize.Text);
+      normalPermission.MessageSize   = int.Parse(MessageSize.Text);
+      normalPermission.FavouriteCount = int.Parse(FavouriteCount.Text);
+      normalPermission.FriendCount = int.Parse(FriendCount.Text);
 
-      nools.LimitRequire = int.Parse(LimitRequire.Text);
-      nools.LimitPrice = int.Parse(LimitPrice.Text);
-      nools.TopicContentSize = int.Parse(TopicContentSize.Text);
-      nools.ReplyContentSize = int.Parse(ReplyContentSize.Text);
-      nools.AttachType = AttachType.Text;
-      nools.AttachSizePerDay = int.Parse(AttachSizePerDay.Text);
-      nools.AttachCountPerDay = int.Parse(AttachCountPerDay.Text);
+      normalPermission.LimitRequire = int.Parse(LimitRequire.Text);
+      normalPermission.LimitPrice = int.Parse(LimitPrice.Text);
+      normalPermission.TopicContentSize = int.Parse(TopicContentSize.Text);
+      normalPermission.ReplyContentSize = int.Parse(ReplyContentSize.Text);
+      normalPermission.AttachType = AttachType.Text;
+      normalPermission.AttachSizePerDay = int.Parse(AttachSizePerDay.Text);
+      normalPermission.AttachCountPerDay = int.Parse(AttachCountPerDay.Text);
 
-      nools.AllowAccess = AllowAccess.Checked;
-      nools.AllowNewVote = AllowNewVote.Checked;
-      nools.AllowVote = AllowVote.Checked;
-      nools.AllowNewTopic = AllowNewTopic.Checked;
-      nools.AllowNewReply = AllowNewReply.Checked;
-      nools.AllowViewElite = AllowViewElite.Checked;
-      nools.AllowUpload = AllowUpload.Checked;
-      nools.AllowImage = AllowImage.Checked;
-      nools.AllowFlash = AllowFlash.Checked;
-      nools.AllowMedia = AllowMedia.Checked;
-      nools.AllowQuote = AllowQuote.Checked;
-      nools.AllowCode = AllowCode.Checked;
+      normalPermission.AllowAccess = AllowAccess.Checked;
+      normalPermission.AllowNewVote = AllowNewVote.Checked;
+      normalPermission.AllowVote = AllowVote.Checked;
+      normalPermission.AllowNewTopic = AllowNewTopic.Checked;
+      normalPermission.AllowNewReply = AllowNewReply.Checked;
+      normalPermission.AllowViewElite = AllowViewElite.Checked;
+      normalPermission.AllowUpload = AllowUpload.Checked;
+      normalPermission.AllowImage = AllowImage.Checked;
+      normalPermission.AllowFlash = AllowFlash.Checked;
+      normalPermission.AllowMedia = AllowMedia.Checked;
+      normalPermission.AllowQuote = AllowQuote.Checked;
+      normalPermission.AllowCode = AllowCode.Checked;
       
-      conn.ExecuteNonQuery("update [<@'@>group] set [Permission]='" + Text.SqlEncode(Serializer.ObjectToXml(nools)) + "' where id=" + id);
+      conn.ExecuteNonQuery("update [<@'@>group] set [Permission]='" + Text.SqlEncode(Serializer.ObjectToXml(normalPermission)) + "' where id=" + id);
 
       CacheProvider.Remove("UserGroup");
       Prompt("保存修改成功！", null, "返回查看用户组列表," + refurl.Text , null);

@@ -27,13 +27,13 @@ namespace DalroNia.Admin
 			string [] ss = Name.Text.Split('\n');
 			foreach(string s in ss)
 			{
-				User UFactory = new User(s.Trim(), conn);
-				if(UFactory.Exists)
+				User recipient = new User(s.Trim(), conn);
+				if(recipient.Exists)
 				{
-					int ret = (int)conn.ExecuteScalar("select count(1) from [<@'@>conferred] where uid=" + UFactory.UID + " and medalid=" + mid);
+					int ret = (int)conn.ExecuteScalar("select count(1) from [<@'@>conferred] where uid=" + recipient.UID + " and medalid=" + mid);
 					if(ret < 1)
 					{
-						conn.ExecuteNonQuery("insert into [<@'@>conferred](uid, username, medalid, expirty) values(" + UFactory.UID + ", '" + UFactory.Username.Replace("'", "''") + "', " + mid + ", " + (expirty.Value == ""?"NULL":"'" + expirty.Value.Replace("'", "''") + "'") + ")");
+						conn.ExecuteNonQuery("insert into [<@'@>conferred](uid, username, medalid, expirty) values(" + recipient.UID + ", '" + recipient.Username.Replace("'", "''") + "', " + mid + ", " + (expirty.Value == ""?"NULL":"'" + expirty.Value.Replace("'", "''") + "'") + ")");
 					}
 				}
 			}

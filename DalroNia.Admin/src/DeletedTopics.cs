@@ -100,13 +100,13 @@ namespace DalroNia.Admin
             int currentBoardId = 65535;
             int topicCount = 0;
             int replyCount = 0;
-            int affectedpllies = 0;
+            int affectedReplies = 0;
 
             foreach (DataRow item in topics.Rows)
             {
                 conn.ExecuteNonQuery("update [<@'@>member] set deletes=deletes-1 where uid=" + item["authorid"]);
                 UserHandler.CalculateCredits((int)item["authorid"], Kernel.Action.NewTopic, conn);
-                affectedpllies += (int)item["replies"];
+                affectedReplies += (int)item["replies"];
                 if (currentBoardId != (int)item["boardid"])
                 {
                     if (currentBoardId != 65535)
@@ -128,13 +128,13 @@ namespace DalroNia.Admin
             int affectedTopicRows = conn.ExecuteNonQuery("update [<@'@>topic] set deleted=0 where id in (" + idList + ") and deleted<>0");
 
             Settings.Statistic.Topics += affectedTopicRows;
-            Settings.Statistic.Replies += affectedpllies;
+            Settings.Statistic.Replies += affectedReplies;
             Settings.Statistic.Save();
             CacheProvider.Remove("BoardList");
             CacheProvider.Remove("Categories");
             CacheProvider.Remove("ToppedTopics");
 
-            result.Text = " 操作完毕， " + affectedTopicRows + "个主题和相关" + affectedpllies + "篇回帖被还原到论坛中。";
+            result.Text = " 操作完毕， " + affectedTopicRows + "个主题和相关" + affectedReplies + "篇回帖被还原到论坛中。";
         }
         #endregion
 

@@ -60,23 +60,23 @@ namespace DalroNia.Admin {
                     }
                 }
 
-                string _Name = Fetch.Post("newname");
-                string _Post = Fetch.Post("newpost");
-                string _Star = Fetch.Post("newstar");
-                if (_Name != "" && _Post != "" && _Star != "") {
-                    if (!Text.IsNumeric(_Post)) {
+                string newName = Fetch.Post("newname");
+                string newPost = Fetch.Post("newpost");
+                string newStar = Fetch.Post("newstar");
+                if (newName != "" && newPost != "" && newStar != "") {
+                    if (!Text.IsNumeric(newPost)) {
                         Prompt("发帖数必须是数字！");
                     }
-                    if (!Text.IsNumeric(_Star)) {
+                    if (!Text.IsNumeric(newStar)) {
                         Prompt("星星数必须是数字！");
                     }
-                    if ((int)conn.ExecuteScalar("select count(1) from [<@'@>level] where [name]='" + Text.SqlEncode(_Name) + "'") > 0) {
+                    if ((int)conn.ExecuteScalar("select count(1) from [<@'@>level] where [name]='" + Text.SqlEncode(newName) + "'") > 0) {
                         Prompt("已经存在同名等级！");
                     }
 
                     string sql = "";
                     sql = string.Format(@"insert into [<@'@>Level]([name], [post], [star]) values('{0}', {1}, {2}) ",
-                                    Text.SqlEncode(_Name), _Post, _Star);
+                                    Text.SqlEncode(newName), newPost, newStar);
                     conn.ExecuteNonQuery(sql);
                 }
                 CacheProvider.Remove("LevelList");

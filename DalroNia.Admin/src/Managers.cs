@@ -72,20 +72,20 @@ namespace DalroNia.Admin
 
 			if (newuser != "") 
 			{
-        Kernel.Entity.User foo = new DalroNia.Kernel.Entity.User(newuser, conn);
-        if(foo.UID==0)
+        Kernel.Entity.User newManager = new DalroNia.Kernel.Entity.User(newuser, conn);
+        if(newManager.UID==0)
         {
           Prompt("操作终止！用户不存在。");
         }
-        if((int)conn.ExecuteScalar("select count(1) from [<@'@>manager] where uid=" + foo.UID)>0)
+        if((int)conn.ExecuteScalar("select count(1) from [<@'@>manager] where uid=" + newManager.UID)>0)
         {
           Prompt("该用户已经在列表中！");
         }
-        string sql = string.Format("insert into [<@'@>manager](uid, username, expirty) values ({0}, '{1}', {2})", foo.UID, Text.SqlEncode(foo.Username), (newexpirty == "") ? "NULL" : "'" + Text.SqlEncode(newexpirty) + "'");
+        string sql = string.Format("insert into [<@'@>manager](uid, username, expirty) values ({0}, '{1}', {2})", newManager.UID, Text.SqlEncode(newManager.Username), (newexpirty == "") ? "NULL" : "'" + Text.SqlEncode(newexpirty) + "'");
         conn.ExecuteNonQuery(sql);
 
         // 更新用户的组信息
-        sql = "update [<@'@>member] set groupid=4, rawgroupid=" + foo.GroupId + " where groupid <> 4 and groupid<>5 and uid=" + foo.UID;
+        sql = "update [<@'@>member] set groupid=4, rawgroupid=" + newManager.GroupId + " where groupid <> 4 and groupid<>5 and uid=" + newManager.UID;
         conn.ExecuteNonQuery(sql);
       }
       #endregion

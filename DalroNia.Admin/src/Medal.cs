@@ -16,8 +16,8 @@ namespace DalroNia.Admin
 
     private void Roll(object sender, System.Web.UI.WebControls.RepeaterItemEventArgs e)
 		{
-			System.Data.DataRowView foo = (System.Data.DataRowView)e.Item.DataItem;
-			if (foo==null)
+			System.Data.DataRowView view = (System.Data.DataRowView)e.Item.DataItem;
+			if (view==null)
 				return;
 
 			Span   box    = e.Item.FindControl("box") as Span;
@@ -26,11 +26,11 @@ namespace DalroNia.Admin
       Span   icon   = e.Item.FindControl("icon") as Span;
       Anchor op     = e.Item.FindControl("op") as Anchor;
 
-      op.Href = "?action=confer&medalid=" + foo["Id"];
-      box.Text   = "<input type='hidden' name='id' value='" + foo["Id"] + "' /><input type='checkbox' name='ids' value='" + foo["Id"] + "' />";
-      name.Text  = string.Format("<input type='text' id='name{0}' name='name{0}' value='{1}' />", foo["Id"].ToString(), Text.HtmlEncode(foo["Name"].ToString()));
-      desc.Text  = string.Format("<input type='text' id='desc{0}' name='desc{0}' value='{1}' size='40' />", foo["Id"].ToString(), Text.HtmlEncode(foo["Description"].ToString()));
-      icon.Text  = string.Format("<input type='text' id='icon{0}' name='icon{0}' value='{1}' size='40' />", foo["Id"].ToString(), Text.HtmlEncode(foo["Icon"].ToString()));
+      op.Href = "?action=confer&medalid=" + view["Id"];
+      box.Text   = "<input type='hidden' name='id' value='" + view["Id"] + "' /><input type='checkbox' name='ids' value='" + view["Id"] + "' />";
+      name.Text  = string.Format("<input type='text' id='name{0}' name='name{0}' value='{1}' />", view["Id"].ToString(), Text.HtmlEncode(view["Name"].ToString()));
+      desc.Text  = string.Format("<input type='text' id='desc{0}' name='desc{0}' value='{1}' size='40' />", view["Id"].ToString(), Text.HtmlEncode(view["Description"].ToString()));
+      icon.Text  = string.Format("<input type='text' id='icon{0}' name='icon{0}' value='{1}' size='40' />", view["Id"].ToString(), Text.HtmlEncode(view["Icon"].ToString()));
 		}
 
     private void Page_Load(object sender, EventArgs e)
