@@ -17,7 +17,7 @@ namespace DalroNia.Admin
         protected Span result;
 
         #region 初始化页码导航
-        private void IntializePageIndex()
+        private void InitializePageIndex()
         {
             if (!pager.GetTotal())
             {
@@ -174,7 +174,7 @@ namespace DalroNia.Admin
         private void Page_Load(object sender, System.EventArgs e)
         {
             Operate();
-            IntializePageIndex();
+            InitializePageIndex();
             RepeatReplies();
             Finish();
         }

@@ -21,7 +21,7 @@ namespace DalroNia.Admin
         /// <summary>
         /// 初始化页码导航
         /// </summary>
-        private void IntializePageIndex()
+        private void InitializePageIndex()
         {
             if (!pager.GetTotal())
             {
@@ -201,7 +201,7 @@ namespace DalroNia.Admin
             {
                 Operate();
             }
-            IntializePageIndex();
+            InitializePageIndex();
             RepeatTopics();
             Finish();
         }

@@ -24,7 +24,7 @@ namespace DalroNia.Admin
 
 		public string Username, Ip, LastTime, CreditMin, CreditMax, Locked, Activated, Approved, CheckedUID, CheckedUsername, GroupList;
 
-		private bool IntializePageIndex()
+		private bool InitializePageIndex()
 		{
 			string arg = string.Empty;
 
@@ -301,7 +301,7 @@ namespace DalroNia.Admin
 			{
 				Operate();
 			}
-			if (IntializePageIndex())
+			if (InitializePageIndex())
 			{
 				RepeatUsers();
 			}
