@@ -278,15 +278,15 @@ namespace DalroNia.Admin
 			if (ids == "" || sortids == "")
 				return;
 
-			string[] iAids = ids.Split(',');
-			string[] iAsortids = sortids.Split(',');
+			string[] boardIds = ids.Split(',');
+			string[] boardSortIds = sortids.Split(',');
 
 			// Unequal counts would pair ids with the wrong sort numbers, so the request is
 			// dropped.
-			if (iAids.Length != iAsortids.Length)
+			if (boardIds.Length != boardSortIds.Length)
 				return;
 
-			DataAccess.DataService.ReOrderBoards(iAids , iAsortids , conn);
+			DataAccess.DataService.ReOrderBoards(boardIds , boardSortIds , conn);
 			UtilityHandler.RewriteBoardStructureCache(conn);
 
 			Response.Redirect("structure.aspx?action=board&operation=list");

@@ -35,9 +35,9 @@ namespace DalroNia.Admin
 
 		private void Page_Load(object sender, EventArgs e) 
 		{
-			string userId = Fetch.Get("id");
+			string moderatorId = Fetch.Get("id");
 			// A missing or non-numeric id becomes 0.
-			id = Text.IsNumeric(userId) ? int.Parse(userId) : 0;
+			id = Text.IsNumeric(moderatorId) ? int.Parse(moderatorId) : 0;
 			if (id == 0) Prompt("参数无效！");
 
 			// Loading only on the first request keeps the admin's checkbox changes on postback.

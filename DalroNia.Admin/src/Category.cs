@@ -113,10 +113,10 @@ namespace DalroNia.Admin
 			string Desc = ((TextBox) e.Item.Cells[1].Controls[1]).Text;
 			int SortId = int.Parse(((TextBox) e.Item.Cells[2].Controls[1]).Text);
 			bool Hor = ((CheckBox) e.Item.Cells[3].Controls[1]).Checked;
-			int row = int.Parse(((TextBox) e.Item.Cells[4].Controls[1]).Text);
+			int columns = int.Parse(((TextBox) e.Item.Cells[4].Controls[1]).Text);
 			bool vis = ((CheckBox) e.Item.Cells[5].Controls[1]).Checked;
 
-			DataService.UpdateCategory(Id, Name, Desc, Hor, vis, SortId, row, conn);
+			DataService.UpdateCategory(Id, Name, Desc, Hor, vis, SortId, columns, conn);
 			UtilityHandler.RewriteBoardStructureCache(conn);
 			
 			dg.EditItemIndex = -1;

@@ -28,7 +28,7 @@ namespace DalroNia.Admin
 		/// <summary>
 		/// Indexed by group type. Index 0 is a placeholder, so types 1 to 3 map to their names.
 		/// </summary>
-		private string[] type = ".,管理组,特殊组,会员组".Split(',');
+		private string[] groupTypes = ".,管理组,特殊组,会员组".Split(',');
 
 		private void Page_Load(object sender, EventArgs e) 
 		{
@@ -82,7 +82,7 @@ namespace DalroNia.Admin
 				foreach(DataRow dr in dt.Rows)
 				{
 					item = new ListItem();
-					item.Text = "[" + type[(int)dr["type"]] + "]  " + dr["groupname"].ToString();
+					item.Text = "[" + groupTypes[(int)dr["type"]] + "]  " + dr["groupname"].ToString();
 					item.Value = dr["id"].ToString();
 					grouplist.Items.Add(item);
 				}
