@@ -117,15 +117,15 @@ namespace DalroNia.Admin
                 AllowSendMessage.Checked = ps.Normal.AllowSendMessage;
                 // UserSearch, UserCustomFace and UserSignature are bit masks. Item k of each list
                 // maps to bit 2^k, so the list order must match the bit order.
-                UserSearch.Items[0].Selected = (ps.Normal.UserSearch & 1) != 0;
-                UserSearch.Items[1].Selected = (ps.Normal.UserSearch & 2) != 0;
-                UserCustomFace.Items[0].Selected = (ps.Normal.UserCustomFace & 1) != 0;
-                UserCustomFace.Items[1].Selected = (ps.Normal.UserCustomFace & 2) != 0;
-                UserCustomFace.Items[2].Selected = (ps.Normal.UserCustomFace & 4) != 0;
-                UserSignature.Items[0].Selected = (ps.Normal.UserSignature & 1) != 0;
-                UserSignature.Items[1].Selected = (ps.Normal.UserSignature & 2) != 0;
-                UserSignature.Items[2].Selected = (ps.Normal.UserSignature & 4) != 0;
-                UserSignature.Items[3].Selected = (ps.Normal.UserSignature & 8) != 0;
+                UserSearch.Items[0].Selected = (ps.Normal.UserSearch & (int)OperateUserSearch.ByName) != 0;
+                UserSearch.Items[1].Selected = (ps.Normal.UserSearch & (int)OperateUserSearch.ByDate) != 0;
+                UserCustomFace.Items[0].Selected = (ps.Normal.UserCustomFace & (int)OperateUserCustomFace.Default) != 0;
+                UserCustomFace.Items[1].Selected = (ps.Normal.UserCustomFace & (int)OperateUserCustomFace.Custom) != 0;
+                UserCustomFace.Items[2].Selected = (ps.Normal.UserCustomFace & (int)OperateUserCustomFace.Remote) != 0;
+                UserSignature.Items[0].Selected = (ps.Normal.UserSignature & (int)OperateUserSignature.Text) != 0;
+                UserSignature.Items[1].Selected = (ps.Normal.UserSignature & (int)OperateUserSignature.Forum) != 0;
+                UserSignature.Items[2].Selected = (ps.Normal.UserSignature & (int)OperateUserSignature.HTML) != 0;
+                UserSignature.Items[3].Selected = (ps.Normal.UserSignature & (int)OperateUserSignature.Code) != 0;
                 SignatureSize.Text = (ps.Normal.SignatureSize).ToString();
                 MessageSize.Text = (ps.Normal.MessageSize).ToString();
                 FavouriteCount.Text = (ps.Normal.FavouriteCount).ToString();
@@ -183,19 +183,19 @@ namespace DalroNia.Admin
             // Rebuilds the masks from the list items. For example, selecting items 0 and 2 of
             // UserSignature gives 1|4 = 5.
             int i = 0;
-            i |= (UserSearch.Items[0].Selected ? 1 : 0);
-            i |= (UserSearch.Items[1].Selected ? 2 : 0);
+            i |= (UserSearch.Items[0].Selected ? (int)OperateUserSearch.ByName : 0);
+            i |= (UserSearch.Items[1].Selected ? (int)OperateUserSearch.ByDate : 0);
             ps.Normal.UserSearch = i;
             i = 0;
-            i |= (UserCustomFace.Items[0].Selected ? 1 : 0);
-            i |= (UserCustomFace.Items[1].Selected ? 2 : 0);
-            i |= (UserCustomFace.Items[2].Selected ? 4 : 0);
+            i |= (UserCustomFace.Items[0].Selected ? (int)OperateUserCustomFace.Default : 0);
+            i |= (UserCustomFace.Items[1].Selected ? (int)OperateUserCustomFace.Custom : 0);
+            i |= (UserCustomFace.Items[2].Selected ? (int)OperateUserCustomFace.Remote : 0);
             ps.Normal.UserCustomFace = i;
             i = 0;
-            i |= (UserSignature.Items[0].Selected ? 1 : 0);
-            i |= (UserSignature.Items[1].Selected ? 2 : 0);
-            i |= (UserSignature.Items[2].Selected ? 4 : 0);
-            i |= (UserSignature.Items[3].Selected ? 8 : 0);
+            i |= (UserSignature.Items[0].Selected ? (int)OperateUserSignature.Text : 0);
+            i |= (UserSignature.Items[1].Selected ? (int)OperateUserSignature.Forum : 0);
+            i |= (UserSignature.Items[2].Selected ? (int)OperateUserSignature.HTML : 0);
+            i |= (UserSignature.Items[3].Selected ? (int)OperateUserSignature.Code : 0);
             ps.Normal.UserSignature = i;
             // int.Parse throws on an empty or non-numeric field, so nothing is saved unless every
             // numeric box holds a valid integer.
