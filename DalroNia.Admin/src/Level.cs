@@ -50,7 +50,6 @@ namespace DalroNia.Admin {
                         string post = Fetch.Post("post" + id);
                         string star = Fetch.Post("star" + id);
                         if (!Text.IsNumeric(post) || !Text.IsNumeric(star)) continue;
-                        sql = "";
                         sql = "update [<@'@>Level] set ";
                         sql = sql + " [name]='" + Text.SqlEncode(Fetch.Post("name" + id)) + "', ";
                         sql = sql + " [post]=" + post + ", ";
@@ -74,8 +73,7 @@ namespace DalroNia.Admin {
                         Prompt("已经存在同名等级！");
                     }
 
-                    string sql = "";
-                    sql = string.Format(@"insert into [<@'@>Level]([name], [post], [star]) values('{0}', {1}, {2}) ",
+                    string sql = string.Format(@"insert into [<@'@>Level]([name], [post], [star]) values('{0}', {1}, {2}) ",
                                     Text.SqlEncode(newName), newPost, newStar);
                     conn.ExecuteNonQuery(sql);
                 }

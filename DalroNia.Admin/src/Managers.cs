@@ -47,7 +47,6 @@ namespace DalroNia.Admin
           if (!Text.IsNumeric(id))
             continue;
 
-          sql = "";
           sql = "update [<@'@>manager] set ";
 
           string expirty  = Fetch.Post("expirty" + id);

@@ -66,7 +66,6 @@ namespace DalroNia.Admin
           if (!Text.IsNumeric(id))
             continue;
 
-          sql = "";
           sql = "update [<@'@>medal] set ";
           
           sql = sql + " name='" + Text.SqlEncode(Fetch.Post("name" + id)) + "', ";
