@@ -8,7 +8,7 @@ using DalroNia.Provider;
 
 public class _Record : Main
 {
-	private Pager spge = new Pager();
+	private Pager recordPager = new Pager();
 	private string _sort;
 	
 	/// <summary>
@@ -18,130 +18,130 @@ public class _Record : Main
 	{
 		if(IsPost)
 		{
-			_sort = Post(SpecificString.A098);
-			string _uids = Post(SpecificString.A097);
+			_sort = Post(SpecificString.SortFormKey);
+			string _recordIds = Post(SpecificString.IdsFormKey);
 			
-			if(_uids != string.Empty && Text.IsNumericList(_uids))
+			if(_recordIds != string.Empty && Text.IsNumericList(_recordIds))
 			{
-				if(_sort == SpecificString.A103)
+				if(_sort == SpecificString.HideSell)
 					conn.ExecuteNonQuery(string.Concat(new string[] {
-						SpecificString.A104,
-						_uids,
-						SpecificString.A105,
+						SpecificString.HideSellSql,
+						_recordIds,
+						SpecificString.HideSellHidden,
 						"0",
-						SpecificString.A106,
+						SpecificString.HideSellOwner,
 						user.UID.ToString()
 					}));
-				else if(_sort == SpecificString.A107)
+				else if(_sort == SpecificString.HideTransferOut)
 					conn.ExecuteNonQuery(string.Concat(new string[] {
-						NonQuery.CreateTempTable,
-						_uids,
-						SpecificString.A108,
+						NonQuery.HideTransferOutSql,
+						_recordIds,
+						SpecificString.HideTransferOutHidden,
 						"0",
-						SpecificString.A109,
+						SpecificString.HideTransferOutOwner,
 						user.UID.ToString()
 					}));
-				else if(_sort == SpecificString.A110)
+				else if(_sort == SpecificString.HideTransferIn)
 					conn.ExecuteNonQuery(string.Concat(new string[] {
-						SpecificString.A111,
-						_uids,
-						SpecificString.A112,
+						SpecificString.HideTransferInSql,
+						_recordIds,
+						SpecificString.HideTransferInHidden,
 						"0",
-						SpecificString.A113,
+						SpecificString.HideTransferInOwner,
 						user.UID.ToString()
 					}));
 				else
 					conn.ExecuteNonQuery(string.Concat(new string[] {
-						SpecificString.A100,
-						_uids,
-						SpecificString.A101,
+						SpecificString.HideBuySql,
+						_recordIds,
+						SpecificString.HideBuyHidden,
 						"0",
-						SpecificString.A102,
+						SpecificString.HideBuyOwner,
 						user.UID.ToString()
 					}));
 			}
 			
-			Response.Redirect(System.Text.RegularExpressions.Regex.Replace(Fetch.Referrer, SpecificString.A114, string.Empty));
+			Response.Redirect(System.Text.RegularExpressions.Regex.Replace(Fetch.Referrer, SpecificString.TotalParamPattern, string.Empty));
 			return;
 		}
 		else
-			_sort = Get(SpecificString.A055);
+			_sort = Get(SpecificString.SortQueryKey);
 		
-		OnlineHandler.TraceUserStatus(user, SpecificString.A115, -1, conn);
-		AddStep(SpecificString.A116, SpecificString.A117);
-		AddStep(SpecificString.A118, string.Empty);
-		Using(SpecificFile.LIBRARY);
+		OnlineHandler.TraceUserStatus(user, SpecificString.OnlineStatus, -1, conn);
+		AddStep(SpecificString.UserCenterText, SpecificString.UserCenterUrl);
+		AddStep(SpecificString.RecordsText, string.Empty);
+		Using(SpecificFile.RecordTemplate);
 		
 		LoadData();
 		
-		Set(SpecificString.A122, spge.ToString());
-		Set(SpecificString.A123, _sort);
+		Set(SpecificString.PagerAttribute, recordPager.ToString());
+		Set(SpecificString.SortAttribute, _sort);
 		Output();
 	}
 	
 	private void LoadData()
 	{
-		string _perc = string.Empty, _href = string.Empty, _title = string.Empty;
+		string _condition = string.Empty, _href = string.Empty, _title = string.Empty;
 		
-		if(_sort == SpecificString.A128)
+		if(_sort == SpecificString.ListSell)
 		{
-			_title = SpecificString.A146;
-			_href = SpecificString.A130;
-			_perc = SpecificString.A129 + "0" + SpecificString.A147 + user.UID.ToString();
+			_title = SpecificString.SellTitle;
+			_href = SpecificString.SellUrl;
+			_condition = SpecificString.SellHidden + "0" + SpecificString.SellCondition + user.UID.ToString();
 		}
-		else if(_sort == SpecificString.A131)
+		else if(_sort == SpecificString.ListTransferOut)
 		{
-			_title = SpecificString.A133;
-			_href = SpecificString.A134;
-			_perc = SpecificString.A132 + "0" + SpecificString.A148 + user.UID.ToString();
+			_title = SpecificString.TransferOutTitle;
+			_href = SpecificString.TransferOutUrl;
+			_condition = SpecificString.TransferOutHidden + "0" + SpecificString.TransferOutCondition + user.UID.ToString();
 		}
-		else if(_sort == SpecificString.A135)
+		else if(_sort == SpecificString.ListTransferIn)
 		{
-			_title = SpecificString.A149;
-			_href = SpecificString.A150;
-			_perc = SpecificString.A136 + "0" + SpecificString.A151 + user.UID.ToString();
+			_title = SpecificString.TransferInTitle;
+			_href = SpecificString.TransferInUrl;
+			_condition = SpecificString.TransferInHidden + "0" + SpecificString.TransferInCondition + user.UID.ToString();
 		}
 		else
 		{
-			_title = SpecificString.A145;
-			_href = SpecificString.A126;
-			_perc = SpecificString.A127 + "0" + SpecificString.A152 + user.UID.ToString();
+			_title = SpecificString.BuyTitle;
+			_href = SpecificString.BuyUrl;
+			_condition = SpecificString.BuyHidden + "0" + SpecificString.BuyCondition + user.UID.ToString();
 		}
 		
-		if(!spge.GetTotal())
-			spge.Total = (int) conn.ExecuteScalar(NonQuery.GetAll + _perc);
+		if(!recordPager.GetTotal())
+			recordPager.Total = (int) conn.ExecuteScalar(NonQuery.CountSql + _condition);
 		
-		spge.SetItem(SpecificString.A124, _sort);
-		spge.Calculate();
+		recordPager.SetItem(SpecificString.SortPagerKey, _sort);
+		recordPager.Calculate();
 		
-		string _script = string.Concat(new string[] {
-			SpecificString.A137,
-			spge.Per.ToString(),
-			SpecificString.A138,
-			_perc
+		string _sql = string.Concat(new string[] {
+			SpecificString.PageSelectTop,
+			recordPager.Per.ToString(),
+			SpecificString.PageFrom,
+			_condition
 		});
 		
-		if(spge.CurrentPage > 1)
-			_script = string.Concat(new string[] {
-				_script,
-				SpecificString.A139,
-				spge.PreviousRecords.ToString(),
-				SpecificString.A140,
-				_perc,
-				SpecificString.A153
+		if(recordPager.CurrentPage > 1)
+			_sql = string.Concat(new string[] {
+				_sql,
+				SpecificString.PageSkipTop,
+				recordPager.PreviousRecords.ToString(),
+				SpecificString.PageSkipFrom,
+				_condition,
+				SpecificString.PageSkipOrder
 			});
 		
-		_script += SpecificString.A141;
+		_sql += SpecificString.PageOrder;
 		
-		DataTable dt = conn.ExecuteQuery(_script);
+		DataTable dt = conn.ExecuteQuery(_sql);
 		Record[] records = new Record[dt.Rows.Count];
 		
 		for(int i = 0; i < records.Length; i++)
 			records[i] = new Record(dt.Rows[i]);
 		
-		Set(SpecificString.A142, records);
-		Set(SpecificString.A143, _href);
-		Set(SpecificString.A144, _title);
+		Set(SpecificString.RecordsAttribute, records);
+		Set(SpecificString.HrefAttribute, _href);
+		Set(SpecificString.TitleAttribute, _title);
 		AddStep(_title, string.Empty);
 	}
 	
