@@ -6,7 +6,7 @@ namespace DalroNia.Kernel.Const
     public static class Keys
     {
         /// <summary>模板名</summary>
-        public const string STR_MODERATOR = "move";
+        public const string TEMPLATE_MOVE = "move";
         public const string STR_MOVE_TOPIC = "移动主题";
         public const string URL_BOARD = "Board.aspx?boardid=";
 
@@ -25,7 +25,7 @@ namespace DalroNia.Kernel.Const
         public const string POST_POST_ID_LIST = "topicids";
         public const string POST_POST_TOTAL = "total";
         public const string POST_BOARD_ID = "boardid";
-        public const string POST_VAR_BOARDID = "targetid";
+        public const string POST_TARGET_ID = "targetid";
 
         /// <summary>操作令牌名</summary>
         public const string POST_MOVE = "move";
@@ -66,7 +66,7 @@ namespace DalroNia.Kernel.Const
         /// <summary>缓存键：版面列表、首页分类列表、置顶主题</summary>
         public const string CACHE_BOARD = "$velsarix.forum.boardlist";
         public const string CACHE_CATEGORY = "StatisticCace_Forums";
-        public const string CACHE_SECTION = "$velsarix.forum.topped";
+        public const string CACHE_TOPPED = "$velsarix.forum.topped";
 
         /// <summary>提示信息</summary>
         public const string ERR_POST_ID = "主题编号不正确。";
@@ -78,7 +78,7 @@ namespace DalroNia.Kernel.Const
         public const string ERR_OPERATE_MODERATOR = "您没有移动其他版主主题的权限。";
         public const string ERR_AUTH_MOVE_ADMIN = "您没有移动管理员主题的权限。";
         public const string ERR_BOARD_ID = "版面编号不正确。";
-        public const string ERR_POST_ARCHIVED = "该版面不允许移动主题。";
+        public const string ERR_MOVE_DISALLOWED = "该版面不允许移动主题。";
         public const string ERR_HACK_ATTEMPT = "非法请求，请刷新页面后重试。";
         public const string ERR_MOVE_TARGET = "请选择另一个目标版面。";
         public const string SUCCESS_POST_TOPIC_MOVE_T = "主题移动成功！";

@@ -33,14 +33,14 @@ public class _Move : DalroNia.Kernel.Main
     {
         if (IsGet)
         {
-            Using(Keys.STR_MODERATOR);
+            Using(Keys.TEMPLATE_MOVE);
             // For confirm
             Set(Keys.VAR_BOARD, (new BoardStruct()).ToString());
             topicstring = GetSafety(Keys.QUERY_POST_ID);
         }
         else
         {
-            GET();
+            MoveTopics();
             return;
         }
 
@@ -49,12 +49,12 @@ public class _Move : DalroNia.Kernel.Main
             Prompt(Keys.ERR_POST_ID);
         }
 
-        POST();
+        PrepareMove();
         AddStep(Keys.STR_MOVE_TOPIC, "");
         Output();
     }
 
-    private void POST()
+    private void PrepareMove()
     {
         string sql = Keys.SQL_GET_TOPICS + topicstring + ")";
         DataTable dt = conn.ExecuteQuery(sql);
@@ -120,7 +120,7 @@ public class _Move : DalroNia.Kernel.Main
         {
             Restrict restrict = UtilityHandler.GetBoardRestrict(boardid, conn);
             if (restrict.DisallowMoveTopic)
-                Prompt(Keys.ERR_POST_ARCHIVED);
+                Prompt(Keys.ERR_MOVE_DISALLOWED);
         }
 
         AddStep(description, Keys.URL_BOARD + boardid);
@@ -135,7 +135,7 @@ public class _Move : DalroNia.Kernel.Main
         Set("MoveTo", Keys.POST_MOVE_LIST + topicstring.Split(',').Length + Keys.POST_MOVE_TO);
     }
 
-    private void GET()
+    private void MoveTopics()
     {
         #region Validate movement details
         OperationToken = Post(Keys.POST_OPERATION);
@@ -154,10 +154,10 @@ public class _Move : DalroNia.Kernel.Main
         #endregion
 
         #region Determine move destination
-        if (!Text.IsNumeric(Post(Keys.POST_VAR_BOARDID)))
+        if (!Text.IsNumeric(Post(Keys.POST_TARGET_ID)))
             Prompt(Keys.ERR_BOARD_ID);
 
-        int boardid = int.Parse(Post(Keys.POST_VAR_BOARDID));
+        int boardid = int.Parse(Post(Keys.POST_TARGET_ID));
         if (boardid == -1 || boardid == 0 || boardid.ToString() == boardidstring)
         {
             Prompt(Keys.ERR_MOVE_TARGET);
@@ -227,7 +227,7 @@ public class _Move : DalroNia.Kernel.Main
             + Keys.SQL_BOARD_LAST_TIME + lastTime
             + Keys.SQL_BOARD_WHERE + boardid);
 
-        CacheProvider.Remove(Keys.CACHE_SECTION);
+        CacheProvider.Remove(Keys.CACHE_TOPPED);
         CacheProvider.Remove(Keys.CACHE_CATEGORY);
         CacheProvider.Remove(Keys.CACHE_BOARD);
 
