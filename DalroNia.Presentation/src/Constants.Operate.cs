@@ -40,12 +40,12 @@ namespace DalroNia.Kernel
         public const string delTopicsSQL = "UPDATE [<@'@>Topic] SET Deleted=1 WHERE Id IN(";
         public const string titleSQL = "UPDATE [<@'@>Topic] SET TitleColor='";
 
-        /// <summary>作者精华数：… WHERE UID IN(usernameHead{separation 作者编号} + usersSQLEnd</summary>
+        /// <summary>作者精华数：… WHERE UID IN(authorIdsHead{separation 作者编号} + usersSQLEnd</summary>
         public const string eliteUsersSQL = "UPDATE [<@'@>Member] SET Elites=Elites+1 WHERE UID IN(";
         public const string uneliteUsersSQL = "UPDATE [<@'@>Member] SET Elites=Elites-1 WHERE UID IN(";
         public const string usersSQLEnd = ")";
         /// <summary>作者编号列表的开头与分隔 (列表也交给 UserHandler.CalculateCredits)</summary>
-        public const string usernameHead = "0";
+        public const string authorIdsHead = "0";
         public const string separation = ",";
 
         /// <summary>删除转移后留下的主题 (Type=1)：版面编号 + delMovedSQLMiddle + 主题编号</summary>
@@ -53,16 +53,16 @@ namespace DalroNia.Kernel
         public const string delMovedSQLMiddle = " AND Id=";
 
         /// <summary>管理员按用户名清除附件：文件路径取别名 cachedname</summary>
-        public const string cachedSelectSQL = "SELECT AttachPath AS cachedname FROM [<@'@>Attach] WHERE Username='";
-        public const string cachedSelectSQLEnd = "'";
-        public const string adminTokenSQL = "DELETE FROM [<@'@>Attach] WHERE Username='";
-        public const string adminTokenSQLEnd = "'";
+        public const string selectAttachSQL = "SELECT AttachPath AS cachedname FROM [<@'@>Attach] WHERE Username='";
+        public const string selectAttachSQLEnd = "'";
+        public const string deleteAttachSQL = "DELETE FROM [<@'@>Attach] WHERE Username='";
+        public const string deleteAttachSQLEnd = "'";
         /// <summary>附件目录 (与 _Attach 相同)</summary>
         public const string appVirtualPath = "uploads/";
 
         /// <summary>缓存键：版面列表、置顶主题</summary>
-        public const string minTitle = "$velsarix.forum.boardlist";
-        public const string topicsList = "$velsarix.forum.topped";
+        public const string boardListCache = "$velsarix.forum.boardlist";
+        public const string toppedCache = "$velsarix.forum.topped";
 
         /// <summary>提示页链接 (文字,地址) 与自动转入地址，其后接版面编号</summary>
         public const string forumLink = "返回版面,Board.aspx?boardid=";
@@ -95,8 +95,8 @@ namespace DalroNia.Kernel
     public static class QueryColumnWords
     {
         public const string fid = "BoardId";
-        /// <summary>作者编号 (拼入 usernameHead 列表)</summary>
-        public const string postUsername = "AuthorId";
+        /// <summary>作者编号 (拼入 authorIdsHead 列表)</summary>
+        public const string postAuthorId = "AuthorId";
     }
 
     /// <summary>
@@ -118,7 +118,7 @@ namespace DalroNia.Kernel
         public const string prohibitOperateModeratorMessage = "您没有操作其他版主主题的权限。";
         public const string prohibitOperateManagerMessage = "您没有操作管理人员主题的权限。";
         public const string prohibitOperateAdminMessage = "您没有操作管理员主题的权限。";
-        public const string scopeAccessErrorMessage = "请输入要清除附件的用户名。";
+        public const string missingUsernameMessage = "请输入要清除附件的用户名。";
         public const string adminTokenMessage1 = "已清除 ";
         public const string adminTokenMessage2 = " 个附件。";
         /// <summary>提示页链接 (文字,地址)</summary>

@@ -9,17 +9,17 @@ using static DalroNia.Kernel.DALFactory.DataAccess;
 
 public class _Operate:Main
 {
-	string TopicsList,fid,action,username;
-	DataTable dtb;
+	string TopicsList,fid,action,authorIds;
+	DataTable topicTable;
 	void Page_Load( object sender , System.EventArgs e )
 	{
 		if (IsPost)
 		{
-			ManageToken();
+			ClearAttachments();
 			TopicsList=Post(SingleQuestWord.topicsList);
 			fid=Post(SingleQuestWord.fid);
 			action=Get(SingleQuestWord.action);
-			username=SingleCodeWord.usernameHead;
+			authorIds=SingleCodeWord.authorIdsHead;
 			CheckTopics();
 
 			switch (action)
@@ -35,7 +35,7 @@ public class _Operate:Main
 				case SingleCodeWord.raise:RaiseTopics();break;
 				case SingleCodeWord.sink:SinkTopics();break;
 				case SingleCodeWord.del:Del();break;
-				case SingleCodeWord.decorate:Title();break;
+				case SingleCodeWord.decorate:DecorateTitle();break;
 				default:Prompt(SingleTipWord.operationTypeErrorMessage);break;
 			}
 		}
@@ -44,8 +44,8 @@ public class _Operate:Main
 			if (Get(SingleQuestWord.action)==SingleCodeWord.move && Text.IsNumericList(Get(SingleQuestWord.topicID)))
 			{
 				conn.ExecuteNonQuery(SingleCodeWord.delMovedSQL+SqlEncode(Get(SingleQuestWord.fid))+SingleCodeWord.delMovedSQLMiddle+Get(SingleQuestWord.topicID));
-				CacheProvider.Remove(SingleCodeWord.minTitle);
-				CacheProvider.Remove(SingleCodeWord.topicsList);
+				CacheProvider.Remove(SingleCodeWord.boardListCache);
+				CacheProvider.Remove(SingleCodeWord.toppedCache);
 			}
 		}
 	}
@@ -54,11 +54,11 @@ public class _Operate:Main
 	{
 		if (Text.IsSafety(TopicsList) && Text.IsNumericList(TopicsList))
 		{
-			dtb=conn.ExecuteQuery(SingleCodeWord.selectTopicsSQL+TopicsList+SingleCodeWord.topicsTypeSQLEnd);
+			topicTable=conn.ExecuteQuery(SingleCodeWord.selectTopicsSQL+TopicsList+SingleCodeWord.topicsTypeSQLEnd);
 			int Fid=-1;
-			foreach (DataRow row in dtb.Rows)
+			foreach (DataRow row in topicTable.Rows)
 			{
-				username+=SingleCodeWord.separation+SqlEncode(row[QueryColumnWords.postUsername].ToString());
+				authorIds+=SingleCodeWord.separation+SqlEncode(row[QueryColumnWords.postAuthorId].ToString());
 				if (user.IsAdmin)
 				{
 					continue;
@@ -136,17 +136,17 @@ public class _Operate:Main
 		}
 	}
 
-	void ManageToken()
+	void ClearAttachments()
 	{
 		if (user.IsAdmin && Post(SingleQuestWord.adminToken)==UserHandler.OperationToken(user,SingleQuestWord.manage))
 		{
 			string cachedName=Post(SingleQuestWord.cachedName);
 			if (cachedName==string.Empty)
 			{
-				Prompt(SingleTipWord.scopeAccessErrorMessage);
+				Prompt(SingleTipWord.missingUsernameMessage);
 			}
 
-			IDataReader reader=conn.ExecuteReader(SingleCodeWord.cachedSelectSQL+SqlEncode(cachedName)+SingleCodeWord.cachedSelectSQLEnd);
+			IDataReader reader=conn.ExecuteReader(SingleCodeWord.selectAttachSQL+SqlEncode(cachedName)+SingleCodeWord.selectAttachSQLEnd);
 			while (reader.Read())
 			{
 				try
@@ -157,7 +157,7 @@ public class _Operate:Main
 			}
 			reader.Close();
 
-			int rows=conn.ExecuteNonQuery(SingleCodeWord.adminTokenSQL+SqlEncode(cachedName)+SingleCodeWord.adminTokenSQLEnd);
+			int rows=conn.ExecuteNonQuery(SingleCodeWord.deleteAttachSQL+SqlEncode(cachedName)+SingleCodeWord.deleteAttachSQLEnd);
 			Prompt(SingleTipWord.adminTokenMessage1+rows.ToString()+SingleTipWord.adminTokenMessage2,null,SingleTipWord.returnCachedManage,null,false);
 		}
 	}
@@ -165,7 +165,7 @@ public class _Operate:Main
 	void Del()
 	{
 		int rows=conn.ExecuteNonQuery(SingleCodeWord.delTopicsSQL+TopicsList+SingleCodeWord.topicsTypeSQLEnd);
-		foreach (DataRow row in dtb.Rows)
+		foreach (DataRow row in topicTable.Rows)
 		{
 			conn.ExecuteNonQuery("UPDATE [<@'@>Board] SET Topics=Topics-1, Replies=Replies-@p0 WHERE Id=@p1",row["Replies"],row["BoardId"]);
 			Settings.Statistic.Topics--;
@@ -176,7 +176,7 @@ public class _Operate:Main
 		ResetTopicsList(rows,SingleTipWord.succeededDelTopicsMessage);
 	}
 
-	void Title()
+	void DecorateTitle()
 	{
 		string value=Get(SingleQuestWord.titleValue);
 		string name=SingleTipWord.succeededEditTitleMessage;
@@ -192,7 +192,7 @@ public class _Operate:Main
 	void TopicsTop(int type)
 	{
 		int rows=conn.ExecuteNonQuery(SingleCodeWord.updateTopicsTopSQLCommand+type+SingleCodeWord.updateTopicsTopSQLEnd+TopicsList+SingleCodeWord.topicsTypeSQLEnd);
-		UserHandler.CalculateCredits(username,DalroNia.Kernel.Action.Top,conn);
+		UserHandler.CalculateCredits(authorIds,DalroNia.Kernel.Action.Top,conn);
 		ResetTopicsList(rows,SingleTipWord.succeededAffectMessage);
 	}
 
@@ -204,15 +204,15 @@ public class _Operate:Main
 
 	void EliteTopics()
 	{
-		conn.ExecuteNonQuery(SingleCodeWord.eliteUsersSQL+username+SingleCodeWord.usersSQLEnd);
+		conn.ExecuteNonQuery(SingleCodeWord.eliteUsersSQL+authorIds+SingleCodeWord.usersSQLEnd);
 		int rows=conn.ExecuteNonQuery(SingleCodeWord.eliteSQLCommand+TopicsList+SingleCodeWord.topicsTypeSQLEnd);
-		UserHandler.CalculateCredits(username,DalroNia.Kernel.Action.Elite,conn);
+		UserHandler.CalculateCredits(authorIds,DalroNia.Kernel.Action.Elite,conn);
 		ResetTopicsList(rows,SingleTipWord.succeededEliteMessage);
 	}
 
 	void UneliteTopics()
 	{
-		conn.ExecuteNonQuery(SingleCodeWord.uneliteUsersSQL+username+SingleCodeWord.usersSQLEnd);
+		conn.ExecuteNonQuery(SingleCodeWord.uneliteUsersSQL+authorIds+SingleCodeWord.usersSQLEnd);
 		int rows=conn.ExecuteNonQuery(SingleCodeWord.uneliteSQLCommand+TopicsList+SingleCodeWord.topicsTypeSQLEnd);
 		ResetTopicsList(rows,SingleTipWord.successfulCancellationMessage);
 	}
@@ -243,7 +243,7 @@ public class _Operate:Main
 
 	void ResetTopicsList(int rows,string name)
 	{
-		CacheProvider.Remove(SingleCodeWord.topicsList);
+		CacheProvider.Remove(SingleCodeWord.toppedCache);
 		Prompt(SingleTipWord.operate1+rows+SingleTipWord.operate2+name+SingleTipWord.operate3,null,SingleCodeWord.forumLink+fid,SingleCodeWord.topicsListLink+fid,false);
 	}
 
