@@ -7,7 +7,7 @@ using DalroNia.Provider;
 
 public class _Vote : Main
 {
-    private string Tokens = null;
+    private string postedVoteId = null;
 
     protected override void OnInit(EventArgs e)
     {
@@ -31,9 +31,9 @@ public class _Vote : Main
 
             UtilityHandler.RequireLogin();
 
-            Tokens = Post("voteid");
+            postedVoteId = Post("voteid");
 
-            if(UserHandler.OperationToken(user, "vote" + Tokens) != Post("token"))
+            if(UserHandler.OperationToken(user, "vote" + postedVoteId) != Post("token"))
             {
                 Prompt("Invalid operation token.");
 
@@ -49,7 +49,7 @@ public class _Vote : Main
             
             Tickets = Result.Split(',');
             
-            Vote = UtilityHandler.GetVote(int.Parse(Tokens), conn);
+            Vote = UtilityHandler.GetVote(int.Parse(postedVoteId), conn);
             
             if(Vote == null)
             {
@@ -117,26 +117,26 @@ public class _Vote : Main
         {
             if(Get("verify") == "verify")
             {
-                Verify();
+                ShowVoters();
                 
                 return;
             }
         }
     }
 
-    private void Verify()
+    private void ShowVoters()
     {
-        string Views = Get("view");
+        string voteIdText = Get("view");
 
         Vote Vote;
 
-        if(!Text.IsNumeric(Views))
+        if(!Text.IsNumeric(voteIdText))
         {
             Respond("The vote ID is invalid");
             return;
         }
 
-        Vote = UtilityHandler.GetVote(int.Parse(Views), conn);
+        Vote = UtilityHandler.GetVote(int.Parse(voteIdText), conn);
         if(Vote == null)
         {
             Respond("The Vote does not exist");
@@ -163,9 +163,9 @@ public class _Vote : Main
         Respond(Str);
     }
 
-    private void Respond(string PV)
+    private void Respond(string html)
     {
-        Response.Write(PV);
+        Response.Write(html);
         Response.End();
     }
 }
