@@ -53,8 +53,8 @@ public class _Transfer : Main
         {
             Prompt(Lang.InvalidValueFormat);
         }
-        int num = int.Parse(value);
-        if (num < 1)
+        int amount = int.Parse(value);
+        if (amount < 1)
         {
             Prompt(Lang.InvalidValue);
         }
@@ -75,15 +75,15 @@ public class _Transfer : Main
         DataTable dataTable = DataService.GetMemberById(user.UID, conn);
         Member member = new Member(dataTable.Rows[0], conn);
         Credit credit = member.Credits[Post("para")];
-        int num2 = TransactionHandler.GetTax(TradeItem.Transfer, num);
-        if (num + num2 > credit.Value || conn.ExecuteNonQuery("UPDATE [<@'@>Member] SET " + credit.Field + "=" + credit.Field + "-" + (num + num2) + " WHERE UID=" + user.UID.ToString() + " AND " + credit.Field + ">=" + (num + num2)) == 0)
+        int tax = TransactionHandler.GetTax(TradeItem.Transfer, amount);
+        if (amount + tax > credit.Value || conn.ExecuteNonQuery("UPDATE [<@'@>Member] SET " + credit.Field + "=" + credit.Field + "-" + (amount + tax) + " WHERE UID=" + user.UID.ToString() + " AND " + credit.Field + ">=" + (amount + tax)) == 0)
         {
-            Prompt(Lang.AttemptedToTransfer + credit.Name + " " + num + credit.Unit + App.CostTransferTax + num2 + credit.Unit + App.InTotal + (num + num2) + credit.Unit + Lang.ButBalance + credit.Name + " " + credit.Value + credit.Unit);
+            Prompt(Lang.AttemptedToTransfer + credit.Name + " " + amount + credit.Unit + App.CostTransferTax + tax + credit.Unit + App.InTotal + (amount + tax) + credit.Unit + Lang.ButBalance + credit.Name + " " + credit.Value + credit.Unit);
         }
-        conn.ExecuteNonQuery("UPDATE [<@'@>Member] SET " + credit.Field + "=" + credit.Field + "+" + num + " WHERE UID=" + targetUser.UID.ToString());
-        TransactionHandler.Record(TradeItem.Transfer, 0, App.TransferTransactionFlag + user.Username + App.TransferTransactionConfirmed + num + credit.Unit + credit.Name + App.TransferredTo + targetUser.Username + App.TransferTransactionFlag, user.Username, user.UID, targetUser.Username, targetUser.UID, num, num2, conn);
+        conn.ExecuteNonQuery("UPDATE [<@'@>Member] SET " + credit.Field + "=" + credit.Field + "+" + amount + " WHERE UID=" + targetUser.UID.ToString());
+        TransactionHandler.Record(TradeItem.Transfer, 0, App.TransferTransactionFlag + user.Username + App.TransferTransactionConfirmed + amount + credit.Unit + credit.Name + App.TransferredTo + targetUser.Username + App.TransferTransactionFlag, user.Username, user.UID, targetUser.Username, targetUser.UID, amount, tax, conn);
 
-        string transactionMessage = App.TransferTransactionApplied + num + credit.Unit + credit.Name + App.TransferredTo + postUsername + App.CostTransferTax + num2 + credit.Unit + App.TransferTheRequest;
+        string transactionMessage = App.TransferTransactionApplied + amount + credit.Unit + credit.Name + App.TransferredTo + postUsername + App.CostTransferTax + tax + credit.Unit + App.TransferTheRequest;
         Prompt(transactionMessage, null, App.TransferSubmitted, null, false);
     }
     protected override void OnInit(EventArgs e)
