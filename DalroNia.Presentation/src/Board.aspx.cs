@@ -141,12 +141,12 @@ namespace DalroNia.Presentation {
 				pages = 1;
 			if (pager.CurrentPage < pages)
 			{
-				DataRow[] drums = new DataRow[pager.Per];
-				int indexums = (pager.CurrentPage - 1) * pager.Per;
+				DataRow[] pageTopped = new DataRow[pager.Per];
+				int toppedIndex = (pager.CurrentPage - 1) * pager.Per;
 				for (int i = 0; i < pager.Per; i++)
-					drums[i] = ts[indexums++];
+					pageTopped[i] = ts[toppedIndex++];
 				Set("HasTopics", true);
-				Set("ToppedTopics", BuildTopics(drums));
+				Set("ToppedTopics", BuildTopics(pageTopped));
 				Output();
 				return;
 			}
@@ -206,8 +206,8 @@ namespace DalroNia.Presentation {
 			AddStep(dr["boardname"].ToString(), "Board.aspx?boardid=" + curr_b.Id);
 			Set("CurrBoard", curr_b);
 			Set("HasPage", dr["Announcement"].ToString() != "");
-			string onli = "<a href=\"Board.aspx?boardid=" + curr_b.Id + "\">" + curr_b.BoardName + "</a>";
-			OnlineHandler.TraceUserStatus(user, onli, curr_b.Id, conn);	// 更新在线用户状态
+			string onlineLink = "<a href=\"Board.aspx?boardid=" + curr_b.Id + "\">" + curr_b.BoardName + "</a>";
+			OnlineHandler.TraceUserStatus(user, onlineLink, curr_b.Id, conn);	// 更新在线用户状态
 		}
 
 		/// <summary>
