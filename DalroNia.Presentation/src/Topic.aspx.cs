@@ -34,7 +34,7 @@ public class _Topic : Main {
                 quickPost = false;
             }
             if (quickPost) {
-                GetBoardInfo();
+                BuildQuickReply();
             }
             Set("ShowFloatUserInfo", Settings.Style.ShowFloatUserInfo);
             this.Output();
@@ -143,10 +143,10 @@ public class _Topic : Main {
         }
         Query += " ORDER BY [<@'@>Reply].Id ASC";
         DataTable dt = conn.ExecuteQuery(Query);
-        Set("CVUserTable", ExtractUsers(dt.Select()));
+        Set("CVUserTable", BuildReplies(dt.Select()));
     }
 
-    private Reply[] ExtractUsers(DataRow[] drs) {
+    private Reply[] BuildReplies(DataRow[] drs) {
         Reply[] replys = new Reply[drs.Length];
         for (int i = 0; i < replys.Length; ++i) {
             replys[i] = new Reply(drs[i], _board.Id, _topic.AuthorId, conn);
@@ -185,13 +185,13 @@ public class _Topic : Main {
         IDR.Close();
         CheckTopicAccess();
         Set("Topic", _topic);
-        string[] SQL = new string[5];
-        SQL[0] = "<a href=\"";
-        SQL[1] = Url("Topic.aspx?id=" + _topic.Id);
-        SQL[2] = "\">";
-        SQL[3] = Text.Left(_topic.Title, 36);
-        SQL[4] = "</a>";
-        OnlineHandler.TraceUserStatus(user, string.Concat(SQL), _topic.BoardId, conn);
+        string[] statusLink = new string[5];
+        statusLink[0] = "<a href=\"";
+        statusLink[1] = Url("Topic.aspx?id=" + _topic.Id);
+        statusLink[2] = "\">";
+        statusLink[3] = Text.Left(_topic.Title, 36);
+        statusLink[4] = "</a>";
+        OnlineHandler.TraceUserStatus(user, string.Concat(statusLink), _topic.BoardId, conn);
         DataRow[] drs = UtilityHandler.GetBoardList(conn).Select("Id=" + _topic.BoardId);
         if (drs.Length < 1) {
             this.Prompt("The board does not exist.");
@@ -274,21 +274,21 @@ public class _Topic : Main {
         }
 
         Session["isThePoster"] = true;
-        string[] SQL_STMT = new string[13];
-        SQL_STMT[0] = "This topic costs ";
-        SQL_STMT[1] = _topic.Price.ToString();
-        SQL_STMT[2] = " ";
-        SQL_STMT[3] = credit1Unit;
-        SQL_STMT[4] = credit1Name;
-        SQL_STMT[5] = ". Buying it takes ";
-        SQL_STMT[6] = _topic.Price.ToString();
-        SQL_STMT[7] = " ";
-        SQL_STMT[8] = credit1Unit;
-        SQL_STMT[9] = credit1Name;
-        SQL_STMT[10] = " from your account and pays them to <a href=\"";
-        SQL_STMT[11] = Url("info.profile.aspx?id=" + _topic.AuthorId);
-        SQL_STMT[12] = "\">the author</a>. Do you want to continue?";
-        Prompt(string.Concat(SQL_STMT), null, string.Concat("购买此主题,Topic.aspx?id=", _topic.Id.ToString(), "&isBuy=", UserHandler.OperationToken(user, "BuyTopic")), null, true);
+        string[] buyConfirm = new string[13];
+        buyConfirm[0] = "This topic costs ";
+        buyConfirm[1] = _topic.Price.ToString();
+        buyConfirm[2] = " ";
+        buyConfirm[3] = credit1Unit;
+        buyConfirm[4] = credit1Name;
+        buyConfirm[5] = ". Buying it takes ";
+        buyConfirm[6] = _topic.Price.ToString();
+        buyConfirm[7] = " ";
+        buyConfirm[8] = credit1Unit;
+        buyConfirm[9] = credit1Name;
+        buyConfirm[10] = " from your account and pays them to <a href=\"";
+        buyConfirm[11] = Url("info.profile.aspx?id=" + _topic.AuthorId);
+        buyConfirm[12] = "\">the author</a>. Do you want to continue?";
+        Prompt(string.Concat(buyConfirm), null, string.Concat("购买此主题,Topic.aspx?id=", _topic.Id.ToString(), "&isBuy=", UserHandler.OperationToken(user, "BuyTopic")), null, true);
     }
 
     private void GetPermission() {
@@ -314,7 +314,7 @@ public class _Topic : Main {
             DalroNia.Kernel.Handlers.UtilityHandler.RequireLogin();
     }
 
-    private void GetBoardInfo() {
+    private void BuildQuickReply() {
         _editor = new Editor(TemplateName);
         _editor.TopicId = _topic.Id;
         _editor.BoardId = _topic.BoardId;
