@@ -61,7 +61,7 @@ public class _Friend : Main
 
     void GetFriendList()
     {
-        int pageNumber;
+        int i;
         string sql = @" from [<@'@>Friend] where UID=" + user.UID;
         if (!RenderPager.GetTotal()) {
             RenderPager.Total = (int)conn.ExecuteScalar(@"select count(FriendId)" + sql);
@@ -77,9 +77,9 @@ public class _Friend : Main
         sql_allFriend += ")";
             System.Data.DataTable dt = conn.ExecuteQuery(sql_allFriend);
             DalroNia.Kernel.Entity.CollectedFriend[] Friend = new DalroNia.Kernel.Entity.CollectedFriend[dt.Rows.Count];
-        for (pageNumber = 0; pageNumber < Friend.Length;
-            pageNumber++) {
-            Friend[pageNumber] = new DalroNia.Kernel.Entity.CollectedFriend(dt.Rows[pageNumber], conn);
+        for (i = 0; i < Friend.Length;
+            i++) {
+            Friend[i] = new DalroNia.Kernel.Entity.CollectedFriend(dt.Rows[i], conn);
         }
         Set("AllFriend", Friend);
     }
