@@ -73,8 +73,8 @@ public class _Forget : Main {
                 string weburi = Convert.ToString(Request.Url).Replace("Forget.aspx", "");
                 try {
                     byte[] bytes = new byte[4];
-                    using (RNGCryptoServiceProvider gerenator = new RNGCryptoServiceProvider()) {
-                        gerenator.GetBytes(bytes);
+                    using (RNGCryptoServiceProvider generator = new RNGCryptoServiceProvider()) {
+                        generator.GetBytes(bytes);
                     }
                     int number = 100000 + (int)(BitConverter.ToUInt32(bytes, 0) % 899999);
                     code = DalroNia.Provider.Text.MD5(number.ToString()).Substring(5, 6).ToLower();
