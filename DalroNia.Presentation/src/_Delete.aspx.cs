@@ -44,14 +44,14 @@ public class _Delete : Main
             if (UserHandler.OperationToken(user, "Delpostall") == _action)
             {
                 if (UserHandler.OperationToken(user, "Delpostall" + _ids + _replies) == messagetype)
-                    delpost2();
+                    DeleteTopics();
                 else
                     Prompt(error);
             }
             else if (UserHandler.OperationToken(user, "Delpostboard") == _action)
             {
                 if (UserHandler.OperationToken(user, "Delpostboard" + _replyid + _replies) == messagetype)
-                    delreply();
+                    DeleteReply();
                 else
                     Prompt(error);
             }
@@ -77,10 +77,10 @@ public class _Delete : Main
             _action = "Delpostboard";
         else
             Prompt("要删除的帖子的ID或版面的ID必须为整数!");
-        delpost();
+        ConfirmDelete();
     }
 
-    private void delpost()
+    private void ConfirmDelete()
     {
         if (_action == "Delpostboard")
         {
@@ -198,7 +198,7 @@ public class _Delete : Main
         Set("tempstr", _tempstr);
     }
 
-    private void delpost2()
+    private void DeleteTopics()
     {
         if (_ids == "")
             Prompt("要删除的帖子的ID不能为空!");
@@ -281,7 +281,7 @@ public class _Delete : Main
             "board.aspx?boardid=" + _boardid, "board.aspx?boardid=" + _boardid, false);
     }
 
-    private void delreply()
+    private void DeleteReply()
     {
         var replyinfo = conn.ExecuteQuery("select Body,AuthorId from [<@'@>Reply] where Id=" + _replyid);
         var postuserid = 0;
