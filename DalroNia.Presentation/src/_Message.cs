@@ -10,11 +10,11 @@ using System.Data;
 
 public class _Message : Main
 {
-    private Pager pager1;
+    private Pager messagePager;
 
     public _Message()
     {
-        pager1 = new Pager();
+        messagePager = new Pager();
     }
 
     private void Page_Load(object sender, EventArgs e)
@@ -73,8 +73,8 @@ public class _Message : Main
                     ShowMsg();
                     break;
             }
-            pager1.SetItem("command", AC);
-            Set("AjaxXML", pager1.ToString());
+            messagePager.SetItem("command", AC);
+            Set("AjaxXML", messagePager.ToString());
             Output();
         }
     }
@@ -85,13 +85,13 @@ public class _Message : Main
         string sql;
         string condition = " from [<@'@>Message] where RecipientId=" + user.UID + " AND RecipientDeleted=0";
 
-        if (!pager1.GetTotal())
-            pager1.Total = (int)conn.ExecuteScalar("select count(Id)" + condition);
+        if (!messagePager.GetTotal())
+            messagePager.Total = (int)conn.ExecuteScalar("select count(Id)" + condition);
 
-        pager1.Calculate();
-        sql = "Select Top " + pager1.Per + " Id,SenderId as UID,SenderName as Username,SendTime,Title,CASE when len(Body)>20 THEN LEFT(Body, 20)+'&#8230;' ELSE Body end as Content,Readed, 0 as Status" + condition;
-        if (pager1.CurrentPage > 1)
-            sql += " and Id<(Select Min(Id) from (Select Top " + pager1.PreviousRecords + " Id" + condition + " order by Id DESC) table1)";
+        messagePager.Calculate();
+        sql = "Select Top " + messagePager.Per + " Id,SenderId as UID,SenderName as Username,SendTime,Title,CASE when len(Body)>20 THEN LEFT(Body, 20)+'&#8230;' ELSE Body end as Content,Readed, 0 as Status" + condition;
+        if (messagePager.CurrentPage > 1)
+            sql += " and Id<(Select Min(Id) from (Select Top " + messagePager.PreviousRecords + " Id" + condition + " order by Id DESC) table1)";
         sql += " order by Id DESC";
 
         dt = conn.ExecuteQuery(sql);
@@ -108,13 +108,13 @@ public class _Message : Main
         string sql;
         string condition = " from [<@'@>Message] where SenderId=" + user.UID + " AND SenderDeleted=0";
 
-        if (!pager1.GetTotal())
-            pager1.Total = (int)conn.ExecuteScalar("select count(Id)" + condition);
+        if (!messagePager.GetTotal())
+            messagePager.Total = (int)conn.ExecuteScalar("select count(Id)" + condition);
 
-        pager1.Calculate();
-        sql = "Select Top " + pager1.Per + " Id,RecipientId as UID,RecipientName as Username,SendTime,Title,CASE when len(Body)>20 THEN LEFT(Body, 20)+'&#8230;' ELSE Body end as Content,Readed, 0 as Status" + condition;
-        if (pager1.CurrentPage > 1)
-            sql += " and Id<(Select Min(Id) from (Select Top " + pager1.PreviousRecords + " Id" + condition + " order by Id DESC) table1)";
+        messagePager.Calculate();
+        sql = "Select Top " + messagePager.Per + " Id,RecipientId as UID,RecipientName as Username,SendTime,Title,CASE when len(Body)>20 THEN LEFT(Body, 20)+'&#8230;' ELSE Body end as Content,Readed, 0 as Status" + condition;
+        if (messagePager.CurrentPage > 1)
+            sql += " and Id<(Select Min(Id) from (Select Top " + messagePager.PreviousRecords + " Id" + condition + " order by Id DESC) table1)";
         sql += " order by Id DESC";
 
         dt = conn.ExecuteQuery(sql);
@@ -131,13 +131,13 @@ public class _Message : Main
         string sql;
         string condition = " from [<@'@>Message] where SenderId=" + user.UID + " and Readed=0 AND SenderDeleted=0";
 
-        if (!pager1.GetTotal())
-            pager1.Total = (int)conn.ExecuteScalar("select count(Id)" + condition);
+        if (!messagePager.GetTotal())
+            messagePager.Total = (int)conn.ExecuteScalar("select count(Id)" + condition);
 
-        pager1.Calculate();
-        sql = "Select Top " + pager1.Per + " Id,RecipientId as UID,RecipientName as Username,SendTime,Title,CASE when len(Body)>20 THEN LEFT(Body, 20)+'&#8230;' ELSE Body end as Content,Readed, 0 as Status" + condition;
-        if (pager1.CurrentPage > 1)
-            sql += " and Id<(Select Min(Id) from (Select Top " + pager1.PreviousRecords + " Id" + condition + " order by Id DESC) table1)";
+        messagePager.Calculate();
+        sql = "Select Top " + messagePager.Per + " Id,RecipientId as UID,RecipientName as Username,SendTime,Title,CASE when len(Body)>20 THEN LEFT(Body, 20)+'&#8230;' ELSE Body end as Content,Readed, 0 as Status" + condition;
+        if (messagePager.CurrentPage > 1)
+            sql += " and Id<(Select Min(Id) from (Select Top " + messagePager.PreviousRecords + " Id" + condition + " order by Id DESC) table1)";
         sql += " order by Id DESC";
 
         dt = conn.ExecuteQuery(sql);
