@@ -126,8 +126,8 @@ public class _Alter : Main
             }
 
             string honor = Post(Utility.POST_INDEX[35]);
-            string numericValue = Post(Utility.POST_INDEX[37]);
-            if (!Text.IsNumeric(numericValue))
+            string sex = Post(Utility.POST_INDEX[37]);
+            if (!Text.IsNumeric(sex))
             {
                 Prompt(Utility.ASS[50]);
             }
@@ -176,7 +176,7 @@ public class _Alter : Main
             sqlParts[8] = Utility.ASS[48];
             sqlParts[9] = SqlEncode(honor);
             sqlParts[10] = Utility.ASS[84];
-            sqlParts[11] = numericValue;
+            sqlParts[11] = sex;
             sqlParts[12] = Utility.ASS[32];
             sqlParts[13] = SqlEncode(facePath);
             sqlParts[14] = Utility.ASS[49];
