@@ -32,9 +32,9 @@ public class _Adoration : DalroNia.Kernel.Main {
 			AddStep("我的赞赏", "adoration.aspx");
 			AddStep(title, "adoration.aspx?whiich=" + Action);
 			Using("adoration");
-			Set("title", (object)title);
-			Set("whiich", (object)Action);
-			Set("sended", (object)(Action == "sended"));
+			Set("title", title);
+			Set("whiich", Action);
+			Set("sended", Action == "sended");
 
 			Query();
 			Output();
@@ -80,7 +80,7 @@ public class _Adoration : DalroNia.Kernel.Main {
 		page.Per = 20;
 		page.Calculate();
 
-		Set("page", (object)page.ToString());
+		Set("page", page.ToString());
 
 		string sql = "SELECT TOP " + page.Per + " f.*,f.IdolsDescription AS Description,u2.*" + from + where;
 

@@ -31,7 +31,6 @@ public class _Alter : Main
         HttpPostedFile upload;
         string extension, allowedExtensions;
         string[] sqlParts;
-        int uid;
 
         if (IsGet)
         {
@@ -180,8 +179,7 @@ public class _Alter : Main
             sqlParts[12] = Utility.ASS[32];
             sqlParts[13] = SqlEncode(facePath);
             sqlParts[14] = Utility.ASS[49];
-            uid = user.UID;
-            sqlParts[15] = uid.ToString();
+            sqlParts[15] = user.UID.ToString();
             String sql = string.Concat(sqlParts);
 
             conn.ExecuteNonQuery(sql);

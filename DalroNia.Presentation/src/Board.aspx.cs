@@ -261,7 +261,7 @@ namespace DalroNia.Presentation {
 			editor.Username = user.Username;
 			editor.UID = user.UID;
 			editor.Caption = GetLanguage("EDITOR_CAPTION_NEW_TOPIC");
-			editor.Permission = (BoardPermission)user.NormalPermission;
+			editor.Permission = user.NormalPermission;
 			editor.st.SetAttribute("quickPost", "/Board.aspx?boardid=" + curr_b.Id);
 			Set("editor", editor.ToString());
 		}
@@ -289,7 +289,7 @@ namespace DalroNia.Presentation {
 			}
 			else
 			{
-				user.BoardPermission = (BoardPermission)user.NormalPermission;
+				user.BoardPermission = user.NormalPermission;
 			}
 			CheckAction(user.BoardPermission.AllowAccess);
 			if (curr_b.Restrict.DisabledBoard)

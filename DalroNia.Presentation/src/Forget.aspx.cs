@@ -45,8 +45,8 @@ public class _Forget : Main {
             if (dr["Email"].ToString() == "") {
                 Prompt("此帐号所属用户没有填写Email信息！请与管理员联系更改密码。");
             }
-            Set("name", (object)dr["UserName"].ToString());
-            Set("userid", (object)dr["UID"].ToString());
+            Set("name", dr["UserName"].ToString());
+            Set("userid", dr["UID"].ToString());
             Set("token", UserHandler.OperationToken(user, dr["UID"].ToString()));
         } else if (Post("type") == "forget") {
             if (SessionProvider.Get("Captcha") != null) Verify(); // 此表单不显示验证码，会话中无码时不核对
@@ -65,7 +65,7 @@ public class _Forget : Main {
             }
             if (Settings.Access.PasswordGetBackMode == 0) {
                 Set("reset", true);
-                Set("userid", (object)dr["UID"].ToString());
+                Set("userid", dr["UID"].ToString());
                 Set("logintoken", UserHandler.OperationToken(user, "reset" + dr["UID"].ToString()));
             } else {
                 email = dr["Email"].ToString();
@@ -95,7 +95,7 @@ public class _Forget : Main {
                         "”的支持!</body></html>"
                     });
                     Mail.Send(Settings.Service.SmtpServerAddress, Settings.Service.ServiceMail, Settings.Service.PasswordOfServiceMail, email, t, Text);
-                    string iString = "UPDATE [<@'@>Member] SET [Password]='" + DalroNia.Provider.Text.MD5(code) + "' WHERE [UID]=" + userid.ToString();
+                    string iString = "UPDATE [<@'@>Member] SET [Password]='" + DalroNia.Provider.Text.MD5(code) + "' WHERE [UID]=" + userid;
                     rows = conn.ExecuteNonQuery(iString);
                     if (rows == 0) {
                         Prompt("验证码保存失败!请与管理人员联系。");

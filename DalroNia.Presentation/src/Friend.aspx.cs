@@ -53,7 +53,7 @@ public class _Friend : Main
         if (qfriends != "" && Text.IsNumericList(qfriends)) {
             foreach (string qfid in qfriends.Split(',')) {
                 conn.ExecuteNonQuery(@"DELETE FROM [<@'@>Friend] 
-                where UID=" + user.UID + " and FriendId=" + qfid.ToString());
+                where UID=" + user.UID + " and FriendId=" + qfid);
             }
         }
         Response.Redirect(Regex.Replace(Fetch.Referrer,@".qfriends=[^&]*",""));

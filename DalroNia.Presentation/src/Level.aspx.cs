@@ -32,6 +32,6 @@ public class _Level : Main
 		Level[] list = new Level[rs.Rows.Count];
 		for (int i = 0; i < rs.Rows.Count; ++i)
 			list[i] = new Level(rs.Rows[i]);
-		Set("List", (object[])list);
+		Set("List", list);
 	}
 }

@@ -199,7 +199,7 @@ public class _Modify : Main
 			this.AddStep("编辑回复", "");
 		}
 		
-		edt.Permission = (BoardPermission)this.user.NormalPermission;
+		edt.Permission = this.user.NormalPermission;
 	}
 	
 	#region Save

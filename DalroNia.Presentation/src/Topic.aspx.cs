@@ -303,7 +303,7 @@ public class _Topic : Main {
         }
         if (!_board.Specified && BP == null) this.Prompt("An error occurred while reading the board permissions.");
         if (BP == null) {
-            user.BoardPermission = (BoardPermission)user.NormalPermission;
+            user.BoardPermission = user.NormalPermission;
         } else {
             user.BoardPermission = BP;
         }
@@ -323,7 +323,7 @@ public class _Topic : Main {
         _editor.UID = user.UID;
         _editor.Title = _topic.Title;
         _editor.Caption = "Quick Reply";
-        _editor.Permission = (BoardPermission)user.NormalPermission;
+        _editor.Permission = user.NormalPermission;
         _editor.st.SetAttribute("quickPost", Url("Topic.aspx?id=" + _topic.Id));
         Set("Editor", _editor.ToString());
     }

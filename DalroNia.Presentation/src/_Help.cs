@@ -36,7 +36,7 @@ public class _Help : Main {
 			levelArray[i] = new Level(levels.Rows[i]);
 		}
 		
-		base.Set("Levels", (object[])levelArray);
+		base.Set("Levels", levelArray);
 	}
 	
 	protected override void OnInit(EventArgs e){

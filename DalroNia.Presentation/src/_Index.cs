@@ -84,10 +84,10 @@ public class _Index : Main
             DataRow[] rows = null;
             if (DalroNia.Provider.Text.IsNumeric(categoryText))
             {
-                rows = boardList.Select("CategoryId=" + categoryText.ToString());
+                rows = boardList.Select("CategoryId=" + categoryText);
                 if (rows.Length > 0)
                 {
-                    base.AddStep(rows[0]["CategoryName"].ToString(), "index.aspx?Category=" + categoryText.ToString());
+                    base.AddStep(rows[0]["CategoryName"].ToString(), "index.aspx?Category=" + categoryText);
                 }
             }
             else

@@ -156,7 +156,7 @@ public class _Message : Main
         {
             messages[i] = new Message(dt.Rows[i]);
         }
-        Set("Messages", (object[])messages);
+        Set("Messages", messages);
     }
 
     private void GetUser()

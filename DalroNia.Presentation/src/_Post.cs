@@ -108,7 +108,7 @@ public class _Post : Main
             msg.Title = DalroNia.Provider.Text.TextEncode(title);
 
             msg.Caption = string.Intern("\u93b9\u5cf0\u96d2\u64b4\u6edf\u96d2");
-            msg.Permission = (BoardPermission)user.NormalPermission;
+            msg.Permission = user.NormalPermission;
 
             LoadQuote();
             Set(string.Intern("editor"), msg.ToString());
@@ -149,7 +149,7 @@ public class _Post : Main
         DataTable dtBoard = DalroNia.Kernel.Handlers.UtilityHandler.GetSubjectList(conn);
         msg.Subjects = dtBoard.Select(string.Intern("BoardId=") + board.Id);
 
-        msg.Permission = (BoardPermission)user.NormalPermission;
+        msg.Permission = user.NormalPermission;
         Set(string.Intern("editor"), msg.ToString());
     }
 
@@ -290,7 +290,7 @@ public class _Post : Main
         string quoteId = Get(string.Intern("quote"));
         if (DalroNia.Provider.Text.IsNumeric(quoteId))
         {
-            CheckAction(((BoardPermission)user.NormalPermission).AllowQuote);
+            CheckAction(user.NormalPermission.AllowQuote);
             string sql = string.Intern("select * from [<@'@>Reply] where id=") + quoteId + string.Intern(" and TopicId=") + TopicId;
             IDataReader reader = conn.ExecuteReader(sql);
             if (!reader.Read())
@@ -352,7 +352,7 @@ public class _Post : Main
             if (permission != null)
                 user.BoardPermission = permission;
             else
-                user.BoardPermission = (BoardPermission)user.NormalPermission;
+                user.BoardPermission = user.NormalPermission;
 
             CheckAction(user.BoardPermission.AllowAccess);
             if (board.Restrict.DisabledBoard)
