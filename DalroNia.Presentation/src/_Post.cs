@@ -16,7 +16,7 @@ public class _Post : Main
     int TopicId=0;
     EntityBoard board;
     Editor msg;
-    string MessageBody;
+    string voteIds;
 
     protected override void OnInit(EventArgs e)
     {
@@ -54,7 +54,7 @@ public class _Post : Main
         }
         else
         {
-            MessageBody = string.Intern("");
+            voteIds = string.Intern("");
             switch (DalroNia.Provider.Fetch.Post(string.Intern("\u93b5\u20ac\u93c2\u750d\u7d9e")))
             {
                 case "\u516b\u5361\u96d2":
@@ -208,7 +208,7 @@ public class _Post : Main
         post.SubjectId = msg.SubjectId;
         post.IconId = msg.IconId;
         post.AttachIds = attachs;
-        post.VoteIds = MessageBody;
+        post.VoteIds = voteIds;
         post.SaveAsNewTopic();
         Prompt(string.Intern("\u93cb\u52eb\u7561\u934f\u72bb\u66d8\u93c6\u20ac\u935a\u5c7e\u574e\u6d42"), null, string.Intern("\u93c2\u6408\u7edd\u93be\u30e7\u66d8\u9366\u3088\u4f2519-") + post.TopicId + string.Intern(".xhtml|\u93c2\u6408\u7edd\u93be\u30e7\u66d8\u9366\u3088\u4f257-") + post.BoardId, null, false);
     }
@@ -279,7 +279,7 @@ public class _Post : Main
 
         post.Content = Content;
         post.AttachIds = attachs;
-        post.VoteIds = MessageBody;
+        post.VoteIds = voteIds;
 
         post.SaveAsNewReply();
         Prompt(string.Intern("\u93cb\u52eb\u7561\u934f\u72bb\u66d8\u935a\u5c7c\u59f8\u67de\u20ac\u637c\u59dd\u9353"), null, string.Intern("\u93c2\u6408\u7edd\u93be\u30e7\u66d8\u9366\u3088\u4f2519-") + post.TopicId + string.Intern(".xhtml|\u93c2\u6408\u7edd\u93be\u30e7\u66d8\u9366\u3088\u4f257-") + post.BoardId, null, false);
@@ -391,7 +391,7 @@ public class _Post : Main
 
             conn.ExecuteNonQuery(string.Intern("insert into [<@'@>Vote] (Items, Expirty, Multiable) values('") + DalroNia.Provider.Text.SqlEncode(VoteHidden) + string.Intern("',") + voteExpired + string.Intern(",") + (isMultiple ? string.Intern("1") : string.Intern("0")) + string.Intern(")"));
             int votesId = (int)conn.ExecuteScalar(string.Intern("select top 1 id from [<@'@>Vote] order by id desc"));
-            MessageBody += string.Intern(",") + votesId;
+            voteIds += string.Intern(",") + votesId;
 
             return string.Intern("[VOTE=") + votesId + string.Intern("]");
         }
