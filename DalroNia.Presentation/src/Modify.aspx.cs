@@ -10,23 +10,23 @@ public class _Modify : Main
 {
 	Editor edt;
 	
-	int TopicId = 0;
-	string xVoteIds = "";
+	int ReplyId = 0;
+	string voteIds = "";
 	
 	private void Page_Load(object sender, EventArgs e)
 	{
-		TopicId = this.GetInt("id");
+		ReplyId = this.GetInt("id");
 		edt = new Editor(this.TemplateName);
 		if(!this.IsGet)
 		{
 			edt.CheckHiddenInputToken();
 			
-			xVoteIds = edt.VoteIds;
+			voteIds = edt.VoteIds;
 			Save();
 		}else{
 			this.Using("modify");
 			ShowEditor();
-			edt.st.SetAttribute("action", "/Modify.aspx?id=" + TopicId);
+			edt.st.SetAttribute("action", "/Modify.aspx?id=" + ReplyId);
 			this.Set("voteeditor", edt.ToString());
 			this.Output();
 		}
@@ -35,7 +35,7 @@ public class _Modify : Main
 		
 	private void ShowEditor()
 	{
-		System.Data.DataTable dt = this.conn.ExecuteQuery("SELECT r.*, t.BoardId, t.SubjectId, t.Title, t.Require, t.Price FROM [<@'@>Reply] r, [<@'@>Topic] t WHERE t.Id=r.TopicId AND r.Id=" + TopicId);
+		System.Data.DataTable dt = this.conn.ExecuteQuery("SELECT r.*, t.BoardId, t.SubjectId, t.Title, t.Require, t.Price FROM [<@'@>Reply] r, [<@'@>Topic] t WHERE t.Id=r.TopicId AND r.Id=" + ReplyId);
 
 		System.Data.DataRow rd = null;
 		
@@ -100,7 +100,7 @@ public class _Modify : Main
 				{
 					if(this.user.UID != user.UID)
 					{
-						if(firstId == TopicId)
+						if(firstId == ReplyId)
 						{
 							if(!this.user.ManagePermission.Moderator.AllowEditTopic)
 							{
@@ -128,7 +128,7 @@ public class _Modify : Main
 					{
 						ModeratorPermission p = UserHandler.GetModeratorPermission(this.user.UID, edt.BoardId, conn);
 						
-						if(firstId == TopicId)
+						if(firstId == ReplyId)
 						{
 							if(!p.AllowEditTopic)
 							{
@@ -182,7 +182,7 @@ public class _Modify : Main
 			}
 		}
 		
-		if(firstId == TopicId)
+		if(firstId == ReplyId)
 		{
 			edt.Mode = "topic";
 			
@@ -250,7 +250,7 @@ public class _Modify : Main
 		
 		article.TopicId = edt.TopicId;
 		
-		article.ReplyId = TopicId;
+		article.ReplyId = ReplyId;
 
 		article.Author = edt.Username;
 		
@@ -262,7 +262,7 @@ public class _Modify : Main
 		
 		article.AttachIds = attachIds;
 		
-		article.VoteIds = xVoteIds;
+		article.VoteIds = voteIds;
 		
 		if(edt.Mode == "topic")
 		{
@@ -313,7 +313,7 @@ public class _Modify : Main
 
 	    int LastID = (int)this.conn.ExecuteScalar("SELECT @@Identity");
 
-	    xVoteIds += "|" + LastID;
+	    voteIds += "|" + LastID;
 
 	    return "<input type=\"hidden\" title=\"replyid\" value=\"" + LastID + "\" />";
 	}
