@@ -64,9 +64,9 @@ public class _Alter : Main
             {
                 Verify();
             }
-            if (Post(Utility.POST_INDEX[8]) != UserHandler.OperationToken(user, Utility.ASS[30]))
+            if (Post(Utility.POST_INDEX[8]) != UserHandler.OperationToken(user, Utility.TEXTS[30]))
             {
-                Prompt(Utility.ASS[79]);
+                Prompt(Utility.TEXTS[79]);
             }
 
             string facePath;
@@ -78,11 +78,11 @@ public class _Alter : Main
 
                 if ((user.NormalPermission.UserCustomFace & 1) == 0 && !avatarPath.StartsWith(Utility.POST_INDEX[27]))
                 {
-                    Prompt(Utility.ASS[54]);
+                    Prompt(Utility.TEXTS[54]);
                 }
                 if ((user.NormalPermission.UserCustomFace & 4) == 0 && avatarPath.StartsWith(Utility.POST_INDEX[28]))
                 {
-                    Prompt(Utility.ASS[81]);
+                    Prompt(Utility.TEXTS[81]);
                 }
                 facePath = avatarPath;
 
@@ -93,11 +93,11 @@ public class _Alter : Main
                 upload = HttpContext.Current.Request.Files[Utility.POST_INDEX[26]];
                 if (upload == null || upload.ContentLength == 0)
                 {
-                    Prompt(Utility.ASS[38]);
+                    Prompt(Utility.TEXTS[38]);
                 }
                 if ((user.NormalPermission.UserCustomFace & 2) == 0)
                 {
-                    Prompt(Utility.ASS[40]);
+                    Prompt(Utility.TEXTS[40]);
                 }
 
                 #region Save Upload Avatar
@@ -128,7 +128,7 @@ public class _Alter : Main
             string sex = Post(Utility.POST_INDEX[37]);
             if (!Text.IsNumeric(sex))
             {
-                Prompt(Utility.ASS[50]);
+                Prompt(Utility.TEXTS[50]);
             }
 
             #region Set Member Info
@@ -164,27 +164,27 @@ public class _Alter : Main
             #endregion
 
             sqlParts = new string[16];
-            sqlParts[0] = Utility.ASS[46];
+            sqlParts[0] = Utility.TEXTS[46];
             sqlParts[1] = SqlEncode(Post(Utility.POST_INDEX[65]));
-            sqlParts[2] = Utility.ASS[44];
+            sqlParts[2] = Utility.TEXTS[44];
             sqlParts[3] = SqlEncode(Post(Utility.POST_INDEX[54]));
-            sqlParts[4] = Utility.ASS[45];
+            sqlParts[4] = Utility.TEXTS[45];
             sqlParts[5] = SqlEncode(info.ToString());
-            sqlParts[6] = Utility.ASS[51];
+            sqlParts[6] = Utility.TEXTS[51];
             sqlParts[7] = SqlEncode(FilterSignature(Post(Utility.POST_INDEX[75])));
-            sqlParts[8] = Utility.ASS[48];
+            sqlParts[8] = Utility.TEXTS[48];
             sqlParts[9] = SqlEncode(honor);
-            sqlParts[10] = Utility.ASS[84];
+            sqlParts[10] = Utility.TEXTS[84];
             sqlParts[11] = sex;
-            sqlParts[12] = Utility.ASS[32];
+            sqlParts[12] = Utility.TEXTS[32];
             sqlParts[13] = SqlEncode(facePath);
-            sqlParts[14] = Utility.ASS[49];
+            sqlParts[14] = Utility.TEXTS[49];
             sqlParts[15] = user.UID.ToString();
             String sql = string.Concat(sqlParts);
 
             conn.ExecuteNonQuery(sql);
 
-            Prompt(Utility.ASS[11], null, Utility.ASS[31], Utility.ASS[57], false);
+            Prompt(Utility.TEXTS[11], null, Utility.TEXTS[31], Utility.TEXTS[57], false);
         }
 
     }
@@ -195,26 +195,26 @@ public class _Alter : Main
 
         if ((permission & 2) == 0)
         {
-            signature = ReplaceIgnoreCase(signature, Utility.ASS[16], Utility.POST_VALUE[2]);
-            signature = ReplaceIgnoreCase(signature, Utility.ASS[53], Utility.POST_VALUE[2]);
+            signature = ReplaceIgnoreCase(signature, Utility.TEXTS[16], Utility.POST_VALUE[2]);
+            signature = ReplaceIgnoreCase(signature, Utility.TEXTS[53], Utility.POST_VALUE[2]);
         }
         if ((permission & 4) == 0)
         {
-            signature = ReplaceIgnoreCase(signature, Utility.ASS[67], Utility.POST_VALUE[2]);
-            signature = ReplaceIgnoreCase(signature, Utility.ASS[22], Utility.POST_VALUE[2]);
+            signature = ReplaceIgnoreCase(signature, Utility.TEXTS[67], Utility.POST_VALUE[2]);
+            signature = ReplaceIgnoreCase(signature, Utility.TEXTS[22], Utility.POST_VALUE[2]);
         }
         if ((permission & 8) == 0)
         {
-            signature = ReplaceIgnoreCase(signature, Utility.ASS[87], Utility.ASS[15]);
-            signature = ReplaceIgnoreCase(signature, Utility.ASS[47], Utility.POST_VALUE[2]);
-            signature = ReplaceIgnoreCase(signature, Utility.ASS[76], Utility.POST_VALUE[2]);
-            signature = ReplaceIgnoreCase(signature, Utility.ASS[8], Utility.POST_VALUE[2]);
-            signature = ReplaceIgnoreCase(signature, Utility.ASS[70], Utility.ASS[86]);
-            signature = ReplaceIgnoreCase(signature, Utility.ASS[41], Utility.ASS[27]);
-            signature = ReplaceIgnoreCase(signature, Utility.ASS[24], Utility.POST_VALUE[2]);
-            signature = ReplaceIgnoreCase(signature, Utility.ASS[34], Utility.POST_VALUE[2]);
-            signature = ReplaceIgnoreCase(signature, Utility.ASS[26], Utility.POST_VALUE[2]);
-            signature = ReplaceIgnoreCase(signature, Utility.ASS[39], Utility.ASS[63]);
+            signature = ReplaceIgnoreCase(signature, Utility.TEXTS[87], Utility.TEXTS[15]);
+            signature = ReplaceIgnoreCase(signature, Utility.TEXTS[47], Utility.POST_VALUE[2]);
+            signature = ReplaceIgnoreCase(signature, Utility.TEXTS[76], Utility.POST_VALUE[2]);
+            signature = ReplaceIgnoreCase(signature, Utility.TEXTS[8], Utility.POST_VALUE[2]);
+            signature = ReplaceIgnoreCase(signature, Utility.TEXTS[70], Utility.TEXTS[86]);
+            signature = ReplaceIgnoreCase(signature, Utility.TEXTS[41], Utility.TEXTS[27]);
+            signature = ReplaceIgnoreCase(signature, Utility.TEXTS[24], Utility.POST_VALUE[2]);
+            signature = ReplaceIgnoreCase(signature, Utility.TEXTS[34], Utility.POST_VALUE[2]);
+            signature = ReplaceIgnoreCase(signature, Utility.TEXTS[26], Utility.POST_VALUE[2]);
+            signature = ReplaceIgnoreCase(signature, Utility.TEXTS[39], Utility.TEXTS[63]);
         }
 
         return signature;

@@ -10,11 +10,11 @@ namespace DalroNia.Kernel
         public static readonly string[] TAG_NAMES = new string[84];
         public static readonly string[] POST_INDEX = new string[95];
         public static readonly string[] POST_VALUE = new string[60];
-        public static readonly string[] ASS = new string[88];
+        public static readonly string[] TEXTS = new string[88];
 
         static Utility()
         {
-            // 在线状态；操作令牌名 (与 ASS[30] 相同)
+            // 在线状态；操作令牌名 (与 TEXTS[30] 相同)
             ACTION_LIST[7] = "修改个人资料";
             ACTION_LIST[58] = "alter";
 
@@ -82,46 +82,46 @@ namespace DalroNia.Kernel
             POST_VALUE[59] = "操作密码错误！";
 
             // 提示信息与链接
-            ASS[11] = "个人资料修改成功！";
-            ASS[30] = "alter";
-            ASS[31] = "返回修改资料,alter.aspx|返回用户中心,UserCenter.aspx";
-            ASS[57] = "alter.aspx";
-            ASS[38] = "请选择要上传的头像文件。";
-            ASS[40] = "您没有上传头像的权限。";
-            ASS[50] = "性别选择不正确。";
-            ASS[54] = "您只能选择论坛提供的头像。";
-            ASS[79] = "非法请求，请刷新页面后重试。";
-            ASS[81] = "您没有使用远程头像的权限。";
+            TEXTS[11] = "个人资料修改成功！";
+            TEXTS[30] = "alter";
+            TEXTS[31] = "返回修改资料,alter.aspx|返回用户中心,UserCenter.aspx";
+            TEXTS[57] = "alter.aspx";
+            TEXTS[38] = "请选择要上传的头像文件。";
+            TEXTS[40] = "您没有上传头像的权限。";
+            TEXTS[50] = "性别选择不正确。";
+            TEXTS[54] = "您只能选择论坛提供的头像。";
+            TEXTS[79] = "非法请求，请刷新页面后重试。";
+            TEXTS[81] = "您没有使用远程头像的权限。";
 
             // UPDATE [Member]：头衔存入 Visualization 列 (安装程序的表中没有头衔列)
-            ASS[46] = "UPDATE [<@'@>Member] SET Email='";
-            ASS[44] = "', Referrer='";
-            ASS[45] = "', Info='";
-            ASS[51] = "', Signature='";
-            ASS[48] = "', Visualization='";
-            ASS[84] = "', Sex=";
-            ASS[32] = ", Avatar='";
-            ASS[49] = "' WHERE UID=";
+            TEXTS[46] = "UPDATE [<@'@>Member] SET Email='";
+            TEXTS[44] = "', Referrer='";
+            TEXTS[45] = "', Info='";
+            TEXTS[51] = "', Signature='";
+            TEXTS[48] = "', Visualization='";
+            TEXTS[84] = "', Sex=";
+            TEXTS[32] = ", Avatar='";
+            TEXTS[49] = "' WHERE UID=";
 
             // 签名过滤 (正则，忽略大小写)：图片、Flash/媒体、HTML
-            ASS[16] = @"\[img[^\]]*\][\s\S]*?\[/img\]";
-            ASS[53] = @"<img[^>]*>";
-            ASS[67] = @"\[(flash|media|rm|wmv)[^\]]*\][\s\S]*?\[/\1\]";
-            ASS[22] = @"</?(object|embed|param)[^>]*>";
-            ASS[87] = "<";
-            ASS[15] = "&lt;";
-            ASS[70] = ">";
-            ASS[86] = "&gt;";
-            ASS[41] = "\"";
-            ASS[27] = "&quot;";
-            ASS[39] = "'";
-            ASS[63] = "&#39;";
-            ASS[47] = @"javascript\s*:";
-            ASS[76] = @"vbscript\s*:";
-            ASS[26] = @"livescript\s*:";
-            ASS[8] = @"expression\s*\(";
-            ASS[24] = @"\bon[a-z]+\s*=";
-            ASS[34] = @"data\s*:";
+            TEXTS[16] = @"\[img[^\]]*\][\s\S]*?\[/img\]";
+            TEXTS[53] = @"<img[^>]*>";
+            TEXTS[67] = @"\[(flash|media|rm|wmv)[^\]]*\][\s\S]*?\[/\1\]";
+            TEXTS[22] = @"</?(object|embed|param)[^>]*>";
+            TEXTS[87] = "<";
+            TEXTS[15] = "&lt;";
+            TEXTS[70] = ">";
+            TEXTS[86] = "&gt;";
+            TEXTS[41] = "\"";
+            TEXTS[27] = "&quot;";
+            TEXTS[39] = "'";
+            TEXTS[63] = "&#39;";
+            TEXTS[47] = @"javascript\s*:";
+            TEXTS[76] = @"vbscript\s*:";
+            TEXTS[26] = @"livescript\s*:";
+            TEXTS[8] = @"expression\s*\(";
+            TEXTS[24] = @"\bon[a-z]+\s*=";
+            TEXTS[34] = @"data\s*:";
         }
     }
 }
