@@ -150,7 +150,7 @@ namespace DalroNia.Kernel
     /// <summary>
     /// 登录页 (_Login) 的模板名、模板属性名与表单键
     /// </summary>
-    public static class Skin
+    public static class LoginPage
     {
         public static class Via
         {
