@@ -83,7 +83,7 @@ public partial class _Abandon : BasePage
         conn.ExecuteNonQuery("UPDATE [<@'@>Member] SET LastTime = GETDATE() WHERE UID = " + reserved.UID);
 
         CookieProvider.Remove("fade");
-        Apersonate();
+        ClearAppellationCache();
 
         conn.Close();
 
@@ -160,14 +160,14 @@ public partial class _Abandon : BasePage
 
         RemindMe();
         RecordLogout();
-        Apersonate();
+        ClearAppellationCache();
 
         conn.Close();
 
         UtilityHandler.Prompt("已成功开启记住功能" + (rememberMe ? "" : "(将不会作为上线开启)") + "，建议您使用\"保留登录时间\"的注销方式", null, "返回首页", "index.aspx", false);
     }
 
-    void Apersonate()
+    void ClearAppellationCache()
     {
         CacheProvider.Remove("setAppellation");
     }
