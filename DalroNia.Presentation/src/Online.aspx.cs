@@ -21,12 +21,12 @@ public partial class _Online : Main
     {
         CheckAction(user.NormalPermission.AllowViewOnlineList);
 
-        this.Load += new EventHandler(this._Default_Load);
+        this.Load += new EventHandler(this.Page_Load);
 
         base.OnInit(e);
     }
 
-    private void _Default_Load(object sender, EventArgs e)
+    private void Page_Load(object sender, EventArgs e)
     {
         OnlineHandler.TraceUserStatus(this.user, "WhereIs", -1, this.conn);
 
