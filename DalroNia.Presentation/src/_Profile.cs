@@ -19,18 +19,18 @@ namespace DalroNia.Presentation {
 			LoadUser();
 			Output();
         }
-        private int pui;
+        private int profileUid;
 		private void LoadUser() {
-			pui = GetInt("id");
-			DataTable membDT = DataService.GetMemberById(pui, conn);
+			profileUid = GetInt("id");
+			DataTable membDT = DataService.GetMemberById(profileUid, conn);
 			if( membDT.Rows.Count < 1 ) {
 				Prompt("对不起，您所浏览的用户不存在！");
 			}
 			Member memb = new Member(membDT.Rows[0],conn);
 			Set("memb",memb);
-			Set("ViewIP",user.NormalPermission.AllowViewIP || pui==user.UID);
+			Set("ViewIP",user.NormalPermission.AllowViewIP || profileUid==user.UID);
 			DalroNia.Kernel.Handlers.OnlineHandler.TraceUserStatus(user,"正在浏览用户 "+memb.Username+" 的个人空间",-1,conn);
-			AddStep(memb.Username+"的个人空间","info.profile.aspx?id="+pui.ToString());
+			AddStep(memb.Username+"的个人空间","info.profile.aspx?id="+profileUid.ToString());
         }
 		protected override void OnInit(System.EventArgs e) {
 			CheckAction(user.NormalPermission.AllowViewUserInfo);
