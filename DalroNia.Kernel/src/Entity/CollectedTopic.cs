@@ -29,10 +29,9 @@ namespace DalroNia.Kernel.Entity
 			this._authorName = rs["AuthorName"].ToString();
 			this._replies = (int)rs["Replies"];
 			this._views = (int)rs["Views"];
-			while (rs["LastReplyUserID"].ToString() != "" && true)
+			if (rs["LastReplyUserID"].ToString() != "")
 			{
 				this._lastReplyUserId = (int)rs["LastReplyUserID"];
-				break;
 			}
 			this._lastReplyAuthor = rs["LastReplyAuthor"].ToString();
 			this._lastReplyTime = (DateTime)rs["LastReplyTime"];

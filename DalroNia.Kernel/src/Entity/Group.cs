@@ -58,7 +58,7 @@ namespace DalroNia.Kernel.Entity
 			_type = (int)rs["Type"];
 			_color = rs["Color"].ToString();
 			_avatar = rs["Avatar"].ToString();
-			while(rs["Permission"].ToString()!="")
+			if(rs["Permission"].ToString()!="")
 			{
 				_permission = (NormalPermission)Provider.Serializer.XmlToObject(typeof(NormalPermission),rs["Permission"].ToString());
 				return;
