@@ -96,8 +96,7 @@ namespace DalroNia.Kernel.Entity {
         /// </summary>
         /// <param name="conn"></param>
         private void InsertRecord(Connection conn) {
-            var db = conn;
-            db.ExecuteNonQuery("INSERT INTO [<@'@>Attach] (UID,Username,AttachName,AttachPath,AttachSize,AttachType) VALUES (" + Uploader.UID + ",'" +
+            conn.ExecuteNonQuery("INSERT INTO [<@'@>Attach] (UID,Username,AttachName,AttachPath,AttachSize,AttachType) VALUES (" + Uploader.UID + ",'" +
                 Text.SqlEncode(Uploader.Username)+
                 "','" +
                 Text.SqlEncode(AttachName)+

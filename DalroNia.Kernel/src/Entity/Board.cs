@@ -250,7 +250,7 @@ namespace DalroNia.Kernel.Entity
 
 		public double Width
 		{
-			get{return 1d/(double)_ChildColumns*100d-0.1d;}
+			get{return 1d/_ChildColumns*100d-0.1d;}
 		}
 
 		private bool _Empty;

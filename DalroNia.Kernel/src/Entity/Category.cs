@@ -192,11 +192,9 @@ namespace DalroNia.Kernel.Entity
 			{
 				return;
 			}
-			int count = this._columns;
-			while (count > row.Cells.Count)
+			while (this._columns > row.Cells.Count)
 			{
-				Board value;
-				value = new Board();
+				Board value = new Board();
 				value.Empty = true;
 				row.Cells.Add(value);
 			}

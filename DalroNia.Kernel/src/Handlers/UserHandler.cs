@@ -268,15 +268,15 @@ namespace DalroNia.Kernel.Handlers
             Cookie.Values["DateFormat"] = HttpContext.Current.Server.UrlEncode((personal.DateFormat == "") ? Settings.Time.DateFormat : personal.DateFormat);
             Cookie.Values["TopicPageSize"] = ((personal.TopicPageSize != 0) ? personal.TopicPageSize.ToString() : Settings.Style.TopicPageSize.ToString());
             Cookie.Values["ReplyPageSize"] = ((personal.ReplyPageSize != 0) ? personal.ReplyPageSize.ToString() : Settings.Style.ReplyPageSize.ToString());
-            Cookie.Values["TimeZone"] = ((personal.TimeZone != 0x270f) ? personal.TimeZone.ToString() : Settings.Time.TimeZone.ToString());
+            Cookie.Values["TimeZone"] = ((personal.TimeZone != 9999) ? personal.TimeZone.ToString() : Settings.Time.TimeZone.ToString());
             Cookie.Values["MessagePrompt"] = personal.MessagePrompt.ToString();
             Cookie.Values["MessageSound"] = personal.MessageSound;
             Cookie.Values["FadedLogin"] = personal.FadedLogin ? "1" : "0";
             Cookie.Values["ShowSignature"] = personal.ShowSignature ? "1" : "0";
             if (savedays > 0)
             {
-                Cookie.Expires = DateTime.Today.AddDays((double)savedays);
-                Cookie.Values["Expires"] = DateTime.Today.AddDays((double)savedays).ToString("yyyy-MM-dd HH:mm:ss");
+                Cookie.Expires = DateTime.Today.AddDays(savedays);
+                Cookie.Values["Expires"] = DateTime.Today.AddDays(savedays).ToString("yyyy-MM-dd HH:mm:ss");
             }
             else if ((Cookie.Values["Expires"] != string.Empty) && (Cookie.Values["Expires"] != null))
             {
