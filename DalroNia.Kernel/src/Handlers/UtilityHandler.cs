@@ -239,37 +239,37 @@ namespace DalroNia.Kernel.Handlers
             StringTemplateGroup tgroup = GetTemplateGroup(template.Identifier);
             StringTemplate t = tgroup.GetInstanceOf("header");
 
-            string[] tess;
+            string[] linkSpecs;
             string addonLink = "";
             if (links != null && links != "")
             {
-                tess = links.Split('|');
-                for (int i = 0; i < tess.Length; i++)
+                linkSpecs = links.Split('|');
+                for (int i = 0; i < linkSpecs.Length; i++)
                 {
-                    string[] tes = tess[i].Split(',');
-                    if (tes.Length <= 1)
+                    string[] linkFields = linkSpecs[i].Split(',');
+                    if (linkFields.Length <= 1)
                     {
                         continue;
                     }
-                    if (tes[1].Trim() == string.Intern("$referer"))
+                    if (linkFields[1].Trim() == string.Intern("$referer"))
                     {
-                        tes[1] = Fetch.Referrer;
+                        linkFields[1] = Fetch.Referrer;
                     }
-                    if (string.IsNullOrEmpty(tes[1]))
+                    if (string.IsNullOrEmpty(linkFields[1]))
                     {
                         continue;
                     }
 
-                    string link = string.Concat("<p>&bull; <a href=\"", HttpUtility.HtmlAttributeEncode(Url(tes[1])), "\"");
-                    if (tes.Length == 3)
+                    string link = string.Concat("<p>&bull; <a href=\"", HttpUtility.HtmlAttributeEncode(Url(linkFields[1])), "\"");
+                    if (linkFields.Length == 3)
                     {
-                        link = string.Concat(link, " target='", tes[2].Trim(), "'");
+                        link = string.Concat(link, " target='", linkFields[2].Trim(), "'");
                     }
-                    if (tes[0].Trim() == string.Intern("$referer"))
+                    if (linkFields[0].Trim() == string.Intern("$referer"))
                     {
-                        tes[0] = DalroNia.Provider.Text.TextEncode(Fetch.Referrer);
+                        linkFields[0] = DalroNia.Provider.Text.TextEncode(Fetch.Referrer);
                     }
-                    link = string.Concat(link, ">", tes[0].Trim(), "</a></p>");
+                    link = string.Concat(link, ">", linkFields[0].Trim(), "</a></p>");
                     addonLink += link;
                 }
             }
