@@ -128,14 +128,14 @@ namespace DalroNia.Kernel.Handlers
         /// <summary>
         /// 超时处理
         /// </summary>
-        /// <param name="returnValue">用户ID</param>
+        /// <param name="uid">用户ID</param>
         /// <param name="signCookie">COOKIE</param>
         /// <param name="conn">连接</param>
-        private static void RecieveDestory(int returnValue, HttpCookie signCookie, Connection conn)
+        private static void RecieveDestory(int uid, HttpCookie signCookie, Connection conn)
         {
-            if (returnValue != 1 && returnValue != 2)
+            if (uid != 1 && uid != 2)
             {
-                conn.ExecuteNonQuery("DELETE FROM [<@'@>Member] WHERE Activated=0 And UID=" + returnValue);
+                conn.ExecuteNonQuery("DELETE FROM [<@'@>Member] WHERE Activated=0 And UID=" + uid);
             }
 
             conn.ExecuteNonQuery("Delete From [<@'@>Online] Where SessionId='" + SqlQuote(signCookie.Values[_tag_cookie_value]) + "'");
