@@ -56,18 +56,18 @@ namespace DalroNia.Kernel.Handlers
         /// </summary>
         public static DataTable GetManagerList(Connection conn)
         {
-            DataTable administratorlist;
+            DataTable managerlist;
             object cache = CacheProvider.Get("Cache_ManagerList");
             if (null == cache)
             {
-                administratorlist = conn.ExecuteQuery("SELECT UID,AddTime,Expirty,Permission FROM [<@'@>Manager] WHERE UID != 0 ORDER BY UID");
-                CacheProvider.Set("Cache_ManagerList", administratorlist, null);
+                managerlist = conn.ExecuteQuery("SELECT UID,AddTime,Expirty,Permission FROM [<@'@>Manager] WHERE UID != 0 ORDER BY UID");
+                CacheProvider.Set("Cache_ManagerList", managerlist, null);
             }
             else
             {
-                administratorlist = (DataTable)cache;
+                managerlist = (DataTable)cache;
             }
-            return administratorlist;
+            return managerlist;
         }
         /// <summary>
         /// 获取版主列表
