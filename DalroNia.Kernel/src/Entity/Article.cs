@@ -270,7 +270,7 @@ namespace DalroNia.Kernel.Entity
 		{
 			checkTitle();
 			checkContent();
-			appendAuthean(effectminutes);
+			appendEditNote(effectminutes);
 			DataService.ModifyTopic(_replyId, _topicId, _boardId, _title, _content, _attachIds, _voteIds, _tag, _require, _price, _iconId, _subjectId, conn);
 			SessionProvider.Set(DataSessionKey.DoDelete, "true");
 			CacheProvider.Remove(DataCacheKey.NewestReply);
@@ -279,11 +279,11 @@ namespace DalroNia.Kernel.Entity
 		public void SaveAsReplyModification(int effectminutes)
 		{
 			checkContent();
-			appendAuthean(effectminutes);
+			appendEditNote(effectminutes);
 			SessionProvider.Set(DataSessionKey.DoDelete, "true");
 			DataService.ModifyReply(_replyId, _topicId, _boardId, _content, _attachIds, _voteIds, _tag, conn);
 		}
-		private void appendAuthean(int effectminutes)
+		private void appendEditNote(int effectminutes)
 		{
 			if (!user.IsAdmin)
 			{
