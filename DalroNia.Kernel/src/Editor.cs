@@ -7,9 +7,9 @@ namespace DalroNia.Kernel
 {
     public class Editor : System.Web.UI.Control
     {
-        public Editor(String tmp)
+        public Editor(String template)
         {
-            _template = tmp;
+            _template = template;
             StringTemplateGroup group = DalroNia.Kernel.Handlers.UtilityHandler.GetTemplateGroup(_template);
             st = group.GetInstanceOf("Editor/Main");
         }
@@ -472,7 +472,7 @@ namespace DalroNia.Kernel
         {
             if ((DalroNia.Provider.Settings.Verifier.EnabledCode & 4) > 0)
             {
-                IsFormInjectedToken();
+                CheckCaptcha();
             }
             String _editToken = GetEditToken();
             if (_editToken != DalroNia.Provider.Fetch.Post("uploadToken"))
@@ -492,7 +492,7 @@ namespace DalroNia.Kernel
 
         }
 
-        private void IsFormInjectedToken()
+        private void CheckCaptcha()
         {
             String _garbled = DalroNia.Provider.Fetch.Post("garbled");
             if (DalroNia.Provider.SessionProvider.Get("Captcha") == null)
