@@ -56,7 +56,7 @@ namespace DalroNia.Kernel.Handlers
         /// </summary>
         public static StringTemplateGroup GetTemplateGroup(string template)
         {
-            string path = Fetch.MapPath(string.Intern("common/styles/") + template);
+            string path = Fetch.MapPath("common/styles/" + template);
             object obj = CacheProvider.Get(path);
 
             if (obj == null)
@@ -77,7 +77,7 @@ namespace DalroNia.Kernel.Handlers
         /// </summary>
         public static DataTable GetFriendLinks(Connection conn)
         {
-            object obj = CacheProvider.Get(string.Intern("$velsarix.forum.friendlinks"));
+            object obj = CacheProvider.Get("$velsarix.forum.friendlinks");
             if (obj == null)
             {
                 DataTable result = conn.ExecuteQuery("SELECT Id, [Text], Url, Logo, SortId FROM [<@'@>Link](nolock) ORDER BY SortId ASC,Id ASC");
@@ -95,7 +95,7 @@ namespace DalroNia.Kernel.Handlers
         /// </summary>
         public static DataTable GetPermitList(Connection conn)
         {
-            object obj = CacheProvider.Get(string.Intern("$velsarix.providers.fileupload.filepermit"));
+            object obj = CacheProvider.Get("$velsarix.providers.fileupload.filepermit");
             if (obj == null)
             {
                 DataTable result = conn.ExecuteQuery("SELECT Id, UID, GroupId, BoardId, Permission, Expirty FROM [<@'@>Permit](nolock) ORDER BY Id ASC");
@@ -232,7 +232,7 @@ namespace DalroNia.Kernel.Handlers
 
             if (title == null || title == "")
             {
-                title = string.Intern("VELSARIX提示信息");
+                title = "VELSARIX提示信息";
             }
 
             Template template = new Template();
@@ -251,7 +251,7 @@ namespace DalroNia.Kernel.Handlers
                     {
                         continue;
                     }
-                    if (linkFields[1].Trim() == string.Intern("$referer"))
+                    if (linkFields[1].Trim() == "$referer")
                     {
                         linkFields[1] = Fetch.Referrer;
                     }
@@ -265,7 +265,7 @@ namespace DalroNia.Kernel.Handlers
                     {
                         link = string.Concat(link, " target='", linkFields[2].Trim(), "'");
                     }
-                    if (linkFields[0].Trim() == string.Intern("$referer"))
+                    if (linkFields[0].Trim() == "$referer")
                     {
                         linkFields[0] = DalroNia.Provider.Text.TextEncode(Fetch.Referrer);
                     }
@@ -312,7 +312,7 @@ namespace DalroNia.Kernel.Handlers
 
             if (_autojump != string.Empty)
             {
-                siteUrl = string.Intern("<script>setTimeout(\"window.location.href='") + Url(_autojump) + string.Intern("'\", ") + Settings.Style.DelayOfMessageShow + string.Intern(");</script>");
+                siteUrl = "<script>setTimeout(\"window.location.href='" + Url(_autojump) + "'\", " + Settings.Style.DelayOfMessageShow + ");</script>";
             }
             else
             {
@@ -329,7 +329,7 @@ namespace DalroNia.Kernel.Handlers
             t.SetAttribute("siteurl", siteUrl);
 
             Main m = new Main();
-            m.Navigations.Add(new Anchor(title, string.Intern("javascript:history.back();")));
+            m.Navigations.Add(new Anchor(title, "javascript:history.back();"));
 
             t.SetAttribute("main", m);
 
@@ -347,12 +347,12 @@ namespace DalroNia.Kernel.Handlers
             content = Regex.Replace(content, "#INCLUDECONTROL FILE=\"(.*?)\" ARGS=\"(.*?)\"#", new MatchEvaluator(IncludeControl), RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
             Template t = new Template();
-            content = content.Replace("<%$COMMON_TEMPLATE_VARS_UID%>", string.Intern("00000000000000000000000000000000") + t.Identifier);
-            content = content.Replace("<%$L_TEMPLATE_VARS_UID%>", string.Intern("SOF_STRING_LB") + t.Identifier + string.Intern("_SOF_STRING_RB"));
+            content = content.Replace("<%$COMMON_TEMPLATE_VARS_UID%>", "00000000000000000000000000000000" + t.Identifier);
+            content = content.Replace("<%$L_TEMPLATE_VARS_UID%>", "SOF_STRING_LB" + t.Identifier + "_SOF_STRING_RB");
 
             foreach (System.Collections.DictionaryEntry de in t.Vars())
             {
-                content = content.Replace(string.Intern("<%$") + de.Key.ToString() + string.Intern("%>"), de.Value.ToString());
+                content = content.Replace("<%$" + de.Key.ToString() + "%>", de.Value.ToString());
             }
             Fetch.Write(content);
             Fetch.End();
@@ -366,7 +366,7 @@ namespace DalroNia.Kernel.Handlers
                 Regex lookFor = new Regex(rules[i].LookFor, RegexOptions.IgnoreCase);
                 if (lookFor.IsMatch(url) == true)
                 {
-                    return lookFor.Replace(url, rules[i].SendTo).Replace(string.Intern(".aspx"), Settings.Rewriter.Extension);
+                    return lookFor.Replace(url, rules[i].SendTo).Replace(".aspx", Settings.Rewriter.Extension);
                 }
             }
 
@@ -401,9 +401,9 @@ namespace DalroNia.Kernel.Handlers
         {
             if (controlNamespace == string.Empty)
             {
-                controlNamespace = string.Intern("DalroNia.Kernel.Controls");
+                controlNamespace = "DalroNia.Kernel.Controls";
             }
-            string type = controlNamespace + string.Intern(".") + controlName;
+            string type = controlNamespace + "." + controlName;
 
             Part p = (Part)Reflection.CreateObject(type, controlNamespace);
             if (p == null)
@@ -419,7 +419,7 @@ namespace DalroNia.Kernel.Handlers
         /// </summary>
         public static DataTable GetBoardList(Connection conn)
         {
-            object obj = CacheProvider.Get(string.Intern("$velsarix.forum.boardlist"));
+            object obj = CacheProvider.Get("$velsarix.forum.boardlist");
 
             DataTable dt;
             if (obj != null)
@@ -429,7 +429,7 @@ namespace DalroNia.Kernel.Handlers
             else
             {
                 dt = DataService.GetBoardList(conn);
-                CacheProvider.Set(string.Intern("$velsarix.forum.boardlist"), dt, null);
+                CacheProvider.Set("$velsarix.forum.boardlist", dt, null);
             }
             return dt;
         }
@@ -439,7 +439,7 @@ namespace DalroNia.Kernel.Handlers
         /// </summary>
         public static DataTable GetSubjectList(Connection conn)
         {
-            object obj = CacheProvider.Get(string.Intern("$velsarix.sys.subjects"));
+            object obj = CacheProvider.Get("$velsarix.sys.subjects");
 
             DataTable dt;
             if (obj != null)
@@ -449,7 +449,7 @@ namespace DalroNia.Kernel.Handlers
             else
             {
                 dt = DataService.GetBoardSubjectList(conn);
-                CacheProvider.Set(string.Intern("$velsarix.sys.subjects"), dt, null);
+                CacheProvider.Set("$velsarix.sys.subjects", dt, null);
             }
             return dt;
         }
@@ -459,11 +459,11 @@ namespace DalroNia.Kernel.Handlers
         /// </summary>
         public static DataTable GetModeratorList(Connection conn)
         {
-            object obj = CacheProvider.Get(string.Intern("$velsarix.forum.moderators"));
+            object obj = CacheProvider.Get("$velsarix.forum.moderators");
             if (obj == null)
             {
                 DataTable moderatorTable = DataService.GetBoardModeratorListByBoardId(0, conn);
-                CacheProvider.Set(string.Intern("$velsarix.forum.moderators"), moderatorTable, null);
+                CacheProvider.Set("$velsarix.forum.moderators", moderatorTable, null);
                 return moderatorTable;
             }
             else
@@ -477,13 +477,13 @@ namespace DalroNia.Kernel.Handlers
         /// </summary>
         public static DataTable GetToppedTopics(Connection conn)
         {
-            object obj = CacheProvider.Get(string.Intern("$velsarix.forum.topped"));
+            object obj = CacheProvider.Get("$velsarix.forum.topped");
             if (obj != null)
             {
                 return obj as DataTable;
             }
             DataTable toppedTopics = DataService.GetToppedTopics(conn);
-            CacheProvider.Set(string.Intern("$velsarix.forum.topped"), toppedTopics, null);
+            CacheProvider.Set("$velsarix.forum.topped", toppedTopics, null);
             return toppedTopics;
         }
 
@@ -492,7 +492,7 @@ namespace DalroNia.Kernel.Handlers
         /// </summary>
         public static DataTable GetLevelList(Connection conn)
         {
-            object obj = DalroNia.Provider.CacheProvider.Get(string.Intern("$velsarix.forum.levels"));
+            object obj = DalroNia.Provider.CacheProvider.Get("$velsarix.forum.levels");
 
             if (obj != null)
             {
@@ -500,8 +500,8 @@ namespace DalroNia.Kernel.Handlers
             }
             else
             {
-                DataTable dt = conn.ExecuteQuery(string.Intern("SELECT Id, Name, Star, Post FROM [<@'@>Level](nolock) ORDER BY Post DESC"));
-                CacheProvider.Set(string.Intern("$velsarix.forum.levels"), dt, null);
+                DataTable dt = conn.ExecuteQuery("SELECT Id, Name, Star, Post FROM [<@'@>Level](nolock) ORDER BY Post DESC");
+                CacheProvider.Set("$velsarix.forum.levels", dt, null);
                 return dt;
             }
         }
@@ -511,11 +511,11 @@ namespace DalroNia.Kernel.Handlers
         /// </summary>
         public static DataTable GetRandomAdvertise(Connection conn)
         {
-            object obj = DalroNia.Provider.CacheProvider.Get(string.Intern("RandomAdvertise"));
+            object obj = DalroNia.Provider.CacheProvider.Get("RandomAdvertise");
             if (obj == null)
             {
-                DataTable rowResult = conn.ExecuteQuery(string.Intern("SELECT Id, Name, Content FROM [<@'@>Advertise](nolock) where (Expirty IS NULL) OR (Expirty >= getdate())"));
-                CacheProvider.Set(string.Intern("RandomAdvertise"), rowResult, null);
+                DataTable rowResult = conn.ExecuteQuery("SELECT Id, Name, Content FROM [<@'@>Advertise](nolock) where (Expirty IS NULL) OR (Expirty >= getdate())");
+                CacheProvider.Set("RandomAdvertise", rowResult, null);
                 return rowResult;
             }
             else
@@ -540,38 +540,38 @@ namespace DalroNia.Kernel.Handlers
             //更新编辑器结构XML
             int currentCatid = -1;
             string treeOptions = string.Empty;
-            string treeIndent = string.Intern("BID-XID");
+            string treeIndent = "BID-XID";
 
             StringBuilder treeAllBoards = new StringBuilder();
             DataTable dt = DataService.GetBoardList(conn);
 
             foreach (DataRow dr in dt.Rows)
             {
-                if (currentCatid != (int)dr[string.Intern("CategoryId")])
+                if (currentCatid != (int)dr["CategoryId"])
                 {
-                    currentCatid = (int)dr[string.Intern("CategoryId")];
-                    treeAllBoards.Replace(treeIndent, treeOptions + string.Intern("\r\n"));
+                    currentCatid = (int)dr["CategoryId"];
+                    treeAllBoards.Replace(treeIndent, treeOptions + "\r\n");
                     treeOptions = string.Empty;
-                    treeAllBoards.Append("<tree text=\"" + treeIndent + "\" bid=\"" + dr[string.Intern("CategoryId")].ToString() + "\" parentbid=\"0\" value=\"-\" fruit=\"公共节点\">\r\n");
+                    treeAllBoards.Append("<tree text=\"" + treeIndent + "\" bid=\"" + dr["CategoryId"].ToString() + "\" parentbid=\"0\" value=\"-\" fruit=\"公共节点\">\r\n");
                 }
 
-                treeOptions = treeOptions + dr[string.Intern("BoardName")].ToString() + string.Intern("\r\n");
-                string layer = (int)dr[string.Intern("ParentId")] < 1 ? string.Intern("折叠节点") : string.Intern("版块");
+                treeOptions = treeOptions + dr["BoardName"].ToString() + "\r\n";
+                string layer = (int)dr["ParentId"] < 1 ? "折叠节点" : "版块";
 
-                treeAllBoards.Append(string.Concat("<tree bid=\"", dr[string.Intern("Id")].ToString(), "\" fruit=\"", layer, "\" text=\"", dr[string.Intern("boardname")].ToString(), "\" />\r\n"));
+                treeAllBoards.Append(string.Concat("<tree bid=\"", dr["Id"].ToString(), "\" fruit=\"", layer, "\" text=\"", dr["boardname"].ToString(), "\" />\r\n"));
             }
 
-            treeAllBoards.Replace(treeIndent, treeOptions + string.Intern("\r\n"));
-            string physicalTreeIndent = Fetch.MapPath(string.Intern("common/styles/default/treeOptions.xml"));
+            treeAllBoards.Replace(treeIndent, treeOptions + "\r\n");
+            string physicalTreeIndent = Fetch.MapPath("common/styles/default/treeOptions.xml");
             using (StreamWriter objSw = new StreamWriter(physicalTreeIndent, false, Encoding.UTF8))
             {
                 objSw.Write(treeAllBoards.ToString());
                 objSw.Close();
             }
 
-            CacheProvider.Remove(string.Intern("$mivibex.norranix.cache.tree.boards"));
-            CacheProvider.Remove(string.Intern("$velsarix.norranix.board.quickjump"));
-            CacheProvider.Remove(string.Intern("$velsarix.forum.boardlist"));
+            CacheProvider.Remove("$mivibex.norranix.cache.tree.boards");
+            CacheProvider.Remove("$velsarix.norranix.board.quickjump");
+            CacheProvider.Remove("$velsarix.forum.boardlist");
         }
 
         /// <summary>
@@ -579,7 +579,7 @@ namespace DalroNia.Kernel.Handlers
         /// </summary>
         public static Restrict GetBoardRestrict(int boardid, Connection conn)
         {
-            Board board = new Board(GetBoardList(conn).Select(string.Concat(string.Intern("Id="), boardid))[0]);
+            Board board = new Board(GetBoardList(conn).Select(string.Concat("Id=", boardid))[0]);
             return board.Restrict;
         }
 
@@ -590,22 +590,22 @@ namespace DalroNia.Kernel.Handlers
         {
             if (size == 0)
             {
-                return string.Intern("0K");
+                return "0K";
             }
 
             double dec = (double)size / 1048576;
             if (dec >= 1)
             {
-                return dec.ToString(string.Intern("0.00")) + string.Intern("MB");
+                return dec.ToString("0.00") + "MB";
             }
 
             dec = (double)size / 1024;
             if (dec >= 1)
             {
-                return dec.ToString(string.Intern("0.00")) + string.Intern("KB");
+                return dec.ToString("0.00") + "KB";
             }
 
-            return size + string.Intern("b");
+            return size + "b";
         }
 
         /// <summary>
@@ -614,14 +614,14 @@ namespace DalroNia.Kernel.Handlers
         public static CreditCollection GetCredits()
         {
             CreditCollection credits = new CreditCollection();
-            object obj = CacheProvider.Get(string.Intern("$velsarix.sys.credits"));
+            object obj = CacheProvider.Get("$velsarix.sys.credits");
             XmlDocument doc = null;
             if (obj == null)
             {
-                string path = Fetch.MapPath(string.Intern("Settings/credits.config"));
+                string path = Fetch.MapPath("Settings/credits.config");
                 doc = new XmlDocument();
                 doc.Load(path);
-                CacheProvider.Set(string.Intern("$velsarix.sys.credits"), doc, new System.Web.Caching.CacheDependency(path));
+                CacheProvider.Set("$velsarix.sys.credits", doc, new System.Web.Caching.CacheDependency(path));
             }
             else
             {
@@ -632,11 +632,11 @@ namespace DalroNia.Kernel.Handlers
             for (int i = 0; i < nodes.Count; i++)
             {
                 Credit credit = new Credit();
-                credit.Field = nodes[i].SelectSingleNode(string.Intern("Field")).InnerText;
-                credit.Name = nodes[i].SelectSingleNode(string.Intern("Name")).InnerText;
-                credit.Unit = nodes[i].SelectSingleNode(string.Intern("Unit")).InnerText;
-                credit.Rate = int.Parse(nodes[i].SelectSingleNode(string.Intern("Rate")).InnerText);
-                credit.Enabled = bool.Parse(nodes[i].SelectSingleNode(string.Intern("Enabled")).InnerText);
+                credit.Field = nodes[i].SelectSingleNode("Field").InnerText;
+                credit.Name = nodes[i].SelectSingleNode("Name").InnerText;
+                credit.Unit = nodes[i].SelectSingleNode("Unit").InnerText;
+                credit.Rate = int.Parse(nodes[i].SelectSingleNode("Rate").InnerText);
+                credit.Enabled = bool.Parse(nodes[i].SelectSingleNode("Enabled").InnerText);
                 credits.Add(credit);
             }
             return credits;
@@ -662,7 +662,7 @@ namespace DalroNia.Kernel.Handlers
         {
             Board board = null;
             DataTable dt = GetBoardList(conn);
-            DataRow[] rows = dt.Select(string.Concat(string.Intern("Id="), boardid));
+            DataRow[] rows = dt.Select(string.Concat("Id=", boardid));
             if (rows.Length > 0)
             {
                 board = new Board(rows[0]);
@@ -676,7 +676,7 @@ namespace DalroNia.Kernel.Handlers
         public static Vote GetVote(int voteid, Connection conn)
         {
             Vote vote = null;
-            string sql = string.Concat(string.Intern("SELECT * FROM [<@'@>Vote](nolock) WHERE id="), voteid);
+            string sql = string.Concat("SELECT * FROM [<@'@>Vote](nolock) WHERE id=", voteid);
             DataTable dt = conn.ExecuteQuery(sql);
             if (dt.Rows.Count > 0)
             {
@@ -693,11 +693,11 @@ namespace DalroNia.Kernel.Handlers
             string tickets = "";
             for (int i = 0; i < v.Tickets.Length; i++)
             {
-                tickets = tickets + v.Tickets[i].ToString() + string.Intern(",");
+                tickets = tickets + v.Tickets[i].ToString() + ",";
             }
             tickets = tickets.Substring(0, tickets.Length - 1);
 
-            string sql = string.Concat(string.Intern("UPDATE [<@'@>Vote] SET users='"), DalroNia.Provider.Text.SqlEncode(v.Users), string.Intern("', tickets='"), tickets, string.Intern("' WHERE id="), v.Id);
+            string sql = string.Concat("UPDATE [<@'@>Vote] SET users='", DalroNia.Provider.Text.SqlEncode(v.Users), "', tickets='", tickets, "' WHERE id=", v.Id);
             conn.ExecuteNonQuery(sql);
         }
 
@@ -708,26 +708,26 @@ namespace DalroNia.Kernel.Handlers
         {
             destUsername = DalroNia.Provider.Text.SqlEncode(destUsername);
 
-            conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Reply](nolock) SET AuthorId=") + destUID + string.Intern(", AuthorName='") + destUsername + string.Intern("' WHERE AuthorId=") + sourceUID);
-            conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Topic](nolock) SET authorid=") + destUID + string.Intern(", AuthorName='") + destUsername + string.Intern("' WHERE authorid = ") + sourceUID);
-            conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Topic](nolock) SET LastReplyUID=") + destUID + string.Intern(", LastReplyAuthor='") + destUsername + string.Intern("' WHERE LastReplyUID = ") + sourceUID);
-            conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Board](nolock) SET LastTopicUID=") + destUID + string.Intern(", LastTopicAuthor='") + destUsername + string.Intern("' WHERE LastTopicUID = ") + sourceUID);
-            conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Log](nolock) SET uid=") + destUID + string.Intern(", username='") + destUsername + string.Intern("' WHERE uid = ") + sourceUID);
-            conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Attach](nolock) SET uid=") + destUID + string.Intern(", username='") + destUsername + string.Intern("' WHERE uid = ") + sourceUID);
-            conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Message](nolock) SET SenderId=") + destUID + string.Intern(", SenderName='") + destUsername + string.Intern("' WHERE SenderId = ") + sourceUID);
-            conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Adoration](nolock) SET IdolaterId=") + destUID + string.Intern(" WHERE IdolaterId = ") + sourceUID);
-            conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Favourite](nolock) SET UID=") + destUID + string.Intern(" WHERE UID = ") + sourceUID);
-            conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Friend](nolock) SET FriendId=") + destUID + string.Intern(" WHERE FriendId = ") + sourceUID);
-            conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Friend](nolock) SET UID=") + destUID + string.Intern(" WHERE UID = ") + sourceUID);
-            conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Permit](nolock) SET uid=") + destUID + string.Intern(" WHERE uid = ") + sourceUID);
-            conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Online](nolock) SET uid=") + destUID + string.Intern(", username='") + destUsername + string.Intern("' WHERE uid = ") + sourceUID);
-            conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Adoration](nolock) SET IdolId=") + destUID + string.Intern(" WHERE IdolId = ") + sourceUID);
-            conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Moderator](nolock) SET uid=") + destUID + string.Intern(", username='") + destUsername + string.Intern("' WHERE uid = ") + sourceUID);
-            conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Conferred](nolock) SET uid=") + destUID + string.Intern(", username='") + destUsername + string.Intern("' WHERE uid = ") + sourceUID);
-            conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Transaction](nolock) SET SellerId=") + destUID + string.Intern(", Seller='") + destUsername + string.Intern("' WHERE SellerId = ") + sourceUID);
-            conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Transaction](nolock) SET BuyerId=") + destUID + string.Intern(", Buyer='") + destUsername + string.Intern("' WHERE BuyerId = ") + sourceUID);
-            conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Manager](nolock) SET uid=") + destUID + string.Intern(", username='") + destUsername + string.Intern("' WHERE uid = ") + sourceUID);
-            conn.ExecuteNonQuery(string.Intern("UPDATE [<@'@>Message](nolock) SET RecipientId=") + destUID + string.Intern(", RecipientName='") + destUsername + string.Intern("' WHERE RecipientId = ") + sourceUID);
+            conn.ExecuteNonQuery("UPDATE [<@'@>Reply](nolock) SET AuthorId=" + destUID + ", AuthorName='" + destUsername + "' WHERE AuthorId=" + sourceUID);
+            conn.ExecuteNonQuery("UPDATE [<@'@>Topic](nolock) SET authorid=" + destUID + ", AuthorName='" + destUsername + "' WHERE authorid = " + sourceUID);
+            conn.ExecuteNonQuery("UPDATE [<@'@>Topic](nolock) SET LastReplyUID=" + destUID + ", LastReplyAuthor='" + destUsername + "' WHERE LastReplyUID = " + sourceUID);
+            conn.ExecuteNonQuery("UPDATE [<@'@>Board](nolock) SET LastTopicUID=" + destUID + ", LastTopicAuthor='" + destUsername + "' WHERE LastTopicUID = " + sourceUID);
+            conn.ExecuteNonQuery("UPDATE [<@'@>Log](nolock) SET uid=" + destUID + ", username='" + destUsername + "' WHERE uid = " + sourceUID);
+            conn.ExecuteNonQuery("UPDATE [<@'@>Attach](nolock) SET uid=" + destUID + ", username='" + destUsername + "' WHERE uid = " + sourceUID);
+            conn.ExecuteNonQuery("UPDATE [<@'@>Message](nolock) SET SenderId=" + destUID + ", SenderName='" + destUsername + "' WHERE SenderId = " + sourceUID);
+            conn.ExecuteNonQuery("UPDATE [<@'@>Adoration](nolock) SET IdolaterId=" + destUID + " WHERE IdolaterId = " + sourceUID);
+            conn.ExecuteNonQuery("UPDATE [<@'@>Favourite](nolock) SET UID=" + destUID + " WHERE UID = " + sourceUID);
+            conn.ExecuteNonQuery("UPDATE [<@'@>Friend](nolock) SET FriendId=" + destUID + " WHERE FriendId = " + sourceUID);
+            conn.ExecuteNonQuery("UPDATE [<@'@>Friend](nolock) SET UID=" + destUID + " WHERE UID = " + sourceUID);
+            conn.ExecuteNonQuery("UPDATE [<@'@>Permit](nolock) SET uid=" + destUID + " WHERE uid = " + sourceUID);
+            conn.ExecuteNonQuery("UPDATE [<@'@>Online](nolock) SET uid=" + destUID + ", username='" + destUsername + "' WHERE uid = " + sourceUID);
+            conn.ExecuteNonQuery("UPDATE [<@'@>Adoration](nolock) SET IdolId=" + destUID + " WHERE IdolId = " + sourceUID);
+            conn.ExecuteNonQuery("UPDATE [<@'@>Moderator](nolock) SET uid=" + destUID + ", username='" + destUsername + "' WHERE uid = " + sourceUID);
+            conn.ExecuteNonQuery("UPDATE [<@'@>Conferred](nolock) SET uid=" + destUID + ", username='" + destUsername + "' WHERE uid = " + sourceUID);
+            conn.ExecuteNonQuery("UPDATE [<@'@>Transaction](nolock) SET SellerId=" + destUID + ", Seller='" + destUsername + "' WHERE SellerId = " + sourceUID);
+            conn.ExecuteNonQuery("UPDATE [<@'@>Transaction](nolock) SET BuyerId=" + destUID + ", Buyer='" + destUsername + "' WHERE BuyerId = " + sourceUID);
+            conn.ExecuteNonQuery("UPDATE [<@'@>Manager](nolock) SET uid=" + destUID + ", username='" + destUsername + "' WHERE uid = " + sourceUID);
+            conn.ExecuteNonQuery("UPDATE [<@'@>Message](nolock) SET RecipientId=" + destUID + ", RecipientName='" + destUsername + "' WHERE RecipientId = " + sourceUID);
         }
     }
 }
