@@ -96,9 +96,9 @@ namespace DalroNia.Access
             return "now()";
         }
 
-        public string DateAdd(string unit, int minuend, string datetimeValue)
+        public string DateAdd(string unit, int number, string datetimeValue)
         {
-            return "dateadd('" + unit + "', " + minuend + ", " + datetimeValue + ")";
+            return "dateadd('" + unit + "', " + number + ", " + datetimeValue + ")";
         }
 
         public string DateDiff(string unit, string datetimeValue1, string datetimeValue2)

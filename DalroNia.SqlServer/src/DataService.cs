@@ -339,9 +339,9 @@ namespace DalroNia.SqlServer
             return "getdate()";
         }
 
-        public string DateAdd(string unit, int minuend, string datetimeValue)
+        public string DateAdd(string unit, int number, string datetimeValue)
         {
-            return "dateadd(" + unit + ", " + minuend + ", " + datetimeValue + ")";
+            return "dateadd(" + unit + ", " + number + ", " + datetimeValue + ")";
         }
 
         public string DateDiff(string unit, string datetimeValue1, string datetimeValue2)

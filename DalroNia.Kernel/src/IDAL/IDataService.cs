@@ -77,7 +77,7 @@ namespace DalroNia.Kernel.IDAL
 
 		string Now();
 
-		string DateAdd(string unit,int minuend,string datetimeValue);
+		string DateAdd(string unit,int number,string datetimeValue);
 
 		string DateDiff(string unit,string datetimeValue1,string datetimeValue2);
 
